@@ -1,0 +1,507 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Linq;
+using System.Threading.Tasks;
+using System.Windows.Forms;
+using DevExpress.XtraEditors;
+using DevExpress.XtraEditors.Controls;
+using DevExpress.Utils;
+using DevExpress.XtraGrid.Views.Base;
+using DevExpress.XtraGrid.Views.Grid;
+using DevExpress.XtraGrid.Columns;
+using DevExpress.XtraEditors.Repository;
+using BralaNex.DataAccess;
+using BralaNex.EditForms;
+using BralaNex.Model;
+using VentsimObjects.Helpers;
+using BralaNex.ColumnEditors;
+using System.Drawing;
+using BralaNex.Utilities;
+
+namespace BralaNex
+{
+    /// <summary>
+    /// Form for editing ReasonsRecordType Master-Detail.
+    /// Master: ReasonsRecordType
+    /// Detail: Reason
+    /// </summary>
+    public class EditReasons : VentsimNotesForm
+    {
+        #region Fields
+
+        /// <summary>
+        /// Holds every Reason row loaded once; the delete guard and the empty-detail check both
+        /// read this list, so it must stay in step with what is shown.
+        /// </summary>
+        private List<ReasonDataModel> _reasonList;
+        private List<ReasonsRecordTypeDataModel> _reasonsRecordTypeList;
+        private RepositoryItemLookUpEdit _parentRecordTypeLookup;
+
+        #endregion
+
+        #region Constructor
+
+        /// <summary>
+        /// Parameterless constructor for the designer
+        /// </summary>
+        public EditReasons()
+        {
+            InitializeComponent();
+        }
+
+        /// <summary>
+        /// Constructor with dependencies
+        /// </summary>
+        /// <param name="notesDataAccess">The data access layer</param>
+        /// <param name="ventsimNoteLookups">Shared lookup repository items</param>
+        public EditReasons(INotesDataAccess notesDataAccess, VentsimNoteLookups ventsimNoteLookups)
+            : base(notesDataAccess, ventsimNoteLookups)
+        {
+            InitializeComponent();
+        }
+
+        #endregion
+
+        #region Setup
+
+        private void SetupForm()
+        {
+            this.Text = "Reason Record Types";
+        }
+
+        /// <summary>
+        /// Master rows are bound before the Reason list is fetched, so the grid can draw before any
+        /// detail data exists. Events and the lookup are wired only after both loads finish.
+        /// </summary>
+        protected override async Task LoadDataAsync()
+        {
+            // Load master data first (ReasonsRecordType)
+            _reasonsRecordTypeList = await _dataAccess.GetAllReasonsRecordTypesAsync();
+            reasonsRecordTypeGridControl.DataSource = _reasonsRecordTypeList;
+
+            // Load detail data (Reason) for master-detail navigation
+            _reasonList = await _dataAccess.GetAllReasonsAsync();
+
+            // Setup grid event handlers
+            SetupGridEvents();
+
+            // Setup master-detail relationship
+            SetupMasterDetailRelationship();
+
+            // Setup parent RecordType lookup after data is loaded
+            SetupParentRecordTypeLookup();
+        }
+
+        /// <summary>
+        /// Setup the lookup for Parent RecordType combobox
+        /// This prevents duplicate RecordTypes from appearing to viewer as a list of checkboxes when only one is supposed to be selected
+        /// </summary>
+        private void SetupParentRecordTypeLookup()
+        {
+            // Copied to a local so the filter lambda below reads the lookup set at this moment.
+            var vsl = _ventsimNoteLookups;
+
+            // Only record types whose ParentRecordTypeID matches a known RecordType enum value are
+            // offered; if the master list is null the lookup gets a null source.
+            _parentRecordTypeLookup = new RepositoryItemLookUpEdit
+            {
+                DataSource = new BindingSource
+                {
+                    DataSource = _reasonsRecordTypeList?.Where(x => vsl.RecordTypes.Any(r => (int)r.RecordType == x.ParentRecordTypeID)).ToList()
+                },
+                DisplayMember = "Name",
+                ValueMember = "RecordTypeID",
+                ShowHeader = false,
+                BestFitMode = BestFitMode.BestFitResizePopup,
+            };
+
+            // Columns are found by model property name, so renaming ParentRecordTypeID on the
+            // model silently leaves this column without the lookup.
+            var parentRecordTypeIDGridColumn = gridView_ReasonsRecordTypes.Columns[nameof(ReasonsRecordTypeDataModel.ParentRecordTypeID)];
+            if (parentRecordTypeIDGridColumn != null)
+            {
+                parentRecordTypeIDGridColumn.ColumnEdit = _parentRecordTypeLookup;
+            }
+        }
+
+        /// <summary>
+        /// Called from LoadDataAsync, so every reload attaches these handlers again and each event
+        /// then runs once more per load.
+        /// </summary>
+        private void SetupGridEvents()
+        {
+            // Setup validation event handlers
+            gridView_ReasonsRecordTypes.InvalidRowException += (s, e) =>
+            {
+                string errorMsg = GetRowValidationMessage(e.RowHandle, s as ColumnView);
+                SetStatus(errorMsg, Color.Red);
+                // Ignore suppresses the grid's own error dialog and keeps the user on the row; the
+                // message goes to the status bar instead.
+                e.ExceptionMode = DevExpress.XtraEditors.Controls.ExceptionMode.Ignore;
+            };
+            gridView_ReasonListing.InvalidRowException += (o, k) =>
+            {
+                string errorMsg = GetRowValidationMessage(k.RowHandle, o as ColumnView);
+                SetStatus(errorMsg, Color.Red);
+                k.ExceptionMode = DevExpress.XtraEditors.Controls.ExceptionMode.Ignore;
+            };
+
+            gridView_ReasonsRecordTypes.ValidateRow += (s, e) =>
+            {
+                if (e.Row is ReasonsRecordTypeDataModel model)
+                {
+                    ClearStatus();
+                    var errors = model.GetErrrors();
+
+                    // Check if the ReasonsRecordType ID is already in use
+                    if (e.Row is ReasonsRecordTypeDataModel)
+                    {
+                        // A row is refused when its RecordTypeID equals any value in the shared
+                        // RecordTypes lookup, which is how duplicate identifiers are kept out.
+                        if (_ventsimNoteLookups.RecordTypes.Any(x => (int)x.RecordType == (e.Row as ReasonsRecordTypeDataModel).RecordTypeID))
+                        {
+                            e.Valid = false;
+                            SetStatus("Reason Type ID is already in used.", Color.Red, true);
+                        }
+                    }
+
+                    // The model's own validation errors are checked after the duplicate check, so
+                    // their message replaces the duplicate message in the status bar when both
+                    // apply.
+                    if (errors.Any())
+                    {
+                        e.Valid = !errors.Any();
+                        // Only the first error is shown, prefixed by the focused row's display
+                        // line rather than the row being validated.
+                        var msg = $"Line {DisplayLineHelper.FromRowHandle(gridView_ReasonsRecordTypes.FocusedRowHandle)}: {errors.FirstOrDefault().ErrorMessage}";
+
+                        SetStatus(msg, Color.Red, true);
+                    }
+                }
+            };
+
+            // Setup delete button handler
+            deleteButton_ReasonsRecordType.Click += (s, e) =>
+            {
+                var focusedView = reasonsRecordTypeGridControl.FocusedView as GridView;
+                // Both delete handlers share one button; this one acts only when the master view
+                // has focus and the detail handler returns early.
+                if (focusedView == null || focusedView != gridView_ReasonsRecordTypes) return;
+
+                if (focusedView.FocusedRowHandle < 0)
+                {
+                    SetStatus("Select a Reason Record Type to Delete.", Color.Red, true);
+                    return;
+                }
+
+                var confirmResult = ConfirmDelete();
+                if (confirmResult == DialogResult.Yes)
+                {
+                    // Deletion goes through RowDeleting, where a type that still holds Reasons is
+                    // refused.
+                    focusedView.DeleteSelectedRows();
+                }
+            };
+
+            gridView_ReasonListing.ValidateRow += (s, e) =>
+            {
+                if (e.Row is ReasonDataModel model)
+                {
+                    ClearStatus();
+                    var errors = model.GetErrrors();
+
+                    if (errors.Any())
+                    {
+                        e.Valid = !errors.Any();
+                        var msg = $"{errors.FirstOrDefault().ErrorMessage}";
+
+                        SetStatus(msg, Color.Red, true);
+                    }
+                }
+            };
+
+            // Second handler on the same Delete button; it acts only when a detail view has focus.
+            deleteButton_ReasonsRecordType.Click += (s, e) =>
+            {
+                var focusedView = reasonsRecordTypeGridControl.FocusedView as GridView;
+                var parentRowHandle = gridView_ReasonsRecordTypes.FocusedRowHandle;
+
+                // Detail views are clones of the level template, so this comparison against the
+                // template view may never match a focused clone.
+                if (focusedView == null || focusedView != gridView_ReasonListing) return;
+
+                if (focusedView.FocusedRowHandle < 0)
+                {
+                    SetStatus("Select a Reason Detail to Delete.", Color.Red, true);
+                    return;
+                }
+
+                // A detail delete also needs a focused master row, so the detail is tied to a
+                // known parent.
+                if (parentRowHandle < 0)
+                {
+                    SetStatus("Select a parent Reason Record Type to Delete a Reason Detail.", Color.Red, true);
+                    return;
+                }
+
+                var confirmResult = ConfirmDelete();
+                if (confirmResult == DialogResult.Yes)
+                {
+                    focusedView.DeleteSelectedRows();
+                }
+            };
+
+            gridView_ReasonsRecordTypes.RowDeleting += gridView_ReasonsRecordTypes_RowDeleting;
+            gridView_ReasonListing.RowDeleting += gridView_ReasonListing_RowDeleting;
+        }
+
+        /// <summary>
+        /// Setup master-detail relationship between ReasonsRecordType (master) and Reason (detail)
+        /// Uses DevExpress native grid master-detail functionality
+        /// </summary>
+        private void SetupMasterDetailRelationship()
+        {
+            // Enable the expand/collapse buttons in the master grid
+            gridView_ReasonsRecordTypes.OptionsDetail.EnableMasterViewMode = true;
+            // Tabs and tooltips are hidden because there is only the single "Reasons" relation.
+            gridView_ReasonsRecordTypes.OptionsDetail.ShowDetailTabs = false;
+            gridView_ReasonsRecordTypes.OptionsDetail.EnableDetailToolTip = false;
+
+            // Setup the master-detail relationship
+            // When a row is expanded, get all Reasons that belong to this RecordType
+            gridView_ReasonsRecordTypes.MasterRowGetRelationName += (s, e) =>
+            {
+                // Must match the RelationName on the level node in InitializeComponent, or the
+                // detail view template is not applied.
+                e.RelationName = "Reasons";
+            };
+
+            // When a detail row is empty, hide the tab
+            gridView_ReasonsRecordTypes.MasterRowEmpty += (sender, e) =>
+            {
+                var masterView = sender as GridView;
+                // Reasons belong to a type by matching RecordUID, not by RecordTypeID.
+                var masterRow = masterView.GetRow(e.RowHandle) as ReasonsRecordTypeDataModel;
+
+                // Check if this RecordType has any Reasons
+                var reasons = _reasonList.Where(x => x.RecordUID == masterRow.RecordUID).ToList();
+                // Empty types show no expand button; the result follows _reasonList, not the
+                // grid's current rows.
+                e.IsEmpty = reasons.Count == 0;
+            };
+        }
+
+        #endregion
+
+        #region Event Handlers
+
+        private void gridView_ReasonListing_InitNewRow(object sender, InitNewRowEventArgs e)
+        {
+            // Defaults come from the master grid control even for detail rows, because both views
+            // live in that control.
+            var colToSetDefaults = ColumnEditorSetup.ReceivingColumnDefaults(reasonsRecordTypeGridControl);
+
+            foreach (var item in colToSetDefaults)
+            {
+                gridView_ReasonListing.SetRowCellValue(e.RowHandle, item.DestinationColumn, item.DefaultValue);
+            }
+        }
+
+        private void resetButton_ReasonsRecordType_Click(object sender, EventArgs e)
+        {
+            SetupForm();
+            // Clear grid filters, sorting, grouping to defaults
+            MakeDefaultGridColumnSort(gridView_ReasonsRecordTypes);
+            MakeDefaultGridColumnSort(gridView_ReasonListing);
+            PerformReset();
+        }
+
+        /// <summary>
+        /// Dispose the lookup if we've instantiated one
+        /// </summary>
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing && (components != null))
+            {
+                components.Dispose();
+
+                //dispose the lookups we created if any
+                _parentRecordTypeLookup?.Dispose();
+            }
+            base.Dispose(disposing);
+        }
+
+        /// <summary>
+        /// Refuses deletion while _reasonList still holds a Reason with this RecordUID; the count
+        /// is quoted so the user knows how many to remove first.
+        /// </summary>
+        private void gridView_ReasonsRecordTypes_RowDeleting(object sender, DevExpress.Data.RowDeletingEventArgs e)
+        {
+            var row = e.Row as ReasonsRecordTypeDataModel;
+
+            // Check if this Reason Record Type has associated reasons
+            var reasons = _reasonList.Where(x => x.RecordUID == row.RecordUID).ToList();
+
+            if(reasons.Count > 0)
+            {
+                e.Cancel = true;
+                SetStatus($"This Reason Record Type has ({reasons.Count}) Reason Detail(s). It is not ok to delete. Delete those reason detail(s) first then try again to delete this master Reason Record Type.", Color.Red, true);
+            }
+            else
+            {
+                // The store delete is started without awaiting, so a failure there is not reported
+                // here and the row still leaves the grid.
+                _dataAccess.DeleteReasonsRecordTypeAsync(row.Id);
+            }
+        }
+
+        private void gridView_ReasonListing_RowDeleting(object sender, DevExpress.Data.RowDeletingEventArgs e)
+        {
+            var row = e.Row as ReasonDataModel;
+
+            if (row != null)
+            {
+                _dataAccess.DeleteReasonAsync(row.ID);
+                // Removing the row keeps the parent's delete guard and empty-detail check accurate
+                // once its last Reason is gone.
+                _reasonList?.Remove(row);
+            }
+            else
+            {
+                SetStatus("Please select the Reason Listing parent to delete an Reason Lising detail.", Color.Red, true);
+            }
+        }
+
+        private void gridView_ReasonsRecordTypes_InitNewRow(object sender, InitNewRowEventArgs e)
+        {
+            var colToSetDefaults = ColumnEditorSetup.ReceivingColumnDefaults(reasonsRecordTypeGridControl);
+
+            foreach (var item in colToSetDefaults)
+            {
+                gridView_ReasonsRecordTypes.SetRowCellValue(e.RowHandle, item.DestinationColumn, item.DefaultValue);
+            }
+            // New record types always start at TreeLevel 1, after the shared defaults are applied,
+            // so it overrides any default for that column.
+            gridView_ReasonsRecordTypes.SetRowCellValue(e.RowHandle, $"{nameof(ReasonsRecordTypeDataModel.TreeLevel)}", 1);
+        }
+
+        #endregion
+
+        #region Designer
+
+        private GridView gridView_ReasonListing;
+        private IContainer components;
+        private DevExpress.XtraGrid.GridControl reasonsRecordTypeGridControl;
+        private GridView gridView_ReasonsRecordTypes;
+        private SimpleButton resetButton_ReasonsRecordType;
+        private SimpleButton deleteButton_ReasonsRecordType;
+        private LabelControl labelControl1;
+        private LabelControl labelControl2;
+
+        private void InitializeComponent()
+        {
+            this.components = new System.ComponentModel.Container();
+            DevExpress.XtraGrid.GridLevelNode reasonsLevelNode = new DevExpress.XtraGrid.GridLevelNode();
+            this.gridView_ReasonListing = new GridView();
+            this.reasonsRecordTypeGridControl = new DevExpress.XtraGrid.GridControl();
+            this.gridView_ReasonsRecordTypes = new GridView();
+            this.resetButton_ReasonsRecordType = new SimpleButton();
+            this.deleteButton_ReasonsRecordType = new SimpleButton();
+            this.labelControl1 = new LabelControl();
+            this.labelControl2 = new LabelControl();
+            ((ISupportInitialize)(this.gridView_ReasonListing)).BeginInit();
+            ((ISupportInitialize)(this.reasonsRecordTypeGridControl)).BeginInit();
+            ((ISupportInitialize)(this.gridView_ReasonsRecordTypes)).BeginInit();
+            this.SuspendLayout();
+            //
+            // gridView_ReasonListing
+            //
+            this.gridView_ReasonListing.GridControl = this.reasonsRecordTypeGridControl;
+            this.gridView_ReasonListing.Name = "gridView_ReasonListing";
+            this.gridView_ReasonListing.OptionsView.NewItemRowPosition = NewItemRowPosition.Bottom;
+            this.gridView_ReasonListing.OptionsView.ShowGroupPanel = false;
+            this.gridView_ReasonListing.InitNewRow += new InitNewRowEventHandler(this.gridView_ReasonListing_InitNewRow);
+            //
+            // reasonsRecordTypeGridControl
+            //
+            this.reasonsRecordTypeGridControl.Anchor = ((AnchorStyles)((((AnchorStyles.Top | AnchorStyles.Bottom)
+                | AnchorStyles.Left)
+                | AnchorStyles.Right)));
+            reasonsLevelNode.LevelTemplate = this.gridView_ReasonListing;
+            reasonsLevelNode.RelationName = "Reasons";
+            this.reasonsRecordTypeGridControl.LevelTree.Nodes.AddRange(new DevExpress.XtraGrid.GridLevelNode[] {
+                reasonsLevelNode});
+            this.reasonsRecordTypeGridControl.Location = new Point(12, 31);
+            this.reasonsRecordTypeGridControl.MainView = this.gridView_ReasonsRecordTypes;
+            this.reasonsRecordTypeGridControl.Name = "reasonsRecordTypeGridControl";
+            this.reasonsRecordTypeGridControl.Size = new Size(776, 368);
+            this.reasonsRecordTypeGridControl.TabIndex = 1;
+            this.reasonsRecordTypeGridControl.ViewCollection.AddRange(new BaseView[] {
+                this.gridView_ReasonsRecordTypes,
+                this.gridView_ReasonListing});
+            //
+            // gridView_ReasonsRecordTypes
+            //
+            this.gridView_ReasonsRecordTypes.GridControl = this.reasonsRecordTypeGridControl;
+            this.gridView_ReasonsRecordTypes.Name = "gridView_ReasonsRecordTypes";
+            this.gridView_ReasonsRecordTypes.OptionsView.NewItemRowPosition = NewItemRowPosition.Bottom;
+            this.gridView_ReasonsRecordTypes.OptionsView.ShowGroupPanel = false;
+            this.gridView_ReasonsRecordTypes.InitNewRow += new InitNewRowEventHandler(this.gridView_ReasonsRecordTypes_InitNewRow);
+            //
+            // resetButton_ReasonsRecordType
+            //
+            this.resetButton_ReasonsRecordType.Anchor = ((AnchorStyles)((AnchorStyles.Bottom | AnchorStyles.Right)));
+            this.resetButton_ReasonsRecordType.Location = new Point(632, 405);
+            this.resetButton_ReasonsRecordType.Name = "resetButton_ReasonsRecordType";
+            this.resetButton_ReasonsRecordType.Size = new Size(75, 23);
+            this.resetButton_ReasonsRecordType.TabIndex = 2;
+            this.resetButton_ReasonsRecordType.Text = "Reset";
+            this.resetButton_ReasonsRecordType.Click += new EventHandler(this.resetButton_ReasonsRecordType_Click);
+            //
+            // deleteButton_ReasonsRecordType
+            //
+            this.deleteButton_ReasonsRecordType.Anchor = ((AnchorStyles)((AnchorStyles.Bottom | AnchorStyles.Right)));
+            this.deleteButton_ReasonsRecordType.Location = new Point(713, 405);
+            this.deleteButton_ReasonsRecordType.Name = "deleteButton_ReasonsRecordType";
+            this.deleteButton_ReasonsRecordType.Size = new Size(75, 23);
+            this.deleteButton_ReasonsRecordType.TabIndex = 3;
+            this.deleteButton_ReasonsRecordType.Text = "Delete";
+            //
+            // labelControl1
+            //
+            this.labelControl1.Location = new Point(12, 12);
+            this.labelControl1.Name = "labelControl1";
+            this.labelControl1.Size = new Size(100, 13);
+            this.labelControl1.TabIndex = 0;
+            this.labelControl1.Text = "Reason Record Types";
+            //
+            // labelControl2
+            //
+            this.labelControl2.Anchor = ((AnchorStyles)((AnchorStyles.Bottom | AnchorStyles.Left)));
+            this.labelControl2.Location = new Point(12, 410);
+            this.labelControl2.Name = "labelControl2";
+            this.labelControl2.Size = new Size(40, 13);
+            this.labelControl2.TabIndex = 4;
+            this.labelControl2.Text = "Reasons";
+            //
+            // EditReasons
+            //
+            this.ClientSize = new Size(800, 440);
+            this.Controls.Add(this.labelControl2);
+            this.Controls.Add(this.labelControl1);
+            this.Controls.Add(this.deleteButton_ReasonsRecordType);
+            this.Controls.Add(this.resetButton_ReasonsRecordType);
+            this.Controls.Add(this.reasonsRecordTypeGridControl);
+            this.Name = "EditReasons";
+            this.Text = "Reason Record Types";
+            ((ISupportInitialize)(this.gridView_ReasonListing)).EndInit();
+            ((ISupportInitialize)(this.reasonsRecordTypeGridControl)).EndInit();
+            ((ISupportInitialize)(this.gridView_ReasonsRecordTypes)).EndInit();
+            this.ResumeLayout(false);
+            this.PerformLayout();
+        }
+
+        #endregion
+    }
+}

@@ -1,0 +1,221 @@
+using System;
+using System.ComponentModel;
+using System.ComponentModel.DataAnnotations;
+using BralaNex.DataAccess;
+using System.Net.Http;
+using SQLite;
+using Newtonsoft.Json;
+using System.Text;
+using FormsTemplateCode.Report;
+using BralaNex.Report.Special;
+using NLog;
+using BralaNex.Services;
+
+namespace BralaNex.Model
+{
+	[Serializable]
+	[Table("Stations")]
+	public class StationDataModel : TrackChangeProperties, ICustomHttpContent
+	{
+		/// <summary>
+		/// Local SQLite key assigned on insert; it is hidden from grids because users work with the
+		/// service identifier instead.
+		/// </summary>
+		[PrimaryKey, GridHidden, AutoIncrement]
+		public int Id { get; set; }
+
+		/// <summary>
+		/// The string key is the service-side APIId rather than the local Id, so the same station
+		/// matches across devices while Id only orders rows in this local database.
+		/// </summary>
+		public override string IdString => APIId.ToString();
+
+		[Required(ErrorMessage = "Station Name is required")]
+		public string StationName { get; set; }
+
+		[Required(ErrorMessage = "Mine is required")]
+		[DisplayName("Mine")]
+		public int MineId { get; set; }
+
+		[Required(ErrorMessage = "Group is required")]
+		[DisplayName("Group")]
+		public Guid GroupId { get; set; }
+
+		[Required(ErrorMessage = "Level is required")]
+		[DisplayName("Level")]
+		public Guid LevelId { get; set; }
+
+		[DisplayName("RecordedBy"), Required(ErrorMessage = "Recorded By is required")]
+		public Guid RecordedById { get; set; }
+		public string Description { get; set; }
+
+		/// <summary>
+		/// Nullable so that an unentered area stays null instead of reading as zero, which lets
+		/// Required reject it.
+		/// </summary>
+		[Required(ErrorMessage = "Area cannot be null")]
+		public double? Area { get; set; }
+
+		[Required(ErrorMessage = "Area Unit is required")]
+		public string AreaUnit { get; set; }
+
+		public double? X { get; set; }
+		public double? Y { get; set; }
+		public double? Z { get; set; }
+
+		[GridHidden]
+		public double? P_X { get; set; }
+
+		[GridHidden]
+		public double? P_Y { get; set; }
+
+		[GridHidden]
+		public double? P_Z { get; set; }
+
+		[GridHidden]
+		public int? VerticalDirection { get; set; }
+
+		[GridHidden]
+		public int? HorizontalBearing { get; set; }
+		[GridHidden]
+		public string Drive { get; set; }
+
+		[GridHidden]
+		public string Stope { get; set; }
+
+		[GridHidden]
+		public string Grid { get; set; }
+
+		[GridHidden]
+		public string Finance { get; set; }
+
+		[GridHidden]
+		public string VentType { get; set; }
+
+		[GridCentre]
+		[GridColumnWidth(80)]
+		public bool Temporary { get; set; }
+
+		[GridCentre]
+		[GridColumnWidth(80)]
+		public bool Archived { get; set; }
+
+		[GridHidden]
+		public bool UpdatingImage { get; set; }
+
+		/// <summary>
+		/// Image bytes are never written to the local table; only ImageUrl and ImageUpdatedAt
+		/// persist, so the bytes must be reloaded after a restart.
+		/// </summary>
+		[GridHidden]
+		[Ignore]
+		public byte[] StationImage { get; set; }
+		[GridHidden]
+		public string ImageUrl { get; set; }
+
+		[GridHidden]
+		public DateTime? ImageUpdatedAt { get; set; }
+
+		[GridColumnWidth(60)]
+		public int? AirwayUnique { get; set; }
+
+		/// <summary>
+		/// Ignored by SQLite, so the count exists only in memory and is not stored with the row.
+		/// </summary>
+		[Ignore, GridHidden]
+		public int RecordCount { get; set; }
+
+		public override string ToString()
+		{
+			return this.GetType().Name + " " + Id + " " + APIId + " " + StationName;
+		}
+
+		/// <summary>
+		/// Left empty, so a service response does not change this record.
+		/// </summary>
+		public override void UpdateFromJSON(string jsonString)
+		{
+		}
+
+		public HttpContent ToHttpContent()
+		{
+			JsonSerializerSettings jss = new JsonSerializerSettings();
+			// Populate fills a member that has a [DefaultValue] attribute with that value when it
+			// is missing during deserialization; for serialization here the effect is that
+			// default-valued members are still written, so the service receives every field,
+			// including false flags and nulls.
+			jss.DefaultValueHandling = DefaultValueHandling.Populate;
+			var serializedObject = JsonConvert.SerializeObject(this, jss);
+			return new StringContent(serializedObject, Encoding.UTF8, "application/json");
+		}
+	}
+
+	[Serializable]
+	[Table("Reasons")]
+	public class ReasonDataModel : TrackChangeProperties
+	{
+		[GridHidden, AutoIncrement, PrimaryKey]
+		public int Id { get; set; }
+
+		public override string IdString => APIId.ToString();
+
+		public string Name { get; set; }
+
+		[GridColumnWidth(80), GridCentre]
+		public bool ManagerCanAdd { get; set; }
+
+		[GridCentre, GridColumnWidth(80)]
+		public bool VentOfficerCanAdd { get; set; }
+		[GridColumnWidth(80), GridCentre]
+		public bool ShiftSupervisorCanAdd { get; set; }
+		[GridColumnWidth(80), GridCentre]
+		public bool IsActive { get; set; }
+
+		[Ignore]
+		public BindingList<ReasonsRecordTypeDataModel> RecordTypes { get; set; }
+
+		public override string ToString()
+		{
+			return this.GetType().Name + " " + Id + " " + APIId + " " + Name;
+		}
+
+		/// <summary>
+		/// Empty, so RecordTypes is neither loaded from nor saved to the local database.
+		/// </summary>
+		public override void LoadOfflineChildRows(SQLiteConnection db = null)
+		{
+		}
+
+		public override void SaveOfflineChildRows(SQLiteConnection db = null)
+		{
+		}
+
+
+		public override void UpdateFromJSON(string jsonString)
+		{
+		}
+	}
+
+	[Serializable]
+	[Table("Activities")]
+	public class ActivitiesDataModel : TrackChangeProperties
+	{
+		[PrimaryKey, GridHidden, AutoIncrement]
+		public int Id { get; set; }
+
+		public override string IdString => APIId.ToString();
+
+		public string Name { get; set; }
+		[GridCentre, GridColumnWidth(70)]
+		public bool IsActive { get; set; }
+		public override string ToString()
+		{
+			return this.GetType().Name + " " + Id + " " + APIId + " " + Name;
+		}
+
+		public override void UpdateFromJSON(string jsonString)
+		{
+		}
+
+	}
+}

@@ -1,0 +1,12 @@
+namespace BralaNex.Utils
+{
+	/// <summary>
+	/// None is 0 and is the default scheme.
+	/// </summary>
+	public enum TabScheme
+	{
+		None,
+		AcrossFirst,
+		DownFirst
+	}
+}
