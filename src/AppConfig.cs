@@ -10,7 +10,7 @@ public static class AppConfig
     /// <summary>
     /// 設定檔目錄路徑
     /// </summary>
-    private static readonly string ConfigDirectory = Path.Combine(
+    public static readonly string ConfigDirectory = Path.Combine(
         Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData),
         "BralaNex"
     );
@@ -30,6 +30,9 @@ public static class AppConfig
     /// </summary>
     public static void Load()
     {
+        _configData = File.Exists(ConfigFilePath)
+            ? JsonConvert.DeserializeObject<ConfigData>(File.ReadAllText(ConfigFilePath)) ?? new ConfigData()
+            : new ConfigData();
     }
 
     /// <summary>
@@ -37,6 +40,21 @@ public static class AppConfig
     /// </summary>
     public static void Save()
     {
+        Directory.CreateDirectory(ConfigDirectory);
+        File.WriteAllText(ConfigFilePath, JsonConvert.SerializeObject(Data, Formatting.Indented));
+    }
+
+    /// <summary>
+    /// 設定資料，首次使用時載入
+    /// </summary>
+    private static ConfigData Data
+    {
+        get
+        {
+            if (_configData == null)
+                Load();
+            return _configData;
+        }
     }
 
     /// <summary>
@@ -44,10 +62,8 @@ public static class AppConfig
     /// </summary>
     public static bool OnlineMode
     {
-        // Always reports online mode as on; the setter discards the assigned value, so a later
-        // read never reflects a write.
-        get { return true; }
-        set { }
+        get { return Data.OnlineMode; }
+        set { Data.OnlineMode = value; }
     }
 
     /// <summary>
@@ -55,9 +71,8 @@ public static class AppConfig
     /// </summary>
     public static string ApiURL
     {
-        // Always returns null, whatever was assigned, so callers must handle a null address.
-        get { return null; }
-        set { }
+        get { return Data.ApiURL; }
+        set { Data.ApiURL = value; }
     }
 
     /// <summary>
@@ -71,23 +86,12 @@ public static class AppConfig
         /// 線上模式啟用狀態
         /// </summary>
         [JsonProperty]
-        public bool OnlineMode
-        {
-            // Serialization always writes true here, and a value read from the file is discarded.
-            get { return true; }
-            set { }
-        }
+        public bool OnlineMode { get; set; } = true;
 
         /// <summary>
         /// Ventsim API 位址
         /// </summary>
         [JsonProperty]
-        public string ApiURL
-        {
-            // Serialization always writes null here, and an address read from the file is
-            // discarded.
-            get { return null; }
-            set { }
-        }
+        public string ApiURL { get; set; }
     }
 }

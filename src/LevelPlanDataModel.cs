@@ -65,6 +65,10 @@ namespace BralaNex
 
             // Throws if the JSON has no comment field, since ToString is called on null.
             this.Comment = dynamicObject.comment.ToString();
+            this.LevelId = Guid.TryParse((string)dynamicObject.levelId, out Guid levelId) ? levelId : this.LevelId;
+            this.Date = (DateTime?)dynamicObject.date ?? this.Date;
+            this.IsActive = (bool?)dynamicObject.isActive ?? this.IsActive;
+            this.PlanUrl = (string)dynamicObject.planUrl;
         }
 
         public override string IdString { get { return Id.ToString(); } }

@@ -82,8 +82,7 @@ namespace BralaNex
         }
         
         /// <summary>
-        /// Copies only identity, contact and active fields; role flags are not taken from the JSON
-        /// and keep their current values.
+        /// Copies the identity, contact, active and role fields.
         /// </summary>
         public override void UpdateFromJSON(string jsonString)
         {
@@ -95,8 +94,12 @@ namespace BralaNex
             Position = newObject.Position;
             IsActive = newObject.IsActive;
                 
-            LastChangedAt = newObject.LastChangedAt;
-            LastChangedBy = newObject.LastChangedBy;
+            Admin = newObject.Admin;
+            Manager = newObject.Manager;
+            VentOfficer = newObject.VentOfficer;
+            ShiftSupervisor = newObject.ShiftSupervisor;
+            Viewer = newObject.Viewer;
+            UpdatedAt = newObject.UpdatedAt;
             base.UpdateFromJSON(jsonString);
         }
 

@@ -8,6 +8,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using Newtonsoft.Json;
 using NLog;
+using BralaNex.Utility;
 
 namespace BralaNex.DataAccess;
 
@@ -46,6 +47,7 @@ public partial class ApiCalls
     /// <param name="BaseUrl">The base URL to set, Should include the protocol (e.g. http:// https://) (e.g. https://api.example.com)</param>
     public void SetUrl(string BaseUrl)
     {
+        AppConfig.ApiURL = BaseUrl?.Trim().TrimEnd('/');
     }
 
     public void InitializeTokens()
@@ -156,6 +158,10 @@ public partial class ApiCalls
                 // tokens therefore ends in the catch below and returns false.
                 _accessTokenExpires = GetTokenExpiry(result?.access_token?.ToString() ?? "");
                 _refreshTokenExpires = GetTokenExpiry(result?.refresh_token?.ToString() ?? "");
+                // The user's details and the session are kept, so the next start signs in again.
+                FillUser(user ?? _currentUser, Newtonsoft.Json.Linq.JObject.Parse(json)["user"]);
+                MyLocalDb.SaveApiEmail(email);
+                PersistRefreshToken();
                 return true;
             }
             return false;
@@ -204,6 +210,8 @@ public partial class ApiCalls
                 // The server may hand out a new refresh token on every refresh. Whichever token it
                 // returns replaces the old one in memory.
                 _refreshTokenExpires = GetTokenExpiry(newRefreshToken);
+                // The server hands out a new refresh token on each refresh; the kept one is replaced.
+                PersistRefreshToken();
 
                 return true;
             }

@@ -17,6 +17,16 @@ public class TypeAndStationFilterParams
     public int? RecordTypeId { get; set; }
 }
 
+/// <summary>
+/// Selects the annotations of a plan; a null criterion does not restrict.
+/// </summary>
+public class AnnotationsFilterParams
+{
+    public Guid? PlanId { get; set; }
+    public DateTime? StartDate { get; set; }
+    public DateTime? EndDate { get; set; }
+}
+
 public class DataAccessInfo(string? endPoint, string? typeName)
 {
     private string endPoint = endPoint;

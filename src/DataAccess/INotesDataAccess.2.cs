@@ -12,7 +12,7 @@ namespace BralaNex.DataAccess
 	/// One entry point for all data access, answering from the server or the local database
 	/// according to OnlineMode.
 	/// </summary>
-	public interface INotesDataAccess
+	public partial interface INotesDataAccess
 	{
 		bool OnlineMode { get; }
 

@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Numerics;
 using System.Threading.Tasks;
-using BralaNex.Helpers;
-using BralaNex.Models.Api;
 
 namespace BralaNex.DataAccess
 {
@@ -108,7 +106,7 @@ namespace BralaNex.DataAccess
     /// <summary>
     /// Both calls return false on any failure rather than throwing.
     /// </summary>
-    public interface INotesDataAccess
+    public partial interface INotesDataAccess
     {
         Task<bool> RequestPasswordReset(PasswordResetRequestDto request);
         Task<bool> ChangeMyPassword(SelfPasswordChangeDto request);

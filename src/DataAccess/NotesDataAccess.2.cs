@@ -4,8 +4,6 @@ using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Text;
 using System.Threading.Tasks;
-using BralaNex.Helpers;
-using BralaNex.Models.Api;
 
 namespace BralaNex.DataAccess
 {
@@ -25,7 +23,7 @@ namespace BralaNex.DataAccess
                 var context_json = new { Context = request };
                 // Trimming the trailing slash keeps the joined URL from having a double slash when
                 // the setting ends with '/'.
-                var url = app.settings.API.AppBaseUrl.Trim().TrimEnd('/') + "/api/auth/reset-password";
+                var url = MyLocalDb.GetApiBaseLink().Trim().TrimEnd('/') + "/api/auth/reset-password";
                 var context = new StringContent(JsonConvert.SerializeObject(context_json), Encoding.UTF8, "application/json");
 
                 using (HttpClient client = new HttpClient())
@@ -58,7 +56,7 @@ namespace BralaNex.DataAccess
             try
             {
                 var context_json = new { Context = request };
-                var url = app.settings.API.AppBaseUrl.Trim().TrimEnd('/') + "/api/auth/change-my-password";
+                var url = MyLocalDb.GetApiBaseLink().Trim().TrimEnd('/') + "/api/auth/change-my-password";
                 var context = new StringContent(JsonConvert.SerializeObject(context_json), Encoding.UTF8, "application/json");
 
                 using (HttpClient client = new HttpClient())

@@ -29,7 +29,7 @@ namespace BralaNex.Model
         /// <summary>
         /// This column holds the Id String 
         /// </summary>
-        public override string IdString => $"RecordTypeWithUnit(Id={Id};ParentId={ParentId}";
+        public override string IdString => $"RecordTypeWithUnit(Id={Id})";
 
         /// <summary>
         /// This column holds the Name 
@@ -110,7 +110,7 @@ namespace BralaNex.Model
             // dto.Id is nullable and read with .Value, so a payload without an Id throws
             // InvalidOperationException after the earlier fields are already assigned, leaving the
             // record half updated.
-            OfflineId = dto.Id.Value;
+            Id = dto.Id.Value;
         }
     }
 
@@ -135,7 +135,7 @@ namespace BralaNex.Model
         /// <summary>
         /// This column holds the Id String 
         /// </summary>
-        public override string IdString => $"RespiratoryProtection(Id={Id};ParentId={ParentId}";
+        public override string IdString => $"RespiratoryProtection(Id={Id})";
 
         /// <summary>
         /// This column holds the Name 
@@ -168,7 +168,7 @@ namespace BralaNex.Model
             IsActive = dto.active == "true" ? true : false;
             // Reading .Value throws when the payload has no Id, after Name and IsActive have
             // already been changed.
-            OfflineId = dto.Id.Value;
+            Id = dto.Id.Value;
         }
     }
 
@@ -193,7 +193,7 @@ namespace BralaNex.Model
         /// <summary>
         /// This column holds the Id String 
         /// </summary>
-        public override string IdString => $"Unit(Id={Id};ParentId={ParentId}";
+        public override string IdString => $"Unit(Id={Id})";
 
         /// <summary>
         /// This column holds the Name 
@@ -252,7 +252,7 @@ namespace BralaNex.Model
 
             // A payload without an Id throws here, after the name, defaults and conversion values
             // have already been replaced.
-            OfflineId = dto.Id.Value;
+            Id = dto.Id.Value;
         }
     }
 
@@ -277,7 +277,7 @@ namespace BralaNex.Model
         /// <summary>
         /// This column holds the Id String 
         /// </summary>
-        public override string IdString => $"RecordType(Id={Id};ParentId={ParentId}";
+        public override string IdString => $"RecordType(Id={Id})";
 
         /// <summary>
         /// This column holds the Short Name
@@ -361,9 +361,9 @@ namespace BralaNex.Model
             // UnitId is taken as a plain int, so a missing unit id arrives as 0 instead of
             // failing, and the record then points at no existing unit row.
             UnitId = dto.unitId;
-            // The offline id links this local row to the server record; reading .Value throws on a
+            // The id links this local row to the server record; reading .Value throws on a
             // payload without an Id, after the fields above are already overwritten.
-            OfflineId = dto.Id.Value;
+            Id = dto.Id.Value;
         }
     }
 }

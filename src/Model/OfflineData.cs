@@ -4,7 +4,6 @@ using Newtonsoft.Json;
 using System.ComponentModel;
 using System.Linq;
 using Newtonsoft.Json.Linq;
-using BralaNex.ADBService;
 
 namespace BralaNex.Model
 {
@@ -111,8 +110,7 @@ namespace BralaNex.Model
 
             // Convert.ToDateTime and Convert.ToBoolean pass a missing key as null and return
             // DateTime.MinValue or false rather than throwing.
-            DateEdited = Convert.ToDateTime(obj["DateEdited"]);
-            UserEdited = (string?)obj["UserEdited"];
+            UpdatedAt = Convert.ToDateTime(obj["DateEdited"]);
 
             Name = (string?)obj["Name"];
             // A missing IsActive field makes the method inactive, because Convert.ToBoolean of
@@ -362,8 +360,7 @@ namespace BralaNex.Model
             if (obj is null)
                 return;
 
-            DateEdited = Convert.ToDateTime(obj["DateEdited"]);
-            UserEdited = (string?)obj["UserEdited"];
+            UpdatedAt = Convert.ToDateTime(obj["DateEdited"]);
 
             // The explicit int cast throws when MeasurementMethodId is missing or null, unlike the
             // Convert calls used for other fields.

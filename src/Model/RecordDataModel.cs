@@ -6,6 +6,7 @@ using System.IdentityModel.Tokens.Jwt;
 using Newtonsoft.Json;
 using System.Security.Policy;
 using System.Data.SqlClient;
+using BralaNex.DataAccess;
 
 namespace BralaNex.Model
 {
@@ -89,6 +90,7 @@ namespace BralaNex.Model
         if (SelectedRecordTypes is object)
           foreach (var srt in SelectedRecordTypes.Where(x => x.CollectionState == ObjectState.Added || x.CollectionState == ObjectState.Deleted || x.CollectionState == ObjectState.Modified))
           {
+            srt.RecordId = Id;
 
             if (db is object)
             {
@@ -116,6 +118,7 @@ namespace BralaNex.Model
         if (VelocityMeasurements is object)
           foreach (var srt in VelocityMeasurements.Where(x => x.CollectionState == ObjectState.Added || x.CollectionState == ObjectState.Deleted || x.CollectionState == ObjectState.Modified))
           {
+            srt.RecordId = Id;
             if (db is object)
             {
               if (srt.CollectionState == ObjectState.Added)

@@ -6,10 +6,7 @@ using System.Net.Http;
 using SQLite;
 using Newtonsoft.Json;
 using System.Text;
-using FormsTemplateCode.Report;
-using BralaNex.Report.Special;
 using NLog;
-using BralaNex.Services;
 
 namespace BralaNex.Model
 {
@@ -25,10 +22,10 @@ namespace BralaNex.Model
 		public int Id { get; set; }
 
 		/// <summary>
-		/// The string key is the service-side APIId rather than the local Id, so the same station
-		/// matches across devices while Id only orders rows in this local database.
+		/// The string key is the Id, which is the service's id once the station has been synced, so
+		/// the same station matches across devices.
 		/// </summary>
-		public override string IdString => APIId.ToString();
+		public override string IdString => Id.ToString();
 
 		[Required(ErrorMessage = "Station Name is required")]
 		public string StationName { get; set; }
@@ -127,7 +124,7 @@ namespace BralaNex.Model
 
 		public override string ToString()
 		{
-			return this.GetType().Name + " " + Id + " " + APIId + " " + StationName;
+			return this.GetType().Name + " " + Id + " " + StationName;
 		}
 
 		/// <summary>
@@ -157,7 +154,7 @@ namespace BralaNex.Model
 		[GridHidden, AutoIncrement, PrimaryKey]
 		public int Id { get; set; }
 
-		public override string IdString => APIId.ToString();
+		public override string IdString => Id.ToString();
 
 		public string Name { get; set; }
 
@@ -176,7 +173,7 @@ namespace BralaNex.Model
 
 		public override string ToString()
 		{
-			return this.GetType().Name + " " + Id + " " + APIId + " " + Name;
+			return this.GetType().Name + " " + Id + " " + Name;
 		}
 
 		/// <summary>
@@ -203,14 +200,14 @@ namespace BralaNex.Model
 		[PrimaryKey, GridHidden, AutoIncrement]
 		public int Id { get; set; }
 
-		public override string IdString => APIId.ToString();
+		public override string IdString => Id.ToString();
 
 		public string Name { get; set; }
 		[GridCentre, GridColumnWidth(70)]
 		public bool IsActive { get; set; }
 		public override string ToString()
 		{
-			return this.GetType().Name + " " + Id + " " + APIId + " " + Name;
+			return this.GetType().Name + " " + Id + " " + Name;
 		}
 
 		public override void UpdateFromJSON(string jsonString)

@@ -46,7 +46,7 @@ public abstract class TrackChangeProperties : ITracksStateChange, INotifyPropert
   /// Gets or sets a value indicating whether the underlying record has been marked as deleted.
   /// </summary>
   [GridHidden]
-  public bool IsDeleted { get; set; } = true;
+  public bool IsDeleted { get; set; }
 
   /// <summary>
   /// Gets or sets a value indicating whether the data requires synchronization with the backend.
@@ -78,6 +78,13 @@ public abstract class TrackChangeProperties : ITracksStateChange, INotifyPropert
   [GridHidden]
   [SQLite.Ignore]
   public HashSet<string> ModifiedFields { get; private set; } = [];
+
+  /// <summary>
+  /// Gets the state of the item in a child collection, from its New, Modified and Deleted flags.
+  /// </summary>
+  [GridHidden]
+  public ObjectState CollectionState =>
+    IsDeleted ? ObjectState.Deleted : IsNew ? ObjectState.Added : IsModified ? ObjectState.Modified : ObjectState.Active;
 
   /// <summary>
   /// Stores the baseline values of all tracked properties.
@@ -230,6 +237,20 @@ public abstract class TrackChangeProperties : ITracksStateChange, INotifyPropert
     // tracking state.
     PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
   }
+
+  /// <summary>
+  /// Called by a property setter before it changes its value; the baselines are already held
+  /// from StartTrackingPerFieldChanges, so nothing more is kept here.
+  /// </summary>
+  protected void PropertyValueChanging([CallerMemberName] string propertyName = null)
+  {
+  }
+
+  /// <summary>
+  /// Called by a property setter after it changed its value.
+  /// </summary>
+  protected void PropertyValueChanged([CallerMemberName] string propertyName = null)
+    => OnPropertyChanged(propertyName);
 
   /// <summary>
   /// Returns a default id based on today's date and time.

@@ -77,6 +77,18 @@ namespace BralaNex.Properties {
         [global::System.Configuration.UserScopedSettingAttribute()]
         [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
         [global::System.Configuration.DefaultSettingValueAttribute("")]
+        public string UserInfoJson {
+            get {
+                return ((string)(this["UserInfoJson"]));
+            }
+            set {
+                this["UserInfoJson"] = value;
+            }
+        }
+        
+        [global::System.Configuration.UserScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("")]
         public string UserPassword {
             get {
                 return ((string)(this["UserPassword"]));

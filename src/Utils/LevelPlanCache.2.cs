@@ -164,7 +164,9 @@ namespace BralaNex.Utils
                 // ---- 5. Update manifest ----
                 manifest.Entries[levelId] = new LevelPlanEntry
                 {
+                    LevelId = levelId,
                     LevelPlanId = levelPlanId,
+                    Date = planDate,
                     PdfFileName = newFileName,
                     PdfFilePath = newPdfPath,
                     CachedAt = DateTime.UtcNow

@@ -9,8 +9,11 @@ namespace BralaNex.Utils
     [Serializable]
     public class LevelPlanManifest
     {
+        /// <summary>
+        /// The cached plan of each level, keyed by the level's id.
+        /// </summary>
         [JsonProperty]
-        public List<LevelPlanEntry> Levels { get; set; } = new List<LevelPlanEntry>();
+        public Dictionary<Guid, LevelPlanEntry> Entries { get; set; } = new Dictionary<Guid, LevelPlanEntry>();
     }
 
     [JsonObject]
@@ -24,14 +27,24 @@ namespace BralaNex.Utils
         public Guid LevelPlanId { get; set; }
 
         /// <summary>
-        /// A file name for the level's plan PDF.
+        /// The file name of the level's plan PDF, named by the plan's date (yyyy-MM-dd.pdf).
         /// </summary>
         [JsonProperty]
-        public string PdfPath { get; set; } //all.pdfs map of LevelPlanID_LevelID-timestamp.pdf
+        public string PdfFileName { get; set; }
+
+        /// <summary>
+        /// The full path of the cached PDF.
+        /// </summary>
+        [JsonProperty]
+        public string PdfFilePath { get; set; }
 
         /// <summary> Level Plan image date for both API download + offline additions.</summary>
         [JsonProperty]
         public DateTime Date { get; set; }
+
+        /// <summary> When the file was written to the cache (UTC).</summary>
+        [JsonProperty]
+        public DateTime CachedAt { get; set; }
     }
     // --- END map manifest entity classes --- //
 

@@ -1,3 +1,5 @@
+using System.ComponentModel;
+using System.ComponentModel.DataAnnotations;
 using System.Reflection;
 
 namespace BralaNex.Utils
@@ -9,6 +11,7 @@ namespace BralaNex.Utils
 	public class PropertyData
 	{
 		public PropertyInfo Property { get; }
+		public string       Name => Property.Name;
 		/// <summary>
 		/// Skip, Required and GridHidden read from readonly fields, while the other values are
 		/// get-only auto-properties; both kinds are immutable.
@@ -34,6 +37,21 @@ namespace BralaNex.Utils
 			DisplayName     = displayName;
 			_gridHidden     = gridHidden;
 			IsPrimaryKey    = isPrimaryKey;
+		}
+
+		/// <summary>
+		/// Reads the grid settings of a property from its attributes.
+		/// </summary>
+		public static PropertyData FromPropertyInfo(PropertyInfo property)
+		{
+			var required = property.GetCustomAttribute<RequiredAttribute>();
+			return new PropertyData(property,
+				property.GetCustomAttribute<SQLite.IgnoreAttribute>() != null,
+				required != null,
+				required?.ErrorMessage,
+				property.GetCustomAttribute<DisplayNameAttribute>()?.DisplayName ?? property.Name,
+				property.GetCustomAttribute<BralaNex.Model.GridHiddenAttribute>() != null,
+				property.GetCustomAttribute<SQLite.PrimaryKeyAttribute>() != null);
 		}
 	}
 }
