@@ -200,11 +200,14 @@ namespace BralaNex.DataAccess
 
 		private static void Run(Func<Task> call) => Task.Run(call).GetAwaiter().GetResult();
 
+		public static List<T> GetRows<T>(Func<T, bool> where) where T : TrackChangeProperties, new() =>
+			Run(() => GetRowsAsync<T>()).Where(where).ToList();
+
 		public static List<SelectedRecordTypeDataModel> GetActiveRecordTypes(RecordDataModel record) =>
-			Run(() => GetRowsAsync<SelectedRecordTypeDataModel>()).Where(x => x.RecordId == record.Id && !x.IsDeleted && x.IsActive).ToList();
+			GetRows<SelectedRecordTypeDataModel>(x => x.RecordId == record.Id && !x.IsDeleted && x.IsActive);
 
 		public static List<VelocityMeasurementDataModel> GetVelocityMeasurements(RecordDataModel record) =>
-			Run(() => GetRowsAsync<VelocityMeasurementDataModel>()).Where(x => x.RecordId == record.Id && !x.IsDeleted).ToList();
+			GetRows<VelocityMeasurementDataModel>(x => x.RecordId == record.Id && !x.IsDeleted);
 
 		public static void Insert(TrackChangeProperties item) => Run(() => InsertAsync(item));
 

@@ -54,6 +54,9 @@ public class GroupDataModel : TrackChangeProperties
   }
 
   /// <inheritdoc />
-  public override void UpdateFromJSON(string jsonString) =>
+  public override void UpdateFromJSON(string jsonString)
+  {
+    Newtonsoft.Json.JsonConvert.PopulateObject(jsonString, this);
     base.UpdateFromJSON(jsonString);
+  }
 }

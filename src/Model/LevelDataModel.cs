@@ -58,6 +58,9 @@ public class LevelDataModel : TrackChangeProperties
   }
 
   /// <inheritdoc />
-  public override void UpdateFromJSON(string jsonString) =>
+  public override void UpdateFromJSON(string jsonString)
+  {
+    Newtonsoft.Json.JsonConvert.PopulateObject(jsonString, this);
     base.UpdateFromJSON(jsonString);
+  }
 }

@@ -46,8 +46,8 @@ public class MineDataModel : TrackChangeProperties
   /// <inheritdoc />
   public override void UpdateFromJSON(string jsonString)
   {
-    // The base call only resets tracking; Name, IsActive and ModelFileAvailable are left
-    // unchanged, and any fields set before this call are no longer listed as modified.
+    // The fields are filled from the JSON before the base call resets tracking.
+    Newtonsoft.Json.JsonConvert.PopulateObject(jsonString, this);
     base.UpdateFromJSON(jsonString);
   }
 }

@@ -29,11 +29,11 @@ namespace BralaNex.Model
             return $"{ReasonId};{RecordTypeId}";
         }
         /// <summary>
-        /// Intentionally does nothing, so JSON updates leave this link row unchanged.
+        /// Fills the link row from the JSON.
         /// </summary>
         public override void UpdateFromJSON(string jsonString)
         {
-            return;
+            Newtonsoft.Json.JsonConvert.PopulateObject(jsonString, this);
         }
     }
 }

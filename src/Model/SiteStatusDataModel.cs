@@ -37,8 +37,8 @@ public class SiteStatusDataModel : TrackChangeProperties
   /// <inheritdoc />
   public override void UpdateFromJSON(string jsonString)
   {
-    // Tracking is reset without reading the JSON, so none of this model's fields are filled from
-    // jsonString.
+    // The fields are filled from the JSON before tracking is reset.
+    Newtonsoft.Json.JsonConvert.PopulateObject(jsonString, this);
     base.UpdateFromJSON(jsonString);
   }
 }

@@ -1,5 +1,6 @@
 using System;
 using System.ComponentModel;
+using System.Linq;
 using System.ComponentModel.DataAnnotations;
 using BralaNex.DataAccess;
 using System.Net.Http;
@@ -128,10 +129,12 @@ namespace BralaNex.Model
 		}
 
 		/// <summary>
-		/// Left empty, so a service response does not change this record.
+		/// Fills the station from a service response.
 		/// </summary>
 		public override void UpdateFromJSON(string jsonString)
 		{
+			JsonConvert.PopulateObject(jsonString, this);
+			base.UpdateFromJSON(jsonString);
 		}
 
 		public HttpContent ToHttpContent()
@@ -177,19 +180,45 @@ namespace BralaNex.Model
 		}
 
 		/// <summary>
-		/// Empty, so RecordTypes is neither loaded from nor saved to the local database.
+		/// Loads the record types linked to the reason, from the local db when given, otherwise from
+		/// the server.
 		/// </summary>
 		public override void LoadOfflineChildRows(SQLiteConnection db = null)
 		{
+			int id = Id;
+			RecordTypes = new BindingList<ReasonsRecordTypeDataModel>(db is null
+				? ServerDatabaseHelper.GetRows<ReasonsRecordTypeDataModel>(x => x.ReasonId == id && !x.IsDeleted)
+				: LocalDatabaseHelper.GetRows<ReasonsRecordTypeDataModel>(db, x => x.ReasonId == id && !x.IsDeleted));
 		}
 
+		/// <summary>
+		/// Writes the links marked Added, Modified or Deleted, like the record's measurements.
+		/// </summary>
 		public override void SaveOfflineChildRows(SQLiteConnection db = null)
 		{
+			if (RecordTypes is null)
+				return;
+			foreach (var link in RecordTypes.Where(x => x.CollectionState != ObjectState.Active))
+			{
+				link.ReasonId = Id;
+				if (link.CollectionState == ObjectState.Added)
+				{
+					if (db is object) LocalDatabaseHelper.Insert(link, db); else ServerDatabaseHelper.Insert(link);
+				}
+				else if (link.CollectionState == ObjectState.Modified)
+				{
+					if (db is object) LocalDatabaseHelper.Update(link, db); else ServerDatabaseHelper.Update(link);
+				}
+				else if (db is object) LocalDatabaseHelper.Delete(link, db);
+				else ServerDatabaseHelper.Delete(link);
+			}
 		}
 
 
 		public override void UpdateFromJSON(string jsonString)
 		{
+			JsonConvert.PopulateObject(jsonString, this);
+			base.UpdateFromJSON(jsonString);
 		}
 	}
 
@@ -212,6 +241,8 @@ namespace BralaNex.Model
 
 		public override void UpdateFromJSON(string jsonString)
 		{
+			JsonConvert.PopulateObject(jsonString, this);
+			base.UpdateFromJSON(jsonString);
 		}
 
 	}

@@ -98,12 +98,11 @@ namespace BralaNex.Model
         }
 
         /// <summary>
-        /// Intentionally does nothing; JSON input never changes a stored measurement, so any update
-        /// must set properties directly.
+        /// Fills the measurement from the JSON.
         /// </summary>
         public override void UpdateFromJSON(string jsonString)
         {
-            return;
+            Newtonsoft.Json.JsonConvert.PopulateObject(jsonString, this);
         }
     }
 }

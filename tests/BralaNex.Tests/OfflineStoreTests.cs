@@ -67,5 +67,45 @@ namespace BralaNex.Tests
 			Assert.Equal(new double?[] { 2.5, 21 }, reread.SelectedRecordTypes.OrderBy(v => v.Unit == "C").Select(v => v.Value));
 			Assert.All(reread.SelectedRecordTypes, v => Assert.Equal(record.Id, v.RecordId));
 		}
+
+		[Fact]
+		public async Task HistoryReportFollowsItsFiltersAndColumnSwitches()
+		{
+			var stations = new[] { new StationDataModel { StationName = "A" }, new StationDataModel { StationName = "B" } };
+			await _data.ProcessChangesAsync(stations);
+			var records = new[]
+			{
+				new RecordDataModel { StationId = stations[0].Id, RecordDate = new DateTime(2026, 1, 10), SiteStatus = "Open" },
+				new RecordDataModel { StationId = stations[0].Id, RecordDate = new DateTime(2026, 3, 10), SiteStatus = "Open" },
+				new RecordDataModel { StationId = stations[1].Id, RecordDate = new DateTime(2026, 1, 12), SiteStatus = "Open" },
+			};
+			await _data.ProcessChangesAsync(records);
+
+			var report = await _data.GetHistoryReport(new HistoryReportFilterParams
+			{
+				StationId = stations[0].Id, StartDate = new DateTime(2026, 1, 1), EndDate = new DateTime(2026, 2, 1), IncludeSiteStatus = false
+			});
+
+			Assert.Equal(records[0].Id, Convert.ToInt64(Assert.Single(report.Rows.Cast<System.Data.DataRow>())["RecordID"]));
+			Assert.False(report.Columns.Contains("Status"));
+			Assert.True(report.Columns.Contains("Mine"));
+		}
+
+		[Fact]
+		public async Task DeletedStationIsListedAndRecovered()
+		{
+			var station = new StationDataModel { StationName = "Gone" };
+			await _data.ProcessChangesAsync(new[] { station });
+			station.IsDeleted = true;
+			await _data.ProcessChangesAsync(new[] { station });
+			Assert.Empty(await _data.GetAllStations(true));
+
+			var deleted = Assert.Single(await _data.GetDeletedStations());
+			Assert.Empty(await _data.GetDeletedStations(-1));
+			await _data.RecoverStationAsync(deleted.Id);
+
+			Assert.Equal("Gone", Assert.Single(await _data.GetAllStations(true)).StationName);
+			Assert.Empty(await _data.GetDeletedStations());
+		}
 	}
 }
