@@ -334,10 +334,12 @@ namespace BralaNex.DataAccess
 		}
 
 		/// <summary>
-		/// Stores the host's model of a mine on the server (online only).
+		/// Stores the host's model of a mine on the server (online only); without JSON given, the
+		/// host's current model is taken.
 		/// </summary>
 		public async Task UploadMineModelAsync(int mineId, string modelJson)
 		{
+			modelJson ??= NoteCallbacks.GetCurrentMineModelJson?.Invoke();
 			await ServerDatabaseHelper.SendAsync(HttpMethod.Put, $"/api/v1/mines/{mineId}/model", new StringContent(modelJson ?? "", Encoding.UTF8, "application/json"));
 			await RefreshTableAsync(typeof(MineDataModel));
 			ResetOfflineCaches();
