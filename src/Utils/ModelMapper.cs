@@ -111,7 +111,8 @@ namespace BralaNex.Utils
 
             // Call async method that returns with the data from the DB.
             // Filter by dates and startID entered by user in form
-            List<TypeVentsimSensor> sensors = await _notesDataAccess.GetNoteRecordsAsync(dataFilter);
+            await _notesDataAccess.GetModelMappingData(dataFilter);
+            List<TypeVentsimSensor> sensors = _notesDataAccess.MappedVentsimNoteDataCache;
 
             // Map the station locations to airways.
             List<TypeSensorLocation> mappedLocations =
@@ -189,21 +190,21 @@ namespace BralaNex.Utils
         /// <returns></returns>
         public async Task<List<TypeVentsimSensor>> GetSensorTypeFromNoteDataAsync(ModelMappingDataFilterParams dataFilter)
         {
-            // One DTO becomes one sensor entry; rows are not deduplicated here, so uniqueness
-            // depends on what GetDataSourceListAsync returns.
-            List<ModelMappingDataSourceDTO> resultDataSourcesList = await _notesDataAccess.GetDataSourceListAsync(dataFilter);
+            // One source per station and record type, with the range and average of its readings.
+            var resultDataSourcesList = (await _notesDataAccess.GetModelMappingData(dataFilter))
+                                        .GroupBy(d => new { d.StationId, d.RecordTypeId });
 
 
             List<TypeVentsimSensor> uniqueDataSources = new List<TypeVentsimSensor>();
-            foreach (ModelMappingDataSourceDTO dataSource in resultDataSourcesList)
+            foreach (var dataSource in resultDataSourcesList)
             {
                 TypeVentsimSensor sensorSource = new TypeVentsimSensor
                 {
-                    SensorID         = dataSource.SensorId,
-                    RecordType       = dataSource.RecordType,
-                    MinRecordedValue = dataSource.MinValue,
-                    MaxRecordedValue = dataSource.MaxValue,
-                    AverageValue     = dataSource.AverageValue,
+                    SensorID         = dataSource.Key.StationId,
+                    RecordType       = dataSource.Key.RecordTypeId,
+                    MinRecordedValue = dataSource.Min(d => d.MetricValue),
+                    MaxRecordedValue = dataSource.Max(d => d.MetricValue),
+                    AverageValue     = dataSource.Average(d => d.MetricValue),
                 };
 
                 uniqueDataSources.Add(sensorSource);
@@ -236,11 +237,11 @@ namespace BralaNex.Utils
             // in place, because X, Y and Z are overwritten.
             if (sensorLocations is null)
             {
-                sensorLocations = (await _notesDataAccess.GetNoteStationsLocationsAsync())
+                sensorLocations = (await _notesDataAccess.GetAllStations())
                                       .Select(s => new TypeSensorLocation
                                        {
                                            LocationType = LocationType.BySensorID,
-                                           SensorID     = s.SensorId,
+                                           SensorID     = s.Id,
                                            X            = s.X,
                                            Y            = s.Y,
                                            Z            = s.Z,                                           
@@ -251,8 +252,6 @@ namespace BralaNex.Utils
             // not subtract this value. Conversion only takes place once. If FeetToMeters is already true, then stop.
             var unitMultiplier = convertLocationUnits && !ChasmVentSimModel.bFeetToMeters ? (float) ChasmDefinesModule.FEET_TO_METERS: 1.0f;
 
-            // Initialize a dictionary to track your closets connection distances for airways.
-            ConcurrentDictionary<int, double> searchDistance    = new ConcurrentDictionary<int, double>();
             // The box comes from visible airways only; an empty visibleAirwaysCache makes Min and
             // Max throw InvalidOperationException.
             var boundingAirwayBox = GetTrueBoundingBox(model, visibleAirwaysCache);
@@ -260,10 +259,12 @@ namespace BralaNex.Utils
             ConcurrentDictionary<int, StationDataModel> noteStationsDict =
                 new ConcurrentDictionary<int, StationDataModel>();
 
-            // Runs in parallel across stations, so anything shared between them, such as
-            // searchDistance, is reached from several threads at once.
+            // Runs in parallel across stations; each station keeps its own search distances.
             sensorLocations.AsParallel().ForAll(location =>
             {
+                // Initialize a dictionary to track your closets connection distances for airways.
+                ConcurrentDictionary<int, double> searchDistance    = new ConcurrentDictionary<int, double>();
+
                 // convert Feet values to meters
                 location.X = (location.X - ChasmVentSimModel.minXDim) * unitMultiplier;
                 // Coordinates are moved to the model origin before scaling. For example, X = 1100
@@ -272,14 +273,13 @@ namespace BralaNex.Utils
                 location.Y = (location.Y - ChasmVentSimModel.minYDim) * unitMultiplier;
                 location.Z = (location.Z - ChasmVentSimModel.minZDim) * unitMultiplier;
 
-                // Slots 0 to 7 start at double.MaxValue; TryAdd leaves a slot unchanged when
-                // another station has already set it.
+                // Slots 0 to 7 start at double.MaxValue.
                 for (int i = 0; i < 8; i++)
                 {
                     searchDistance.TryAdd(i, double.MaxValue);
                 }
 
-                vectordbl3  p1                  = new vectordbl3(location.X, location.Y, location.Z);
+                vectordbl3  p1                  = new vectordbl3(location.X ?? 0, location.Y ?? 0, location.Z ?? 0);
 
                 // Stations outside the box plus a 5-unit margin are skipped and keep no airway
                 // assignment.
@@ -288,7 +288,7 @@ namespace BralaNex.Utils
                     return;
                 }
                 
-                lineSegmentTrue[] validLines = null;
+                lineSegmentTrue[] validLines = PrepareAirwayLocations(model, visibleAirwaysCache, p1);
                 
                 var joints = ChasmVentSimModel.GetSingleton().JointsGroup.JointArray;
 
@@ -315,8 +315,7 @@ namespace BralaNex.Utils
                         Debug.WriteLine($@"{location.ClosestAirwayDistance} {p2.x} {p2.y} {p2.z} {location.X} {location.Y} {location.Z}");
                     }
 
-                    // searchDistance[1] is shared by every station in the parallel loop, so a
-                    // closer match found for one station raises the bar for all the others.
+                    // searchDistance[1] holds the closest distance found so far for this station.
                     if (searchDistance[1] > location.ClosestAirwayDistance)
                     {
                         location.Distances.Clear();
@@ -374,6 +373,7 @@ namespace BralaNex.Utils
                 sensor.X = sensor.SensorLocation.X + ChasmVentSimModel.minXDim;
                 sensor.Y = sensor.SensorLocation.Y + ChasmVentSimModel.minYDim; 
                 sensor.Z = sensor.SensorLocation.Z + ChasmVentSimModel.minZDim;
+                sensor.AirwayID = sensor.SensorLocation.AirwayID;
 
                 lock (localSelectList)
                 {
@@ -382,7 +382,7 @@ namespace BralaNex.Utils
             });
 
             // Sensors whose location has no positive AirwayID are removed; the ordering is by
-            // AirwayID, then time, then the largest absolute value.
+            // the mapped AirwayID, then time, then the largest absolute value.
             localSelectList = localSelectList
                               .Where(r => r.SensorLocation.AirwayID > 0)
                               .OrderBy(r => r.AirwayID)
@@ -438,10 +438,11 @@ namespace BralaNex.Utils
 
             ModelMappingDataFilterParams filter = new ModelMappingDataFilterParams
                                                   {
-                                                      SensorId = airway.FromSensorID
+                                                      StationId = airway.FromSensorID
                                                   };
 
-            List<TypeVentsimSensor> sensorRecords = await _notesDataAccess.GetNoteRecordsAsync(filter);
+            await _notesDataAccess.GetModelMappingData(filter);
+            List<TypeVentsimSensor> sensorRecords = _notesDataAccess.MappedVentsimNoteDataCache;
 
             MapRecordsToAirway(airway, sensorRecords);
         }
@@ -522,8 +523,38 @@ namespace BralaNex.Utils
 
         #region Helper Methods
 
-        private void PrepareAirwayLocations()
+        /// <summary>
+        /// Builds a line segment between the two joints of each visible airway, with j1.fractLoc the
+        /// fraction along it of the airway's point nearest to the given location.
+        /// </summary>
+        private lineSegmentTrue[] PrepareAirwayLocations(VentSimModel model, List<int> visibleAirwaysCache, vectordbl3 location)
         {
+            return visibleAirwaysCache.Select(id => model.AirwaysArray[id]).Select(airway =>
+            {
+                var line = new lineSegmentTrue { channel1ID = airway.ID, joint = model.JointsGroup.JointArray.IndexOf(airway.FromJoint) };
+                line.j1.loc = new[] { airway.X(0), airway.Y(0), airway.Z(0) };
+                line.j2.loc = new[] { airway.X(1), airway.Y(1), airway.Z(1) };
+                double fraction = GetPointInfoOnLine(location, line).fractDistFromLine;
+                line.j1.fractLoc = new[] { fraction, fraction, fraction };
+                return line;
+            }).ToArray();
+        }
+
+        /// <summary>
+        /// Projects a point onto a line segment, giving the fraction along it (0 at j1, 1 at j2) of
+        /// the segment's point nearest to it.
+        /// </summary>
+        private pointInfoType GetPointInfoOnLine(vectordbl3 point, lineSegmentTrue line)
+        {
+            double[] p = { point.x, point.y, point.z }, a = line.j1.loc, b = line.j2.loc;
+            double along = 0, lengthSquared = 0;
+            for (int i = 0; i < 3; i++)
+            {
+                along         += (p[i] - a[i]) * (b[i] - a[i]);
+                lengthSquared += (b[i] - a[i]) * (b[i] - a[i]);
+            }
+
+            return new pointInfoType { fractDistFromLine = lengthSquared == 0 ? 0 : Math.Max(0, Math.Min(1, along / lengthSquared)) };
         }
 
         /// <summary>
@@ -538,8 +569,11 @@ namespace BralaNex.Utils
             TypeSensorLocation location,
             Vector3[] zone, float distance)
         {
-            // Every location counts as inside the zone whatever the box or margin.
-            return true;
+            // zone[0] is the maximum corner and zone[1] the minimum one; a location without
+            // coordinates is outside.
+            return location.X >= zone[1].X - distance && location.X <= zone[0].X + distance
+                && location.Y >= zone[1].Y - distance && location.Y <= zone[0].Y + distance
+                && location.Z >= zone[1].Z - distance && location.Z <= zone[0].Z + distance;
         }
 
         /// <summary>
@@ -618,8 +652,9 @@ namespace BralaNex.Utils
         /// <returns></returns>
         public int GetHorizontalBearing(Airway airway)
         {
-            // Always returns 0 for any airway.
-            return 0;
+            // Degrees clockwise from north (+Y) towards east (+X), from the first joint to the second.
+            double bearing = Math.Atan2(airway.X(1) - airway.X(0), airway.Y(1) - airway.Y(0)) * 180 / Math.PI;
+            return (int)Math.Round(bearing + 360) % 360;
         }
 
         /// <summary>
@@ -629,8 +664,9 @@ namespace BralaNex.Utils
         /// <returns></returns>
         public int GetVerticalBearing(Airway airway)
         {
-            // Always returns 0 for any airway.
-            return 0;
+            // Degrees of inclination, up positive: 0 for a flat airway, 90 for one going straight up.
+            double horizontal = Math.Sqrt(Math.Pow(airway.X(1) - airway.X(0), 2) + Math.Pow(airway.Y(1) - airway.Y(0), 2));
+            return (int)Math.Round(Math.Atan2(airway.Z(1) - airway.Z(0), horizontal) * 180 / Math.PI);
         }
         #endregion
     }
