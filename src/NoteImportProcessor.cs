@@ -17,6 +17,8 @@ using BralaNex.DataAccess;
 using BralaNex.Model;
 using BralaNex.Utils;
 
+namespace BralaNex
+{
 public static class NoteImportProcessor
 {
     #region Unique Values
@@ -64,7 +66,7 @@ public static class NoteImportProcessor
         }
 
         return rows
-            .Select(x => x.Reason)
+            .Select(x => x.ReasonForReading)
             .Where(x => !string.IsNullOrWhiteSpace(x))
             .Select(x => x.Trim())
             .Distinct(StringComparer.OrdinalIgnoreCase)
@@ -73,40 +75,36 @@ public static class NoteImportProcessor
     }
 
     /// <summary>
-    /// Builds the date window and name lists used to fetch stored records for comparison. Only
-    /// valid rows set the dates. With no valid rows, both ends are null.
+    /// Builds the date window used to fetch stored records for comparison. Only rows with a record
+    /// date set the dates. With no such rows, both ends are null.
     /// </summary>
     [MethodImpl(MethodImplOptions.NoInlining)]
     public static DuplicateCheckParameters BuildDuplicateCheckParameters(IEnumerable<ImportedRecordRow> rows)
     {
         var importedRows = (rows ?? Enumerable.Empty<ImportedRecordRow>()).ToList();
 
-        bool hasValidRows = importedRows.Any(x => x != null && x.IsValid);
+        bool hasValidRows = importedRows.Any(x => x != null && x.RecordDate.HasValue);
 
         // The start is the earliest valid record time but never earlier than the 2020 floor.
         // Earlier rows are still imported, yet stored records before the floor are not fetched to
         // compare them against.
         return new DuplicateCheckParameters
         {
-            StartTs = hasValidRows && importedRows.Where(x => x != null && x.IsValid).Min(x => x.RecordDT) < new DateTime(2020, 1, 1)
+            StartDate = hasValidRows && importedRows.Where(x => x != null && x.RecordDate.HasValue).Min(x => x.RecordDate.Value) < new DateTime(2020, 1, 1)
                 ? new DateTime(2020, 1, 1)
-                : (hasValidRows ? importedRows.Where(x => x != null && x.IsValid).Min(x => x.RecordDT) : (DateTime?)null),
+                : (hasValidRows ? importedRows.Where(x => x != null && x.RecordDate.HasValue).Min(x => x.RecordDate.Value) : (DateTime?)null),
 
-            EndTs = hasValidRows
-                ? importedRows.Where(x => x != null && x.IsValid).Max(x => x.RecordDT).AddDays(1)
-                : (DateTime?)null,
-
-            StationNames = GetUniqueStationNames(importedRows),
-            UserNames = GetUniqueUserNames(importedRows),
-            Reasons = GetUniqueReasons(importedRows)
+            EndDate = hasValidRows
+                ? importedRows.Where(x => x != null && x.RecordDate.HasValue).Max(x => x.RecordDate.Value).AddDays(1)
+                : (DateTime?)null
         };
     }
 
 
     /// <summary>
-    /// Copies each imported row and resolves its station, user and reason names to ids. A failed
-    /// mapping marks the copy invalid and appends to its message, but the row is kept. With null
-    /// input the result is an empty list.
+    /// Copies each imported row and resolves its station, user and reason names to ids. A missing
+    /// date or a failed mapping marks the copy ignored and appends to its reason, but the row is
+    /// kept. With null input the result is an empty list.
     /// </summary>
     [MethodImpl(MethodImplOptions.NoInlining)]
     public static List<MappedImportedRecordRow> ApplyMappings(
@@ -121,33 +119,12 @@ public static class NoteImportProcessor
         {
             var mappedRow = new MappedImportedRecordRow
             {
-                RowNumber = row.RowNumber,
-                RecordDT = row.RecordDT,
-                RecordMeasurement = row.RecordMeasurement,
-                RecordType = row.RecordType,
-                UserName = row.UserName,
-                StationName = row.StationName,
-                UnitName = row.UnitName,
-                Comments = row.Comments,
-                Reason = row.Reason,
-                IsValid = row.IsValid,
-                ValidationMessage = row.ValidationMessage,
-                IsLocationImported = row.IsLocationImported,
-                LocationCalcType = row.LocationCalcType,
-                CurrentML = row.CurrentML,
-                Estimated_ML = row.Estimated_ML,
-                TrailingArmLength = row.TrailingArmLength,
-                EstimatedMaxCrestHt = row.EstimatedMaxCrestHt,
-                RearGateHtAboveHeadgate = row.RearGateHtAboveHeadgate,
-                FractionOfWaterReleased = row.FractionOfWaterReleased,
-                FractionalFlowReduction = row.FractionalFlowReduction,
-                Row_Water_Flow_l_s = row.Row_Water_Flow_l_s,
-                X = row.X,
-                Y = row.Y,
-                Z = row.Z,
-                IsValidVentilationMeasurement = row.IsValidVentilationMeasurement,
-                IsValidDustMeasurement = row.IsValidDustMeasurement
+                SourceRow = row,
+                RecordDate = row.RecordDate ?? default(DateTime),
+                IsIgnored = !row.RecordDate.HasValue,
+                IgnoreReason = row.RecordDate.HasValue ? null : "Record Date is required."
             };
+            mappedRow.Measurements.AddRange(row.Measurements);
 
             TryApplyMapping(
                 row.StationName,
@@ -162,11 +139,11 @@ public static class NoteImportProcessor
                 userMappings,
                 mappedRow,
                 "User",
-                id => mappedRow.UserId = id,
+                id => mappedRow.RecordedById = id,
                 required: true);
 
             TryApplyMapping(
-                row.Reason,
+                row.ReasonForReading,
                 reasonMappings,
                 mappedRow,
                 "Reason",
@@ -180,7 +157,7 @@ public static class NoteImportProcessor
     }
 
     /// <summary>
-    /// Returns true when an id was assigned or an optional value was blank. Messages are
+    /// Returns true when an id was assigned or an optional value was blank. Reasons are
     /// space-joined onto any earlier text so that every failure stays visible. Lookup uses the
     /// trimmed value, while the message shows the value as written.
     /// </summary>
@@ -197,10 +174,10 @@ public static class NoteImportProcessor
         {
             if (required)
             {
-                mappedRow.IsValid = false;
-                mappedRow.ValidationMessage = string.IsNullOrWhiteSpace(mappedRow.ValidationMessage)
+                mappedRow.IsIgnored = true;
+                mappedRow.IgnoreReason = string.IsNullOrWhiteSpace(mappedRow.IgnoreReason)
                     ? $"{dimensionLabel} is required."
-                    : mappedRow.ValidationMessage + " " + $"{dimensionLabel} is required.";
+                    : mappedRow.IgnoreReason + " " + $"{dimensionLabel} is required.";
             }
 
             return !required;
@@ -210,15 +187,15 @@ public static class NoteImportProcessor
         // trimming here keeps the keys aligned.
         if (mappings == null || !mappings.TryGetValue(rawValue.Trim(), out var selection) || selection == null)
         {
-            mappedRow.IsValid = false;
-            mappedRow.ValidationMessage = string.IsNullOrWhiteSpace(mappedRow.ValidationMessage)
+            mappedRow.IsIgnored = true;
+            mappedRow.IgnoreReason = string.IsNullOrWhiteSpace(mappedRow.IgnoreReason)
                 ? $"{dimensionLabel} '{rawValue}' has not been mapped."
-                : mappedRow.ValidationMessage + " " + $"{dimensionLabel} '{rawValue}' has not been mapped.";
+                : mappedRow.IgnoreReason + " " + $"{dimensionLabel} '{rawValue}' has not been mapped.";
 
             return false;
         }
 
-        assignId(selection.SelectedId);
+        assignId(selection.Id);
 
         return true;
     }
@@ -281,7 +258,7 @@ public static class NoteImportProcessor
 
             foreach (var mapping in mappedColumns)
             {
-                result.PreviewTable.Columns.Add(mapping.PreviewColumnName, typeof(object));
+                result.PreviewTable.Columns.Add(mapping.HeaderKey, typeof(object));
             }
 
             // This check comes after the columns are added to the preview table. It throws anyway,
@@ -325,9 +302,9 @@ public static class NoteImportProcessor
 
                     // Cells are read through the header lookup, so the preview follows the file's
                     // own column positions.
-                    if (headerIndex.TryGetValue(mapping.NormalisedColumnName, out excelColumnIndex))
+                    if (headerIndex.TryGetValue(NormaliseColumnName(mapping.HeaderKey), out excelColumnIndex))
                     {
-                        previewRow[mapping.PreviewColumnName] = GetCellAsString(excelRow.GetCell(excelColumnIndex));
+                        previewRow[mapping.HeaderKey] = GetCellAsString(excelRow.GetCell(excelColumnIndex));
                     }
                 }
 
@@ -370,14 +347,14 @@ public static class NoteImportProcessor
     [MethodImpl(MethodImplOptions.NoInlining)]
     private static void EnsureAllRecordColumnsExist(Dictionary<string, int> headerIndex)
     {
-        RequireColumn(headerIndex, "RECORD DATEx");
-        RequireColumn(headerIndex, "USER NAMEx");
-        RequireColumn(headerIndex, "STATION NAMEx");
+        RequireColumn(headerIndex, "RECORD DATE");
+        RequireColumn(headerIndex, "USER NAME");
+        RequireColumn(headerIndex, "STATION NAME");
     }
 
     /// <summary>
-    /// Validation collects every problem in the row rather than stopping at the first, then joins
-    /// them with spaces. IsValid is true only when the list is empty.
+    /// Blank or unreadable values are left empty here; ApplyMappings marks a row without a date,
+    /// station or user as ignored.
     /// </summary>
     [MethodImpl(MethodImplOptions.NoInlining)]
     private static ImportedRecordRow BuildImportedRecordRow(
@@ -386,73 +363,47 @@ public static class NoteImportProcessor
         Dictionary<string, int> headerIndex,
         List<RecordTypeImportColumn> mappedColumns)
     {
-        var validationMessages = new List<string>();
-
-        DateTime? recordDT = GetOptionalMappedDateTime(row, headerIndex, "RECORD DATEx");
-
-        if (!recordDT.HasValue)
-        {
-            validationMessages.Add("Record Date is required.");
-        }
-
-        string userName = GetOptionalMappedString(row, headerIndex, "USER NAMEx");
-
-        if (string.IsNullOrWhiteSpace(userName))
-        {
-            validationMessages.Add("User Name is required.");
-        }
-
-        string stationName = GetOptionalMappedString(row, headerIndex, "STATION NAMEx");
-
-        if (string.IsNullOrWhiteSpace(stationName))
-        {
-            validationMessages.Add("Station Name is required.");
-        }
-
-        string comments = GetOptionalMappedString(row, headerIndex, "Commentsx");
-
-        if (string.IsNullOrWhiteSpace(comments))
-        {
-            validationMessages.Add("Comments are required.");
-        }
-
         var result = new ImportedRecordRow
         {
-            RowNumber = rowNumber,
+            ExcelRowNumber = rowNumber,
 
-            RecordDT = recordDT ?? default(DateTime),
-            UserName = userName,
-            StationName = stationName,
-            Comments = comments,
+            RecordDate = GetOptionalMappedDateTime(row, headerIndex, "RECORD DATE"),
+            UserName = GetOptionalMappedString(row, headerIndex, "USER NAME"),
+            StationName = GetOptionalMappedString(row, headerIndex, "STATION NAME"),
+            Comments = GetOptionalMappedString(row, headerIndex, "Comments"),
 
-            UnitName = GetOptionalMappedString(row, headerIndex, "UNITSx"),
-            Reason = GetOptionalMappedString(row, headerIndex, "Reasonx"),
-            RecordType = GetOptionalMappedString(row, headerIndex, "RECORD TYPEx")
+            ReasonForReading = GetOptionalMappedString(row, headerIndex, "Reason")
         };
 
-        // Only columns whose source and normalised names agree count as measurement columns. The
-        // first one with a numeric value in this row wins, and later ones are not read.
+        string unitName = GetOptionalMappedString(row, headerIndex, "UNITS");
+
+        // Only record-type columns count as measurement columns. The first one with a numeric
+        // value in this row wins, and later ones are not read.
         foreach (var mapping in mappedColumns)
         {
-            if (!string.Equals(
-                mapping.SourceNormalisedName,
-                mapping.NormalisedColumnName,
-                StringComparison.OrdinalIgnoreCase))
+            if (mapping.RecordTypeId == 0)
             {
                 continue;
             }
 
-            double? value = GetOptionalMappedDouble(row, headerIndex, mapping.NormalisedColumnName);
+            double? value = GetOptionalMappedDouble(row, headerIndex, mapping.HeaderKey);
 
             if (value.HasValue)
             {
-                result.RecordMeasurement = value;
+                result.Measurements.Add(new ImportedMeasurement
+                {
+                    ExcelColumnNumber = headerIndex[NormaliseColumnName(mapping.HeaderKey)] + 1,
+                    HeaderKey = mapping.HeaderKey,
+                    RecordTypeId = mapping.RecordTypeId,
+                    Value = value.Value,
+                    MetricValue = ConvertImportedValueToMetric(value.Value, mapping.UnitMultiplication, mapping.UnitAddition),
+                    Unit = unitName ?? mapping.Unit,
+                    UnitAddition = mapping.UnitAddition,
+                    UnitMultiplication = mapping.UnitMultiplication
+                });
                 break;
             }
         }
-
-        result.ValidationMessage = string.Join(" ", validationMessages.ToArray());
-        result.IsValid = validationMessages.Count == 0;
 
         return result;
     }
@@ -467,11 +418,9 @@ public static class NoteImportProcessor
         return string.IsNullOrWhiteSpace(row.UserName)
             && string.IsNullOrWhiteSpace(row.StationName)
             && string.IsNullOrWhiteSpace(row.Comments)
-            && string.IsNullOrWhiteSpace(row.UnitName)
-            && string.IsNullOrWhiteSpace(row.Reason)
-            && string.IsNullOrWhiteSpace(row.RecordType)
-            && row.RecordDT == default(DateTime)
-            && row.RecordMeasurement == null;
+            && string.IsNullOrWhiteSpace(row.ReasonForReading)
+            && row.RecordDate == null
+            && row.Measurements.Count == 0;
     }
 
     /// <summary>
@@ -485,7 +434,7 @@ public static class NoteImportProcessor
 
         foreach (var record in records)
         {
-            string key = BuildDuplicateKey(record.RecordDT, record.StationId, record.UserId, record.ReasonId);
+            string key = BuildDuplicateKey(record.RecordDate ?? default(DateTime), record.StationId, record.RecordedById, record.ReasonId);
 
             List<RecordDataModel> matches;
 
@@ -504,41 +453,78 @@ public static class NoteImportProcessor
     [MethodImpl(MethodImplOptions.NoInlining)]
     private static void AddSkippedRow(
         MappedImportedRecordRow row,
-        ImportAnalysisResult result,
+        NoteImportAnalysisSummary summary,
         string recordType,
         HashSet<string> candidateNames)
     {
-        row.MeasurementStatus = ImportedMeasurementStatus.IdenticalMeasurement;
-        row.ExistingMeasurement = null;
+        var result = new ImportAnalysisResult { ImportedRow = row, Ignored = true, IgnoreReason = row.IgnoreReason };
+        result.Measurements.AddRange(row.Measurements.Select(x => new MeasurementImportAnalysis
+        {
+            ImportedMeasurement = x,
+            Status = ImportedMeasurementStatus.ExactDuplicate
+        }));
 
-        result.IncomingRows.Add(row);
+        summary.Results.Add(result);
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
     private static void AddAnalysedRow(
         MappedImportedRecordRow row,
         RecordDataModel matchingRecord,
-        ImportAnalysisResult result,
+        NoteImportAnalysisSummary summary,
         string recordType,
         HashSet<string> candidateNames)
     {
-        if (matchingRecord == null)
+        var result = new ImportAnalysisResult { ImportedRow = row, ExistingRecordId = matchingRecord?.Id };
+
+        foreach (var measurement in row.Measurements)
         {
-            row.MeasurementStatus = ImportedMeasurementStatus.IdenticalMeasurement;
-            row.ExistingMeasurement = null;
-        }
-        else if (AreMeasurementsEqual(matchingRecord.Measurement, row.RecordMeasurement))
-        {
-            row.MeasurementStatus = ImportedMeasurementStatus.IdenticalMeasurement;
-            row.ExistingMeasurement = matchingRecord.Measurement;
-        }
-        else
-        {
-            row.MeasurementStatus = ImportedMeasurementStatus.UpdatableMeasurement;
-            row.ExistingMeasurement = matchingRecord.Measurement;
+            var existing = GetStoredMeasurement(matchingRecord, measurement);
+            var analysis = new MeasurementImportAnalysis
+            {
+                ImportedMeasurement = measurement,
+                ExistingRecordId = matchingRecord?.Id,
+                ExistingSelectedRecordTypeId = existing?.Id,
+                ExistingValue = existing?.Value,
+                ExistingMetricValue = existing?.MetricValue
+            };
+
+            if (matchingRecord == null)
+            {
+                analysis.Status = ImportedMeasurementStatus.ExactDuplicate;
+            }
+            else if (existing == null)
+            {
+                analysis.Status = ImportedMeasurementStatus.NewMeasurementForExistingRecord;
+            }
+            else if (IsSameMeasurement(existing, measurement))
+            {
+                analysis.Status = ImportedMeasurementStatus.ExactDuplicate;
+            }
+            else
+            {
+                analysis.Status = ImportedMeasurementStatus.ValueConflict;
+            }
+
+            result.Measurements.Add(analysis);
         }
 
-        result.IncomingRows.Add(row);
+        summary.Results.Add(result);
+    }
+
+    /// <summary>
+    /// The stored measurement of the same record type in the matching record, if there is one.
+    /// </summary>
+    private static SelectedRecordTypeDataModel GetStoredMeasurement(RecordDataModel record, ImportedMeasurement measurement)
+    {
+        return record?.SelectedRecordTypes?.FirstOrDefault(x => x.RecordTypeId == measurement.RecordTypeId && !x.IsDeleted);
+    }
+
+    private static bool IsSameMeasurement(SelectedRecordTypeDataModel stored, ImportedMeasurement measurement)
+    {
+        return stored != null && stored.Value.HasValue && AreMeasurementValuesEquivalent(
+            stored.Value.Value, measurement.Value, stored.Unit, measurement.Unit,
+            stored.MetricValue ?? stored.Value.Value, measurement.MetricValue);
     }
 
     /// <summary>
@@ -580,7 +566,7 @@ public static class NoteImportProcessor
     }
 
     /// <summary>
-    /// Both the header and every acceptable name are reduced to upper-case letters and digits
+    /// Both the header and each column's header key are reduced to upper-case letters and digits
     /// before comparing. Spacing, punctuation and case therefore never matter. For example,
     /// "Station-Name" and "station name" both become "STATIONNAME". The first matching column in
     /// the map wins.
@@ -596,11 +582,10 @@ public static class NoteImportProcessor
         string headerNameNormalised = NormaliseColumnName(headerName);
 
         return BralaNex.Utils.RecordTypeImportMap.Columns.FirstOrDefault(mapping =>
-            mapping.AcceptableNames.Any(name =>
                 string.Equals(
-                    NormaliseColumnName(name),
+                    NormaliseColumnName(mapping.HeaderKey),
                     headerNameNormalised,
-                    StringComparison.OrdinalIgnoreCase)));
+                    StringComparison.OrdinalIgnoreCase));
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
@@ -613,10 +598,7 @@ public static class NoteImportProcessor
             return false;
         }
 
-        return string.Equals(
-            mappedColumn.SourceNormalisedName,
-            mappedColumn.NormalisedColumnName,
-            StringComparison.OrdinalIgnoreCase);
+        return mappedColumn.RecordTypeId != 0;
     }
 
     #endregion
@@ -624,11 +606,10 @@ public static class NoteImportProcessor
     #region Analysis
 
     /// <summary>
-    /// Sorts each incoming row into new, updatable or identical. The checks run in a fixed order:
-    /// rows that are not ventilation measurements come first, then invalid rows, then rows without
-    /// a user id. Every row ends up in IncomingRows, so the review can show all of them. Rows that
-    /// are invalid, unmatched or ambiguous are given IdenticalMeasurement, which resolves to
-    /// DoNotImport.
+    /// Sorts each incoming row's measurements into new, value conflict or exact duplicate. The
+    /// checks run in a fixed order: ignored rows come first, then rows without a user id. Every row
+    /// ends up in Results, so the review can show all of them. Measurements of rows that are
+    /// ignored, unmatched or ambiguous are given ExactDuplicate, which resolves to Ignore.
     /// </summary>
     [MethodImpl(MethodImplOptions.NoInlining)]
     public static NoteImportAnalysisSummary AnalyseImport(
@@ -646,38 +627,30 @@ public static class NoteImportProcessor
 
         foreach (var row in importedRowList)
         {
-            // This check comes before the IsValid check, so a non-ventilation row is reported as
-            // skipped even when it also failed validation.
-            if (!row.IsValidVentilationMeasurement)
+            if (row.IsIgnored)
             {
-                AddSkippedRow(row, summary, row.RecordType, null);
+                AddSkippedRow(row, summary, null, null);
                 continue;
             }
 
-            if (!row.IsValid)
-            {
-                AddAnalysedRow(row, null, summary, null, null);
-                continue;
-            }
-
-            // StationId is not nullable, so only the user id needs this guard before a key can be
-            // built.
-            if (!row.UserId.HasValue)
+            // StationId is always set on a row that is not ignored, so only the user id needs this
+            // guard before a key can be built.
+            if (row.RecordedById == Guid.Empty)
             {
                 AddAnalysedRow(row, null, summary, null, null);
                 continue;
             }
 
             string duplicateKey = BuildDuplicateKey(
-                row.RecordDT,
+                row.RecordDate,
                 row.StationId,
-                row.UserId.Value,
+                row.RecordedById,
                 row.ReasonId);
 
             // Adding the row number makes every key from one file distinct. Two rows with the same
             // time, station, user and reason both go on to the stored-record lookup. The set only
             // catches the same row number arriving twice.
-            duplicateKey = AppendRowNumber(duplicateKey, row.RowNumber);
+            duplicateKey = AppendRowNumber(duplicateKey, row.SourceRow.ExcelRowNumber);
 
             if (seenImportedKeys.Contains(duplicateKey))
             {
@@ -692,7 +665,7 @@ public static class NoteImportProcessor
             // The stored records are looked up with the key without the row number, because the
             // stored keys were built without one.
             if (!existingRecordLookup.TryGetValue(
-                BuildDuplicateKey(row.RecordDT, row.StationId, row.UserId.Value, row.ReasonId),
+                BuildDuplicateKey(row.RecordDate, row.StationId, row.RecordedById, row.ReasonId),
                 out matchingRecords))
             {
                 matchingRecords = new List<RecordDataModel>();
@@ -700,12 +673,12 @@ public static class NoteImportProcessor
 
             // A stored record with the same value, to within 1e-8, means nothing needs to change.
             // This takes priority even when several stored records share the key.
-            bool hasSameMeasurement = matchingRecords.Any(existing =>
-                AreMeasurementsEqual(existing.Measurement, row.RecordMeasurement));
+            var sameMeasurementRecord = matchingRecords.FirstOrDefault(existing =>
+                row.Measurements.Count > 0 && row.Measurements.All(m => IsSameMeasurement(GetStoredMeasurement(existing, m), m)));
 
-            if (hasSameMeasurement)
+            if (sameMeasurementRecord != null)
             {
-                AddAnalysedRow(row, null, summary, null, null);
+                AddAnalysedRow(row, sameMeasurementRecord, summary, null, null);
             }
             else if (matchingRecords.Count == 1)
             {
@@ -713,10 +686,14 @@ public static class NoteImportProcessor
             }
             else if (matchingRecords.Count == 0)
             {
-                row.MeasurementStatus = ImportedMeasurementStatus.NewMeasurement;
-                row.ExistingMeasurement = null;
+                var result = new ImportAnalysisResult { ImportedRow = row, CreateNewRecord = true };
+                result.Measurements.AddRange(row.Measurements.Select(x => new MeasurementImportAnalysis
+                {
+                    ImportedMeasurement = x,
+                    Status = ImportedMeasurementStatus.NewRecordMeasurement
+                }));
 
-                summary.IncomingRows.Add(row);
+                summary.Results.Add(result);
             }
             else
             {
@@ -728,127 +705,143 @@ public static class NoteImportProcessor
     }
 
     /// <summary>
-    /// One review row is made per analysed row, in the same order. New and updatable rows propose
-    /// the imported value. All others keep the stored value, which is null when no single stored
-    /// record matched.
+    /// One review row is made per analysed measurement, in the same order. Each carries the
+    /// imported value and, when a stored measurement matched, the stored value beside it.
     /// </summary>
     [MethodImpl(MethodImplOptions.NoInlining)]
     public static BindingList<ImportReviewRow> BuildImportReviewRows(NoteImportAnalysisSummary analysisSummary)
     {
         var rows = new BindingList<ImportReviewRow>();
 
-        foreach (var row in analysisSummary.IncomingRows ?? Enumerable.Empty<MappedImportedRecordRow>())
+        foreach (var result in analysisSummary.Results ?? Enumerable.Empty<ImportAnalysisResult>())
         {
-            var recordTypeMeta = RecordTypeImportMap.GetByAcceptableName(row.RecordType);
+            var row = result.ImportedRow;
 
-            rows.Add(new ImportReviewRow
+            foreach (var measurement in result.Measurements)
             {
-                RowNumber = row.RowNumber,
-                RecordType = row.RecordType,
-                RecordDT = row.RecordDT,
-                StationId = row.StationId,
-                StationName = row.StationName,
-                UserId = row.UserId,
-                UserName = row.UserName,
-                Newly_Imported_Measurement = row.RecordMeasurement,
-                ExistingDBMeasurement = row.ExistingMeasurement,
-                Selected_Measurement_To_Store =
-                    row.MeasurementStatus == ImportedMeasurementStatus.NewMeasurement
-                    || row.MeasurementStatus == ImportedMeasurementStatus.UpdatableMeasurement
-                        ? row.RecordMeasurement
-                        : row.ExistingMeasurement,
-                Estimated_ML = row.Estimated_ML,
-                TrailingArmLength = row.TrailingArmLength,
-                EstimatedMaxCrestHt = row.EstimatedMaxCrestHt,
-                RearGateHtAboveHeadgate = row.RearGateHtAboveHeadgate,
-                FractionOfWaterReleased = row.FractionOfWaterReleased,
-                FractionalFlowReduction = row.FractionalFlowReduction,
-                Row_Water_Flow_l_s = row.Row_Water_Flow_l_s,
-                MeasurementStatus = row.MeasurementStatus,
-                MeasurementAction = ResolveMeasurementAction(row.MeasurementStatus),
-                Comments = row.Comments,
-                Reason = row.Reason,
-                IsValid = row.IsValid,
-                IsMlCalculated = row.IsLocationImported,
-                LocationCalcType=row.LocationCalcType,
-                ValidationMessage = row.ValidationMessage,
-                IsValidVentilationMeasurement = row.IsValidVentilationMeasurement,
-                IsValidDustMeasurement = row.IsValidDustMeasurement,
-
-                RecordTypeWithUnit = recordTypeMeta?.DisplayName ?? row.RecordType
-            });
+                rows.Add(new ImportReviewRow
+                {
+                    ExcelRowNumber = row.SourceRow.ExcelRowNumber,
+                    RecordDate = row.RecordDate,
+                    StationId = row.StationId,
+                    RecordedById = row.RecordedById,
+                    ReasonId = row.ReasonId,
+                    ExistingRecordId = measurement.ExistingRecordId,
+                    ExistingSelectedRecordTypeId = measurement.ExistingSelectedRecordTypeId,
+                    RecordTypeId = measurement.ImportedMeasurement.RecordTypeId,
+                    ImportedValue = measurement.ImportedMeasurement.Value,
+                    ImportedMetricValue = measurement.ImportedMeasurement.MetricValue,
+                    ExistingValue = measurement.ExistingValue,
+                    ExistingMetricValue = measurement.ExistingMetricValue,
+                    Unit = measurement.ImportedMeasurement.Unit,
+                    Status = measurement.Status,
+                    Action = ResolveMeasurementAction(measurement.Status)
+                });
+            }
         }
         return rows;
     }
 
+    /// <summary>
+    /// Takes each measurement's unit conversion from its record type as it stands now and
+    /// recalculates its metric value. A blank unit takes the record type's unit.
+    /// </summary>
     [MethodImpl(MethodImplOptions.NoInlining)]
     public static void AddCalculatedMeasurementsToMappedRows(
     IEnumerable<MappedImportedRecordRow> mappedRows,
     IEnumerable<StationDataModel> stations,
     IEnumerable<RecordTypeWithUnitDataModel> recordTypes)
     {
-        var stationLookup = stations
-            .GroupBy(x => x.StationId)
-            .Select(x => x.First())
-            .ToDictionary(x => x.StationId);
-
         var recordTypeLookup = recordTypes
-            .GroupBy(x => x.RecordTypeId)
+            .GroupBy(x => x.Id)
             .Select(x => x.First())
-            .ToDictionary(x => x.RecordTypeId);
+            .ToDictionary(x => x.Id);
+
+        foreach (var measurement in mappedRows.SelectMany(x => x.Measurements))
+        {
+            if (!recordTypeLookup.TryGetValue(measurement.RecordTypeId, out var recordType))
+            {
+                continue;
+            }
+
+            measurement.Unit = string.IsNullOrWhiteSpace(measurement.Unit) ? recordType.Unit : measurement.Unit;
+            measurement.UnitAddition = recordType.UnitAddition;
+            measurement.UnitMultiplication = recordType.UnitMultiplication;
+            measurement.MetricValue = ConvertImportedValueToMetric(measurement.Value, recordType.UnitMultiplication, recordType.UnitAddition);
+        }
     }
 
+    /// <summary>
+    /// Shows each review row in its record type's current unit, with the imported metric value
+    /// recalculated from that unit's conversion.
+    /// </summary>
     [MethodImpl(MethodImplOptions.NoInlining)]
     public static void ApplyCurrentUnitConversionsToReviewRows(
      IEnumerable<ImportReviewRow> rows,
      IEnumerable<RecordTypeWithUnitDataModel> recordTypes)
     {
         var recordTypeLookup = recordTypes
-            .GroupBy(x => x.RecordTypeId)
+            .GroupBy(x => x.Id)
             .Select(x => x.First())
-            .ToDictionary(x => x.RecordTypeId);
+            .ToDictionary(x => x.Id);
+
+        foreach (var row in rows)
+        {
+            if (recordTypeLookup.TryGetValue(row.RecordTypeId, out var recordType))
+            {
+                row.Unit = recordType.Unit;
+                row.ImportedMetricValue = ConvertImportedValueToMetric(row.ImportedValue, recordType.UnitMultiplication, recordType.UnitAddition);
+            }
+        }
     }
 
+    /// <summary>
+    /// Values in the same unit are compared as written; values in different units are compared
+    /// by their metric values.
+    /// </summary>
     [MethodImpl(MethodImplOptions.NoInlining)]
     private static bool AreMeasurementValuesEquivalent(
         double storedValue,
         double importedValue,
         string storedUnitName,
         string importedUnitName,
-        double storedConversionRatio,
-        double importedConversionRatio)
+        double storedMetricValue,
+        double importedMetricValue)
     {
-        return Math.Abs(storedValue - importedValue) <= double.Epsilon;
+        return string.Equals(storedUnitName?.Trim(), importedUnitName?.Trim(), StringComparison.OrdinalIgnoreCase)
+            ? AreMeasurementsEqual(storedValue, importedValue)
+            : AreMeasurementsEqual(storedMetricValue, importedMetricValue);
     }
 
+    /// <summary>
+    /// A unit converts to metric as value times its multiplication plus its addition.
+    /// </summary>
     [MethodImpl(MethodImplOptions.NoInlining)]
     private static double ConvertImportedValueToMetric(
     double measurement,
-    double importedConvertToMetricUnitMultiplier,
-    double recordTypeConvertFromMetricUnitMultiplier,
-    double importedConvertFromMetricUnitMultiplier)
+    double unitMultiplication,
+    double unitAddition)
 {
-    return measurement;
+    return measurement * unitMultiplication + unitAddition;
 }
 
 
     /// <summary>
-    /// Any status not listed, including IdenticalMeasurement, resolves to DoNotImport.
+    /// Any status not listed, including ExactDuplicate, resolves to Ignore.
     /// </summary>
     [MethodImpl(MethodImplOptions.NoInlining)]
     private static ImportReviewAction ResolveMeasurementAction(ImportedMeasurementStatus status)
     {
         switch (status)
         {
-            case ImportedMeasurementStatus.NewMeasurement:
-                return ImportReviewAction.InsertNew;
+            case ImportedMeasurementStatus.NewRecordMeasurement:
+            case ImportedMeasurementStatus.NewMeasurementForExistingRecord:
+            case ImportedMeasurementStatus.ValueConflict:
+                return ImportReviewAction.Import;
 
-            case ImportedMeasurementStatus.UpdatableMeasurement:
-                return ImportReviewAction.UpdateMeasurement;
-
-            case ImportedMeasurementStatus.IdenticalMeasurement:
+            case ImportedMeasurementStatus.ExactDuplicate:
             default:
-                return ImportReviewAction.DoNotImport;
+                return ImportReviewAction.Ignore;
         }
     }
 
@@ -862,11 +855,11 @@ public static class NoteImportProcessor
     {
         return mappings
             .Where(x => x != null)
-            .Where(x => !string.IsNullOrWhiteSpace(x.SourceValue))
-            .GroupBy(x => x.SourceValue.Trim(), StringComparer.OrdinalIgnoreCase)
+            .Where(x => !string.IsNullOrWhiteSpace(x.ImportedValue))
+            .GroupBy(x => x.ImportedValue.Trim(), StringComparer.OrdinalIgnoreCase)
             .Select(x => x.Last())
             .ToDictionary(
-                x => x.SourceValue.Trim(),
+                x => x.ImportedValue.Trim(),
                 x => x,
                 StringComparer.OrdinalIgnoreCase);
     }
@@ -974,9 +967,9 @@ public static class NoteImportProcessor
 
             var mappedColumn = GetMappedImportColumn(headerName);
 
-            if (mappedColumn != null && !string.IsNullOrWhiteSpace(mappedColumn.NormalisedColumnName))
+            if (mappedColumn != null && !string.IsNullOrWhiteSpace(mappedColumn.HeaderKey))
             {
-                result[mappedColumn.NormalisedColumnName] = cellIndex;
+                result[NormaliseColumnName(mappedColumn.HeaderKey)] = cellIndex;
             }
         }
 
@@ -1191,7 +1184,7 @@ public static class NoteImportProcessor
             case CellType.Numeric:
                 if (DateUtil.IsCellDateFormatted(cell))
                 {
-                    return cell.DateCellValue.ToString("yyyy-MM-dd HH:mm:ss");
+                    return cell.DateCellValue?.ToString("yyyy-MM-dd HH:mm:ss");
                 }
 
                 return cell.NumericCellValue.ToString();
@@ -1208,7 +1201,7 @@ public static class NoteImportProcessor
                     case CellType.Numeric:
                         if (DateUtil.IsCellDateFormatted(cell))
                         {
-                            return cell.DateCellValue.ToString("yyyy-MM-dd HH:mm:ss");
+                            return cell.DateCellValue?.ToString("yyyy-MM-dd HH:mm:ss");
                         }
 
                         return cell.NumericCellValue.ToString();
@@ -1274,22 +1267,15 @@ public static class NoteImportProcessor
     private static void BuildStationPreviewColumns(DataTable table)
     {
         table.Columns.Add("ExcelRow", typeof(int));
-        table.Columns.Add("RowNumber", typeof(int));
         table.Columns.Add("StationName", typeof(string));
         table.Columns.Add("MineName", typeof(string));
         table.Columns.Add("LevelName", typeof(string));
         table.Columns.Add("GroupName", typeof(string));
         table.Columns.Add("RecordedBy", typeof(string));
-        table.Columns.Add("SurveyDate", typeof(string));
         table.Columns.Add("Easting", typeof(string));
         table.Columns.Add("Northing", typeof(string));
         table.Columns.Add("RL", typeof(string));
-        table.Columns.Add("Has_Admin_Access", typeof(string));
-        table.Columns.Add("Has_Write_Access", typeof(string));
-        table.Columns.Add("Has_Analyst_Access", typeof(string));
-        table.Columns.Add("HasWarning", typeof(bool));
-        table.Columns.Add("HasError", typeof(bool));
-        table.Columns.Add("ValidationMessage", typeof(string));
+        table.Columns.Add("Description", typeof(string));
     }
 
     #endregion
@@ -1373,7 +1359,7 @@ public static class NoteImportProcessor
         }
 
         return rows
-            .Select(x => x.RecordedBy)
+            .Select(x => x.RecordedByName)
             .Where(x => !string.IsNullOrWhiteSpace(x))
             .Select(x => x.Trim())
             .Distinct(StringComparer.OrdinalIgnoreCase)
@@ -1383,9 +1369,9 @@ public static class NoteImportProcessor
 
 
     /// <summary>
-    /// This is the station counterpart of the record ApplyMappings. Mine, level and group are
-    /// required, while recorded-by is optional. Failures mark the row invalid but keep it in the
-    /// list.
+    /// This is the station counterpart of the record ApplyMappings. Station name, mine, level and
+    /// group are required, while recorded-by is optional. Failures mark the row ignored but keep it
+    /// in the list.
     /// </summary>
     [MethodImpl(MethodImplOptions.NoInlining)]
     public static List<MappedImportedStationRow> ApplyMappings(
@@ -1401,21 +1387,9 @@ public static class NoteImportProcessor
         {
             var mappedRow = new MappedImportedStationRow
             {
-                RowNumber = row.RowNumber,
-                StationName = row.StationName,
-                MineName = row.MineName,
-                LevelName = row.LevelName,
-                GroupName = row.GroupName,
-                RecordedBy = row.RecordedBy,
-                SurveyDate = row.SurveyDate,
-                Easting = row.Easting,
-                Northing = row.Northing,
-                RL = row.RL,
-                HasAdmin = row.HasAdmin,
-                HasWriting = row.HasWriting,
-                HasAnalyst = row.HasAnalyst,
-                IsValid = row.IsValid,
-                ValidationMessage = row.ValidationMessage
+                SourceRow = row,
+                IsIgnored = string.IsNullOrWhiteSpace(row.StationName),
+                IgnoreReason = string.IsNullOrWhiteSpace(row.StationName) ? "Station Name is required." : null
             };
 
             TryApplyStationMapping(
@@ -1423,7 +1397,7 @@ public static class NoteImportProcessor
                 mineMappings,
                 mappedRow,
                 "Mine",
-                id => mappedRow.SelectedMineId = id,
+                id => mappedRow.MineId = id,
                 required: true);
 
             TryApplyStationMapping(
@@ -1431,7 +1405,7 @@ public static class NoteImportProcessor
                 levelMappings,
                 mappedRow,
                 "Level",
-                id => mappedRow.SelectedLevelId = id,
+                id => mappedRow.LevelId = id,
                 required: true);
 
             TryApplyStationMapping(
@@ -1439,15 +1413,15 @@ public static class NoteImportProcessor
                 groupMappings,
                 mappedRow,
                 "Group",
-                id => mappedRow.SelectedGroupId = id,
+                id => mappedRow.GroupId = id,
                 required: true);
 
             TryApplyStationMapping(
-                row.RecordedBy,
+                row.RecordedByName,
                 recordedByMappings,
                 mappedRow,
                 "Recorded By",
-                id => mappedRow.SelectedRecordedById = id,
+                id => mappedRow.RecordedById = id,
                 required: false);
 
             mappedRows.Add(mappedRow);
@@ -1473,10 +1447,10 @@ public static class NoteImportProcessor
         {
             if (required)
             {
-                mappedRow.IsValid = false;
-                mappedRow.ValidationMessage = string.IsNullOrWhiteSpace(mappedRow.ValidationMessage)
+                mappedRow.IsIgnored = true;
+                mappedRow.IgnoreReason = string.IsNullOrWhiteSpace(mappedRow.IgnoreReason)
                     ? $"{dimensionLabel} is required."
-                    : mappedRow.ValidationMessage + " " + $"{dimensionLabel} is required.";
+                    : mappedRow.IgnoreReason + " " + $"{dimensionLabel} is required.";
             }
 
             return !required;
@@ -1484,15 +1458,15 @@ public static class NoteImportProcessor
 
         if (mappings == null || !mappings.TryGetValue(rawValue.Trim(), out var selection) || selection == null)
         {
-            mappedRow.IsValid = false;
-            mappedRow.ValidationMessage = string.IsNullOrWhiteSpace(mappedRow.ValidationMessage)
+            mappedRow.IsIgnored = true;
+            mappedRow.IgnoreReason = string.IsNullOrWhiteSpace(mappedRow.IgnoreReason)
                 ? $"{dimensionLabel} '{rawValue}' has not been mapped."
-                : mappedRow.ValidationMessage + " " + $"{dimensionLabel} '{rawValue}' has not been mapped.";
+                : mappedRow.IgnoreReason + " " + $"{dimensionLabel} '{rawValue}' has not been mapped.";
 
             return false;
         }
 
-        assignId(selection.SelectedId);
+        assignId(selection.Id);
 
         return true;
     }
@@ -1503,8 +1477,8 @@ public static class NoteImportProcessor
 
 
     /// <summary>
-    /// Unlike the record import, every non-null row is kept here, including blank ones. They appear
-    /// as invalid rows with their missing-name messages. The preview column order is fixed by
+    /// Unlike the record import, every non-null row is kept here, including blank ones. ApplyMappings
+    /// then marks them ignored with their missing-name reasons. The preview column order is fixed by
     /// BuildStationPreviewColumns, and the values added below must follow it.
     /// </summary>
     [MethodImpl(MethodImplOptions.NoInlining)]
@@ -1572,25 +1546,16 @@ public static class NoteImportProcessor
                 // BuildStationPreviewColumns exactly. Adding or moving a column means changing
                 // both places.
                 result.PreviewTable.Rows.Add(
-                    importedRow.HasError
-                        ? excelRowNumber
-                        : (object)excelRowNumber,
-                    importedRow.RowNumber,
+                    excelRowNumber,
                     importedRow.StationName ?? string.Empty,
                     importedRow.MineName ?? string.Empty,
                     importedRow.LevelName ?? string.Empty,
                     importedRow.GroupName ?? string.Empty,
-                    importedRow.RecordedBy ?? string.Empty,
-                    importedRow.SurveyDate.HasValue ? importedRow.SurveyDate.Value.ToString("yyyy-MM-dd") : string.Empty,
-                    importedRow.Easting.HasValue ? importedRow.Easting.Value.ToString() : string.Empty,
-                    importedRow.Northing.HasValue ? importedRow.Northing.Value.ToString() : string.Empty,
-                    importedRow.RL.HasValue ? importedRow.RL.Value.ToString() : string.Empty,
-                    importedRow.HasAdmin ? "Yes" : "No",
-                    importedRow.HasWriting ? "Yes" : "No",
-                    importedRow.HasAnalyst ? "Yes" : "No",
-                    importedRow.HasWarning,
-                    importedRow.HasError,
-                    importedRow.ValidationMessage ?? string.Empty);
+                    importedRow.RecordedByName ?? string.Empty,
+                    importedRow.X.HasValue ? importedRow.X.Value.ToString() : string.Empty,
+                    importedRow.Y.HasValue ? importedRow.Y.Value.ToString() : string.Empty,
+                    importedRow.Z.HasValue ? importedRow.Z.Value.ToString() : string.Empty,
+                    importedRow.Description ?? string.Empty);
 
                 result.ImportedRows.Add(importedRow);
             }
@@ -1602,23 +1567,19 @@ public static class NoteImportProcessor
     [MethodImpl(MethodImplOptions.NoInlining)]
     private static void EnsureAllStationColumnsExist(Dictionary<string, int> headerIndex)
     {
-        RequireColumn(headerIndex, "STATION NAMEx");
-        RequireColumn(headerIndex, "MINE NAMEx");
-        RequireColumn(headerIndex, "LEVEL NAMEx");
-        RequireColumn(headerIndex, "GROUP NAMEx");
-        RequireColumn(headerIndex, "RECORDED BY NAMEx");
-        RequireColumn(headerIndex, "SURVEY DATEx");
-        RequireColumn(headerIndex, "EASTINGx");
-        RequireColumn(headerIndex, "NORTHINGx");
-        RequireColumn(headerIndex, "RLx");
-        RequireColumn(headerIndex, "HAS ADMIN ACCESSx");
-        RequireColumn(headerIndex, "HAS WRITING ACCESSx");
-        RequireColumn(headerIndex, "HAS ANALYST ACCESSx");
+        RequireColumn(headerIndex, "STATION NAME");
+        RequireColumn(headerIndex, "MINE NAME");
+        RequireColumn(headerIndex, "LEVEL NAME");
+        RequireColumn(headerIndex, "GROUP NAME");
+        RequireColumn(headerIndex, "RECORDED BY NAME");
+        RequireColumn(headerIndex, "EASTING");
+        RequireColumn(headerIndex, "NORTHING");
+        RequireColumn(headerIndex, "RL");
     }
 
     /// <summary>
-    /// Station, mine, level and group names are required. Other fields are optional: unreadable
-    /// dates or numbers become null, and access flags become false.
+    /// Blank or unreadable values become null; ApplyMappings checks the required names. Easting,
+    /// northing and RL are the station's X, Y and Z.
     /// </summary>
     [MethodImpl(MethodImplOptions.NoInlining)]
     private static ImportedStationRow BuildImportedStationRow(
@@ -1626,61 +1587,25 @@ public static class NoteImportProcessor
         int rowNumber,
         Dictionary<string, int> headerIndex)
     {
-        var validationMessages = new List<string>();
-
-        string stationName = GetOptionalMappedString(row, headerIndex, "STATION NAMEx");
-
-        if (string.IsNullOrWhiteSpace(stationName))
+        return new ImportedStationRow
         {
-            validationMessages.Add("Station Name is required.");
-        }
+            ExcelRowNumber = rowNumber,
 
-        string mineName = GetOptionalMappedString(row, headerIndex, "MINE NAMEx");
+            StationName = GetOptionalMappedString(row, headerIndex, "STATION NAME"),
+            MineName = GetOptionalMappedString(row, headerIndex, "MINE NAME"),
+            LevelName = GetOptionalMappedString(row, headerIndex, "LEVEL NAME"),
+            GroupName = GetOptionalMappedString(row, headerIndex, "GROUP NAME"),
 
-        if (string.IsNullOrWhiteSpace(mineName))
-        {
-            validationMessages.Add("Mine Name is required.");
-        }
+            RecordedByName = GetOptionalMappedString(row, headerIndex, "RECORDED BY NAME"),
+            Description = GetOptionalMappedString(row, headerIndex, "DESCRIPTION"),
 
-        string levelName = GetOptionalMappedString(row, headerIndex, "LEVEL NAMEx");
+            X = GetOptionalMappedDouble(row, headerIndex, "EASTING"),
+            Y = GetOptionalMappedDouble(row, headerIndex, "NORTHING"),
+            Z = GetOptionalMappedDouble(row, headerIndex, "RL"),
 
-        if (string.IsNullOrWhiteSpace(levelName))
-        {
-            validationMessages.Add("Level Name is required.");
-        }
-
-        string groupName = GetOptionalMappedString(row, headerIndex, "GROUP NAMEx");
-
-        if (string.IsNullOrWhiteSpace(groupName))
-        {
-            validationMessages.Add("Group Name is required.");
-        }
-
-        var result = new ImportedStationRow
-        {
-            RowNumber = rowNumber,
-
-            StationName = stationName,
-            MineName = mineName,
-            LevelName = levelName,
-            GroupName = groupName,
-
-            RecordedBy = GetOptionalMappedString(row, headerIndex, "RECORDED BY NAMEx"),
-            SurveyDate = GetOptionalMappedDateTime(row, headerIndex, "SURVEY DATEx"),
-
-            Easting = GetOptionalMappedDouble(row, headerIndex, "EASTINGx"),
-            Northing = GetOptionalMappedDouble(row, headerIndex, "NORTHINGx"),
-            RL = GetOptionalMappedDouble(row, headerIndex, "RLx"),
-
-            HasAdmin = (GetOptionalMappedInt(row, headerIndex, "HAS ADMIN ACCESSx") ?? 0) != 0,
-            HasWriting = (GetOptionalMappedInt(row, headerIndex, "HAS WRITING ACCESSx") ?? 0) != 0,
-            HasAnalyst = (GetOptionalMappedInt(row, headerIndex, "HAS ANALYST ACCESSx") ?? 0) != 0
+            Area = GetOptionalMappedDouble(row, headerIndex, "AREA"),
+            AreaUnit = GetOptionalMappedString(row, headerIndex, "AREA UNIT")
         };
-
-        result.ValidationMessage = string.Join(" ", validationMessages.ToArray());
-        result.IsValid = validationMessages.Count == 0;
-
-        return result;
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
@@ -1690,14 +1615,10 @@ public static class NoteImportProcessor
             && string.IsNullOrWhiteSpace(row.MineName)
             && string.IsNullOrWhiteSpace(row.LevelName)
             && string.IsNullOrWhiteSpace(row.GroupName)
-            && string.IsNullOrWhiteSpace(row.RecordedBy)
-            && row.SurveyDate == null
-            && row.Easting == null
-            && row.Northing == null
-            && row.RL == null
-            && !row.HasAdmin
-            && !row.HasWriting
-            && !row.HasAnalyst;
+            && string.IsNullOrWhiteSpace(row.RecordedByName)
+            && row.X == null
+            && row.Y == null
+            && row.Z == null;
     }
 
     #endregion
@@ -1718,4 +1639,5 @@ public static class NoteImportProcessor
 
         public DataTable PreviewTable { get; set; } = new DataTable();
     }
+}
 }

@@ -1,5 +1,7 @@
 using System.Collections.Generic;
 using System;
+using System.Linq;
+using BralaNex.Model;
 
 namespace BralaNex.Utils
 {
@@ -255,18 +257,20 @@ namespace BralaNex.Utils
         /// <summary>
         /// Gets a value indicating whether the has existing ID condition is met.
         /// </summary>
-        public bool HasExistingId => true;
+        public bool HasExistingId => !EqualityComparer<TId>.Default.Equals(Id, default(TId));
 
         /// <summary>
         /// Gets a value indicating whether the is handled condition is met.
         /// </summary>
-        public bool IsHandled => true;
+        public bool IsHandled => Status == ImportMappingStatus.Ignore || (Status == ImportMappingStatus.Mapped && HasExistingId);
 
         /// <summary>
         /// Performs the clear mapping operation.
         /// </summary>
         public void ClearMapping()
         {
+            Status = ImportMappingStatus.Unmapped;
+            Id = default(TId);
         }
 
         /// <summary>
@@ -274,6 +278,33 @@ namespace BralaNex.Utils
         /// </summary>
         public void IgnoreMapping()
         {
+            Status = ImportMappingStatus.Ignore;
+            Id = default(TId);
+        }
+    }
+
+    /// <summary>
+    /// The columns a record import sheet may hold: the record fields, then one measurement column
+    /// per record type, headed by the record type's name. Load fills it from the stored record types.
+    /// </summary>
+    public static class RecordTypeImportMap
+    {
+        private static readonly string[] RecordFieldNames = { "RECORD DATE", "USER NAME", "STATION NAME", "REASON", "COMMENTS", "UNITS" };
+
+        public static List<RecordTypeImportColumn> Columns { get; private set; } = RecordFieldNames.Select(x => new RecordTypeImportColumn { HeaderKey = x }).ToList();
+
+        public static void Load(IEnumerable<RecordTypeWithUnitDataModel> recordTypes)
+        {
+            Columns = RecordFieldNames.Select(x => new RecordTypeImportColumn { HeaderKey = x })
+                .Concat(recordTypes.Select(x => new RecordTypeImportColumn
+                {
+                    HeaderKey = x.Name,
+                    RecordTypeId = x.Id,
+                    Unit = x.Unit,
+                    UnitAddition = x.UnitAddition,
+                    UnitMultiplication = x.UnitMultiplication
+                }))
+                .ToList();
         }
     }
 }

@@ -52,10 +52,10 @@ namespace BralaNex.Utils
         /// Measurement counts flatten every result, including ignored ones, so any measurements
         /// attached to an ignored result are still counted by status.
         /// </summary>
-        public int NewMeasurementCount => Results.SelectMany(x => x.Measurements).Count(m => m.Status == ImportedMeasurementStatus.New);
+        public int NewMeasurementCount => Results.SelectMany(x => x.Measurements).Count(m => m.Status == ImportedMeasurementStatus.NewRecordMeasurement || m.Status == ImportedMeasurementStatus.NewMeasurementForExistingRecord);
         public int ExactDuplicateCount => Results.SelectMany(x => x.Measurements).Count(m => m.Status == ImportedMeasurementStatus.ExactDuplicate);
-        public int ConflictCount => Results.SelectMany(x => x.Measurements).Count(m => m.Status == ImportedMeasurementStatus.Conflict);
-        public int DuplicateWithinFileCount => Results.SelectMany(x => x.Measurements).Count(m => m.Status == ImportedMeasurementStatus.DuplicateWithinFile);
+        public int ConflictCount => Results.SelectMany(x => x.Measurements).Count(m => m.Status == ImportedMeasurementStatus.ValueConflict);
+        public int DuplicateWithinFileCount => Results.SelectMany(x => x.Measurements).Count(m => m.Status == ImportedMeasurementStatus.DuplicateWithinImportFile);
         /// <summary>
         /// Ignored rows are also counted in NewRecordCount or ExistingRecordUpdateCount, so this
         /// total overlaps those two.

@@ -15,7 +15,7 @@ namespace BralaNex.Utils
         public static void CreateTemplateFile(string fileName, IEnumerable<RecordTypeWithUnitDataModel> recordTypes)
         {
             var workbook = new XSSFWorkbook();
-            var sortedRecordTypes = recordTypes.OrderBy(x => x.MenuOrder).ThenBy(x => x.OrderNum).ToList();
+            var sortedRecordTypes = recordTypes.OrderBy(x => x.Name).ToList();
             AddNoteImportTabs(workbook, sortedRecordTypes);
             AddRecordsImportTab(workbook, sortedRecordTypes);
             using (var fs = new FileStream(fileName, FileMode.Create, FileAccess.Write))
@@ -64,16 +64,6 @@ namespace BralaNex.Utils
                 AddCell("ORIG", "Leave blank for new note; you will be the inspector of new notes. If you specify NOTENO of existing note, leave as-is.", headerRow, ref column, headerStyle, descRow, descStyle);
                 AddCell("INSPECTOR", @"For new notes, either this OR DATE must be populated.", headerRow, ref column, requiredStyle, descRow, descStyle);
                 AddCell("DATE", "Either this or INSPECTOR must exist, unless NOTENO/ORIG specify an existing note.", headerRow, ref column, headerStyle, descRow, descStyle);
-                foreach (var srt in recordType.ColumnDataModels)
-                {
-                    var disp = srt.FieldName.Replace("STATIONID", "StationID")
-                                .Replace("INSPECTOR", "INSPECTOR (required)")
-                                .Replace("DATE", "DATE (required)");
-                    var exportIgnoreCase = srt.ColumnSelectionType?.ColumnSelectionTypeName?.ToLowerInvariant()
-                                           .Contains("export ignore") == true;
-                    var style = exportIgnoreCase ? "Exported by Ventsim or OptiSim only. Will be ignored on import." : "";
-                    AddCell(disp, style, headerRow, ref column, headerStyle, descRow, descStyle);
-                }
                 if (recordType.Name?.Equals("windpressure", StringComparison.InvariantCultureIgnoreCase) is true)
                 {
                     AddCell("Ignore", "If this is anything besides blank, this record will be ignored.", headerRow, ref column, ignoreStyle, descRow, descStyle);
@@ -94,6 +84,12 @@ namespace BralaNex.Utils
             var cell = headerRow.CreateCell(column);
             cell.SetCellValue(disp);
             cell.CellStyle = headerStyle;
+            // The sheets the readers take ("Detail") have no description row: row 1 is data there.
+            if (descRow == null)
+            {
+                column++;
+                return;
+            }
             cell = descRow.CreateCell(column);
             cell.SetCellValue(style);
             cell.CellStyle = descStyle;
@@ -102,9 +98,9 @@ namespace BralaNex.Utils
 
         private static void AddStationImportTab(XSSFWorkbook workbook)
         {
-            var sheet = workbook.CreateSheet($"Station");
+            var sheet = workbook.CreateSheet($"Detail");
             var headerRow = sheet.CreateRow(0);
-            var descRow = sheet.CreateRow(1);
+            IRow descRow = null;
             var column = 0;
 
             var headerStyle = workbook.CreateCellStyle();
@@ -114,17 +110,24 @@ namespace BralaNex.Utils
             var descStyle = workbook.CreateCellStyle();
             descStyle.WrapText = true;
 
-            AddCell("StationID", "", headerRow, ref column, headerStyle, descRow, descStyle);
-            AddCell("NAME", "", headerRow, ref column, headerStyle, descRow, descStyle);
-            AddCell("TYPE", "", headerRow, ref column, headerStyle, descRow, descStyle);
-            AddCell("EZONTIME", "", headerRow, ref column, headerStyle, descRow, descStyle);
+            AddCell("STATION NAME", "", headerRow, ref column, headerStyle, descRow, descStyle);
+            AddCell("MINE NAME", "", headerRow, ref column, headerStyle, descRow, descStyle);
+            AddCell("LEVEL NAME", "", headerRow, ref column, headerStyle, descRow, descStyle);
+            AddCell("GROUP NAME", "", headerRow, ref column, headerStyle, descRow, descStyle);
+            AddCell("RECORDED BY NAME", "", headerRow, ref column, headerStyle, descRow, descStyle);
+            AddCell("EASTING", "", headerRow, ref column, headerStyle, descRow, descStyle);
+            AddCell("NORTHING", "", headerRow, ref column, headerStyle, descRow, descStyle);
+            AddCell("RL", "", headerRow, ref column, headerStyle, descRow, descStyle);
+            AddCell("DESCRIPTION", "", headerRow, ref column, headerStyle, descRow, descStyle);
+            AddCell("AREA", "", headerRow, ref column, headerStyle, descRow, descStyle);
+            AddCell("AREA UNIT", "", headerRow, ref column, headerStyle, descRow, descStyle);
         }
 
         private static void AddRecordsImportTab(XSSFWorkbook workbook, IEnumerable<RecordTypeWithUnitDataModel> recordTypes)
         {
-            var sheet = workbook.CreateSheet($"Records_ISSUES");
+            var sheet = workbook.CreateSheet($"Detail");
             var headerRow = sheet.CreateRow(0);
-            var descRow = sheet.CreateRow(1);
+            IRow descRow = null;
             var column = 0;
 
             var headerStyle = workbook.CreateCellStyle();
@@ -134,23 +137,20 @@ namespace BralaNex.Utils
             var descStyle = workbook.CreateCellStyle();
             descStyle.WrapText = true;
 
-            AddCell("StationID", "", headerRow, ref column, headerStyle, descRow, descStyle);
-            AddCell("RecordType", "", headerRow, ref column, headerStyle, descRow, descStyle);
-            AddCell("Field", "", headerRow, ref column, headerStyle, descRow, descStyle);
-            AddCell("Date", "Date for the record - required for non-geometry fields", headerRow, ref column, headerStyle, descRow, descStyle);
-            AddCell("geom.X", "Only populate if a geometry type; if populated, Date and other fields must be blank. Must populate all 6 coordinates, if 0 then use 0.", headerRow, ref column, headerStyle, descRow, descStyle);
-            AddCell("geom.dip", "See geom.X", headerRow, ref column, headerStyle, descRow, descStyle);
-            AddCell("geom.dipdir", "See geom.X", headerRow, ref column, headerStyle, descRow, descStyle);
-            AddCell("geom.azimuth", "See geom.X", headerRow, ref column, headerStyle, descRow, descStyle);
-            AddCell("geom.pitch", "See geom.X", headerRow, ref column, headerStyle, descRow, descStyle);
-            AddCell("geom.plunge", "See geom.X", headerRow, ref column, headerStyle, descRow, descStyle);
-            AddCell("Units", "US OR Metric; US for Imperial units, vs Metric for mm,cm,m,km,etc.\n(This column is ignored if no value is specified.)", headerRow, ref column, headerStyle, descRow, descStyle);
-            AddCell("Value", @"TRUE or FALSE", headerRow, ref column, headerStyle, descRow, descStyle);
+            AddCell("RECORD DATE", "", headerRow, ref column, headerStyle, descRow, descStyle);
+            AddCell("USER NAME", "", headerRow, ref column, headerStyle, descRow, descStyle);
+            AddCell("STATION NAME", "", headerRow, ref column, headerStyle, descRow, descStyle);
+            AddCell("REASON", "", headerRow, ref column, headerStyle, descRow, descStyle);
+            AddCell("COMMENTS", "", headerRow, ref column, headerStyle, descRow, descStyle);
+            foreach (var recordType in recordTypes)
+            {
+                AddCell(recordType.Name, "", headerRow, ref column, headerStyle, descRow, descStyle);
+            }
         }
 
         private static string GetNotesSheetName(RecordTypeWithUnitDataModel recordType)
         {
-            return $"Notes_{AvoidCharsInSheetName(recordType.TypeName)}";
+            return $"Notes_{AvoidCharsInSheetName(recordType.Name)}";
         }
 
         private static string AvoidCharsInSheetName(string input)

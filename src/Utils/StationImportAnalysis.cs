@@ -1,7 +1,4 @@
 using System;
-using BralaNex.ZalnorexData;
-using BralaNex.ZalnorexData.Models.Stations;
-using BralaNex.Forms.ZalnorexData;
 
 namespace BralaNex.Utils
 {

@@ -17,12 +17,12 @@ namespace BralaNex.Utils
 
         public int NewStationCount
         {
-            get { return Results.Count(x => x.Status == ImportedStationStatus.New); }
+            get { return Results.Count(x => x.Status == ImportedStationStatus.NewStation); }
         }
 
         public int ExactDuplicateCount
         {
-            get { return Results.Count(x => x.Status == ImportedStationStatus.ExactDuplicateNoOp); }
+            get { return Results.Count(x => x.Status == ImportedStationStatus.ExactDuplicate); }
         }
 
         public int ConflictCount
