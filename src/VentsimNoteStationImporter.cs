@@ -1,4 +1,3 @@
-using ZalnorexCommon;
 using DevExpress.Utils;
 using DevExpress.XtraEditors;
 using DevExpress.XtraEditors.Controls;
@@ -18,35 +17,31 @@ using System.Threading.Tasks;
 using System.Windows.Forms;
 using BralaNex.ColumnEditors;
 using BralaNex.DataAccess;
+using BralaNex.EditForms;
 using BralaNex.Model;
 using BralaNex.Utils;
 
 namespace BralaNex
 {
-    public partial class VentsimNoteStationImporter : Form
+    public partial class VentsimNoteStationImporter : VentsimNotesForm
     {
-        protected static readonly Logger Logger = LogManager.GetCurrentClassLogger();
-
-        protected readonly BindingSource BindingSource;
-        protected readonly VentsimNoteLookups Lookups;
-        protected readonly INotesDataAccess DataAccess;
-
         private List<MineDataModel> _mines;
         private List<LevelDataModel> _levels;
         private List<GroupDataModel> _groups;
         private List<UserDataModel> _users;
         private List<StationDataModel> _existingStations;
         private List<ImportedStationRow> _mappedRows;
-        private readonly BindingList<ImportMappingSelection<int>> _mineMappings;
-        private readonly BindingList<ImportMappingSelection<Guid>> _levelMappings;
-        private readonly BindingList<ImportMappingSelection<Guid>> _groupMappings;
-        private readonly BindingList<ImportMappingSelection<Guid>> _userMappings;
-        private BindingList<StationImportReviewRow> _reviewRows;
-        private List<MappedImportedStationRow> _mappedReviewRows;
-        private StationImportAnalysisSummary _reviewSummary;
+        private readonly BindingList<ImportMappingSelection<int>> _mineMappings = new BindingList<ImportMappingSelection<int>>();
+        private readonly BindingList<ImportMappingSelection<Guid>> _levelMappings = new BindingList<ImportMappingSelection<Guid>>();
+        private readonly BindingList<ImportMappingSelection<Guid>> _groupMappings = new BindingList<ImportMappingSelection<Guid>>();
+        private readonly BindingList<ImportMappingSelection<Guid>> _userMappings = new BindingList<ImportMappingSelection<Guid>>();
+        private BindingList<StationImportReviewRow> _reviewRows = new BindingList<StationImportReviewRow>();
+        private List<MappedImportedStationRow> _mappedReviewRows = new List<MappedImportedStationRow>();
+        private StationImportAnalysisSummary _reviewSummary = new StationImportAnalysisSummary();
         private Color _createdBackColor;
         private bool _createdColorLocked;
-        private readonly ProgressController _progressController;
+        private static readonly Color LightBlue = Color.LightBlue;
+        private static readonly Color LightGreen = Color.LightGreen;
 
         private RepositoryItemLookUpEdit mineMappingEditor;
         private RepositoryItemLookUpEdit levelMappingEditor;
@@ -126,26 +121,19 @@ namespace BralaNex
         public VentsimNoteStationImporter()
         {
             InitializeComponent();
-
-            _mineMappings = new BindingList<ImportMappingSelection<int>>();
-            _levelMappings = new BindingList<ImportMappingSelection<Guid>>();
-            _groupMappings = new BindingList<ImportMappingSelection<Guid>>();
-            _userMappings = new BindingList<ImportMappingSelection<Guid>>();
-            _reviewRows = new BindingList<StationImportReviewRow>();
-            _mappedReviewRows = new List<MappedImportedStationRow>();
-            _reviewSummary = new StationImportAnalysisSummary();
-            _progressController = new ProgressController();
             InitializeReviewColors();
         }
 
         public VentsimNoteStationImporter(INotesDataAccess notesDataAccess, VentsimNoteLookups ventsimNoteLookups)
-            : this()
+            : base(notesDataAccess ?? throw new ArgumentNullException(nameof(notesDataAccess)),
+                ventsimNoteLookups ?? throw new ArgumentNullException(nameof(ventsimNoteLookups)))
         {
-            Lookups = ventsimNoteLookups ?? throw new ArgumentNullException(nameof(ventsimNoteLookups));
+            InitializeComponent();
+            InitializeReviewColors();
 
-            DataAccess = notesDataAccess ?? throw new ArgumentNullException(nameof(notesDataAccess));
-
-            BindingSource = new BindingSource();
+            gridControl1.DataSource = BindingSource;
+            SetupGridView();
+            SetupReviewGrid();
             SetFormatting();
 
             // Lookups load when the form is first shown rather than in the constructor, so the
@@ -172,6 +160,7 @@ namespace BralaNex
                 // stays usable after the error message.
                 OpenNote.Focus();
                 SetAllWarningAppearance();
+                EnableTabPageSelectionEvents();
             };
         }
 
@@ -181,13 +170,14 @@ namespace BralaNex
             // own field, so the tasks do not share state. The mapping editors are filled only
             // after all five lists are done.
             await Task.WhenAll(
-                Task.Run(() => Lookups.Load<MineDataModel>(() => _mines = DataAccess.GetAllMines())),
-                Task.Run(() => Lookups.Load<LevelDataModel>(() => _levels = DataAccess.GetAllLevels())),
-                Task.Run(() => Lookups.Load<GroupDataModel>(() => _groups = DataAccess.GetAllGroups())),
-                Task.Run(() => Lookups.Load<UserDataModel>(() => _users = DataAccess.GetAllUsers())),
-                Task.Run(() => Lookups.Load<StationDataModel>(() => _existingStations = DataAccess.GetAllStations())));
+                Task.Run(async () => _mines = await DataAccess.GetAllMines()),
+                Task.Run(async () => _levels = await DataAccess.GetAllLevels()),
+                Task.Run(async () => _groups = await DataAccess.GetAllGroups()),
+                Task.Run(async () => _users = await DataAccess.GetAllUsers()),
+                Task.Run(async () => _existingStations = await DataAccess.GetAllStations()));
 
             await Task.WhenAll(LoadMineMappingEditorAsync(), LoadLevelMappingEditorAsync(), LoadGroupMappingEditorAsync(), LoadUserMappingEditorAsync());
+            SetupMappingEditors();
         }
 
         private void SetupGridView()
@@ -205,7 +195,6 @@ namespace BralaNex
         {
             ReviewActionColumn.ColumnEdit = NoteActions.NoteImportReviewAction;
             ReviewSourceStatusColumn.ColumnEdit = NoteActions.ImportedStationStatus;
-            ReviewTargetStateColumn.ColumnEdit = NoteActions.StationImportTargetState;
 
             reviewGridView.OptionsBehavior.Editable = true;
             reviewGridView.OptionsSelection.MultiSelect = true;
@@ -217,7 +206,7 @@ namespace BralaNex
             reviewGridView.DetailHeight = 550;
         }
 
-        protected void SetFormatting()
+        protected new void SetFormatting()
         {
             gridView1.Columns["Mine"].FormatConditionContext += ReviewGridView_FormatConditionContext;
             gridView1.Columns["Level"].FormatConditionContext += ReviewGridView_FormatConditionContext;
@@ -243,10 +232,8 @@ namespace BralaNex
                 CheckFileExists = true,
                 CheckPathExists = true,
                 Filter =
-                    "Supported Files|*.csv;*.xlsx;*.xls;*.json|" +
-                    "CSV Files (*.csv)|*.csv|" +
-                    "Excel Files (*.xlsx;*.xls)|*.xlsx;*.xls|" +
-                    "JSON Files (*.json)|*.json|" +
+                    "Supported Files|*.xlsx|" +
+                    "Excel Files (*.xlsx)|*.xlsx|" +
                     "All Files (*.*)|*.*"
             })
             {
@@ -263,17 +250,18 @@ namespace BralaNex
                         $"Reading {fileNames.Length} station import file{(fileNames.Length == 1 ? "" : "s")}...");
 
                     // When the chosen files yield no rows, the current list is left unchanged.
-                    if (appendedResult.Parser.Rows.Count == 0)
+                    if (appendedResult.Parser.ImportedRows.Count == 0)
                         return;
 
                     if (hadFiles)
                     {
-                        var choice = PWC.ExecuteQuestion(
-                            false,
+                        var choice = XtraMessageBox.Show(
+                            this,
                             "Variance Between Previous Data and New Information Available\n\n" +
-                            "Would you like to<color=blue> APPEND </color>this new information or start a<color=red> NEW LIST </color>\n\n" +
-                            $"Current Number of records: <color=blue>({gridView1.RowCount})</color>\n\n" +
-                            $"Addition Records from: <color=blue>({appendedResult.AppendedRowCount})</color>\n");
+                            "Would you like to APPEND this new information (Yes) or start a NEW LIST (No)\n\n" +
+                            $"Current Number of records: ({gridView1.RowCount})\n\n" +
+                            $"Addition Records from: ({appendedResult.AppendedRowCount})\n",
+                            "Station Import", MessageBoxButtons.YesNo, MessageBoxIcon.Question);
 
                         // Answering No starts a new list by clearing the earlier rows before the
                         // new ones are applied. Any other answer keeps and appends them.
@@ -293,6 +281,23 @@ namespace BralaNex
                 finally
                 {
                     UnlockScreen();
+                }
+            }
+        }
+
+        private void TemplateButton_Click(object sender, EventArgs e)
+        {
+            using (var dlg = new SaveFileDialog { Title = "Save Station Import Template", Filter = "Excel Files (*.xlsx)|*.xlsx", FileName = "StationImportTemplate.xlsx" })
+            {
+                if (dlg.ShowDialog(this) != DialogResult.OK) return;
+                try
+                {
+                    ImportTemplateBuilder.CreateStationTemplateFile(dlg.FileName);
+                }
+                catch (Exception ex)
+                {
+                    Logger.Error(ex);
+                    XtraMessageBox.Show(this, ex.Message, "Unable to Save Station Template", MessageBoxButtons.OK, MessageBoxIcon.Error);
                 }
             }
         }
@@ -343,7 +348,7 @@ namespace BralaNex
                 var created = 0;
 
                 created = await ShowProgressAsync(
-                    DataAccess.SaveStationsAsync(toProcess),
+                    SaveStationsAsync(toProcess),
                     "Saving ...",
                     "Saving note information ...");
 
@@ -353,7 +358,7 @@ namespace BralaNex
                 if (created > 0)
                 {
                     // This reload runs on the UI thread, unlike the parallel preload at start-up.
-                    Lookups.Load<StationDataModel>(() => _existingStations = DataAccess.GetAllStations());
+                    _existingStations = await DataAccess.GetAllStations(true);
                     MessageBox.Show(this, $"{created} stations were saved successfully.", "Station Processing", MessageBoxButtons.OK, MessageBoxIcon.Information);
                     RefreshReviewGridFromCurrentPending();
                 }
@@ -380,10 +385,10 @@ namespace BralaNex
 
             switch (e.Column.FieldName)
             {
-                case nameof(StationImportReviewRow.MineMappingText): ConfigureWarningCondition(e, row.RequiresMineMapping); break;
-                case nameof(StationImportReviewRow.LevelMappingText): ConfigureWarningCondition(e, row.RequiresLevelMapping); break;
-                case nameof(StationImportReviewRow.GroupMappingText): ConfigureWarningCondition(e, row.RequiresGroupMapping); break;
-                case nameof(StationImportReviewRow.UserMappingText): ConfigureWarningCondition(e, row.RequiresUserMapping); break;
+                case nameof(ImportedStationRow.MineName): ConfigureWarningCondition(e, row.MineId == 0); break;
+                case nameof(ImportedStationRow.LevelName): ConfigureWarningCondition(e, row.LevelId == Guid.Empty); break;
+                case nameof(ImportedStationRow.GroupName): ConfigureWarningCondition(e, row.GroupId == Guid.Empty); break;
+                case nameof(ImportedStationRow.RecordedByName): ConfigureWarningCondition(e, row.RecordedById == null); break;
             }
         }
 
@@ -395,27 +400,17 @@ namespace BralaNex
             DisplayImporterWarning("row", "");
             switch (e.Column.FieldName)
             {
-                case nameof(StationImportReviewRow.MineMappingText): HighlightConfigured(e, row.RequiresMineMapping); break;
-                case nameof(StationImportReviewRow.LevelMappingText): HighlightConfigured(e, row.RequiresLevelMapping); break;
-                case nameof(StationImportReviewRow.GroupMappingText): HighlightConfigured(e, row.RequiresGroupMapping); break;
-                case nameof(StationImportReviewRow.UserMappingText): HighlightConfigured(e, row.RequiresUserMapping); break;
+                case nameof(StationImportReviewRow.MineId): HighlightConfigured(e, row.MineId == 0); break;
+                case nameof(StationImportReviewRow.LevelId): HighlightConfigured(e, row.LevelId == Guid.Empty); break;
+                case nameof(StationImportReviewRow.GroupId): HighlightConfigured(e, row.GroupId == Guid.Empty); break;
+                case nameof(StationImportReviewRow.RecordedById): HighlightConfigured(e, row.RecordedById == null); break;
 
-                case nameof(StationImportReviewRow.MineMappingDisplay): HighlightConfigured(e, row.RequiresMineMapping); break;
-                case nameof(StationImportReviewRow.LevelMappingDisplay): HighlightConfigured(e, row.RequiresLevelMapping); break;
-                case nameof(StationImportReviewRow.GroupMappingDisplay): HighlightConfigured(e, row.RequiresGroupMapping); break;
-                case nameof(StationImportReviewRow.UserMappingDisplay): HighlightConfigured(e, row.RequiresUserMapping); break;
+                case nameof(StationImportReviewRow.StationName): HighlightReviewColumn(e, LightBlue); break;
+                case nameof(StationImportReviewRow.Description): HighlightReviewColumn(e, LightBlue); break;
 
-                case nameof(StationImportReviewRow.ProposedTarget): HighlightReviewColumn(e, LightBlue); break;
-                case nameof(StationImportReviewRow.ProposedNumber): HighlightReviewColumn(e, LightBlue); break;
-                case nameof(StationImportReviewRow.ProposedSplitStation): HighlightReviewColumn(e, LightBlue); break;
-                case nameof(StationImportReviewRow.ProposedComment): HighlightReviewColumn(e, LightBlue); break;
-                case nameof(StationImportReviewRow.ProposedCreatedOn): HighlightReviewColumn(e, LightBlue); break;
-                case nameof(StationImportReviewRow.ProposedUpdatedOn): HighlightReviewColumn(e, LightBlue); break;
-
-                case nameof(StationImportReviewRow.SourceStatus): HighlightSourceStatus(e, row.SourceStatus); break;
+                case nameof(StationImportReviewRow.Status): HighlightSourceStatus(e, row.Status); break;
                 case nameof(StationImportReviewRow.Action): HighlightAction(e, row.Action); break;
-                case nameof(StationImportReviewRow.TargetState): HighlightTargetState(e, row.TargetState); break;
-                case nameof(StationImportReviewRow.UpdatedStationId):
+                case nameof(StationImportReviewRow.ExistingStationId):
                     HighlightReviewColumn(e, LightBlue);
                     break;
             }
@@ -438,15 +433,22 @@ namespace BralaNex
 
         private void SetupMappingEditors()
         {
-            SetupMappingEditor(gridControl1, gridView1, _mineMappings, mineMappingEditor, nameof(ImportMappingSelection<int>.Display), nameof(ImportMappingSelection<int>.SelectedValue));
-            SetupMappingEditor(gridControl1, gridView1, _levelMappings, levelMappingEditor, nameof(ImportMappingSelection<Guid>.Display), nameof(ImportMappingSelection<Guid>.SelectedValue));
-            SetupMappingEditor(gridControl1, gridView1, _groupMappings, groupMappingEditor, nameof(ImportMappingSelection<Guid>.Display), nameof(ImportMappingSelection<Guid>.SelectedValue));
-            SetupMappingEditor(gridControl1, gridView1, _userMappings, userMappingEditor, nameof(ImportMappingSelection<Guid>.Display), nameof(ImportMappingSelection<Guid>.SelectedValue));
+            SetupMappingEditor(gridControl2, gridView2, _mineMappings, mineMappingEditor, nameof(ImportMappingSelection<int>.ImportedValue), nameof(ImportMappingSelection<int>.Id));
+            SetupMappingEditor(gridControl3, gridView3, _levelMappings, levelMappingEditor, nameof(ImportMappingSelection<Guid>.ImportedValue), nameof(ImportMappingSelection<Guid>.Id));
+            SetupMappingEditor(gridControl4, gridView4, _groupMappings, groupMappingEditor, nameof(ImportMappingSelection<Guid>.ImportedValue), nameof(ImportMappingSelection<Guid>.Id));
+            SetupMappingEditor(gridControl6, gridView6, _userMappings, userMappingEditor, nameof(ImportMappingSelection<Guid>.ImportedValue), nameof(ImportMappingSelection<Guid>.Id));
+
+            // The review grid shows each row's mapped mine, level, group and user by name.
+            MineMappingColumn.ColumnEdit = mineMappingEditor;
+            LevelMappingColumn.ColumnEdit = levelMappingEditor;
+            GroupMappingColumn.ColumnEdit = groupMappingEditor;
+            UserMappingColumn.ColumnEdit = userMappingEditor;
         }
 
         /// <summary>
-        /// Binds one lookup editor to the display column of the given view. The grid is initialized
-        /// first so the column collection exists before the editor is attached. The view is left
+        /// Binds the mapping list to the given view and puts the lookup editor on its value column,
+        /// where the stored item is chosen for each imported name. The grid is initialized first so
+        /// the column collection exists before the editor is attached. The imported names stay
         /// read-only.
         /// </summary>
         private void SetupMappingEditor<TKey>(
@@ -454,19 +456,29 @@ namespace BralaNex
             RepositoryItemLookUpEdit editor,
             string displayMember, string valueMember)
         {
-            editor.ValueMember = valueMember;
-            editor.DisplayMember = displayMember;
+            control.DataSource = bindingList;
             control.ForceInitialize();
             control.RepositoryItems.Add(editor);
-            var gridColumn = view.Columns[displayMember];
+            var gridColumn = view.Columns[valueMember];
             gridColumn.ColumnEdit = editor;
+            view.Columns[displayMember].OptionsColumn.AllowEdit = false;
 
-            view.OptionsBehavior.Editable = false;
+            view.OptionsBehavior.Editable = true;
             view.CellValueChanged += GV_CellValueChanged;
         }
 
+        /// <summary>
+        /// Choosing a stored item maps the imported name; the buttons that use the mappings are
+        /// enabled again.
+        /// </summary>
         private void GV_CellValueChanged(object sender, CellValueChangedEventArgs e)
         {
+            if (e.Column.FieldName == nameof(ImportMappingSelection<int>.Id) && (sender as GridView)?.GetRow(e.RowHandle) is IImportMappingSelection selection)
+                selection.Status = selection.HasExistingId ? ImportMappingStatus.Mapped : ImportMappingStatus.Unmapped;
+
+            simpleButton5.Enabled = true;
+            simpleButton3.Enabled = true;
+            SetAllWarningAppearance();
         }
 
         private void ClearMappings_Click(object sender, EventArgs e)
@@ -486,8 +498,8 @@ namespace BralaNex
             {
                 // Save sends every review row, whatever its action. This differs from Process,
                 // which sends only the selected actions.
-                DataAccess.SaveStations(GetModelsForProcessing(_reviewRows));
-                Lookups.Load<StationDataModel>(() => _existingStations = DataAccess.GetAllStations());
+                await DataAccess.ProcessChangesAsync(GetModelsForProcessing(_reviewRows));
+                _existingStations = await DataAccess.GetAllStations(true);
                 await ShowProgressAsync(RefreshGridAsync(), "Refreshing ...", "refreshing afer save");
             }
             catch (Exception ex)
@@ -503,22 +515,22 @@ namespace BralaNex
 
         private async Task LoadMineMappingEditorAsync(bool forceRefresh = false)
         {
-            LoadMineMappingEditor(await Lookups.GetEditorAsync(forceRefresh));
+            LoadMineMappingEditor(await Lookups.GetMinesLookupEditor());
         }
 
         private async Task LoadLevelMappingEditorAsync(bool forceRefresh = false)
         {
-            LoadLevelMappingEditor(await Lookups.GetEditorAsync(forceRefresh));
+            LoadLevelMappingEditor(await Lookups.GetLevelsLookupEditor());
         }
 
         private async Task LoadGroupMappingEditorAsync(bool forceRefresh = false)
         {
-            LoadGroupMappingEditor(await Lookups.GetEditorAsync(forceRefresh));
+            LoadGroupMappingEditor(await Lookups.GetGroupsLookupEditor());
         }
 
         private async Task LoadUserMappingEditorAsync(bool forceRefresh = false)
         {
-            LoadUserMappingEditor(await Lookups.GetEditorAsync(forceRefresh));
+            LoadUserMappingEditor(await Lookups.GetUsersLookupEditor());
         }
 
         /// <summary>
@@ -572,7 +584,7 @@ namespace BralaNex
 
         private List<StationDataModel> GetModelsForProcessing(IList<StationImportReviewRow> reviewRows)
         {
-            return reviewRows.Select(e => e.ToModel()).ToList();
+            return reviewRows.Select(ToModel).ToList();
         }
 
         /// <summary>
@@ -588,131 +600,84 @@ namespace BralaNex
             if (mappedRows == null)
                 return summary;
 
-            // Stored stations are keyed by Id, and only positive Ids are kept, so an unsaved
-            // station never matches. When several stations share an Id, the first one wins instead
-            // of throwing on a duplicate key.
-            var existingById = (existingStations ?? Enumerable.Empty<StationDataModel>())
-                .Where(station => station != null && station.Id > 0)
-                .GroupBy(station => station.Id)
-                .ToDictionary(group => group.Key, group => group.First());
+            // Stored stations are keyed by mine and station name, so a station stored offline
+            // (with a negative Id) matches as well. When several stations share a key, the first
+            // one wins instead of throwing on a duplicate key.
+            var existingByName = (existingStations ?? Enumerable.Empty<StationDataModel>())
+                .Where(station => station != null && station.Id != 0)
+                .GroupBy(station => $"{station.MineId}|{Normalize(station.StationName)}", StringComparer.OrdinalIgnoreCase)
+                .ToDictionary(group => group.Key, group => group.First(), StringComparer.OrdinalIgnoreCase);
 
             foreach (var mappedRow in mappedRows)
             {
-                if (mappedRow == null || mappedRow.Row == null)
+                if (mappedRow == null || mappedRow.SourceRow == null)
                     continue;
 
-                // A row with any mapping still unresolved is reported as New with the default
-                // action. It is never compared with stored data, because its ids are not final
-                // yet.
-                if (!mappedRow.IsMappingComplete)
+                // A row with any mapping still unresolved is reported as New and ignored. It is
+                // never compared with stored data, because its ids are not final yet.
+                if (mappedRow.IsIgnored)
                 {
-                    summary.AddResult(new StationImportAnalysisResult(
-                        mappedRow,
-                        null,
-                        default,
-                        StationImportTargetState.New,
-                        "Missing mine, level, group, or user mapping. This row will need to be reviewed before a save."));
+                    summary.Results.Add(new StationImportAnalysisResult
+                    {
+                        ImportedRow = mappedRow,
+                        Status = ImportedStationStatus.NewStation,
+                        Ignored = true,
+                        IgnoreReason = "Missing mine, level, group, or user mapping. This row will need to be reviewed before a save."
+                    });
                     continue;
                 }
 
-                // Imported rows are matched on NumberId against the stored station Id. No match
-                // means the row is a new station.
-                if (!existingById.TryGetValue(mappedRow.Row.NumberId, out var existingStation))
+                // Imported rows are matched on mine and station name against the stored
+                // stations. No match means the row is a new station.
+                if (!existingByName.TryGetValue($"{mappedRow.MineId}|{Normalize(mappedRow.SourceRow.StationName)}", out var existingStation))
                 {
-                    summary.AddResult(new StationImportAnalysisResult(
-                        mappedRow,
-                        null,
-                        ImportReviewAction.None,
-                        StationImportTargetState.New,
-                        "New station record. Accepting will add it to the local database."));
+                    summary.Results.Add(new StationImportAnalysisResult { ImportedRow = mappedRow, Status = ImportedStationStatus.NewStation });
                     continue;
                 }
 
-                // The row counts as identical only when every compared field matches. Comments are
-                // compared after normalizing, with an ordinal match. The split station and the
-                // dates go through AreEqual, so adding a field here changes which rows are flagged
-                // Changed.
+                // The row counts as identical only when every compared field matches. The
+                // description is compared after normalizing, with an ordinal match, so adding a
+                // field here changes which rows are flagged Conflict.
+                var row = mappedRow.SourceRow;
                 var isIdentical =
                     existingStation.MineId == mappedRow.MineId &&
                     existingStation.LevelId == mappedRow.LevelId &&
                     existingStation.GroupId == mappedRow.GroupId &&
-                    existingStation.UserId == mappedRow.UserId &&
-                    existingStation.Number == mappedRow.Row.Number &&
-                    AreEqual(existingStation.SplitStation, mappedRow.Row.SplitStation) &&
-                    string.Equals(Normalize(existingStation.Comment), Normalize(mappedRow.Row.Comment), StringComparison.Ordinal) &&
-                    AreEqual(existingStation.CreatedOn, mappedRow.Row.CreatedOn) &&
-                    AreEqual(existingStation.UpdatedOn, mappedRow.Row.UpdatedOn);
+                    existingStation.RecordedById == mappedRow.RecordedById &&
+                    !HasDifferentDescription(existingStation.Description, row.Description) &&
+                    !HasDifferentOptionalNumber(existingStation.X, row.X) &&
+                    !HasDifferentOptionalNumber(existingStation.Y, row.Y) &&
+                    !HasDifferentOptionalNumber(existingStation.Z, row.Z) &&
+                    !HasDifferentOptionalNumber(existingStation.Area, row.Area);
 
-                if (isIdentical)
+                // An existing station with any differing value is reported as Conflict. The user
+                // must set an action on the review grid before it is saved.
+                summary.Results.Add(new StationImportAnalysisResult
                 {
-                    summary.AddResult(new StationImportAnalysisResult(
-                        mappedRow,
-                        existingStation,
-                        ImportReviewAction.None,
-                        StationImportTargetState.Identical,
-                        ""));
-                    continue;
-                }
-
-                // An existing station with any differing value is reported as Changed with no
-                // action chosen. The user must set an action on the review grid before it is
-                // saved.
-                summary.AddResult(new StationImportAnalysisResult(
-                    mappedRow,
-                    existingStation,
-                    ImportReviewAction.None,
-                    StationImportTargetState.Changed,
-                    "Station exists and the import contains different values. This row will need to be marked UPDATE before it is saved."));
+                    ImportedRow = mappedRow,
+                    ExistingStationId = existingStation.Id,
+                    Status = isIdentical ? ImportedStationStatus.ExactDuplicate : ImportedStationStatus.Conflict
+                });
             }
 
             return summary;
         }
 
+        /// <summary>
+        /// Rows whose mappings are incomplete start undecided; the others take the default action
+        /// for their status.
+        /// </summary>
         private static BindingList<StationImportReviewRow> CreateReviewRows(StationImportAnalysisSummary analysis)
         {
             var rows = new BindingList<StationImportReviewRow>();
             foreach (var item in analysis.Results)
-                rows.Add(new StationImportReviewRow(item));
+                rows.Add(new StationImportReviewRow(item) { Action = item.Ignored ? ImportReviewAction.Undecided : GetDefaultReviewAction(item.Status) });
             return rows;
-        }
-
-        /// <summary>
-        /// Only active, non-null stations are indexed. The Locations index needs a positive mine
-        /// and non-empty level and group ids. The Descriptions index needs a comment that is not
-        /// blank.
-        /// </summary>
-        private static Dictionary<string, List<StationDataModel>> BuildTargetIndexes(IEnumerable<StationDataModel> existingStations)
-        {
-            var stations = existingStations?.Where(x => x != null).Where(x => x.State == ObjectState.Active).ToList() ?? new List<StationDataModel>();
-
-            return new Dictionary<string, List<StationDataModel>>
-            {
-                [ImportReviewTargets.Numbers] = stations.Where(x => x.Id > 0).ToList(),
-                [ImportReviewTargets.Locations] = stations
-                    .Where(x => x.MineId > 0 && x.LevelId != Guid.Empty && x.GroupId != Guid.Empty)
-                    .ToList(),
-                [ImportReviewTargets.Descriptions] = stations.Where(x => !string.IsNullOrWhiteSpace(x.Comment)).ToList()
-            };
-        }
-
-        /// <summary>
-        /// For example, Locations with 3 and two GUIDs a and b gives "3|a|b". Numbers and
-        /// Descriptions use the first id alone. An unknown target gives an empty key.
-        /// </summary>
-        private static string BuildTargetKey(string targetType, int firstId, Guid secondId, Guid thirdId)
-        {
-            switch (targetType)
-            {
-                case ImportReviewTargets.Numbers: return firstId.ToString();
-                case ImportReviewTargets.Locations: return $"{firstId}|{secondId}|{thirdId}";
-                case ImportReviewTargets.Descriptions: return firstId.ToString();
-                default: return string.Empty;
-            }
         }
 
         private static bool MatchesLocation(MappedImportedStationRow row, StationDataModel station)
         {
-            return row.Row.Number == station.Number &&
+            return row.SourceRow.StationName == station.StationName &&
                    row.MineId == station.MineId &&
                    row.LevelId == station.LevelId &&
                    row.GroupId == station.GroupId;
@@ -740,14 +705,14 @@ namespace BralaNex
         }
 
         /// <summary>
-        /// Inconsistent source rows start with no action so the user must decide. Every other
-        /// status defaults to Insert.
+        /// Conflicting source rows start with no action so the user must decide. Every other
+        /// status defaults to Import.
         /// </summary>
         private static ImportReviewAction GetDefaultReviewAction(ImportedStationStatus sourceStatus)
         {
-            return sourceStatus == ImportedStationStatus.Inconsistent
-                ? ImportReviewAction.None
-                : ImportReviewAction.Insert;
+            return sourceStatus == ImportedStationStatus.Conflict
+                ? ImportReviewAction.Undecided
+                : ImportReviewAction.Import;
         }
 
         private bool tabPageSelectionEventActive = false;
@@ -802,11 +767,11 @@ namespace BralaNex
 
         private void ToggleActivity(XtraTabPage selectedTabPage)
         {
-            TogglePanelActivity(selectedTabPage, tabPageFile);
-            TogglePanelActivity(selectedTabPage, uiDuplicateGroupPage);
-            TogglePanelActivity(selectedTabPage, tabPageMapping);
-            TogglePanelActivity(selectedTabPage, tabPageChanges);
-            TogglePanelActivity(selectedTabPage, tabPageConflict);
+            TogglePanelActivity(tabPageFile, selectedTabPage);
+            TogglePanelActivity(uiDuplicateGroupPage, selectedTabPage);
+            TogglePanelActivity(tabPageMapping, selectedTabPage);
+            TogglePanelActivity(tabPageChanges, selectedTabPage);
+            TogglePanelActivity(tabPageConflict, selectedTabPage);
         }
 
         /// <summary>
@@ -859,10 +824,8 @@ namespace BralaNex
             if (row == null)
                 return;
 
-            // An Invalid target state is reset to the default before the decision is applied.
-            // Other states are kept.
-            var targetState = row.TargetState == StationImportTargetState.Invalid ? default(StationImportTargetState) : row.TargetState;
-            row.Apply(new StationImportAnalysisResult(row, value, targetState, value == ImportReviewAction.Update ? "Update" : "Saved to batch"));
+            // The status from the analysis is kept; only the decision changes.
+            row.Action = value;
 
             reviewGridView.RefreshRow(reviewGridView.FocusedRowHandle);
             // Moving focus away and then to the first row forces the grid to re-evaluate the
@@ -872,7 +835,7 @@ namespace BralaNex
         }
 
         /// <summary>
-        /// Every visible row that still has no action is marked Delete. Rows that already have an
+        /// Every visible row that still has no action is marked Ignore. Rows that already have an
         /// action keep it.
         /// </summary>
         private void RecordExcludeDecision()
@@ -881,11 +844,301 @@ namespace BralaNex
             {
                 var rowHandle = reviewGridView.GetVisibleRowHandle(i);
 
-                if (reviewGridView.GetRow(rowHandle) is StationImportReviewRow row && row.Action == ImportReviewAction.None)
-                    row.Action = ImportReviewAction.Delete;
+                if (reviewGridView.GetRow(rowHandle) is StationImportReviewRow row && row.Action == ImportReviewAction.Undecided)
+                    row.Action = ImportReviewAction.Ignore;
 
                 reviewGridView.RefreshRow(rowHandle);
             }
+        }
+
+        private void InitializeReviewColors()
+        {
+            // New stations are shown in the created colour, fixed once it is set.
+            if (_createdColorLocked)
+                return;
+            _createdBackColor = LightGreen;
+            _createdColorLocked = true;
+        }
+
+        private void LockScreen()
+        {
+            xtraTabControl1.Enabled = false;
+            UseWaitCursor = true;
+        }
+
+        private void UnlockScreen()
+        {
+            xtraTabControl1.Enabled = true;
+            UseWaitCursor = false;
+        }
+
+        private async Task ShowProgressAsync(Task task, string caption, string description)
+        {
+            ShowProgress(caption, description);
+            try
+            {
+                await task;
+            }
+            finally
+            {
+                CloseProgress();
+            }
+        }
+
+        private async Task<T> ShowProgressAsync<T>(Task<T> task, string caption, string description)
+        {
+            await ShowProgressAsync((Task)task, caption, description);
+            return await task;
+        }
+
+        /// <summary>
+        /// Colours the headers of the tabs that still need the user: names left unmapped and rows
+        /// left undecided. A warning that no longer applies is cleared.
+        /// </summary>
+        private void SetAllWarningAppearance()
+        {
+            tabPageMapping.AppearanceHeader.BackColor = HasNullMapping() ? LightBlue : Color.Empty;
+            uiDuplicateGroupPage.AppearanceHeader.BackColor = HasNullChanges() ? LightBlue : Color.Empty;
+            if (!HasNullMapping())
+                DisplayImporterWarning("mapping", "");
+            if (!HasNullChanges())
+                DisplayImporterWarning("changes", "");
+        }
+
+        /// <summary>
+        /// A file row that cannot be imported as it stands (a name unmapped or missing) is shown in
+        /// the warning colour.
+        /// </summary>
+        private void GridView1_RowCellStyle(object sender, RowCellStyleEventArgs e)
+        {
+            if (e.RowHandle >= 0 && e.RowHandle < _mappedReviewRows.Count && _mappedReviewRows[e.RowHandle].IsIgnored)
+                e.Appearance.ForeColor = Color.Firebrick;
+        }
+
+        /// <summary>
+        /// Reads every chosen file into one list of rows; nothing is applied to the form yet.
+        /// </summary>
+        internal async Task<(NoteImportProcessor.StationImportFileLoadResult Parser, int AppendedRowCount)> OpenAndAppendStationFilesAsync(string[] fileNames)
+        {
+            var parser = new NoteImportProcessor.StationImportFileLoadResult();
+            foreach (var fileName in fileNames)
+                parser.ImportedRows.AddRange((await Task.Run(() => NoteImportProcessor.ReadStationImportFile(fileName))).ImportedRows);
+            return (parser, parser.ImportedRows.Count);
+        }
+
+        /// <summary>
+        /// Appends the rows read to the list, adds their new names to the mapping lists (mapped to
+        /// the stored item of the same name when there is one) and compares them with the stored
+        /// stations.
+        /// </summary>
+        internal async Task ApplyImportedStationRowsAsync(NoteImportProcessor.StationImportFileLoadResult parser)
+        {
+            _mappedRows = (_mappedRows ?? new List<ImportedStationRow>()).Concat(parser.ImportedRows).ToList();
+            BindingSource.DataSource = _mappedRows;
+
+            AddMappings(_mineMappings, NoteImportProcessor.GetUniqueMineNames(_mappedRows), _mines, x => x.Id, x => x.Name);
+            AddMappings(_levelMappings, NoteImportProcessor.GetUniqueLevelNames(_mappedRows), _levels, x => x.Id, x => x.Name);
+            AddMappings(_groupMappings, NoteImportProcessor.GetUniqueGroupNames(_mappedRows), _groups, x => x.Id, x => x.Name);
+            AddMappings(_userMappings, NoteImportProcessor.GetUniqueRecordedByNames(_mappedRows), _users, x => x.Id, x => x.Name);
+
+            await RefreshGridAsync();
+            EnableTabPageSelectionEvents();
+        }
+
+        /// <summary>
+        /// A name already in the list keeps its mapping. The comparison with stored names ignores
+        /// case and surrounding spaces.
+        /// </summary>
+        private static void AddMappings<TLookup, TId>(BindingList<ImportMappingSelection<TId>> mappings, IEnumerable<string> importedNames,
+            IEnumerable<TLookup> lookups, Func<TLookup, TId> getId, Func<TLookup, string> getName)
+        {
+            foreach (var name in importedNames.Where(n => !mappings.Any(m => string.Equals(m.ImportedValue, n, StringComparison.OrdinalIgnoreCase))))
+            {
+                var match = (lookups ?? Enumerable.Empty<TLookup>()).FirstOrDefault(x => string.Equals(Normalize(getName(x)), name, StringComparison.OrdinalIgnoreCase));
+                mappings.Add(match == null
+                    ? new ImportMappingSelection<TId> { ImportedValue = name }
+                    : new ImportMappingSelection<TId> { ImportedValue = name, Id = getId(match), Status = ImportMappingStatus.Mapped });
+            }
+        }
+
+        /// <summary>
+        /// Empties the file rows, the mapping lists and the review, so the next file starts a new
+        /// list.
+        /// </summary>
+        private void ClearParsedRowsAndUi()
+        {
+            _mappedRows = new List<ImportedStationRow>();
+            BindingSource.DataSource = _mappedRows;
+            _mineMappings.Clear();
+            _levelMappings.Clear();
+            _groupMappings.Clear();
+            _userMappings.Clear();
+            _mappedReviewRows = new List<MappedImportedStationRow>();
+            _reviewSummary = new StationImportAnalysisSummary();
+            SetMappedReviewSummary(_reviewSummary);
+            DisplayReviewRowsReadyForApproval(0);
+        }
+
+        private List<MappedImportedStationRow> ApplyCurrentMappings(List<ImportedStationRow> rows)
+        {
+            // Only names mapped to a stored item are applied; the rows of an unmapped or ignored
+            // name are left ignored.
+            return NoteImportProcessor.ApplyMappings(rows,
+                NoteImportProcessor.BuildMappingDictionary(_mineMappings.Where(x => x.Status == ImportMappingStatus.Mapped)),
+                NoteImportProcessor.BuildMappingDictionary(_levelMappings.Where(x => x.Status == ImportMappingStatus.Mapped)),
+                NoteImportProcessor.BuildMappingDictionary(_groupMappings.Where(x => x.Status == ImportMappingStatus.Mapped)),
+                NoteImportProcessor.BuildMappingDictionary(_userMappings.Where(x => x.Status == ImportMappingStatus.Mapped)));
+        }
+
+        private void SetMappedReviewSummary(StationImportAnalysisSummary summary)
+        {
+            _reviewRows = CreateReviewRows(summary);
+            reviewGridControl.DataSource = _reviewRows;
+            labelControl12.Text = summary.NewStationCount.ToString();
+            labelControl14.Text = summary.ExactDuplicateCount.ToString();
+            labelControl16.Text = summary.ConflictCount.ToString();
+            labelControl18.Text = summary.IgnoredRowCount.ToString();
+            gridView1.RefreshData();
+            SetAllWarningAppearance();
+        }
+
+        private void DisplayReviewRowsReadyForApproval(int count)
+        {
+            labelControl2.Text = $"{count} station row{(count == 1 ? "" : "s")} ready for approval";
+            labelControl20.Text = _reviewRows.Count(x => x.Action == ImportReviewAction.Import).ToString();
+            labelControl22.Text = _reviewRows.Count(x => x.Action == ImportReviewAction.Ignore).ToString();
+            labelControl24.Text = _reviewRows.Count(x => x.Action == ImportReviewAction.Undecided).ToString();
+        }
+
+        /// <summary>
+        /// Applies the current mappings and compares the pending rows with the stored stations
+        /// again. A decision already made is kept for a row whose status has not changed (rows keep
+        /// their order, new files being appended at the end).
+        /// </summary>
+        private void RefreshReviewGridFromCurrentPending()
+        {
+            reviewGridView.CloseEditor();
+            var previous = _reviewRows.ToList();
+            _mappedReviewRows = ApplyCurrentMappings(_mappedRows);
+            _reviewSummary = DeduplicateMappedRows(_mappedReviewRows, _existingStations);
+            SetMappedReviewSummary(_reviewSummary);
+            for (int i = 0; i < previous.Count && i < _reviewRows.Count; i++)
+                if (previous[i].Status == _reviewRows[i].Status)
+                    _reviewRows[i].Action = previous[i].Action;
+            DisplayReviewRowsReadyForApproval(_reviewRows.Count);
+            SetAllWarningAppearance();
+        }
+
+        private void UpdateSelectedReviewRecord()
+        {
+            reviewGridView.RefreshRow(reviewGridView.FocusedRowHandle);
+            DisplayReviewRowsReadyForApproval(_reviewRows.Count);
+            SetAllWarningAppearance();
+        }
+
+        private List<StationDataModel> GetReviewModelsForSelectedActions()
+        {
+            return GetModelsForProcessing(_reviewRows.Where(x => x.Action == ImportReviewAction.Import).ToList());
+        }
+
+        /// <summary>
+        /// A row matched to a stored station updates that station with the imported values; any
+        /// other row becomes a new station.
+        /// </summary>
+        private StationDataModel ToModel(StationImportReviewRow row)
+        {
+            var station = _existingStations?.FirstOrDefault(x => row.ExistingStationId == x.Id) ?? new StationDataModel();
+            station.StationName = row.StationName;
+            station.Description = row.Description;
+            station.MineId = row.MineId;
+            station.LevelId = row.LevelId;
+            station.GroupId = row.GroupId;
+            station.RecordedById = row.RecordedById ?? station.RecordedById;
+            station.X = row.X;
+            station.Y = row.Y;
+            station.Z = row.Z;
+            station.Area = row.Area;
+            station.AreaUnit = row.AreaUnit;
+            station.IsModified = true;
+            return station;
+        }
+
+        /// <summary>
+        /// Saves the stations and returns how many were stored; the data access shows any that
+        /// failed.
+        /// </summary>
+        private async Task<int> SaveStationsAsync(List<StationDataModel> stations)
+        {
+            await DataAccess.ProcessChangesAsync(stations);
+            return stations.Count(x => !x.IsNew && !x.IsModified);
+        }
+
+        private void HighlightReviewColumn(RowCellStyleEventArgs e, Color color)
+        {
+            e.Appearance.BackColor = color;
+        }
+
+        private void HighlightSourceStatus(RowCellStyleEventArgs e, ImportedStationStatus status)
+        {
+            e.Appearance.BackColor = status == ImportedStationStatus.NewStation ? _createdBackColor
+                : status == ImportedStationStatus.Conflict ? Color.MistyRose : Color.Gainsboro;
+        }
+
+        private void HighlightAction(RowCellStyleEventArgs e, ImportReviewAction action)
+        {
+            e.Appearance.BackColor = action == ImportReviewAction.Import ? LightGreen
+                : action == ImportReviewAction.Undecided ? LightBlue : Color.Gainsboro;
+        }
+
+        /// <summary>
+        /// Shows a warning for one area of the importer: the review rows ("row"), the mappings
+        /// ("mapping") or the changes ("changes"). An empty message clears it.
+        /// </summary>
+        private void DisplayImporterWarning(string area, string message)
+        {
+            var label = area == "mapping" ? labelControl8 : area == "changes" ? labelControl10 : labelControl3;
+            if (label.Text != message)
+                label.Text = message;
+        }
+
+        private void LoadMineMappingEditor(RepositoryItemLookUpEdit editor) => mineMappingEditor = editor;
+
+        private void LoadLevelMappingEditor(RepositoryItemLookUpEdit editor) => levelMappingEditor = editor;
+
+        private void LoadGroupMappingEditor(RepositoryItemLookUpEdit editor) => groupMappingEditor = editor;
+
+        private void LoadUserMappingEditor(RepositoryItemLookUpEdit editor) => userMappingEditor = editor;
+
+        private static string Normalize(string value)
+        {
+            return (value ?? string.Empty).Trim();
+        }
+
+        private bool HasNullMapping()
+        {
+            return _mineMappings.Cast<IImportMappingSelection>().Concat(_levelMappings).Concat(_groupMappings).Concat(_userMappings)
+                .Any(x => x.Status == ImportMappingStatus.Unmapped);
+        }
+
+        private void HandleMapValues()
+        {
+            DisplayImporterWarning("mapping", "Some imported names are not mapped yet: choose the stored item for each, then Accept on the Review tab.");
+        }
+
+        private bool HasNullChanges()
+        {
+            return _reviewRows.Any(x => x.Action == ImportReviewAction.Undecided);
+        }
+
+        private void HandleChangeValues()
+        {
+            DisplayImporterWarning("changes", "Some rows have no action yet: choose Import or Ignore for each on the Review tab.");
+        }
+
+        private async Task ProcessSelectedTabLoad(bool forceRefresh)
+        {
+            _existingStations = await DataAccess.GetAllStations(forceRefresh);
+            RefreshReviewGridFromCurrentPending();
         }
 
         protected override void Dispose(bool disposing)
@@ -893,6 +1146,26 @@ namespace BralaNex
             if (disposing && components != null)
                 components.Dispose();
             base.Dispose(disposing);
+        }
+    }
+
+    /// <summary>
+    /// Grid editors that list the values of the import enums.
+    /// </summary>
+    internal static class NoteActions
+    {
+        public static RepositoryItemLookUpEdit NoteImportReviewAction => EnumEditor<ImportReviewAction>();
+
+        public static RepositoryItemLookUpEdit ImportedStationStatus => EnumEditor<BralaNex.Utils.ImportedStationStatus>();
+
+        private static RepositoryItemLookUpEdit EnumEditor<T>()
+        {
+            return new RepositoryItemLookUpEdit
+            {
+                DataSource = Enum.GetValues(typeof(T)).Cast<T>().Select(x => new { Value = x, Name = x.ToString() }).ToList(),
+                ValueMember = "Value",
+                DisplayMember = "Name"
+            };
         }
     }
 }

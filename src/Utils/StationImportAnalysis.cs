@@ -79,6 +79,33 @@ namespace BralaNex.Utils
     public sealed class StationImportReviewRow
     {
         /// <summary>
+        /// Takes the row's values and status from the analysis; the action is left to the caller.
+        /// </summary>
+        public StationImportReviewRow(StationImportAnalysisResult result)
+        {
+            var source = result.ImportedRow.SourceRow;
+            ExcelRowNumber = source.ExcelRowNumber;
+            ExistingStationId = result.ExistingStationId;
+            StationName = source.StationName;
+            Description = source.Description;
+            MineId = result.ImportedRow.MineId;
+            LevelId = result.ImportedRow.LevelId;
+            GroupId = result.ImportedRow.GroupId;
+            RecordedById = result.ImportedRow.RecordedById;
+            X = source.X;
+            Y = source.Y;
+            Z = source.Z;
+            PlanX = source.PlanX;
+            PlanY = source.PlanY;
+            PlanZ = source.PlanZ;
+            Area = source.Area;
+            AreaUnit = source.AreaUnit;
+            HorizontalBearing = source.HorizontalBearing;
+            VerticalDirection = source.VerticalDirection;
+            Status = result.Status;
+        }
+
+        /// <summary>
         /// Spreadsheet row number, used to point the user back to the source line.
         /// </summary>
         public int ExcelRowNumber { get; set; }
