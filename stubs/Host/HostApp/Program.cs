@@ -7,6 +7,8 @@ namespace Host
         {
             if (args.Length > 0 && args[0] == "map")
                 MapExample.Run(args);
+            else if (args.Length > 0 && args[0] == "records")
+                RecordImportExample.Run(args);
         }
     }
 }
