@@ -33,7 +33,7 @@ namespace BralaNex.DataAccess
 		private SQLiteConnection _db;
 		private readonly CurrentUser _currentUser = new CurrentUser();
 		private readonly ApiCalls _api;
-		private readonly Dictionary<Type, IList> _lookupCache = new Dictionary<Type, IList>();
+		private readonly System.Collections.Concurrent.ConcurrentDictionary<Type, IList> _lookupCache = new System.Collections.Concurrent.ConcurrentDictionary<Type, IList>();
 
 		/// <summary>
 		/// Every model stored in the local file, in the order a sync sends them: rows that others
