@@ -39,20 +39,25 @@ namespace BralaNex
 
 		public NoteLogin()
 		{
-			notesDataAccess = new NotesSupabaseAccess();
-			progressController = new ProgressController();
+			notesDataAccess = VentsimNote.GetNotesDataAccess();
+			progressController = new ProgressController(this);
 			InitializeComponent();
 		}
 
 		public NoteLogin(INotesDataAccess dataAccess)
 		{
 			notesDataAccess = dataAccess;
-			progressController = new ProgressController();
+			progressController = new ProgressController(this);
 			InitializeComponent();
 		}
 
 		/// <summary>
-		/// Async void event handler: an exception from AuthenticateUser is not caught here.
+		/// Shows a message to the user; tests put their own in its place so no box opens.
+		/// </summary>
+		internal static Func<string, string, MessageBoxButtons, MessageBoxIcon, DialogResult> ShowMessage = MessageBox.Show;
+
+		/// <summary>
+		/// Async void event handler: an exception from LoginAsync is not caught here.
 		/// </summary>
 		private async void LoginButton_Click(object a, EventArgs b)
 		{
@@ -61,28 +66,28 @@ namespace BralaNex
 			// here or at registration.
 			var password = this.loginPasswordTextEdit.Text.Trim();
 
-			bool isAuthenticated = await DataAccess.AuthenticateUser(email, password);
+			bool isAuthenticated = await DataAccess.LoginAsync(email, password);
 
 			if (isAuthenticated)
 			{
-				MessageBox.Show("Login successful!", "Success", MessageBoxButtons.OK, MessageBoxIcon.Information);
+				ShowMessage("Login successful!", "Success", MessageBoxButtons.OK, MessageBoxIcon.Information);
 				this.DialogResult = DialogResult.OK;
 				this.Hide();
 			}
 			else
 			{
-				MessageBox.Show("Login failed. Please check your username and password.",
+				ShowMessage("Login failed. Please check your username and password.",
 					"Login Failed", MessageBoxButtons.OK, MessageBoxIcon.Warning);
 			}
 		}
 
-		private void RegisterButton_Click(object a, EventArgs b)
+		private async void RegisterButton_Click(object a, EventArgs b)
 		{
 			var emailAddress = this.registerEmailTextEdit.Text.Trim();
 			var emailRegex = new Regex(@"^[^@\s]+@[^@\s]+\.[^@\s]+$");
 			if (!emailRegex.IsMatch(emailAddress))
 			{
-				MessageBox.Show("Please enter a valid email address.", "Invalid Email", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+				ShowMessage("Please enter a valid email address.", "Invalid Email", MessageBoxButtons.OK, MessageBoxIcon.Warning);
 				return;
 			}
 
@@ -90,7 +95,7 @@ namespace BralaNex
 			var confirm = this.confirmPasswordTextEdit.Text.Trim();
 			if (password != confirm)
 			{
-				MessageBox.Show("Passwords do not match.", "Invalid Input", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+				ShowMessage("Passwords do not match.", "Invalid Input", MessageBoxButtons.OK, MessageBoxIcon.Warning);
 				return;
 			}
 
@@ -98,35 +103,35 @@ namespace BralaNex
 			// Registration only goes on at "Strong"; "Medium" is rejected as well.
 			if (passwordStrength.ToString() != "Strong")
 			{
-				MessageBox.Show("Password is not strong enough. Please choose a stronger password.",
+				ShowMessage("Password is not strong enough. Please choose a stronger password.",
 					"Weak Password", MessageBoxButtons.OK, MessageBoxIcon.Warning);
 				return;
 			}
 
 			// Check for password breaches
-			progressController.StartProgress(this, "checking password", false);
+			progressController.ShowProgress("checking password");
 			try
 			{
 				if (this.checkBreachCheckEdit.Checked)
 				{
-					// Blocks the UI thread on .Result until the check finishes or the 3-second
+					// Awaited, so the window keeps running until the check finishes or the 3-second
 					// limit passes. Failures surface as an exception and are handled below.
-					bool isBreached = new Constants.HIBPChecker("VentsimNotes").CheckPasswordAsync(password, TimeSpan.FromSeconds(3)).Result;
+					bool isBreached = await new Constants.HIBPChecker("VentsimNotes").CheckPasswordAsync(password, TimeSpan.FromSeconds(3));
 					if (isBreached)
 					{
-						MessageBox.Show("Invalid password.");
+						ShowMessage("Invalid password.", "", MessageBoxButtons.OK, MessageBoxIcon.None);
 						return;
 					}
 				}
 			}
 			catch (Exception ex)
 			{
-				MessageBox.Show("We cannot tell if this is a valid password now. Please, try again later.");
+				ShowMessage("We cannot tell if this is a valid password now. Please, try again later.", "", MessageBoxButtons.OK, MessageBoxIcon.None);
 				return;
 			}
 			finally
 			{
-				progressController.StopProgress();
+				progressController.CloseProgress();
 			}
 
 			var firstName = this.firstNameTextEdit.Text.Trim();
@@ -137,17 +142,16 @@ namespace BralaNex
 			// just "Le".
 			var displayAbbreviation = firstName.Substring(0, Math.Min(1, firstName.Length)) + lastName.Substring(0, Math.Min(2, lastName.Length));
 
-			var resp = DataAccess.RegisterUser(displayName, displayAbbreviation, emailAddress, password).Result;
-			// Any account type other than ItsWriter is treated as an existing account for this
-			// email.
-			if (resp != NoteUser.AccountType.ItsWriter)
+			var resp = await DataAccess.UserRegistration(new RegisterRequestDto { Firstname = firstName, LastName = lastName, Email = emailAddress, Password = password });
+			// A refused registration is treated as an existing account for this email.
+			if (!resp)
 			{
-				MessageBox.Show("It seems an account already exists with this email. Try logging in instead or using another email address. \r\n"
-					+ "If you have forgotten your password, go to www.notesportal.example (under products) and click on Ventsim Notes.");
+				ShowMessage("It seems an account already exists with this email. Try logging in instead or using another email address. \r\n"
+					+ "If you have forgotten your password, go to www.notesportal.example (under products) and click on Ventsim Notes.", "", MessageBoxButtons.OK, MessageBoxIcon.None);
 				return;
 			}
 
-			MessageBox.Show("Thank you for registering. You can login now.", "Thank for registering", MessageBoxButtons.OK, MessageBoxIcon.Information);
+			ShowMessage("Thank you for registering. You can login now.", "Thank for registering", MessageBoxButtons.OK, MessageBoxIcon.Information);
 			this.DialogResult = DialogResult.OK;
 			this.Hide();
 		}
@@ -157,7 +161,7 @@ namespace BralaNex
 			var progressText = "Checking password";
 			var hIBPChecker = new Constants.HIBPChecker("VentsimNotes");
 
-			progressController.StartProgress(this, progressText);
+			progressController.ShowProgress(progressText);
 			try
 			{
 				var response = hIBPChecker.CheckPasswordAsync(password, TimeSpan.FromSeconds(3));
@@ -196,7 +200,7 @@ namespace BralaNex
 			}
 			finally
 			{
-				progressController.StopProgress();
+				progressController.CloseProgress();
 			}
 		}
 

@@ -5,6 +5,7 @@ using BralaNex.ColumnEditors;
 using BralaNex.DataAccess;
 using BralaNex.Utils;
 using System.Runtime.CompilerServices;
+using System.Threading.Tasks;
 
 
 namespace BralaNex
@@ -20,6 +21,21 @@ namespace BralaNex
         /// <param name="owner">The owner window, used to display the <see cref="VentsimNoteMain"/> form.</param>
         public static void LaunchMain(IWin32Window? owner = null)
         {
+            var dataAccess = GetNotesDataAccess();
+            // Initialize loads the settings, opens the local file and restores a saved session.
+            Task.Run(() => dataAccess.Initialize()).GetAwaiter().GetResult();
+
+            // After registering, the user is asked to sign in with the new account.
+            while (!dataAccess.IsLoggedIn)
+            {
+                using (var login = new NoteLogin(dataAccess))
+                {
+                    if (login.ShowDialog(owner) != DialogResult.OK)
+                        return;
+                }
+            }
+
+            GetVentsimNoteMain().Show(owner);
         }
 
         /// <summary>
@@ -42,7 +58,7 @@ namespace BralaNex
         /// </summary>
         public static VentsimNoteMain GetVentsimNoteMain()
         {
-            return null;
+            return _serviceProvider.GetRequiredService<VentsimNoteMain>();
         }
 
         /// <summary>
@@ -53,7 +69,13 @@ namespace BralaNex
         private static ServiceProvider CreateServiceProvider()
         {
             // Set up dependency injection
-            return null;
+            var services = new ServiceCollection();
+            services.AddSingleton<INotesDataAccess>(_ => new NotesDataAccess());
+            services.AddSingleton<VentsimNoteLookups>();
+            services.AddSingleton<ModelMapper>();
+            // A window is disposed when it closes, so each request gets a new one.
+            services.AddTransient<VentsimNoteMain>();
+            return services.BuildServiceProvider();
         }
 
         /// <summary>
@@ -62,17 +84,17 @@ namespace BralaNex
         /// </summary>
         public static INotesDataAccess GetNotesDataAccess()
         {
-            return null;
+            return _serviceProvider.GetRequiredService<INotesDataAccess>();
         }
 
         public static VentsimNoteLookups GetVentsimNoteLookups()
         {
-            return null;
+            return _serviceProvider.GetRequiredService<VentsimNoteLookups>();
         }
 
         public static ModelMapper GetModelMapper()
         {
-            return null;
+            return _serviceProvider.GetRequiredService<ModelMapper>();
         }
     }
 }

@@ -8,9 +8,20 @@ namespace BralaNex
     public partial class VentsimNoteMain : VentsimNotesForm
     {
         /// <summary>
+        /// The last user's edit shown on the form, and the one waiting for timerDisableLastUser.
+        /// </summary>
+        private string MainFormLastEditUse = "";
+        private string MainFormLastEditTemp = "";
+
+        public VentsimNoteLookups VentsimNoteLookups { get; }
+
+        public INotesDataAccess NotesDataAccess { get; }
+
+        /// <summary>
         /// Both dependencies are stored only after InitializeComponent and the timer hookups.
         /// </summary>
         public VentsimNoteMain(INotesDataAccess notesDataAccess, VentsimNoteLookups ventsimNoteLookups)
+            : base(notesDataAccess, ventsimNoteLookups)
         {
             InitializeComponent();
             timerData.Tick += new System.EventHandler(timerData_Tick);
@@ -27,6 +38,14 @@ namespace BralaNex
 
             VentsimNoteLookups = ventsimNoteLookups;
             NotesDataAccess = notesDataAccess;
+        }
+
+        /// <summary>
+        /// Reloads the window's data at each tick.
+        /// </summary>
+        private async void timerData_Tick(object sender, EventArgs e)
+        {
+            await LoadDataAsync();
         }
     }
 }

@@ -12,7 +12,6 @@ using System.Threading.Tasks;
 using System.Windows.Forms;
 using BralaNex.ColumnEditors;
 using BralaNex.DataAccess;
-using BralaNex.Exceptions;
 using BralaNex.Utils;
 
 namespace BralaNex
@@ -71,7 +70,7 @@ namespace BralaNex
         {
             InitializeComponent();
 
-            _progressController = new ProgressController(panelSpinner, lblStatus);
+            _progressController = new ProgressController(this);
 
             _openFormButton = new RepositoryItemButtonEdit();
             // The default ellipsis button is removed so the cell shows only the edit glyph.
@@ -89,7 +88,7 @@ namespace BralaNex
             _openFormButton.Buttons.Add(editButton);
             // The lambda is async void from the grid's point of view; exceptions escaping
             // LoadSelectedRecordInMainFormAsync are not caught here.
-            _openFormButton.ButtonPressed += async (s, e) => await LoadSelectedRecordInMainFormAsync(EditRecords.Edit);
+            _openFormButton.ButtonPressed += async (s, e) => await LoadSelectedRecordInMainFormAsync(newRecord: false);
 
             BindingSource = new();
             gridControlHistory.DataSource = BindingSource;
@@ -163,7 +162,7 @@ namespace BralaNex
 
             try
             {
-                _progressController.StartOperation("Searching...", ProgressType.Report);
+                _progressController.ShowProgress("Searching...");
 
                 var filterParams = GetCurrentReportFilterParameters();
 
@@ -182,7 +181,7 @@ namespace BralaNex
                 if (cancellationToken.IsCancellationRequested)
                     return;
 
-                var dataTable = await DataAccess.GetHistoryNotesReportAsync(filterParams, cancellationToken);
+                var dataTable = await DataAccess.GetHistoryReport(filterParams);
 
                 // Checked again after the await because a newer search may have cancelled this
                 // token while the report was loading; returning here keeps the stale table out of
@@ -213,26 +212,31 @@ namespace BralaNex
                 // and blocks every later search.
                 _searchInProgress = false;
                
-                _progressController.Complete();
-                // The progress panel is hidden on a delay so the completion status stays readable
-                // after short searches.
-                _progressController.HideAfterDelay(TimeSpan.FromSeconds(5));
+                _progressController.CloseProgress();
             }
         }
 
         private async Task EditSelectedRecordAsync()
         {
-            await LoadSelectedRecordInMainFormAsync(EditRecords.Edit);
+            await LoadSelectedRecordInMainFormAsync(newRecord: false);
         }
 
         private async Task CreateNewRecordAsync()
         {
-            await LoadSelectedRecordInMainFormAsync(EditRecords.New);
+            await LoadSelectedRecordInMainFormAsync(newRecord: true);
         }
 
         private async void gridViewHistory_DoubleClick(object? sender, EventArgs e)
         {
             await EditSelectedRecordAsync();
         }
+
+        // Left for the issue on records and history, which fills them: the filter lookups, the
+        // filters read from them, and opening the selected record.
+        private Task RefreshLookupControls() => Task.CompletedTask;
+
+        private HistoryReportFilterParams GetCurrentReportFilterParameters() => new HistoryReportFilterParams();
+
+        private Task LoadSelectedRecordInMainFormAsync(bool newRecord) => Task.CompletedTask;
     }
 }

@@ -9,8 +9,6 @@ using DevExpress.XtraEditors.Controls;
 using DevExpress.XtraEditors.Repository;
 using BralaNex.DataAccess;
 using BralaNex.Model;
-using BralaNex.ViewModels;
-using BralaNex.VentsimManority;
 using VentsimObjects;
 
 namespace BralaNex.ColumnEditors
@@ -23,6 +21,21 @@ namespace BralaNex.ColumnEditors
         {
             _dataAccess = dataAccess;
         }
+
+        /// <summary>
+        /// Uses the module's shared data access.
+        /// </summary>
+        public VentsimNoteLookups() : this(VentsimNote.GetNotesDataAccess())
+        {
+        }
+
+        /// <summary>
+        /// The stored record types and site statuses, for callers that check a row against them
+        /// synchronously; the data access answers from its cache after the first load.
+        /// </summary>
+        public List<RecordTypeDataModel> RecordTypes => Task.Run(() => _dataAccess.GetAllRecordTypes()).GetAwaiter().GetResult();
+
+        public List<SiteStatusDataModel> SiteStatuses => Task.Run(() => _dataAccess.GetAllSiteStatuses()).GetAwaiter().GetResult();
 
         /// <summary>
         /// Builds a new grid repository editor and fills it from the loader. Each call creates a
@@ -120,117 +133,117 @@ namespace BralaNex.ColumnEditors
 
         public async Task<RepositoryItemLookUpEdit> GetMinesLookupEditor()
         {
-            return await GetEntityLookupEditor(_dataAccess.GetAllSitesAsync,
-                                                "SA_ID",
-                                                "SA_PropertyTitle", "");
+            return await GetEntityLookupEditor(_dataAccess.GetAllMines,
+                                                "Id",
+                                                "Name", "");
         }
 
         public async Task<RepositoryItemLookUpEdit> GetGroupsLookupEditor()
         {
-            return await GetEntityLookupEditor(_dataAccess.GetAllGroupsAsync,
+            return await GetEntityLookupEditor(_dataAccess.GetAllGroups,
                                                 "Id",
-                                                "GroupName", "");
+                                                "Name", "");
         }
 
         public async Task<RepositoryItemLookUpEdit> GetActivitiesLookupEditor()
         {
-            return await GetEntityLookupEditor(_dataAccess.GetAllActivitiesAsync,
-                                                "MI_Id",
-                                                "MI_Description", "");
+            return await GetEntityLookupEditor(_dataAccess.GetAllActivities,
+                                                "Id",
+                                                "Name", "");
         }
 
         /// <summary>
-        /// Text-valued variant: the stored cell value is the description itself rather than MI_Id,
-        /// so the column must hold text, and two activities with the same description cannot be
+        /// Text-valued variant: the stored cell value is the name itself rather than the Id,
+        /// so the column must hold text, and two activities with the same name cannot be
         /// told apart.
         /// </summary>
         public async Task<RepositoryItemLookUpEdit> GetActivitiesLookupEditorTextValue()
         {
-            return await GetEntityLookupEditor(_dataAccess.GetAllActivitiesAsync,
-                                                "MI_Description",
-                                                "MI_Description", "");
+            return await GetEntityLookupEditor(_dataAccess.GetAllActivities,
+                                                "Name",
+                                                "Name", "");
         }
 
         /// <summary>
-        /// Value member is Depth, so a cell stores the depth and two levels with equal depth
-        /// resolve to the same entry. No nullText is given, so the default empty string applies.
+        /// Value member is the level's Id and the display is its Name. No nullText is given, so the
+        /// default empty string applies.
         /// </summary>
         public async Task<RepositoryItemLookUpEdit> GetLevelsLookupEditor()
         {
-            return await GetEntityLookupEditor(_dataAccess.GetAllLevelsAsync,
-                                                "Depth",
-                                                "Level");
+            return await GetEntityLookupEditor(_dataAccess.GetAllLevels,
+                                                "Id",
+                                                "Name");
         }
 
         public async Task<RepositoryItemLookUpEdit> GetSiteStatusLookupEditor()
         {
-            return await GetEntityLookupEditor(_dataAccess.GetAllSiteStatusesAsync,
+            return await GetEntityLookupEditor(_dataAccess.GetAllSiteStatuses,
                                                 "Id",
-                                                "Description", "");
+                                                "Status", "");
         }
 
         /// <summary>
-        /// Text-valued variant of the status lookup; the cell stores Description, not Id.
+        /// Text-valued variant of the status lookup; the cell stores Status, not Id.
         /// </summary>
         public async Task<RepositoryItemLookUpEdit> GetSiteStatusLookupEditorTextValue()
         {
-            return await GetEntityLookupEditor(_dataAccess.GetAllSiteStatusesAsync,
-                                                "Description",
-                                                "Description", "");
+            return await GetEntityLookupEditor(_dataAccess.GetAllSiteStatuses,
+                                                "Status",
+                                                "Status", "");
         }
 
         public async Task<RepositoryItemLookUpEdit> GetReasonsLookupEditor()
         {
-            return await GetEntityLookupEditor(_dataAccess.GetAllReasonsForSiteStatusAsync,
+            return await GetEntityLookupEditor(_dataAccess.GetAllReasons,
                                                 "Id",
-                                                "Description", "");
+                                                "Name", "");
         }
 
         /// <summary>
-        /// Text-valued variant of the reasons lookup; the cell stores Description, not Id.
+        /// Text-valued variant of the reasons lookup; the cell stores Name, not Id.
         /// </summary>
         public async Task<RepositoryItemLookUpEdit> GetReasonsLookupEditorTextValue()
         {
-            return await GetEntityLookupEditor(_dataAccess.GetAllReasonsForSiteStatusAsync,
-                                                "Description",
-                                                "Description", "");
+            return await GetEntityLookupEditor(_dataAccess.GetAllReasons,
+                                                "Name",
+                                                "Name", "");
         }
 
         public async Task<RepositoryItemLookUpEdit> GetManagersLookupEditor()
         {
-            return await GetEntityLookupEditor(_dataAccess.GetAllManagersAsync,
+            return await GetEntityLookupEditor(_dataAccess.GetAllManagers,
                                                 "Id",
-                                                "Displayed_fullname", "");
+                                                "Name", "");
         }
 
         public async Task<RepositoryItemLookUpEdit> GetUsersLookupEditor()
         {
-            return await GetEntityLookupEditor(_dataAccess.GetAllUsersAsync,
-                                                "UserId",
-                                                "UserFullName", "");
+            return await GetEntityLookupEditor(_dataAccess.GetAllUsers,
+                                                "Id",
+                                                "Name", "");
         }
 
         public async Task<RepositoryItemLookUpEdit> GetStationsLookupEditor()
         {
-            // Stations are keyed by SS_Name, so the stored value is the name and names must be
+            // Stations are keyed by StationName, so the stored value is the name and names must be
             // unique for the match to work.
-            return await GetEntityLookupEditor(_dataAccess.GetAllStationsAsync,
-                                                "SS_Name",
-                                                "SS_Name", "");
+            return await GetEntityLookupEditor(_dataAccess.GetAllStations,
+                                                "StationName",
+                                                "StationName", "");
         }
 
         public async Task<RepositoryItemLookUpEdit> GetRecordTypesLookupEditor()
         {
-            return await GetEntityLookupEditor(_dataAccess.GetAllRecordTypesAsync,
+            return await GetEntityLookupEditor(_dataAccess.GetAllRecordTypes,
                                                 "Id",
-                                                "RecordType", "");
+                                                "Name", "");
         }
 
         public async Task<RepositoryItemLookUpEdit> GetUnitsLookupEditor()
         {
-            return await GetEntityLookupEditor(_dataAccess.GetAllUnitsAsync,
+            return await GetEntityLookupEditor(_dataAccess.GetAllUnits,
                  "Id",
-                 "Unit", "");
+                 "Name", "");
         }
 
         // Public method to get the lookup editor using the static lists
@@ -256,18 +269,29 @@ namespace BralaNex.ColumnEditors
         /// Fixed list, so forceReload has no effect. A new list is returned on every call, so each
         /// editor gets its own copy.
         /// </summary>
-        Task<List<UnitDataModel>> GetAreaUnitsAsync(bool forceReload)
+        Task<List<AreaUnit>> GetAreaUnitsAsync(bool forceReload)
         {
             // Values are descriptions, so a stored cell must match these strings exactly, e.g.
             // "METRE SQUARE". Id order differs from the WellLogAreaUnits and XType order: METRE is
             // Id 2 but code 1.
-            return Task.FromResult(new List<UnitDataModel>
+            return Task.FromResult(new List<AreaUnit>
             {
-                     new UnitDataModel { Id = 0, UnitDescription = "FEET",  WellLogAreaUnits = 0, XType = 0 },
-                     new UnitDataModel { Id = 1, UnitDescription = "FEET SQUARE",  WellLogAreaUnits = 2, XType = 2 },
-                     new UnitDataModel { Id = 2, UnitDescription = "METRE",  WellLogAreaUnits = 1, XType = 1 },
-                     new UnitDataModel { Id = 3, UnitDescription = "METRE SQUARE",  WellLogAreaUnits = 3 , XType = 3}
+                     new AreaUnit { Id = 0, UnitDescription = "FEET",  WellLogAreaUnits = 0, XType = 0 },
+                     new AreaUnit { Id = 1, UnitDescription = "FEET SQUARE",  WellLogAreaUnits = 2, XType = 2 },
+                     new AreaUnit { Id = 2, UnitDescription = "METRE",  WellLogAreaUnits = 1, XType = 1 },
+                     new AreaUnit { Id = 3, UnitDescription = "METRE SQUARE",  WellLogAreaUnits = 3 , XType = 3}
             });
+        }
+
+        /// <summary>
+        /// One entry of the fixed area-unit list.
+        /// </summary>
+        class AreaUnit : TrackChangeProperties
+        {
+            public int Id { get; set; }
+            public string UnitDescription { get; set; }
+            public int WellLogAreaUnits { get; set; }
+            public int XType { get; set; }
         }
     }
 

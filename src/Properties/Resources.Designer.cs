@@ -90,6 +90,12 @@ namespace BralaNex.Properties {
                 return ((System.Drawing.Bitmap)(obj));
             }
         }
+        
+        internal static string Arial {
+            get {
+                return ResourceManager.GetString("Arial", resourceCulture);
+            }
+        }
     }
 }
 

@@ -97,5 +97,17 @@ namespace BralaNex.Properties {
                 this["UserPassword"] = value;
             }
         }
+        
+        [global::System.Configuration.UserScopedSettingAttribute()]
+        [global::System.Diagnostics.DebuggerNonUserCodeAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("")]
+        public string HIBPApiUrl {
+            get {
+                return ((string)(this["HIBPApiUrl"]));
+            }
+            set {
+                this["HIBPApiUrl"] = value;
+            }
+        }
     }
 }

@@ -5,6 +5,7 @@ using DevExpress.XtraGrid.Views.Grid;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.ComponentModel.DataAnnotations;
 using System.Drawing;
 using System.Linq;
 using System.Reflection;
@@ -95,12 +96,12 @@ namespace BralaNex.Utils
                     if (editing != null)
                     {
                         // Clear tooltips for this record at the start of validation
-                        if (_recordTooltips.ContainsKey(editing.IDString))
+                        if (_recordTooltips.ContainsKey(editing.IdString))
                         {
-                            foreach (var fieldKey in _recordTooltips[editing.IDString].Keys.ToList())
+                            foreach (var fieldKey in _recordTooltips[editing.IdString].Keys.ToList())
                             {
-                                _recordTooltips[editing.IDString][fieldKey].HasErrorTip = false;
-                                _recordTooltips[editing.IDString][fieldKey].HasOriginalValueTip = false;
+                                _recordTooltips[editing.IdString][fieldKey].HasErrorTip = false;
+                                _recordTooltips[editing.IdString][fieldKey].HasOriginalValueTip = false;
                             }
                         }
                         
@@ -173,12 +174,12 @@ namespace BralaNex.Utils
         {
             errorMessage = null;
 
-            var properties = typeof(T).GetProperties();
+            var properties = row.GetType().GetProperties();
 
             foreach (var property in properties)
             {
                 // Check if this property has the RequiredField attribute
-                var requiredAttr = property.GetCustomAttribute<RequiredFieldAttribute>();
+                var requiredAttr = property.GetCustomAttribute<RequiredAttribute>();
                 if (requiredAttr is not null)
                 {
                     var name = property.Name;
@@ -191,7 +192,7 @@ namespace BralaNex.Utils
                         errorMessage = $"Required field '{name}' is missing a value.  Please enter a value for this field.";
 
                         // Add error tooltip for this record and field
-                        GetOrCreateToolTipInfo(row.IDString, name).ErrorTip = errorMessage;
+                        GetOrCreateToolTipInfo(row.IdString, name).ErrorTip = errorMessage;
 
                         return false;
                     }
@@ -215,14 +216,14 @@ namespace BralaNex.Utils
             string propertyName = control.DataBindings.Count > 0 ? control.DataBindings[0].BindingMemberInfo.BindingField : null;
             if (string.IsNullOrEmpty(propertyName)) return;
             
-            var properties = typeof(T).GetProperties();
+            var properties = dataModel.GetType().GetProperties();
             foreach (var property in properties)
             {
                 // Check if this property matches the control's binding
                 if (property.Name != propertyName) continue;
                 
                 // Check if this property has required field validation
-                var requiredAttr = property.GetCustomAttribute<RequiredFieldAttribute>();
+                var requiredAttr = property.GetCustomAttribute<RequiredAttribute>();
                 if (requiredAttr != null)
                 {
                     var value = property.GetValue(dataModel);
@@ -262,7 +263,7 @@ namespace BralaNex.Utils
             e.Appearance.Options.UseFont = true;
             e.Appearance.Options.UseBackColor = true;
 
-            var hasErrorTip = _recordTooltips.TryGetValue(row.IDString, out var fields)
+            var hasErrorTip = _recordTooltips.TryGetValue(row.IdString, out var fields)
                               && fields.TryGetValue(e.Column.FieldName, out var toolTipInfo)
                               && toolTipInfo.HasErrorTip;
 
@@ -289,10 +290,10 @@ namespace BralaNex.Utils
             
             var columnName = e.Column.FieldName;
 
-            var originalValueString = dataAccess?.GetOriginalValue(row, columnName);
+            var originalValueString = GetOriginalValueTip(row, columnName);
             
             // Get ToolTipInfo for this record and field (don't create if doesn't exist)
-            if (_recordTooltips.TryGetValue(row.IDString, out var fields) && fields.TryGetValue(columnName, out var toolTipInfo)) {
+            if (_recordTooltips.TryGetValue(row.IdString, out var fields) && fields.TryGetValue(columnName, out var toolTipInfo)) {
                 if (!string.IsNullOrEmpty(originalValueString)) {
                     toolTipInfo.OriginalValueTip = originalValueString;
                 }
@@ -307,6 +308,48 @@ namespace BralaNex.Utils
         /// </summary>
         private void GridControl_MouseMove(object sender, MouseEventArgs e)
         {
+            if (!(sender is GridControl gridControl) || !(gridControl.MainView is GridView gridView)) return;
+
+            string toolTip = null;
+            var hitInfo = gridView.CalcHitInfo(e.Location);
+            if (hitInfo.InRow && hitInfo.Column != null && gridView.GetRow(hitInfo.RowHandle) is TrackChangeProperties row)
+            {
+                var columnName = hitInfo.Column.FieldName;
+                toolTip = _recordTooltips.TryGetValue(row.IdString ?? "", out var fields) && fields.TryGetValue(columnName, out var toolTipInfo)
+                    ? toolTipInfo.GetCombinedToolTip()
+                    : GetOriginalValueTip(row, columnName);
+            }
+
+            if (string.IsNullOrEmpty(toolTip))
+                gridControl.ToolTipController?.HideHint();
+            else
+                gridControl.ToolTipController?.ShowHint(toolTip, gridControl.PointToScreen(e.Location));
+        }
+
+        /// <summary>
+        /// The original value of an edited cell, as tooltip text; null for a cell not edited.
+        /// </summary>
+        private static string GetOriginalValueTip(TrackChangeProperties row, string columnName)
+        {
+            return row.IsFieldModified(columnName) ? $"Original value: {row.GetOriginalValue(columnName)}" : null;
+        }
+
+        /// <summary>
+        /// Starts validation for rows just bound to the grid: tooltips of the rows shown before
+        /// are dropped.
+        /// </summary>
+        public void InitializeAfterBinding()
+        {
+            ClearAllTooltips();
+        }
+
+        /// <summary>
+        /// Validates the focused row of the view; true when its required fields hold values.
+        /// </summary>
+        public bool ValidateGridRow(GridView gridView)
+        {
+            return !(gridView.GetRow(gridView.FocusedRowHandle) is TrackChangeProperties row)
+                   || ValidateRequiredFields(row, out _);
         }
        
         /// <summary>
@@ -328,8 +371,17 @@ namespace BralaNex.Utils
             return tooltipInfo;
         }
 
+        /// <summary>
+        /// Offline, the server cannot check rights, so a row the form does not allow to be fully
+        /// edited is not opened for editing.
+        /// </summary>
         public void Grid_ShowingEditor_RestrictOfflineEdits(object sender, CancelEventArgs e)
         {
+            if (dataAccess != null && !dataAccess.OnlineMode && sender is GridView gridView
+                && gridView.GetRow(gridView.FocusedRowHandle) is TrackChangeProperties row && !_canFullEditDeleteRow(row))
+            {
+                e.Cancel = true;
+            }
         }
         
         /// <summary>
@@ -372,7 +424,7 @@ namespace BralaNex.Utils
                 var propInfo = string.IsNullOrEmpty(propertyName) ? null : typeof(T).GetProperty(propertyName);
                 
                 // Check if property has RequiredField attribute
-                bool isRequired = propInfo?.GetCustomAttribute<RequiredFieldAttribute>() != null;
+                bool isRequired = propInfo?.GetCustomAttribute<RequiredAttribute>() != null;
                 
                 if (isRequired)
                 {
@@ -401,6 +453,11 @@ namespace BralaNex.Utils
         /// </summary>
         public void RequiredField_Validated(object sender, EventArgs e)
         {
+            if (sender is Control control && control.DataBindings.Count > 0
+                && control.DataBindings[0].BindingManagerBase?.Current is TrackChangeProperties dataModel)
+            {
+                HighlightInvalidRequiredField(control, dataModel);
+            }
         }
 
         /// <summary>
@@ -417,7 +474,7 @@ namespace BralaNex.Utils
                 foreach (var rowHandle in view.GetSelectedRows().OrderByDescending(r => r)) {
                     if (view.GetRow(rowHandle) is T row && _canFullEditDeleteRow(row)) {
                         deletedItems.Add(row);
-                        RemoveTooltipsForRecordId(row.IDString); // Remove tooltips for deleted records
+                        RemoveTooltipsForRecordId(row.IdString); // Remove tooltips for deleted records
                         bindingSource.Remove(row);
                     }
                 }
@@ -443,7 +500,7 @@ namespace BralaNex.Utils
                 if (!deletedItems.Contains(row)) {
                     deletedItems.Add(row);
                 }
-                RemoveTooltipsForRecordId(row.IDString);
+                RemoveTooltipsForRecordId(row.IdString);
             } 
         }
     }

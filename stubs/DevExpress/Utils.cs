@@ -124,7 +124,34 @@ namespace DevExpress.Utils
     /// <summary>Tooltip settings of a control; the grid shows cell tooltips when one is set.</summary>
     public class ToolTipController : Component
     {
+        private readonly ToolTip _toolTip = new ToolTip();
+        private string _shownText;
+
         public bool AllowHtmlText { get; set; }
         public bool ShowBeak { get; set; }
+
+        /// <summary>The control that uses this controller (set by the control).</summary>
+        internal Control Owner { get; set; }
+
+        /// <summary>Shows text beside the point (in screen coordinates) over the owner control.</summary>
+        public void ShowHint(string text, Point screenLocation)
+        {
+            if (Owner == null || text == _shownText) return;
+            _shownText = text;
+            var point = Owner.PointToClient(screenLocation);
+            _toolTip.Show(text, Owner, point.X + 12, point.Y + 16);
+        }
+
+        public void HideHint()
+        {
+            if (Owner != null && _shownText != null) _toolTip.Hide(Owner);
+            _shownText = null;
+        }
+
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing) _toolTip.Dispose();
+            base.Dispose(disposing);
+        }
     }
 }

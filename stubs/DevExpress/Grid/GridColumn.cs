@@ -57,6 +57,7 @@ namespace DevExpress.XtraGrid.Columns
         {
             OptionsColumn = new OptionsColumn(this);
             DisplayFormat.Changed += (s, e) => View?.InvalidateGrid();
+            AppearanceCell.Changed += (s, e) => OnLookChanged();
         }
 
         public string Name { get; set; }
@@ -72,6 +73,7 @@ namespace DevExpress.XtraGrid.Columns
 
         public Type UnboundDataType { get; set; }
         public OptionsColumn OptionsColumn { get; }
+        public AppearanceObject AppearanceCell { get; } = new AppearanceObject();
         public FormatInfo DisplayFormat { get; } = new FormatInfo();
 
         /// <summary>The editor of the column's cells: check edit, lookup or button edit change the cell kind.</summary>
@@ -184,6 +186,7 @@ namespace DevExpress.XtraGrid.Columns
             column.Visible = _visible;
             column.Width = _width;
             column.FillWeight = Math.Max(1, Math.Min(_width, 1000));
+            AppearanceCell.ApplyTo(column.DefaultCellStyle, null);
             if (OptionsColumn.FixedWidth)
             {
                 column.AutoSizeMode = DataGridViewAutoSizeColumnMode.None;

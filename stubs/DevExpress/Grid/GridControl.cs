@@ -137,7 +137,7 @@ namespace DevExpress.XtraGrid
         public ToolTipController ToolTipController
         {
             get => _toolTipController;
-            set { _toolTipController = value; Grid.ShowCellToolTips = true; }
+            set { _toolTipController = value; if (value != null) value.Owner = this; Grid.ShowCellToolTips = true; }
         }
 
         /// <summary>Binds the main view now, so its columns exist before the grid is shown.</summary>

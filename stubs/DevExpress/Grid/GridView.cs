@@ -355,6 +355,12 @@ namespace DevExpress.XtraGrid.Views.Grid
             grid.Invalidate();
         }
 
+        /// <summary>Removes the sorting the user set (the stand-in shows rows in list order and offers none).</summary>
+        public void ClearSorting() { }
+
+        /// <summary>Removes the column filters the user set (the stand-in offers none).</summary>
+        public void ClearColumnsFilter() { }
+
         public void BestFitColumns()
         {
             var grid = Grid;

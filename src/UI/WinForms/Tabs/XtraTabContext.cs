@@ -113,8 +113,8 @@ namespace BralaNex.UI.WinForms.Tabs
 
 		public int NextSchemeIndex(TabScheme current)
 		{
-			// The index runs from 0 to 9 and then wraps to 0, for example 9 goes to 0.
-			if (this.schemeIndex < 9)
+			// The index runs over the 9 schemes, 0 to 8, and then wraps to 0, for example 8 goes to 0.
+			if (this.schemeIndex < 8)
 			{
 				this.schemeIndex++;
 			}
@@ -130,6 +130,14 @@ namespace BralaNex.UI.WinForms.Tabs
 				return this.NextSchemeIndex(schemeAtIndex);
 			}
 			return this.schemeIndex;
+		}
+
+		/// <summary>
+		/// The scheme at a position in SchemeNames order, which is the order they are built in.
+		/// </summary>
+		public TabScheme GetSchemeAtIndex(int index)
+		{
+			return (TabScheme)this.schemes[TabScheme.NameOf((TabScheme.SchemeNames)index)];
 		}
 
 		private class SchemeNameComparer : IComparer
