@@ -1,0 +1,70 @@
+using System;
+using System.Linq;
+using System.Threading.Tasks;
+using System.Windows.Forms;
+using BralaNex;
+
+namespace Host
+{
+    /// <summary>
+    /// Example host: does the host program's part and no more.
+    ///   Host.exe [--api URL]            launches the module (VentsimNote.LaunchMain)
+    ///   Host.exe [--api URL] FormName   opens that form as the host's menu does, after signing in
+    /// --api sets the API address in the module's settings first.
+    /// </summary>
+    internal static class Program
+    {
+        [STAThread]
+        private static int Main(string[] args)
+        {
+            Application.EnableVisualStyles();
+            var rest = args.ToList();
+            if (rest.Count >= 2 && rest[0] == "--api")
+            {
+                VentsimNote.GetNotesDataAccess().SetUrl(rest[1]);
+                rest.RemoveRange(0, 2);
+            }
+
+            if (rest.Count == 0)
+            {
+                VentsimNote.LaunchMain();
+                var main = Application.OpenForms.OfType<VentsimNoteMain>().FirstOrDefault();
+                if (main != null)
+                    Application.Run(main);
+                return 0;
+            }
+
+            var formType = typeof(VentsimNote).Assembly.GetTypes()
+                .FirstOrDefault(t => t.Name == rest[0] && typeof(Form).IsAssignableFrom(t));
+            if (formType == null)
+            {
+                Console.Error.WriteLine($"No form named {rest[0]} in the module.");
+                return 1;
+            }
+            if (!SignIn())
+                return 0;
+            var form = (Form)Activator.CreateInstance(formType, VentsimNote.GetNotesDataAccess(), VentsimNote.GetVentsimNoteLookups());
+            Application.Run(form);
+            return 0;
+        }
+
+        /// <summary>
+        /// The sign-in LaunchMain does: the data access is initialised, and the sign-in window is
+        /// shown until someone is signed in or it is closed.
+        /// </summary>
+        private static bool SignIn()
+        {
+            var dataAccess = VentsimNote.GetNotesDataAccess();
+            Task.Run(() => dataAccess.Initialize()).GetAwaiter().GetResult();
+            while (!dataAccess.IsLoggedIn)
+            {
+                using (var login = new NoteLogin(dataAccess))
+                {
+                    if (login.ShowDialog() != DialogResult.OK)
+                        return false;
+                }
+            }
+            return true;
+        }
+    }
+}
