@@ -781,12 +781,8 @@ namespace BralaNex
         /// </summary>
         private void TogglePanelActivity(XtraTabPage previousPage, XtraTabPage setPage)
         {
-            if (previousPage == null || previousPage.Text != setPage.Text)
-                previousPage?.Controls.Cast<Control>()
-                    .OrderBy(e1 => e1 is XtraTabControl ? 0 : e1.TabIndex)
-                    .ToList().ForEach(e1 =>
-                        ToggleStatesOfAllChildControls(e1, false)
-                    );
+            if (previousPage != null && previousPage.Text != setPage.Text)
+                ToggleStatesOfAllChildControls(previousPage, false);
 
             ToggleStatesOfAllChildControls(setPage, true);
         }

@@ -1,11 +1,18 @@
 using System;
+using System.Collections.Generic;
 using System.ComponentModel;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using System.Threading.Tasks;
+using System.Windows.Forms;
+using BralaNex.ColumnEditors;
 using BralaNex.DataAccess;
 using BralaNex.Model;
 using BralaNex.Utils;
+using DevExpress.XtraEditors;
+using DevExpress.XtraGrid;
+using DevExpress.XtraTab;
 using NPOI.XSSF.UserModel;
 using Xunit;
 
@@ -98,5 +105,65 @@ namespace BralaNex.Tests
 			Assert.Equal("ft/s", review[2].Unit);
 			Assert.Equal(91.44, review[2].ImportedMetricValue, 6);
 		}
+
+		/// <summary>Pumps the window's messages until done holds (the form's handlers run on this thread).</summary>
+		private static void Pump(Func<bool> done)
+		{
+			var until = DateTime.Now.AddSeconds(20);
+			while (!done() && DateTime.Now < until)
+			{
+				Application.DoEvents();
+				Thread.Sleep(10);
+			}
+			Assert.True(done());
+		}
+
+		[Fact]
+		public void StationFileFromTheTemplateIsReviewedAndItsNewStationsSaved()
+		{
+			var mine = new MineDataModel { Name = "North", IsActive = true };
+			var level = new LevelDataModel { Name = "L1" };
+			var group = new GroupDataModel { Name = "Vent" };
+			var user = new UserDataModel { Id = Guid.NewGuid(), Firstname = "Ann", Lastname = "Lee", Email = "ann@example.com" };
+			Task.Run(async () =>
+			{
+				await _data.ProcessChangesAsync(new[] { mine });
+				await _data.ProcessChangesAsync(new[] { level });
+				await _data.ProcessChangesAsync(new[] { group });
+				await _data.ProcessChangesAsync(new[] { user });
+				await _data.ProcessChangesAsync(new[] { new StationDataModel { StationName = "S1", MineId = mine.Id, LevelId = level.Id, GroupId = group.Id, RecordedById = user.Id, X = 1, Y = 2, Z = 3 } });
+			}).Wait();
+			ImportTemplateBuilder.CreateStationTemplateFile(_xlsx);
+			FillDetail(
+				new object[] { "S1", "North", "L1", "Vent", "Ann Lee", 1.0, 2.0, 3.0 },
+				new object[] { "S2", "north", "L1", "Vent", "Ann Lee", 10.0, 20.0, 30.0 },
+				new object[] { "S3", "North", "L1", "Vent", "Ann Lee", 11.0, 21.0, 31.0 });
+
+			SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
+			using (var form = new VentsimNoteStationImporter(_data, new VentsimNoteLookups(_data)))
+			{
+				form.Show();
+				var grids = Descendants(form).OfType<GridControl>().ToList();
+				var review = grids.Single(g => g.Name == "reviewGridControl");
+				Pump(() => grids.Single(g => g.Name == "gridControl2").DataSource != null);
+
+				var read = form.OpenAndAppendStationFilesAsync(new[] { _xlsx });
+				Pump(() => read.IsCompleted);
+				var applied = form.ApplyImportedStationRowsAsync(read.Result.Parser);
+				Pump(() => applied.IsCompleted);
+				var rows = (BindingList<StationImportReviewRow>)review.DataSource;
+				Assert.Equal(new[] { ImportedStationStatus.ExactDuplicate, ImportedStationStatus.NewStation, ImportedStationStatus.NewStation }, rows.Select(r => r.Status).ToArray());
+				Assert.All(rows, r => Assert.Equal((mine.Id, level.Id, group.Id, (Guid?)user.Id), (r.MineId, r.LevelId, r.GroupId, r.RecordedById)));
+
+				Descendants(form).OfType<XtraTabControl>().First().SelectedTabPageIndex = 1;
+				Descendants(form).OfType<SimpleButton>().Single(b => b.Text == "Save All").PerformClick();
+				Pump(() => review.DataSource != rows);
+				Assert.Equal(new[] { "S1", "S2", "S3" }, Task.Run(() => _data.GetAllStations(true)).Result.Select(s => s.StationName).OrderBy(n => n));
+				Assert.All((BindingList<StationImportReviewRow>)review.DataSource, r => Assert.Equal(ImportedStationStatus.ExactDuplicate, r.Status));
+			}
+		}
+
+		private static IEnumerable<Control> Descendants(Control control) =>
+			control.Controls.Cast<Control>().SelectMany(c => new[] { c }.Concat(Descendants(c)));
 	}
 }
