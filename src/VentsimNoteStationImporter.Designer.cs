@@ -267,7 +267,7 @@ namespace BralaNex
             //
             // tabPageConflict: selecting it compares the import with the stored stations again.
             //
-            this.labelControl25.Text = "Selecting this tab reloads the stored stations and compares the imported rows with them again.";
+            this.labelControl25.Text = "Compare Again reloads the stored stations and compares the imported rows with them again (selecting this tab does so once after a file is opened).";
             this.labelControl26.Text = "A station with the same name in the same mine but other values is a Conflict: Import updates it, Ignore keeps the stored values.";
             this.simpleButton10.Text = "Compare Again";
             this.simpleButton10.Click += async (s, e) => await this.ProcessSelectedTabLoad(true);

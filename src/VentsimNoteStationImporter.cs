@@ -475,6 +475,7 @@ namespace BralaNex
         {
             if (e.Column.FieldName == nameof(ImportMappingSelection<int>.Id) && (sender as GridView)?.GetRow(e.RowHandle) is IImportMappingSelection selection)
                 selection.Status = selection.HasExistingId ? ImportMappingStatus.Mapped : ImportMappingStatus.Unmapped;
+            (sender as GridView)?.RefreshRow(e.RowHandle);
 
             simpleButton5.Enabled = true;
             simpleButton3.Enabled = true;
@@ -995,6 +996,8 @@ namespace BralaNex
             labelControl16.Text = summary.ConflictCount.ToString();
             labelControl18.Text = summary.IgnoredRowCount.ToString();
             gridView1.RefreshData();
+            gridView1.BestFitColumns();
+            reviewGridView.BestFitColumns();
             SetAllWarningAppearance();
         }
 
@@ -1008,18 +1011,20 @@ namespace BralaNex
 
         /// <summary>
         /// Applies the current mappings and compares the pending rows with the stored stations
-        /// again. A decision already made is kept for a row whose status has not changed (rows keep
-        /// their order, new files being appended at the end).
+        /// again. A decision already made (Import or Ignore) is kept for a row whose status has not
+        /// changed (rows keep their order, new files being appended at the end).
         /// </summary>
         private void RefreshReviewGridFromCurrentPending()
         {
-            reviewGridView.CloseEditor();
+            // Values still open in an editor (a mapping or an action being chosen) are taken first.
+            foreach (var view in new[] { reviewGridView, gridView2, gridView3, gridView4, gridView6 })
+                view.CloseEditor();
             var previous = _reviewRows.ToList();
             _mappedReviewRows = ApplyCurrentMappings(_mappedRows);
             _reviewSummary = DeduplicateMappedRows(_mappedReviewRows, _existingStations);
             SetMappedReviewSummary(_reviewSummary);
             for (int i = 0; i < previous.Count && i < _reviewRows.Count; i++)
-                if (previous[i].Status == _reviewRows[i].Status)
+                if (previous[i].Status == _reviewRows[i].Status && previous[i].Action != ImportReviewAction.Undecided)
                     _reviewRows[i].Action = previous[i].Action;
             DisplayReviewRowsReadyForApproval(_reviewRows.Count);
             SetAllWarningAppearance();

@@ -18,13 +18,14 @@ using Xunit;
 
 namespace BralaNex.Tests
 {
-	public class ImportTests : IDisposable
+	/// <summary>A temporary offline store and a temporary .xlsx file for each test.</summary>
+	public abstract class ImportTestBase : IDisposable
 	{
 		private readonly string _file = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".db");
-		private readonly string _xlsx = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".xlsx");
-		private readonly NotesDataAccess _data;
+		protected readonly string _xlsx = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".xlsx");
+		protected readonly NotesDataAccess _data;
 
-		public ImportTests()
+		protected ImportTestBase()
 		{
 			_data = new NotesDataAccess(_file);
 		}
@@ -36,7 +37,7 @@ namespace BralaNex.Tests
 		}
 
 		/// <summary>Writes the rows under the header of the template's "Detail" sheet.</summary>
-		private void FillDetail(params object[][] rows)
+		protected void FillDetail(params object[][] rows)
 		{
 			XSSFWorkbook workbook;
 			using (var stream = File.OpenRead(_xlsx))
@@ -55,7 +56,10 @@ namespace BralaNex.Tests
 			using (var stream = File.Create(_xlsx))
 				workbook.Write(stream);
 		}
+	}
 
+	public class RecordImportTests : ImportTestBase
+	{
 		[Fact]
 		public async Task RecordFileFromTheTemplateIsAnalysedAgainstStoredRecords()
 		{
@@ -106,6 +110,15 @@ namespace BralaNex.Tests
 			Assert.Equal(91.44, review[2].ImportedMetricValue, 6);
 		}
 
+	}
+
+	/// <summary>
+	/// Under Mono every window's async continuations go to the thread that made the first control, so
+	/// the tests that open windows share one collection, run on one thread.
+	/// </summary>
+	[Collection("Windows")]
+	public class StationImporterTests : ImportTestBase
+	{
 		/// <summary>Pumps the window's messages until done holds (the form's handlers run on this thread).</summary>
 		private static void Pump(Func<bool> done)
 		{
@@ -139,13 +152,17 @@ namespace BralaNex.Tests
 				new object[] { "S2", "north", "L1", "Vent", "Ann Lee", 10.0, 20.0, 30.0 },
 				new object[] { "S3", "North", "L1", "Vent", "Ann Lee", 11.0, 21.0, 31.0 });
 
+			// The window's async handlers continue on this thread, pumped by Pump.
+			var savedContext = SynchronizationContext.Current;
 			SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
 			using (var form = new VentsimNoteStationImporter(_data, new VentsimNoteLookups(_data)))
+			try
 			{
 				form.Show();
 				var grids = Descendants(form).OfType<GridControl>().ToList();
 				var review = grids.Single(g => g.Name == "reviewGridControl");
-				Pump(() => grids.Single(g => g.Name == "gridControl2").DataSource != null);
+				var tabs = Descendants(form).OfType<XtraTabControl>().First();
+				Pump(() => grids.Single(g => g.Name == "gridControl2").DataSource != null && review.DataSource != null && tabs.Enabled);
 
 				var read = form.OpenAndAppendStationFilesAsync(new[] { _xlsx });
 				Pump(() => read.IsCompleted);
@@ -155,11 +172,15 @@ namespace BralaNex.Tests
 				Assert.Equal(new[] { ImportedStationStatus.ExactDuplicate, ImportedStationStatus.NewStation, ImportedStationStatus.NewStation }, rows.Select(r => r.Status).ToArray());
 				Assert.All(rows, r => Assert.Equal((mine.Id, level.Id, group.Id, (Guid?)user.Id), (r.MineId, r.LevelId, r.GroupId, r.RecordedById)));
 
-				Descendants(form).OfType<XtraTabControl>().First().SelectedTabPageIndex = 1;
+				tabs.SelectedTabPageIndex = 1;
 				Descendants(form).OfType<SimpleButton>().Single(b => b.Text == "Save All").PerformClick();
-				Pump(() => review.DataSource != rows);
+				Pump(() => review.DataSource != rows && tabs.Enabled);
 				Assert.Equal(new[] { "S1", "S2", "S3" }, Task.Run(() => _data.GetAllStations(true)).Result.Select(s => s.StationName).OrderBy(n => n));
 				Assert.All((BindingList<StationImportReviewRow>)review.DataSource, r => Assert.Equal(ImportedStationStatus.ExactDuplicate, r.Status));
+			}
+			finally
+			{
+				SynchronizationContext.SetSynchronizationContext(savedContext);
 			}
 		}
 

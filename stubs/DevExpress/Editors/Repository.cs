@@ -209,6 +209,15 @@ namespace DevExpress.XtraEditors.Repository
             return "";
         }
 
+        /// <summary>The ValueMember of the entry shown as text (DBNull when there is none).</summary>
+        internal object ValueOfDisplayText(string text)
+        {
+            foreach (var item in ListItems())
+                if (GetDisplayText(item) == text)
+                    return string.IsNullOrEmpty(_valueMember) ? item : TypeDescriptor.GetProperties(item).Find(_valueMember, true)?.GetValue(item);
+            return DBNull.Value;
+        }
+
         /// <summary>True when the data source can be handed to a WinForms list control.</summary>
         internal bool HasBindableSource => _dataSource is IList || _dataSource is IListSource;
 

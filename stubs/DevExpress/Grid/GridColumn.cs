@@ -152,7 +152,7 @@ namespace DevExpress.XtraGrid.Columns
                     column = check;
                     break;
                 case RepositoryItemLookUpEdit lookUp:
-                    var combo = new DataGridViewComboBoxColumn { DisplayStyle = DataGridViewComboBoxDisplayStyle.Nothing, FlatStyle = FlatStyle.Flat };
+                    var combo = new DataGridViewComboBoxColumn { DisplayStyle = DataGridViewComboBoxDisplayStyle.Nothing, FlatStyle = FlatStyle.Flat, CellTemplate = new LookUpCell() };
                     lookUp.ApplyTo(combo);
                     column = combo;
                     break;
@@ -215,6 +215,17 @@ namespace DevExpress.XtraGrid.Columns
                 text.Append(c);
             }
             return text.ToString().Replace("  ", " ").Trim();
+        }
+    }
+
+    /// <summary>A lookup cell: the text chosen in its list is stored as that item's value (under Mono the combo box cell would parse the text itself).</summary>
+    internal class LookUpCell : DataGridViewComboBoxCell
+    {
+        public override object ParseFormattedValue(object formattedValue, DataGridViewCellStyle cellStyle, TypeConverter formattedValueTypeConverter, TypeConverter valueTypeConverter)
+        {
+            if (OwningColumn?.Tag is GridColumn column && column.ColumnEdit is RepositoryItemLookUpEdit lookUp)
+                return lookUp.ValueOfDisplayText(Convert.ToString(formattedValue));
+            return base.ParseFormattedValue(formattedValue, cellStyle, formattedValueTypeConverter, valueTypeConverter);
         }
     }
 
