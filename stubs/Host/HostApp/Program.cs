@@ -19,16 +19,16 @@ namespace Host
         private static int Main(string[] args)
         {
             Application.EnableVisualStyles();
-            if (args.Length > 0 && args[0] == "map")
-            {
-                MapExample.Run(args);
-                return 0;
-            }
             var rest = args.ToList();
             if (rest.Count >= 2 && rest[0] == "--api")
             {
                 VentsimNote.GetNotesDataAccess().SetUrl(rest[1]);
                 rest.RemoveRange(0, 2);
+            }
+            if (rest.Count > 0 && rest[0] == "map")
+            {
+                MapExample.Run(rest.ToArray());
+                return 0;
             }
 
             if (rest.Count == 0)
