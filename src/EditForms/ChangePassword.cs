@@ -3,7 +3,6 @@ using DevExpress.XtraLayout;
 using System;
 using BralaNex.ColumnEditors;
 using BralaNex.DataAccess;
-using BralaNex.DataManagement.Api;
 
 namespace BralaNex.EditForms
 {
@@ -43,15 +42,10 @@ namespace BralaNex.EditForms
 
             btnSubmit.Enabled = false;
 
-            bool success = await _notesApiHelper.ChangeUserPasswordAsync(password, newPassword);
+            bool success = await DataAccess.ChangeMyPassword(new SelfPasswordChangeDto { CurrentPassword = password, NewPassword = newPassword });
 
-            // The keychain is updated only after the server accepts the change, so a failed
-            // request leaves the local keychain on the old password.
             if (success)
             {
-                // Update the user's keychain
-                Globals.EncryptionKeyChain.SetKeychain(new User { Password = newPassword }, Globals.NotesDataDB);
-
                 XtraMessageBox.Show("Your password has been changed!",
                    TITLE, System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Information);
 

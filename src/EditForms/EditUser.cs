@@ -1,13 +1,15 @@
 using DevExpress.XtraEditors;
 using DevExpress.XtraLayout;
 using NLog;
+using DevExpress.XtraEditors.DXErrorProvider;
 using System;
+using System.Collections.Generic;
+using System.Linq;
 using BralaNex.ColumnEditors;
 using BralaNex.Constants;
 using BralaNex.DataAccess;
-using BralaNex.DataManagement.Api;
-using BralaNex.Helpers;
 using BralaNex.Model;
+using VentsimObjects;
 
 namespace BralaNex.EditForms
 {
@@ -40,11 +42,18 @@ namespace BralaNex.EditForms
         private LabelControl lblAccountStatus;
         private CheckEdit chkEnabled;
         private PanelControl pnlUser;
+        private UserDataModel _user;
+
+        /// <summary>
+        /// The user saved by the dialog, read by the caller after an OK result.
+        /// </summary>
+        public UserDataModel ResultDataModel => _user;
 
         public EditUser() : base()
         {
             // Required for Designer support
             InitializeComponent();
+            InitializeControls();
         }
 
         /// <summary>
@@ -58,6 +67,7 @@ namespace BralaNex.EditForms
             // Required for Designer support
             InitializeComponent();
             _user = user;
+            InitializeControls();
         }
 
         /// <summary>
@@ -70,6 +80,7 @@ namespace BralaNex.EditForms
         {
             // Required for Designer support
             InitializeComponent();
+            InitializeControls();
         }
 
         /// <summary>
@@ -85,35 +96,35 @@ namespace BralaNex.EditForms
             if (_user != null)
             {
                 // Editing existing user
-                txtName.Text = _user.Name;
-                txtUsername.Text = _user.Username;
-                txtCompany.Text = _user.CompanyName;
-                txtEmail.Text = _user.ContactEmail;
-                txtPhoneNumber.Text = _user.ContactPhone;
+                txtName.Text = _user.Lastname;
+                txtUsername.Text = _user.Firstname;
+                txtCompany.Text = _user.Position;
+                txtEmail.Text = _user.Email;
 
                 // True only when the current user is a superuser editing someone else; this one
                 // flag gates every detail and role field below.
-                bool isAdminUser = _currentUser.IsSuperuser && _user.UserId != _currentUser.UserId;
+                bool isAdminUser = DataAccess.UserIsAdmin && _user.Id != DataAccess.UserId;
 
                 //Only disabled users can be enabled
-                chkEnabled.Enabled = !_user.Enabled;
+                chkEnabled.Enabled = !_user.IsActive;
 
                 //Users cannot make themselves a superuser or disable themselves
-                chkIsSuperuser.Enabled = isAdminUser && !_user.IsSuperuser;
+                chkIsSuperuser.Enabled = isAdminUser && !_user.Admin;
                 chkEnabled.Visible = isAdminUser;
                 this.Text = "Edit User";
 
-                chkEnabled.Checked = _user.Enabled;
-                chkIsSuperuser.Checked = _user.IsSuperuser;
-                // EditValue takes the stored account state directly, so it must match a value in
-                // the radio group's items.
-                cboAccountStatus.EditValue = _user.AccountState;
+                chkEnabled.Checked = _user.IsActive;
+                chkIsSuperuser.Checked = _user.Admin;
+                chkRole1.Checked = _user.Admin;
+                chkRole2.Checked = _user.Manager;
+                chkRole3.Checked = _user.VentOfficer;
+                chkRole4.Checked = _user.ShiftSupervisor;
+                chkRole5.Checked = _user.Viewer;
 
                 txtName.Enabled = isAdminUser;
                 txtUsername.Enabled = isAdminUser;
                 txtCompany.Enabled = isAdminUser;
                 txtEmail.Enabled = isAdminUser;
-                txtPhoneNumber.Enabled = isAdminUser;
 
                 //Only superusers can change the roles for other users
                 chkRole1.Enabled = isAdminUser;
@@ -134,28 +145,46 @@ namespace BralaNex.EditForms
 
                 txtUsername.Text = username;
                 txtEmail.Text = Ventsim3DModel.Current.Info.ContactEmail;
-                txtPhoneNumber.Text = Ventsim3DModel.Current.Info.Telephone;
                 txtName.Text = Ventsim3DModel.Current.Info.Name;
                 txtCompany.Text = Ventsim3DModel.Current.Info.Company;
-                // New accounts start on the first account-status option.
-                cboAccountStatus.SelectedIndex = 0;
                 // New user
                 this.Text = "New User";
                 chkEnabled.Visible = false;
             }
         }
 
+        /// <summary>
+        /// The names and the email are required, as in the user model.
+        /// </summary>
         private void InitializeControls()
         {
-        }
-
-        private void InitializeService()
-        {
-            _notesApiHelper = new NotesApiHelper();
+            dxValidationProvider.SetValidationRule(txtUsername, new ConditionValidationRule { ConditionOperator = ConditionOperator.IsNotBlank, ErrorText = "First Name is required" });
+            dxValidationProvider.SetValidationRule(txtName, new ConditionValidationRule { ConditionOperator = ConditionOperator.IsNotBlank, ErrorText = "Last Name is required" });
+            dxValidationProvider.SetValidationRule(txtEmail, new ConditionValidationRule { ConditionOperator = ConditionOperator.IsNotBlank, ErrorText = "Email is required" });
         }
 
         /// <summary>
-        /// Submit is re-enabled only on failure; on success the form closes instead.
+        /// Copies the form's fields and roles onto the user and saves it; the dialog's result is OK.
+        /// </summary>
+        private async System.Threading.Tasks.Task SaveUserAsync()
+        {
+            _user.Firstname = txtUsername.Text;
+            _user.Lastname = txtName.Text;
+            _user.Email = txtEmail.Text;
+            _user.Position = txtCompany.Text;
+            _user.Admin = chkRole1.Checked;
+            _user.Manager = chkRole2.Checked;
+            _user.VentOfficer = chkRole3.Checked;
+            _user.ShiftSupervisor = chkRole4.Checked;
+            _user.Viewer = chkRole5.Checked;
+            _user.IsModified = true;
+            await DataAccess.ProcessChangesAsync(new List<UserDataModel> { _user });
+            DialogResult = System.Windows.Forms.DialogResult.OK;
+        }
+
+        /// <summary>
+        /// Registers the account, then saves the user's details and roles on it. Submit is
+        /// re-enabled only on failure; on success the form closes instead.
         /// </summary>
         private async System.Threading.Tasks.Task AddUserAsync()
         {
@@ -164,20 +193,19 @@ namespace BralaNex.EditForms
             var username = txtUsername.Text;
             var password = txtPassword.Text;
             var email = txtEmail.Text;
-            var language = _uiStringsHelper.CultureName;
             var name = txtName.Text;
-            var company = txtCompany.Text;
-            // The model's unit-conversion flag is sent as the user's metric preference.
-            var metric = Ventsim3DModel.Current.Nodes.ApplyUnitConversion;
 
-            var user = await _notesApiHelper.SubscribeUserAsync(username, password, email, language, name, company, metric);
+            var user = await DataAccess.UserRegistration(new RegisterRequestDto { Firstname = username, LastName = name, Email = email, Password = password });
 
-            // A null user means registration failed; the form stays open so the user can retry.
-            if (user == null)
+            // A refused registration leaves the form open so the user can retry.
+            if (!user)
             {
                 btnSubmit.Enabled = true;
                 return;
             }
+
+            _user = (await DataAccess.GetAllUsers(true)).First(u => string.Equals(u.Email, email.Trim(), StringComparison.OrdinalIgnoreCase));
+            await SaveUserAsync();
 
             XtraMessageBox.Show(string.Format("Thank you for registering with Ventsim Plus Notes!\r\nAn email confirmation has been sent to {0}. This may take a few minutes to arrive. Please check your email inbox or junk folder and follow the directions to complete your registration.",
                                                email),
@@ -187,7 +215,7 @@ namespace BralaNex.EditForms
         }
 
         /// <summary>
-        /// Every submit calls AddUserAsync, in edit mode as well as for registration.
+        /// In edit mode the user is saved; otherwise the new user is registered.
         /// </summary>
         private async void btnSubmit_Click(object sender, EventArgs e)
         {
@@ -196,7 +224,23 @@ namespace BralaNex.EditForms
             if (!isValid)
                 return;
 
-            await AddUserAsync();
+            if (_user == null)
+            {
+                await AddUserAsync();
+                return;
+            }
+
+            _user.IsActive = chkEnabled.Checked;
+            // A password typed in is set on the account by an administrator's reset.
+            if (!string.IsNullOrEmpty(txtPassword.Text))
+                await DataAccess.AdminPasswordReset(new AdminPasswordResetDto { UserId = _user.Id, NewPassword = txtPassword.Text });
+            await SaveUserAsync();
+            Close();
+        }
+
+        private void btnCancel_Click(object sender, EventArgs e)
+        {
+            Close();
         }
 
         /// <summary>

@@ -15,7 +15,6 @@ using DevExpress.XtraGrid.Views.Grid;
 using BralaNex.ColumnEditors;
 using BralaNex.DataAccess;
 using BralaNex.Model;
-using BralaNex.Services;
 using BralaNex.Utils;
 
 namespace BralaNex.EditForms
@@ -39,10 +38,10 @@ namespace BralaNex.EditForms
 
         #region Constructors
         /// <summary>
-        /// Default wiring uses the SQLite data access and a new lookups instance. The other
+        /// Default wiring uses the shared data access and a new lookups instance. The other
         /// constructor lets callers supply both.
         /// </summary>
-        public EditUsers() : this(new SqliteNotesDataAccess(), new VentsimNoteLookups())
+        public EditUsers() : this(VentsimNote.GetNotesDataAccess(), new VentsimNoteLookups())
         {
         }
 
@@ -97,6 +96,7 @@ namespace BralaNex.EditForms
             this.gridControl1.TabIndex = 11;
             this.gridControl1.ViewCollection.AddRange(new DevExpress.XtraGrid.Views.Base.BaseView[] {
             this.gridView1});
+            this.gridControl1.DoubleClick += new System.EventHandler(this.gridControl1_DoubleClick);
             // 
             // gridView1
             // 
@@ -138,7 +138,7 @@ namespace BralaNex.EditForms
         #region Event Handlers
         private void btnClose_Click(object sender, EventArgs e)
         {
-           
+            Close();
         }
         protected override void Dispose(bool disposing)
         {
@@ -166,7 +166,7 @@ namespace BralaNex.EditForms
             ShowProgress("Loading Users", "Fetching users from local Database...\nPlease wait.");
             try
             {
-                _data = await DataAccess.GetUsers();
+                _data = await DataAccess.GetAllUsers();
                 // A missing result becomes an empty list, so the API call and the grid always
                 // receive a list.
                 if (_data == null)
@@ -183,10 +183,10 @@ namespace BralaNex.EditForms
                 await Task.Delay(10);
                 // The API result replaces the local list, so the grid and the saved rows reflect
                 // the server's answer.
-                _data = await ProjectIssuesApi.GetUserInfo(_data);
+                _data = await DataAccess.GetAllUsers(true);
                 foreach (var item in _data)
                 {
-                    await DataAccess.AddOrUpdateUser(item);
+                    await DataAccess.ProcessChangesAsync(new List<UserDataModel> { item });
                 }
 
                 CloseProgress();
@@ -241,6 +241,8 @@ namespace BralaNex.EditForms
             ShowProgress("Loading Users", "Fetching users...\nPlease wait.");
             try
             {
+                _data = await DataAccess.GetAllUsers(true);
+                gridControl1.DataSource = _data;
             }
             finally
             {
@@ -291,7 +293,7 @@ namespace BralaNex.EditForms
                     _data = new List<UserDataModel>();
                 foreach (var i in _data)
                 {
-                    await DataAccess.AddOrUpdateUser(i);
+                    await DataAccess.ProcessChangesAsync(new List<UserDataModel> { i });
                 }
 
                 // Progress is closed before the message box so the box is not covered by it. The
@@ -313,20 +315,30 @@ namespace BralaNex.EditForms
         /// </summary>
         private async void btn_Log_Click(object sender, EventArgs e)
         {
-            // Requires _data to be loaded. With 5 users loaded, the dialog receives 7.
-            EditUser newForm = new EditUser(_data.Count + 2);
+            EditUser newForm = new EditUser(DataAccess, Lookups);
             System.Windows.Forms.DialogResult result;
             result = newForm.ShowDialog();
 
             if (result == DialogResult.OK)
             {
                 var finalData = newForm.ResultDataModel;
-                await DataAccess.AddOrUpdateUser(finalData);
+                await DataAccess.ProcessChangesAsync(new List<UserDataModel> { finalData });
 
                 // Reloading rebinds the grid so the new user appears.
                 await LoadDataAsync();
             }
 
+        }
+
+        /// <summary>
+        /// Opens the double-clicked user in the dialog; a saved change reloads the list.
+        /// </summary>
+        private async void gridControl1_DoubleClick(object sender, EventArgs e)
+        {
+            if (gridView1.GetFocusedRow() is not UserDataModel user)
+                return;
+            if (new EditUser(DataAccess, Lookups, user).ShowDialog() == DialogResult.OK)
+                await LoadDataAsync();
         }
     }
 

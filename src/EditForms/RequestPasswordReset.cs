@@ -4,7 +4,6 @@ using NLog;
 using System;
 using BralaNex.ColumnEditors;
 using BralaNex.DataAccess;
-using BralaNex.DataManagement.Api;
 
 namespace BralaNex.EditForms
 {
@@ -45,7 +44,7 @@ namespace BralaNex.EditForms
 
             btnSubmit.Enabled = false;
 
-            bool success = await _notesApiHelper.StartResetPasswordAsync(username);
+            bool success = await DataAccess.RequestPasswordReset(new PasswordResetRequestDto { Email = username });
 
             // On failure nothing is shown here, so any error message has to come from the helper.
             if (success)

@@ -30,6 +30,10 @@ namespace BralaNex.EditForms
         /// One logger is shared by every instance and every derived form.
         /// </summary>
         protected static readonly NLog.Logger Logger = NLog.LogManager.GetCurrentClassLogger();
+        /// <summary>
+        /// Caption of the forms' message boxes.
+        /// </summary>
+        protected const string TITLE = "Notes";
         protected readonly BindingSource BindingSource;
         protected readonly VentsimNoteLookups Lookups;
         protected readonly INotesDataAccess DataAccess;

@@ -48,10 +48,10 @@ namespace BralaNex.Model
       return string.Format("{0}Stopped {0},", IsAuthorised? "Un":"");
     }
 
-    public string LicenseStatus { get; }
+    public string LicenseStatus => IsAuthorised ? "Activated" : "Not activated";
 
 
-    public string LicenseInfo { get; }
+    public string LicenseInfo => IsAuthorised ? $"Licence {Number}: {Company}, {Site}, until {ExpiryDate:d}" : StatusMessage;
 
 
 

@@ -36,6 +36,22 @@ namespace DevExpress.XtraEditors.DXErrorProvider
         }
     }
 
+    public enum CompareControlOperator { None, Equals, NotEquals }
+
+    /// <summary>A rule comparing the value with the text of another control (e.g. a password and its confirmation).</summary>
+    public class CompareAgainstControlValidationRule : ValidationRuleBase
+    {
+        public Control Control { get; set; }
+        public CompareControlOperator CompareControlOperator { get; set; }
+
+        public override bool Validate(Control control, object value)
+        {
+            bool same = Equals(Convert.ToString(value), Control?.Text);
+            return CompareControlOperator == CompareControlOperator.Equals ? same
+                : CompareControlOperator != CompareControlOperator.NotEquals || !same;
+        }
+    }
+
     /// <summary>Holds one rule per control; Validate runs them all and marks the failing controls.</summary>
     public class DXValidationProvider : Component
     {

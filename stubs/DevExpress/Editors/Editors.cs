@@ -58,11 +58,15 @@ namespace DevExpress.XtraEditors
 
     public static class XtraMessageBox
     {
+        /// <summary>Shows a box (owner may be null); tests put their own in its place so no box opens.</summary>
+        public static Func<IWin32Window, string, string, MessageBoxButtons, MessageBoxIcon, DialogResult> ShowMessage =
+            (owner, text, caption, buttons, icon) => MessageBox.Show(owner, text, caption, buttons, icon);
+
         public static DialogResult Show(string text, string caption, MessageBoxButtons buttons, MessageBoxIcon icon)
-            => MessageBox.Show(text, caption, buttons, icon);
+            => ShowMessage(null, text, caption, buttons, icon);
 
         public static DialogResult Show(IWin32Window owner, string text, string caption, MessageBoxButtons buttons, MessageBoxIcon icon)
-            => MessageBox.Show(owner, text, caption, buttons, icon);
+            => ShowMessage(owner, text, caption, buttons, icon);
     }
 
     /// <summary>A one-line text editor; Properties.NullValuePrompt shows a grey hint while it is empty and not focused.</summary>

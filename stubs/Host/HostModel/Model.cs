@@ -66,4 +66,21 @@ namespace VentsimObjects
 
         private Joint End(int end) => end == 0 ? FromJoint : ToJoint;
     }
+
+    /// <summary>The model the host has open (only what the module reads).</summary>
+    public class Ventsim3DModel
+    {
+        public static Ventsim3DModel Current { get; set; } = new Ventsim3DModel();
+
+        public ModelInfo Info { get; } = new ModelInfo();
+    }
+
+    /// <summary>The details the host keeps about the model's user.</summary>
+    public class ModelInfo
+    {
+        public string Username { get; set; }
+        public string ContactEmail { get; set; }
+        public string Name { get; set; }
+        public string Company { get; set; }
+    }
 }
