@@ -79,7 +79,6 @@ public class LicenseActivation : Form
             simpleButton1.Enabled = true;
         }
 
-        logger.Info("Licence activation: {0}", NoteLicense.LicenseInfo);
         Text = "Licence Activation - " + NoteLicense.LicenseStatus;
         XtraMessageBox.Show(this, NoteLicense.LicenseInfo, NoteLicense.LicenseStatus, MessageBoxButtons.OK,
             NoteLicense.IsAuthorised ? MessageBoxIcon.Information : MessageBoxIcon.Warning);

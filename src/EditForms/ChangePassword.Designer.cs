@@ -96,7 +96,7 @@ namespace BralaNex.EditForms
             // ChangePassword
             // 
             this.AcceptButton = this.btnSubmit;
-            this.ClientSize = new System.Drawing.Size(384, 147);
+            this.ClientSize = new System.Drawing.Size(400, 147);
             this.Controls.Add(this.lblCurrentPassword);
             this.Controls.Add(this.txtCurrentPassword);
             this.Controls.Add(this.lblNewPassword);

@@ -53,6 +53,11 @@ namespace BralaNex.EditForms
                 // longer matters.
                 Close();
             }
+            else
+            {
+                XtraMessageBox.Show("Your password could not be changed. Please check your current password.",
+                   TITLE, System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Warning);
+            }
 
             btnSubmit.Enabled = true;
         }

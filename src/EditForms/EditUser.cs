@@ -200,6 +200,8 @@ namespace BralaNex.EditForms
             // A refused registration leaves the form open so the user can retry.
             if (!user)
             {
+                XtraMessageBox.Show("The user could not be registered. An account may already exist with this email.",
+                   TITLE, System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Warning);
                 btnSubmit.Enabled = true;
                 return;
             }

@@ -71,7 +71,7 @@ namespace BralaNex.EditForms
             // RequestPasswordReset
             // 
             this.AcceptButton = this.btnSubmit;
-            this.ClientSize = new System.Drawing.Size(384, 155);
+            this.ClientSize = new System.Drawing.Size(400, 155);
             this.Controls.Add(this.lblHeader);
             this.Controls.Add(this.lblInstructions);
             this.Controls.Add(this.lblUsername);

@@ -46,11 +46,15 @@ namespace BralaNex.EditForms
 
             bool success = await DataAccess.RequestPasswordReset(new PasswordResetRequestDto { Email = username });
 
-            // On failure nothing is shown here, so any error message has to come from the helper.
             if (success)
             {
                 XtraMessageBox.Show("A password reset email has been sent. Please check your inbox. You may close this form once you have received it.",
                    TITLE, System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Information);
+            }
+            else
+            {
+                XtraMessageBox.Show("No password reset email could be sent to this address.",
+                   TITLE, System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Warning);
             }
 
             btnSubmit.Enabled = true;
