@@ -49,6 +49,12 @@ namespace Host
             }
             if (!SignIn())
                 return 0;
+            if (formType == typeof(LicenseActivation))
+            {
+                // The host opens the licence dialog through the data access, with the licence it holds.
+                VentsimNote.GetNotesDataAccess().PromptForActivation();
+                return 0;
+            }
             var form = (Form)Activator.CreateInstance(formType, VentsimNote.GetNotesDataAccess(), VentsimNote.GetVentsimNoteLookups());
             Application.Run(form);
             return 0;
