@@ -38,18 +38,18 @@ namespace BralaNex
             gridView1.InvalidRowException += (s, e) => e.ExceptionMode = ExceptionMode.Ignore;
             gridView1.ValidateRow += (s, e) => e.Valid = true;
 
-            // The category lookup is loaded before binding so it is ready to attach once the grid
-            // has built its columns.
-            var categories = await ventsimNoteLookups.GetRecordCategoriesLookupAsync();
+            // The unit lookup is loaded before binding so it is ready to attach once the grid has
+            // built its columns.
+            var categories = await Lookups.GetUnitsLookupEditor();
 
             // A BindingList is used so that removing a row notifies the grid, and so that the save
             // handler can cast the data source back to this type.
-            var data = new BindingList<RecordTypeDataModel>(await notesDataAccess.GetRecordTypesListAsync());
+            var data = new BindingList<RecordTypeDataModel>(await DataAccess.GetAllRecordTypes(true));
             gridControl1.DataSource = data;
+            SetFormatting();
 
-            var categoryColumn = gridView1.Columns.ColumnByFieldName("CategoryTypeId");
-            // When no CategoryTypeId column exists, the lookup is not attached and the raw id is
-            // shown.
+            var categoryColumn = gridView1.Columns.ColumnByFieldName("UnitId");
+            // When no UnitId column exists, the lookup is not attached and the raw id is shown.
             if (categoryColumn != null)
                 categoryColumn.ColumnEdit = categories;
         }
@@ -71,7 +71,8 @@ namespace BralaNex
 
                         // The row is removed from the list only after the database delete
                         // succeeds, so a failed delete keeps it visible.
-                        await notesDataAccess.DeleteRecordTypeAsync(row.Id);
+                        row.IsDeleted = true;
+                        await DataAccess.ProcessChangesAsync(new[] { row });
 
                         recordTypes.Remove(row);
                         gridView1.RefreshData();
@@ -84,6 +85,25 @@ namespace BralaNex
                     }
                 }
             }
+        }
+
+        private void AddItemBtn_Click(object sender, EventArgs e)
+        {
+            gridView1.AddNewRow();
+        }
+
+        private async void RefreshItemsBtn_Click(object sender, EventArgs e)
+        {
+            await LoadDataAsync();
+        }
+
+        /// <summary>
+        /// Edits are kept in the list until Update sends the rows marked as modified.
+        /// </summary>
+        private void gridView1_CellValueChanged(object sender, DevExpress.XtraGrid.Views.Base.CellValueChangedEventArgs e)
+        {
+            if (gridView1.GetRow(e.RowHandle) is RecordTypeDataModel row)
+                row.IsModified = true;
         }
 
         private void CancelItemBtn_Click(object sender, EventArgs e)
@@ -99,7 +119,7 @@ namespace BralaNex
                 var item = gridControl1.DataSource;
                 // The whole bound list is sent, edited or not; the cast fails if the data source
                 // was never loaded, and that error reaches the catch below.
-                await Task.Run(() => notesDataAccess.UpdateBindingListRecordTypeAsync((BindingList<Model.RecordTypeDataModel>)item));
+                await DataAccess.ProcessChangesAsync((BindingList<Model.RecordTypeDataModel>)item);
 
                 MessageBox.Show("Settings saved succesfully.");
 
@@ -157,6 +177,7 @@ namespace BralaNex
             this.gridView1.Name = "gridView1";
             this.gridView1.OptionsSelection.MultiSelect = true;
             this.gridView1.OptionsSelection.UseIndicatorForSelection = false;
+            this.gridView1.CellValueChanged += new DevExpress.XtraGrid.Views.Base.CellValueChangedEventHandler(this.gridView1_CellValueChanged);
             // 
             // SaveItemBtn
             // 
@@ -186,6 +207,7 @@ namespace BralaNex
             this.AddItemBtn.Size = new System.Drawing.Size(88, 28);
             this.AddItemBtn.TabIndex = 14;
             this.AddItemBtn.Text = "Add";
+            this.AddItemBtn.Click += new System.EventHandler(this.AddItemBtn_Click);
             // 
             // DeleteItemBtn
             // 
@@ -205,6 +227,7 @@ namespace BralaNex
             this.RefreshItemsBtn.Size = new System.Drawing.Size(153, 28);
             this.RefreshItemsBtn.TabIndex = 16;
             this.RefreshItemsBtn.Text = "Refresh From Database";
+            this.RefreshItemsBtn.Click += new System.EventHandler(this.RefreshItemsBtn_Click);
             // 
             // EditRecordTypes
             // 

@@ -36,8 +36,9 @@ namespace BralaNex
             gridView1.InvalidRowException += (s, e) => e.ExceptionMode = ExceptionMode.Ignore;
             gridView1.ValidateRow += (s, e) => e.Valid = true;
 
-            var data = await notesDataAccess.GetUnitsListAsync();
+            var data = await DataAccess.GetAllUnits(true);
             gridControl1.DataSource = data;
+            SetFormatting();
 
             // The counter is only set up when the data source is a List of UnitDataModel; any
             // other source leaves navigation unconfigured.
@@ -48,9 +49,9 @@ namespace BralaNex
         {
             if (gridControl1.DataSource is List<Model.UnitDataModel> items)
             {
-                // The predicate marks a row when its OldId is above zero, so 0 or negative OldId
-                // values are never counted as matches.
-                ConfigureNavigationCounter(items.Count, i => items[i].OldId > 0);
+                // The predicate marks a row when its Id is above zero, so 0 or negative Id values
+                // (units made offline and not yet synced) are never counted as matches.
+                ConfigureNavigationCounter(items.Count, i => items[i].Id > 0);
             }
         }
 
@@ -75,7 +76,8 @@ namespace BralaNex
 
                         // The database delete runs first; the row leaves the list only if that
                         // call does not throw, so a failure keeps the grid matching the database.
-                        await notesDataAccess.DeleteUnitAsync(row.Id);
+                        row.IsDeleted = true;
+                        await DataAccess.ProcessChangesAsync(new[] { row });
 
                         units.Remove(row);
                         // A plain List raises no change notifications, so the grid has to be
@@ -89,6 +91,18 @@ namespace BralaNex
                         MessageBox.Show("Unable to delete item:\n" + exception.Message, "Operation Failed");
                     }
                 }
+            }
+        }
+
+        /// <summary>
+        /// The form has no save button: an edited unit is stored as soon as its cell changes.
+        /// </summary>
+        private async void gridView1_CellValueChanged(object sender, DevExpress.XtraGrid.Views.Base.CellValueChangedEventArgs e)
+        {
+            if (gridView1.GetRow(e.RowHandle) is Model.UnitDataModel row)
+            {
+                row.IsModified = true;
+                await DataAccess.ProcessChangesAsync(new[] { row });
             }
         }
 
@@ -140,6 +154,7 @@ namespace BralaNex
             this.gridView1.Name = "gridView1";
             this.gridView1.OptionsSelection.MultiSelect = true;
             this.gridView1.OptionsSelection.UseIndicatorForSelection = false;
+            this.gridView1.CellValueChanged += new DevExpress.XtraGrid.Views.Base.CellValueChangedEventHandler(this.gridView1_CellValueChanged);
             // 
             // CancelItemBtn
             // 
@@ -159,6 +174,10 @@ namespace BralaNex
             this.OkItemBtn.TabIndex = 11;
             this.OkItemBtn.Text = "Delete Selected Item";
             this.OkItemBtn.Click += new System.EventHandler(this.DeleteItemBtn_Click);
+            // 
+            // navCountSpin
+            // 
+            this.navCountSpin.Location = new System.Drawing.Point(11, 392);
             // 
             // EditUnits
             // 
