@@ -1,6 +1,7 @@
 using System.ComponentModel.DataAnnotations;
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Threading.Tasks;
 using DevExpress.XtraGrid.Views.Base;
 using DevExpress.XtraGrid.Views.Grid;
@@ -22,7 +23,11 @@ namespace BralaNex
         /// <param name="disposing">Flag to indicate if the object should be disposed of the resources.</param>
         protected override void Dispose(bool disposing)
         {
-
+            if (disposing && (components != null))
+            {
+                components.Dispose();
+            }
+            base.Dispose(disposing);
         }
         #region WinForms designer
         private System.ComponentModel.IContainer components = null;
@@ -33,7 +38,70 @@ namespace BralaNex
 
         private void InitializeComponent()
         {
-
+            this.components = new System.ComponentModel.Container();
+            this.grdActivities = new DevExpress.XtraGrid.GridControl();
+            this.gDActivity = new DevExpress.XtraGrid.Views.Grid.GridView();
+            this.btnRefresh = new DevExpress.XtraEditors.SimpleButton();
+            this.btnSave = new DevExpress.XtraEditors.SimpleButton();
+            ((System.ComponentModel.ISupportInitialize)(this.grdActivities)).BeginInit();
+            ((System.ComponentModel.ISupportInitialize)(this.gDActivity)).BeginInit();
+            this.SuspendLayout();
+            // 
+            // grdActivities
+            // 
+            this.grdActivities.Anchor = ((System.Windows.Forms.AnchorStyles)((((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Bottom)
+            | System.Windows.Forms.AnchorStyles.Left)
+            | System.Windows.Forms.AnchorStyles.Right)));
+            this.grdActivities.Location = new System.Drawing.Point(12, 12);
+            this.grdActivities.MainView = this.gDActivity;
+            this.grdActivities.Name = "grdActivities";
+            this.grdActivities.Size = new System.Drawing.Size(476, 347);
+            this.grdActivities.TabIndex = 0;
+            this.grdActivities.ViewCollection.AddRange(new DevExpress.XtraGrid.Views.Base.BaseView[] {
+            this.gDActivity});
+            // 
+            // gDActivity
+            // 
+            this.gDActivity.GridControl = this.grdActivities;
+            this.gDActivity.Name = "gDActivity";
+            this.gDActivity.OptionsView.NewItemRowPosition = NewItemRowPosition.Bottom;
+            this.gDActivity.OptionsView.ShowGroupPanel = false;
+            this.gDActivity.InitNewRow += new InitNewRowEventHandler(this.GDActivity_InitNewRow);
+            this.gDActivity.RowDeleting += new DevExpress.Data.RowDeletingEventHandler(this.GDActivity_RowDeleting);
+            this.gDActivity.CellValueChanged += new CellValueChangedEventHandler(this.GDActivity_CellValueChanged);
+            this.gDActivity.KeyDown += new System.Windows.Forms.KeyEventHandler(this.GDActivity_KeyDown);
+            // 
+            // btnRefresh
+            // 
+            this.btnRefresh.Anchor = ((System.Windows.Forms.AnchorStyles)((System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Right)));
+            this.btnRefresh.Location = new System.Drawing.Point(332, 365);
+            this.btnRefresh.Name = "btnRefresh";
+            this.btnRefresh.Size = new System.Drawing.Size(75, 23);
+            this.btnRefresh.TabIndex = 1;
+            this.btnRefresh.Text = "Refresh";
+            this.btnRefresh.Click += new System.EventHandler(this.BtnRefresh_Click);
+            // 
+            // btnSave
+            // 
+            this.btnSave.Anchor = ((System.Windows.Forms.AnchorStyles)((System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Right)));
+            this.btnSave.Location = new System.Drawing.Point(413, 365);
+            this.btnSave.Name = "btnSave";
+            this.btnSave.Size = new System.Drawing.Size(75, 23);
+            this.btnSave.TabIndex = 2;
+            this.btnSave.Text = "Save";
+            this.btnSave.Click += new System.EventHandler(this.BtnSave_Click);
+            // 
+            // EditActivities
+            // 
+            this.ClientSize = new System.Drawing.Size(500, 400);
+            this.Controls.Add(this.btnSave);
+            this.Controls.Add(this.btnRefresh);
+            this.Controls.Add(this.grdActivities);
+            this.Name = "EditActivities";
+            this.Text = "Activities";
+            ((System.ComponentModel.ISupportInitialize)(this.grdActivities)).EndInit();
+            ((System.ComponentModel.ISupportInitialize)(this.gDActivity)).EndInit();
+            this.ResumeLayout(false);
         }
 
         #endregion
@@ -42,8 +110,7 @@ namespace BralaNex
         public EditActivities()
             : base(null, null)
         {
-
-
+            InitializeComponent();
         }
 
         /// <summary>
@@ -52,9 +119,7 @@ namespace BralaNex
         public EditActivities(BralaNex.DataAccess.INotesDataAccess notesDataAccess, BralaNex.ColumnEditors.VentsimNoteLookups ventsimNoteLookups)
             : base(notesDataAccess, ventsimNoteLookups)
         {
-
-
-
+            InitializeComponent();
         }
 
         #endregion ctors
@@ -65,22 +130,30 @@ namespace BralaNex
         /// the argument to the update.
         /// </summary>
         private readonly List<ActivitiesDataModel> _mActivitiesList = new List<ActivitiesDataModel>();
+
+        /// <summary>
+        /// Rows deleted in the grid since the last load; the save sends them marked as deleted.
+        /// </summary>
+        private readonly List<ActivitiesDataModel> _deletedActivities = new List<ActivitiesDataModel>();
         #region VentsimNoteForm Template Methods
 
         private void ResetFilter()
         {
+            MakeDefaultGridColumnSort(gDActivity);
         }
 
         protected override async Task LoadDataAsync()
         {
             // ConfigureAwait(true) resumes on the UI thread, which the grid binding below
             // requires.
-            var activities = await _notesDataAccess.GetActivitiesAsync().ConfigureAwait(true);
+            var activities = await DataAccess.GetAllActivities(true).ConfigureAwait(true);
             // The list is cleared and refilled in place rather than replaced, so the grid stays
             // bound to the same instance that SaveGridAsync passes to the data access.
             _mActivitiesList.Clear();
             _mActivitiesList.AddRange(activities);
+            _deletedActivities.Clear();
             grdActivities.DataSource = _mActivitiesList;
+            SetFormatting();
             // The data source reference is unchanged after a reload, so the grid is told
             // explicitly to re-read the rows.
             grdActivities.RefreshDataSource();
@@ -95,8 +168,9 @@ namespace BralaNex
                 gDActivity.CommitEditingAndPostChanges();
             }
             // The whole list is sent, including rows added through the grid, since they are
-            // appended to this same list.
-            await _notesDataAccess.UpdateActivitiesAsync(_mActivitiesList).ConfigureAwait(true);
+            // appended to this same list, and the rows deleted since the load.
+            _deletedActivities.ForEach(row => row.IsDeleted = true);
+            await DataAccess.ProcessChangesAsync(_mActivitiesList.Concat(_deletedActivities).ToList()).ConfigureAwait(true);
             // Reloading after the update replaces the in-memory rows with the stored state.
             await LoadDataAsync().ConfigureAwait(true);
         }
@@ -111,15 +185,10 @@ namespace BralaNex
             var view = (GridView)sender;
 
             // Set default values for the new row
-            view.SetRowCellValue(e.RowHandle, "ActivityName", string.Empty);
-            // Empty strings rather than null give text columns a defined starting value for a new
-            // row.
-            view.SetRowCellValue(e.RowHandle, "Burden", string.Empty);
-            view.SetRowCellValue(e.RowHandle, "Notes", string.Empty);
-            view.SetRowCellValue(e.RowHandle, "ChairmanOnly", false);
-            // NewLine starts true on rows created in the grid; rows loaded from the data access
+            view.SetRowCellValue(e.RowHandle, "Name", string.Empty);
+            // IsActive starts true on rows created in the grid; rows loaded from the data access
             // keep whatever value they arrived with.
-            view.SetRowCellValue(e.RowHandle, "NewLine", true);
+            view.SetRowCellValue(e.RowHandle, "IsActive", true);
         }
 
         /// <summary>
@@ -131,16 +200,35 @@ namespace BralaNex
             await SaveGridAsync().ConfigureAwait(true);
         }
 
-        private void BtnRefresh_Click(object sender, EventArgs e)
+        private async void BtnRefresh_Click(object sender, EventArgs e)
         {
+            ResetFilter();
+            await LoadDataAsync().ConfigureAwait(true);
         }
 
         private void GDActivity_KeyDown(object sender, System.Windows.Forms.KeyEventArgs e)
         {
+            // Delete removes the selected rows, unless a cell editor is open, where it edits the
+            // text.
+            if (e.KeyCode == System.Windows.Forms.Keys.Delete && gDActivity.FocusedRowHandle >= 0 && !gDActivity.IsEditing)
+            {
+                gDActivity.DeleteSelectedRows();
+                e.Handled = true;
+            }
         }
 
         private void GDActivity_RowDeleting(object sender, DevExpress.Data.RowDeletingEventArgs e)
         {
+            ValidationHelper.Grid_RowDeleting(sender, e, _deletedActivities);
+        }
+
+        /// <summary>
+        /// Loaded rows are not tracked by their properties; an edited row is marked for the save.
+        /// </summary>
+        private void GDActivity_CellValueChanged(object sender, CellValueChangedEventArgs e)
+        {
+            if (gDActivity.GetRow(e.RowHandle) is ActivitiesDataModel row)
+                row.IsModified = true;
         }
 
         #endregion VentsimNoteForm Template Methods
