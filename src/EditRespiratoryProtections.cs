@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.ComponentModel;
 using System.Threading.Tasks;
 using System.Windows.Forms;
@@ -9,10 +10,7 @@ using DevExpress.XtraGrid.Columns;
 using BralaNex.ColumnEditors;
 using BralaNex.DataAccess;
 using BralaNex.EditForms;
-using BralaNex.FormTypes;
-using BralaNex.Helpers;
 using BralaNex.Model;
-using BralaNex.NPoi;
 using Button = System.Windows.Forms.Button;
 
 namespace BralaNex
@@ -20,6 +18,7 @@ namespace BralaNex
     public class EditRespiratoryProtections : VentsimNotesForm
     {
         readonly List<RespiratoryProtectionDataModel> _items;
+        readonly List<RespiratoryProtectionDataModel> _deletedItems = new List<RespiratoryProtectionDataModel>();
         private IContainer components;
         private DevExpress.XtraGrid.GridControl resporatorProtectionGridControl;
         private DevExpress.XtraGrid.Views.Grid.GridView respoatorDetailsGridView;
@@ -42,18 +41,25 @@ namespace BralaNex
 
             respoatorDetailsGridView.InitNewRow += RespiratoryDetailsGridView_InitNewRow;
             // Ignore suppresses the grid's built-in error dialog for invalid rows; the row stays
-            // focused until NoteValidator accepts it.
+            // focused until the validation helper accepts it.
             respoatorDetailsGridView.InvalidRowException += delegate(object s, DevExpress.XtraGrid.Views.Base.InvalidRowExceptionEventArgs e) { e.ExceptionMode = ExceptionMode.Ignore; };
             respoatorDetailsGridView.ValidateRow += (s, e) =>
             {
                 // Perform validation of row fields here.
                 var current = e.Row as RespiratoryProtectionDataModel;
-                var isValid = NoteValidator.CheckRowValidation(current,  e);
+                var isValid = ValidationHelper.ValidateRequiredFields(current, out var errorText);
+                e.ErrorText = errorText;
                 e.Valid = isValid;
             };
 
             respoatorDetailsGridView.RowDeleting += RespiratoryDetailsGridView_RowDeleting;
             respoatorDetailsGridView.KeyDown += RespiratoryDetailsGridView_KeyDown;
+            respoatorDetailsGridView.CellValueChanged += (s, e) =>
+            {
+                // Loaded rows are not tracked by their properties; an edited row is marked for the save.
+                if (respoatorDetailsGridView.GetRow(e.RowHandle) is RespiratoryProtectionDataModel item)
+                    item.IsModified = true;
+            };
         }
 
 
@@ -61,7 +67,8 @@ namespace BralaNex
         {
             // Clearing before AddRange keeps repeated loads from duplicating records.
             _items.Clear();
-            var usersNotes = await _notesDataAccess.GetUsersRespiratoryProtectionNotes();
+            _deletedItems.Clear();
+            var usersNotes = await DataAccess.GetAllRespiratoryProtections(true);
             _items.AddRange(usersNotes);
 
             // Setting DataSource to null first makes the grid rebind to the refilled _items list,
@@ -69,15 +76,26 @@ namespace BralaNex
             // up as a new source.
             resporatorProtectionGridControl.DataSource = null;
             resporatorProtectionGridControl.DataSource = _items;
+            SetFormatting();
         }
 
 
-        private async Task SaveRespiratoryProtectionsAsync()
+        private async Task<bool> SaveRespiratoryProtectionsAsync()
         {
+            // A row with a required field left empty is refused, and nothing is saved.
+            if (!ValidationHelper.RowValidation(_items))
+            {
+                ShowWarning("Every row needs its required fields filled in before it can be saved.");
+                return false;
+            }
+
             // Saves a copy of the list, so edits to _items made while the save is awaited do not
-            // change the collection being saved.
-            var items = new List<RespiratoryProtectionDataModel>(_items);
-            await _notesDataAccess.SaveRespiratoryProtections(items);
+            // change the collection being saved; the deleted rows go with it, marked as deleted.
+            _deletedItems.ForEach(item => item.IsDeleted = true);
+            var items = new List<RespiratoryProtectionDataModel>(_items.Concat(_deletedItems));
+            await DataAccess.ProcessChangesAsync(items);
+            _deletedItems.Clear();
+            return true;
         }
 
 
@@ -86,7 +104,7 @@ namespace BralaNex
             if (respoatorDetailsGridView.GetRow(e.RowHandle) is RespiratoryProtectionDataModel item)
             {
                 // New rows are flagged as local before the user fills them in.
-                item.IsLocal = 1;
+                item.OfflineEntry = true;
             }
         }
 
@@ -94,9 +112,10 @@ namespace BralaNex
         private async void OkBtn_Click(object sender, EventArgs e)
         {
             // Save the in-progress changes
-            await SaveRespiratoryProtectionsAsync();
-            // The form closes only after the save completes; if the save throws, it stays open.
-            this.Close();
+            // The form closes only after the save completes; if the save throws or is refused, it
+            // stays open.
+            if (await SaveRespiratoryProtectionsAsync())
+                this.Close();
         }
 
 
@@ -140,7 +159,7 @@ namespace BralaNex
             this.resporatorProtectionGridControl.Location = new System.Drawing.Point(-1, 2);
             this.resporatorProtectionGridControl.MainView = this.respoatorDetailsGridView;
             this.resporatorProtectionGridControl.Name = "resporatorProtectionGridControl";
-            this.resporatorProtectionGridControl.Size = new System.Drawing.Size(476, 156);
+            this.resporatorProtectionGridControl.Size = new System.Drawing.Size(476, 146);
             this.resporatorProtectionGridControl.TabIndex = 0;
             this.resporatorProtectionGridControl.ViewCollection.AddRange(new DevExpress.XtraGrid.Views.Base.BaseView[] {
             this.respoatorDetailsGridView});
@@ -154,6 +173,7 @@ namespace BralaNex
             this.respoatorDetailsGridView.OptionsView.ColumnHeaderAutoHeight = DevExpress.Utils.DefaultBoolean.True;
             this.respoatorDetailsGridView.OptionsView.ShowAutoFilterRow = true;
             this.respoatorDetailsGridView.OptionsView.ShowIndicator = false;
+            this.respoatorDetailsGridView.OptionsView.NewItemRowPosition = DevExpress.XtraGrid.Views.Grid.NewItemRowPosition.Bottom;
             // 
             // OkBtn
             // 
@@ -202,6 +222,7 @@ namespace BralaNex
 
         private void RespiratoryDetailsGridView_RowDeleting(object sender, DevExpress.Data.RowDeletingEventArgs e)
         {
+            ValidationHelper.Grid_RowDeleting(sender, e, _deletedItems);
         }
     }
 }

@@ -140,6 +140,7 @@ namespace BralaNex.Model
         /// <summary>
         /// This column holds the Name 
         /// </summary>                
+        [System.ComponentModel.DataAnnotations.Required(ErrorMessage = "Name is required")]
         public string Name { get; set; }
 
         /// <summary>
