@@ -13,10 +13,8 @@ using DevExpress.XtraEditors.Repository;
 using BralaNex.DataAccess;
 using BralaNex.EditForms;
 using BralaNex.Model;
-using VentsimObjects.Helpers;
 using BralaNex.ColumnEditors;
 using System.Drawing;
-using BralaNex.Utilities;
 
 namespace BralaNex
 {
@@ -51,6 +49,7 @@ namespace BralaNex
             : base(notesDataAccess, ventsimNoteLookups)
         {
             InitializeComponent();
+            SetupGridEvents();
         }
 
         #endregion
@@ -63,15 +62,14 @@ namespace BralaNex
         }
 
         /// <summary>
-        /// SetupGridEvents runs on each load, so reloading attaches the delete, validation and
-        /// deleting handlers again.
+        /// SetupGridEvents runs once, from the constructor, so reloading does not attach the
+        /// delete, validation and deleting handlers again.
         /// </summary>
         protected override async Task LoadDataAsync()
         {
-            _siteStatusesList = await _dataAccess.GetAllSiteStatusesAsync();
+            _siteStatusesList = await DataAccess.GetAllSiteStatuses(true);
             siteStatusGridControl.DataSource = _siteStatusesList;
-
-            SetupGridEvents();
+            SetFormatting();
         }
         private void SetupGridEvents()
         {
@@ -99,38 +97,44 @@ namespace BralaNex
             // Setup validation event handlers
             gridView_SiteStatuses.InvalidRowException += (s, e) =>
             {
-                string errorMsg = GetRowValidationMessage(e.RowHandle, s as ColumnView);
+                string errorMsg = GetRowValidationMessage(e.RowHandle, s as ColumnView) ?? e.ErrorText;
                 SetStatus(errorMsg, Color.Red);
                 e.ExceptionMode = DevExpress.XtraEditors.Controls.ExceptionMode.Ignore;
             };
 
-            gridView_SiteStatuses.ValidateRow += (s, e) =>
+            // A valid row is stored as soon as it is left, as the delete below stores at once.
+            gridView_SiteStatuses.ValidateRow += async (s, e) =>
             {
                 if (e.Row is SiteStatusDataModel model)
                 {
                     ClearStatus();
-                    var errors = model.GetErrrors();
+                    var errorMessage = GetRowValidationMessage(e.RowHandle, gridView_SiteStatuses);
 
-                    // Check if the SiteStatus ID is already in use
+                    // Check if the SiteStatus is already in use
                     if (e.Row is SiteStatusDataModel)
                     {
-                        // A status whose StatusID already appears in the shared SiteStatuses
-                        // lookup is refused as a duplicate.
-                        if (_ventsimNoteLookups.SiteStatuses.Any(x => (int)x.SiteStatus == (e.Row as SiteStatusDataModel).StatusID))
+                        // A status whose name already appears on another status of the shared
+                        // SiteStatuses lookup is refused as a duplicate.
+                        if (Lookups.SiteStatuses.Any(x => x.Id != model.Id && x.Status == model.Status))
                         {
                             e.Valid = false;
-                            SetStatus($"Site Status ID is already in used.", Color.Red, true);
+                            e.ErrorText = "Site Status is already in use.";
+                            SetStatus(e.ErrorText, Color.Red, true);
                         }
                     }
 
                     // Model errors are checked after the duplicate test, so their message
                     // overwrites the duplicate message when both apply.
-                    if (errors.Any())
+                    if (errorMessage != null)
                     {
-                        e.Valid = !errors.Any();
-                        var msg = $"Line {DisplayLineHelper.FromRowHandle(gridView_SiteStatuses.FocusedRowHandle)}: {errors.FirstOrDefault().ErrorMessage}";
+                        e.Valid = false;
+                        SetStatus(errorMessage, Color.Red, true);
+                    }
 
-                        SetStatus(msg, Color.Red, true);
+                    if (e.Valid)
+                    {
+                        model.IsModified = true;
+                        await DataAccess.ProcessChangesAsync(new[] { model });
                     }
                 }
             };
@@ -144,21 +148,13 @@ namespace BralaNex
 
         private void gridView__SiteStatuses_InitNewRow(object sender, InitNewRowEventArgs e)
         {
-            // Columns are found by name string; if StatusID or SiteStatus is not a column these
-            // lookups return null and the next line throws.
-            var acc = gridView_SiteStatuses.Columns["StatusID"];
-            // StatusID is locked and the column widened each time a new row starts, before
-            // defaults are filled in.
+            // Columns are found by name string; if Id or Status is not a column these lookups
+            // return null and the next line throws.
+            var acc = gridView_SiteStatuses.Columns["Id"];
+            // Id is locked and the column widened each time a new row starts.
             acc.OptionsColumn.AllowEdit = false;
-            var siteStatusCol = gridView_SiteStatuses.Columns["SiteStatus"];
+            var siteStatusCol = gridView_SiteStatuses.Columns["Status"];
             siteStatusCol.Width = 500;
-
-            var colToSetDefaults = ColumnEditorSetup.ReceivingColumnDefaults(siteStatusGridControl);
-
-            foreach (var item in colToSetDefaults)
-            {
-                gridView_SiteStatuses.SetRowCellValue(e.RowHandle, item.DestinationColumn, item.DefaultValue);
-            }
 
         }
 
@@ -197,7 +193,8 @@ namespace BralaNex
             var row = e.Row as SiteStatusDataModel;
             // The store delete is not awaited, so the grid row goes regardless of whether the
             // delete succeeds.
-            _dataAccess.DeleteSiteStatusAsync(row.ID);
+            row.IsDeleted = true;
+            DataAccess.ProcessChangesAsync(new[] { row });
         }
 
         #endregion

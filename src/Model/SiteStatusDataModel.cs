@@ -23,6 +23,7 @@ public class SiteStatusDataModel : TrackChangeProperties
   /// <summary>
   /// Gets or sets the human-readable status description.
   /// </summary>
+  [System.ComponentModel.DataAnnotations.Required(ErrorMessage = "Status is required")]
   public string Status { get; set; }
 
   /// <summary>
