@@ -62,7 +62,7 @@ namespace BralaNex
             if (row != null)
             {
 
-                if (MessageBox.Show("Deleting this item cannot be undone and will be removed from the database, are you ok with this?",
+                if (ShowMessage("Deleting this item cannot be undone and will be removed from the database, are you ok with this?",
                         "Are you sure?", MessageBoxButtons.YesNo) == DialogResult.Yes)
                 {
                     try
@@ -77,11 +77,11 @@ namespace BralaNex
                         recordTypes.Remove(row);
                         gridView1.RefreshData();
 
-                        MessageBox.Show("The item has been deleted.", "Note Deleted");
+                        ShowMessage("The item has been deleted.", "Note Deleted", MessageBoxButtons.OK);
                     }
                     catch (Exception exception)
                     {
-                        MessageBox.Show("Unable to delete item:\n" + exception.Message, "Operation Failed");
+                        ShowMessage("Unable to delete item:\n" + exception.Message, "Operation Failed", MessageBoxButtons.OK);
                     }
                 }
             }
@@ -121,14 +121,14 @@ namespace BralaNex
                 // was never loaded, and that error reaches the catch below.
                 await DataAccess.ProcessChangesAsync((BindingList<Model.RecordTypeDataModel>)item);
 
-                MessageBox.Show("Settings saved succesfully.");
+                ShowMessage("Settings saved succesfully.", "", MessageBoxButtons.OK);
 
                 // A full collection is forced after each successful save.
                 GC.Collect();
             }
             catch (Exception exception)
             {
-                MessageBox.Show("Unable to update item:\n" + exception.Message, "Operation Failed");
+                ShowMessage("Unable to update item:\n" + exception.Message, "Operation Failed", MessageBoxButtons.OK);
             }
         }
         protected override void Dispose(bool disposing)

@@ -67,7 +67,7 @@ namespace BralaNex
             if (row != null)
             {
 
-                if (MessageBox.Show("Deleting this item cannot be undone and will be removed from the database, are you ok with this?",
+                if (ShowMessage("Deleting this item cannot be undone and will be removed from the database, are you ok with this?",
                         "Are you sure?", MessageBoxButtons.YesNo) == DialogResult.Yes)
                 {
                     try
@@ -84,11 +84,11 @@ namespace BralaNex
                         // refreshed by hand after the removal.
                         gridView1.RefreshData();
 
-                        MessageBox.Show("The item has been deleted.", "Note Deleted");
+                        ShowMessage("The item has been deleted.", "Note Deleted", MessageBoxButtons.OK);
                     }
                     catch (Exception exception)
                     {
-                        MessageBox.Show("Unable to delete item:\n" + exception.Message, "Operation Failed");
+                        ShowMessage("Unable to delete item:\n" + exception.Message, "Operation Failed", MessageBoxButtons.OK);
                     }
                 }
             }

@@ -142,6 +142,11 @@ namespace BralaNex.EditForms
             }
         }
 
+        /// <summary>
+        /// Shows a message box; tests put their own answer in its place, so that no box opens.
+        /// </summary>
+        internal static Func<string, string, MessageBoxButtons, DialogResult> ShowMessage = MessageBox.Show;
+
         protected void ShowInfo(string message) =>
             XtraMessageBox.Show(this, message, Text, MessageBoxButtons.OK, MessageBoxIcon.Information);
 

@@ -106,7 +106,7 @@ namespace DevExpress.XtraGrid.Views.Grid
                     else if (value == GridControl.InvalidRowHandle) RunSafely(() => grid.CurrentCell = null);
                     return;
                 }
-                int column = grid.CurrentCell?.ColumnIndex ?? FirstVisibleColumnIndex();
+                int column = grid.CurrentCell?.OwningColumn.Visible == true ? grid.CurrentCell.ColumnIndex : FirstVisibleColumnIndex();
                 if (column < 0) return;
                 MoveTo(index, column);
             }
@@ -884,7 +884,8 @@ namespace DevExpress.XtraGrid.Views.Grid
         private int FirstVisibleColumnIndex()
         {
             var grid = Grid;
-            var column = grid?.Columns.GetFirstColumn(DataGridViewElementStates.Visible);
+            // (Mono's GetFirstColumn finds no column once some are hidden.)
+            var column = grid?.Columns.Cast<DataGridViewColumn>().Where(c => c.Visible).OrderBy(c => c.DisplayIndex).FirstOrDefault();
             return column?.Index ?? -1;
         }
 

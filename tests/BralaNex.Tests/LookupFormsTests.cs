@@ -1,0 +1,193 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using System.Threading.Tasks;
+using System.Windows.Forms;
+using BralaNex.ColumnEditors;
+using BralaNex.DataAccess;
+using BralaNex.EditForms;
+using BralaNex.Model;
+using DevExpress.XtraGrid.Views.Grid;
+using Xunit;
+
+namespace BralaNex.Tests
+{
+	/// <summary>
+	/// The lookup forms opened on the offline store, as the host opens them.
+	/// </summary>
+	public class LookupFormsTests : IDisposable
+	{
+		private readonly string _file = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".db");
+		private readonly NotesDataAccess _data;
+		private readonly SynchronizationContext _savedContext = SynchronizationContext.Current;
+		private readonly List<string> _messages = new List<string>();
+		private Form _form;
+
+		public LookupFormsTests()
+		{
+			SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
+			_data = new NotesDataAccess(_file);
+			VentsimNotesForm.ShowMessage = (text, caption, buttons) => { _messages.Add(text); return DialogResult.Yes; };
+		}
+
+		public void Dispose()
+		{
+			_form?.Dispose();
+			VentsimNotesForm.ShowMessage = MessageBox.Show;
+			SynchronizationContext.SetSynchronizationContext(_savedContext);
+			File.Delete(_file);
+		}
+
+		private static T Field<T>(object owner, string name)
+		{
+			for (var type = owner.GetType(); ; type = type.BaseType)
+			{
+				var field = type.GetField(name, BindingFlags.NonPublic | BindingFlags.Instance);
+				if (field != null)
+					return (T)field.GetValue(owner);
+			}
+		}
+
+		private void Store<T>(params T[] rows) where T : class, ITracksStateChange =>
+			Task.Run(() => _data.ProcessChangesAsync(rows)).Wait();
+
+		/// <summary>
+		/// The rows as a new data access reads them from the file.
+		/// </summary>
+		private List<T> Stored<T>(Func<NotesDataAccess, Task<List<T>>> read) =>
+			Task.Run(() => read(new NotesDataAccess(_file))).GetAwaiter().GetResult();
+
+		/// <summary>
+		/// Shows the form as the host does and waits until its grid lists the rows.
+		/// </summary>
+		private GridView Open<T>(string view, int rows) where T : Form
+		{
+			_form = (Form)Activator.CreateInstance(typeof(T), _data, new VentsimNoteLookups(_data));
+			_form.Show();
+			var gridView = Field<GridView>(_form, view);
+			StartTests.PumpUntil(() => gridView.GridControl.DataSource != null && gridView.RowCount == rows);
+			return gridView;
+		}
+
+		/// <summary>
+		/// Focuses a row; the grid may make the move once it runs its messages.
+		/// </summary>
+		private static void Focus(GridView view, int rowHandle)
+		{
+			view.FocusedRowHandle = rowHandle;
+			StartTests.PumpUntil(() => view.FocusedRowHandle == rowHandle);
+		}
+
+		private void Click(string button, string message = null)
+		{
+			int shown = _messages.Count;
+			Field<Button>(_form, button).PerformClick();
+			if (message != null)
+			{
+				StartTests.PumpUntil(() => _messages.Count > shown);
+				Assert.Equal(message, _messages.Last());
+			}
+		}
+
+		[Fact]
+		public void UnitsAreListedAndAnEditAndADeletionAreStored()
+		{
+			Store(new UnitDataModel { Name = "Velocity", MetricDefault = "m/s" }, new UnitDataModel { Name = "Pressure", MetricDefault = "Pa" });
+			var view = Open<EditUnits>("gridView1", 2);
+
+			var edited = (UnitDataModel)view.GetRow(0);
+			view.SetRowCellValue(0, "CustomUnit", "ft/min");
+			Focus(view, 1);
+			Click("OkItemBtn", "The item has been deleted.");
+
+			var unit = Stored(d => d.GetAllUnits()).Single();
+			Assert.Equal((edited.Name, "ft/min"), (unit.Name, unit.CustomUnit));
+		}
+
+		[Fact]
+		public void RecordTypesAreListedAndAnAddAndADeletionAreStored()
+		{
+			Store(new RecordTypeDataModel { Name = "Velocity", ShortName = "V" });
+			var view = Open<EditRecordTypes>("gridView1", 1);
+
+			Click("AddItemBtn");
+			view.SetRowCellValue(1, "MinRange", 5.0);
+			Click("SaveItemBtn", "Settings saved succesfully.");
+			Focus(view, 0);
+			Click("DeleteItemBtn", "The item has been deleted.");
+
+			Assert.Equal(5.0, Stored(d => d.GetAllRecordTypes()).Single().MinRange);
+		}
+
+		[Fact]
+		public void ActivitiesAreListedAndAddsAndADeletionAreStoredOnSave()
+		{
+			Store(new ActivitiesDataModel { Name = "Drilling", IsActive = true });
+			var view = Open<EditActivities>("gDActivity", 1);
+
+			view.AddNewRow();
+			view.SetRowCellValue(1, "Name", "Blasting");
+			Focus(view, 0);
+			view.DeleteSelectedRows();
+			Click("btnSave");
+			StartTests.PumpUntil(() => Stored(d => d.GetAllActivities()).Count == 1);
+
+			var activity = Stored(d => d.GetAllActivities()).Single();
+			Assert.Equal(("Blasting", true), (activity.Name, activity.IsActive));
+		}
+
+		[Fact]
+		public void RespiratoryProtectionsAreListedAndAnAddAndADeletionAreStoredOnOk()
+		{
+			Store(new RespiratoryProtectionDataModel { Name = "Half mask" });
+			var view = Open<EditRespiratoryProtections>("respoatorDetailsGridView", 1);
+
+			view.AddNewRow();
+			view.SetRowCellValue(1, "Name", "Full face");
+			Focus(view, 0);
+			view.DeleteSelectedRows();
+			Click("OkBtn");
+			StartTests.PumpUntil(() => !_form.Visible);
+
+			Assert.Equal("Full face", Stored(d => d.GetAllRespiratoryProtections(false)).Single().Name);
+		}
+
+		[Fact]
+		public void SiteStatusesAreListedAndALeftNewRowAndADeletionAreStored()
+		{
+			Store(new SiteStatusDataModel { Status = "Operating" });
+			var view = Open<EditSiteStatuses>("gridView_SiteStatuses", 1);
+
+			view.AddNewRow();
+			view.SetRowCellValue(1, "Status", "Closed");
+			Focus(view, 0);
+			view.DeleteSelectedRows();
+			StartTests.PumpUntil(() => Stored(d => d.GetAllSiteStatuses()).Count == 1);
+
+			Assert.Equal("Closed", Stored(d => d.GetAllSiteStatuses()).Single().Status);
+		}
+
+		[Fact]
+		public void SiteStatusRowsWithoutAStatusOrWithATakenOneAreRefused()
+		{
+			Store(new SiteStatusDataModel { Status = "Operating" });
+			var view = Open<EditSiteStatuses>("gridView_SiteStatuses", 1);
+			var status = Field<Label>(_form, "statusLabel");
+
+			view.AddNewRow();
+			view.SetRowCellValue(1, "IsActive", true);
+			Focus(view, 0);
+			Assert.Equal("Line 2: Required field 'Status' is missing a value.  Please enter a value for this field.", status.Text);
+
+			view.AddNewRow();
+			view.SetRowCellValue(2, "Status", "Operating");
+			Focus(view, 0);
+			Assert.Equal("Site Status is already in use.", status.Text);
+
+			Assert.Equal(new[] { "Operating" }, Stored(d => d.GetAllSiteStatuses()).Select(s => s.Status));
+		}
+	}
+}
