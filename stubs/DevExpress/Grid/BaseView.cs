@@ -16,8 +16,8 @@ namespace DevExpress.XtraGrid.Views.Base
 
         public string Name { get; set; }
 
-        /// <summary>The grid the view belongs to (set by the designer, or by becoming a grid's MainView).</summary>
-        public GridControl GridControl { get => _gridControl ?? Host; set => _gridControl = value; }
+        /// <summary>The grid showing the view (its MainView or detail pane), else the one set by the designer.</summary>
+        public GridControl GridControl { get => Host ?? _gridControl; set => _gridControl = value; }
 
         /// <summary>The grid showing this view as its MainView.</summary>
         internal GridControl Host { get; private set; }

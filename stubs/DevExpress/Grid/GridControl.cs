@@ -30,6 +30,8 @@ namespace DevExpress.XtraGrid
         private BaseView _mainView;
         private BindingSource _binding;
         private bool _ownsBinding;
+        private GridControl _detail;
+        private bool _detailFocused;
 
         public GridControl()
         {
@@ -57,6 +59,8 @@ namespace DevExpress.XtraGrid
             Grid.MouseDoubleClick += (s, e) => OnMouseDoubleClick(e);
             Grid.Click += (s, e) => OnClick(e);
             Grid.DoubleClick += (s, e) => OnDoubleClick(e);
+            Grid.Enter += (s, e) => _detailFocused = false;
+            Grid.CurrentCellChanged += (s, e) => ShowDetail();
             NewRowGrid = new DataGridView
             {
                 Dock = DockStyle.Bottom,
@@ -78,6 +82,7 @@ namespace DevExpress.XtraGrid
             NewRowGrid.DefaultCellStyle.SelectionBackColor = SystemColors.Window;
             NewRowGrid.DefaultCellStyle.SelectionForeColor = SystemColors.ControlText;
             NewRowGrid.KeyDown += (s, e) => { (MainView as GridView)?.RaiseKeyDown(e); if (!e.Handled) OnKeyDown(e); };
+            NewRowGrid.Enter += (s, e) => _detailFocused = false;
             Controls.Add(Grid);
             Controls.Add(NewRowGrid);
         }
@@ -124,8 +129,8 @@ namespace DevExpress.XtraGrid
             }
         }
 
-        /// <summary>The view with the focus: the main view (detail views are not shown).</summary>
-        public BaseView FocusedView => _mainView;
+        /// <summary>The view with the focus: the main view, or the detail view once its pane was entered.</summary>
+        public BaseView FocusedView => _detailFocused && _detail != null ? _detail.MainView : _mainView;
 
         public ViewRepositoryCollection ViewCollection { get; } = new ViewRepositoryCollection();
         public RepositoryItemCollection RepositoryItems { get; } = new RepositoryItemCollection();
@@ -173,6 +178,29 @@ namespace DevExpress.XtraGrid
             if (_mainView != null) _mainView.OnDataSourceChanged();
             else Grid.DataSource = _binding;
             old?.Dispose();
+            ShowDetail();
+        }
+
+        /// <summary>
+        /// Master-detail: the first level's view shows, in a pane under the grid, the list that the focused master row
+        /// holds in the relation's property (an empty list of its item type when the row has none).
+        /// </summary>
+        private void ShowDetail()
+        {
+            var node = LevelTree.Nodes.Count > 0 ? LevelTree.Nodes[0] : null;
+            if (!(_mainView is GridView master) || !(node?.LevelTemplate is GridView view) || !master.OptionsDetail.EnableMasterViewMode) return;
+            if (_detail == null)
+            {
+                _detail = new GridControl { Dock = DockStyle.Bottom, Height = Math.Max(100, Height / 3) };
+                _detail.Enter += (s, e) => _detailFocused = true;
+                Controls.Add(_detail);
+                _detail.MainView = view;
+            }
+            int handle = master.FocusedRowHandle;
+            var property = _binding?.GetItemProperties(null).Find(master.GetRelationName(handle, node.RelationName), false);
+            var row = master.GetRow(handle);
+            _detail.DataSource = (row == null ? null : property?.GetValue(row))
+                                 ?? (property == null ? null : new BindingSource { DataSource = ListBindingHelper.GetListItemType(property.PropertyType), AllowNew = false });
         }
 
         private void Binding_ListChanged(object sender, ListChangedEventArgs e) => _mainView?.OnListChanged(e);
@@ -215,7 +243,7 @@ namespace DevExpress.XtraGrid
         }
     }
 
-    /// <summary>A detail level: which view shows the rows of a relation (kept for callers; detail rows are not shown).</summary>
+    /// <summary>A detail level: which view shows the rows of a relation (the stand-in shows the first level).</summary>
     public class GridLevelNode
     {
         public BaseView LevelTemplate { get; set; }

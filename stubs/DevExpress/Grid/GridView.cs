@@ -140,14 +140,29 @@ namespace DevExpress.XtraGrid.Views.Grid
         public event CustomColumnDisplayTextEventHandler CustomColumnDisplayText;
         public event CellValueChangedEventHandler CellValueChanged;
 
-        /// <summary>Master-detail events: kept for callers; the stand-in shows master rows only and does not raise them.</summary>
+        /// <summary>Master-detail events: MasterRowGetRelationName names the relation the detail pane shows; MasterRowEmpty is kept for callers (not raised).</summary>
         public event MasterRowEmptyEventHandler MasterRowEmpty;
         public event MasterRowGetRelationNameEventHandler MasterRowGetRelationName;
 
         public event KeyEventHandler KeyDown;
         public event MouseEventHandler MouseDown;
 
-        internal void RaiseKeyDown(KeyEventArgs e) => KeyDown?.Invoke(this, e);
+        /// <summary>Raises KeyDown; unless a handler took it, Ctrl+Del deletes the selected rows of an editable view.</summary>
+        internal void RaiseKeyDown(KeyEventArgs e)
+        {
+            KeyDown?.Invoke(this, e);
+            if (e.Handled || e.KeyData != (Keys.Control | Keys.Delete) || !OptionsBehavior.Editable || OptionsBehavior.ReadOnly || IsEditing) return;
+            DeleteSelectedRows();
+            e.Handled = true;
+        }
+
+        /// <summary>The relation a row's details come from: the level's, or the one MasterRowGetRelationName names.</summary>
+        internal string GetRelationName(int rowHandle, string levelRelation)
+        {
+            var args = new MasterRowGetRelationNameEventArgs(rowHandle, 0) { RelationName = levelRelation };
+            MasterRowGetRelationName?.Invoke(this, args);
+            return args.RelationName;
+        }
 
         internal void RaiseMouseDown(MouseEventArgs e) => MouseDown?.Invoke(this, e);
 

@@ -82,7 +82,7 @@ namespace DevExpress.XtraGrid.Views.Grid
         public bool EnterMoveNextColumn { get; set; }
     }
 
-    /// <summary>Master-detail settings (the stand-in shows the master rows only).</summary>
+    /// <summary>Master-detail settings (the stand-in shows the focused master row's details in a pane under the grid).</summary>
     public class GridOptionsDetail : GridOptionsBase
     {
         internal GridOptionsDetail(GridView view) : base(view) { }
