@@ -37,6 +37,11 @@ namespace BralaNex.EditForms
 
         private readonly ProgressController _progressController;
 
+        /// <summary>
+        /// Shows the forms' messages and questions; tests replace it so that no message box opens.
+        /// </summary>
+        internal static Func<IWin32Window, string, string, MessageBoxButtons, MessageBoxIcon, DialogResult> ShowMessage = XtraMessageBox.Show;
+
         private System.ComponentModel.IContainer components;
 
         /// <summary>
@@ -143,13 +148,13 @@ namespace BralaNex.EditForms
         }
 
         protected void ShowInfo(string message) =>
-            XtraMessageBox.Show(this, message, Text, MessageBoxButtons.OK, MessageBoxIcon.Information);
+            ShowMessage(this, message, Text, MessageBoxButtons.OK, MessageBoxIcon.Information);
 
         protected void ShowSuccess(string message) =>
-            XtraMessageBox.Show(this, message, Text, MessageBoxButtons.OK, MessageBoxIcon.Information);
+            ShowMessage(this, message, Text, MessageBoxButtons.OK, MessageBoxIcon.Information);
 
         protected void ShowWarning(string message) =>
-            XtraMessageBox.Show(this, message, Text, MessageBoxButtons.OK, MessageBoxIcon.Warning);
+            ShowMessage(this, message, Text, MessageBoxButtons.OK, MessageBoxIcon.Warning);
 
         /// <summary>
         /// Logs the exception, when one is given, and shows the message.
@@ -158,11 +163,11 @@ namespace BralaNex.EditForms
         {
             if (exception != null)
                 Logger.Error(exception, message);
-            XtraMessageBox.Show(this, message, Text, MessageBoxButtons.OK, MessageBoxIcon.Error);
+            ShowMessage(this, message, Text, MessageBoxButtons.OK, MessageBoxIcon.Error);
         }
 
         protected DialogResult ConfirmDelete() =>
-            XtraMessageBox.Show(this, "Delete the selected row?", "Confirm Delete", MessageBoxButtons.YesNo, MessageBoxIcon.Question);
+            ShowMessage(this, "Delete the selected row?", "Confirm Delete", MessageBoxButtons.YesNo, MessageBoxIcon.Question);
 
         /// <summary>
         /// Shows a message on the form's status line; an empty colour keeps the normal text colour.

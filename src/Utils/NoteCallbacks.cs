@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using BralaNex.Model;
 using System.Windows.Forms;
 
 namespace BralaNex.Utils
@@ -12,5 +14,13 @@ namespace BralaNex.Utils
         /// Returns the current mine model JSON.
         /// </summary>
         public static Func<string>? GetCurrentMineModelJson;
+
+        /// <summary>
+        /// Receive the mines and levels that EditMines and EditLevels push ("Push To Ventsim") to
+        /// the host's Ventsim note; null while the host takes none.
+        /// </summary>
+        public static Action<List<MineDataModel>>? MinesPushed;
+
+        public static Action<List<LevelDataModel>>? LevelsPushed;
     }
 }

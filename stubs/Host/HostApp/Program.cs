@@ -3,6 +3,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using System.Windows.Forms;
 using BralaNex;
+using BralaNex.Utils;
 
 namespace Host
 {
@@ -24,6 +25,9 @@ namespace Host
                 MapExample.Run(args);
                 return 0;
             }
+            // The host's Ventsim note takes the mines and levels pushed from EditMines/EditLevels
+            NoteCallbacks.MinesPushed = mines => Console.WriteLine("Host received mines: " + string.Join(", ", mines.Select(m => m.Name)));
+            NoteCallbacks.LevelsPushed = levels => Console.WriteLine("Host received levels: " + string.Join(", ", levels.Select(l => $"{l.Name} ({l.LowerElevation}..{l.UpperElevation})")));
             var rest = args.ToList();
             if (rest.Count >= 2 && rest[0] == "--api")
             {
