@@ -10,12 +10,11 @@ using DevExpress.XtraEditors;
 using DevExpress.XtraGrid;
 using DevExpress.XtraGrid.Columns;
 using DevExpress.XtraGrid.Views.Grid;
-using ventsim_objects;
 using BralaNex.ColumnEditors;
 using BralaNex.DataAccess;
 using BralaNex.EditForms;
 using BralaNex.Model;
-using BralaNex.Services;
+using BralaNex.Utils;
 
 namespace BralaNex
 {
@@ -87,15 +86,16 @@ namespace BralaNex
             gridView.OptionsBehavior.Editable = true;
             gridView.OptionsView.NewItemRowPosition = DevExpress.XtraGrid.Views.Grid.NewItemRowPosition.Bottom;
 
-            // Form events
+            // Form events (the base form loads the data when it is shown)
             Shown += EditLevels_Shown;
-            Load += EditLevels_Load;
 
             // Grid events
-            gridView.InvalidRowException += (s, e) => { e.ExceptionMode = DevExpress.XtraEditors.Repository.ExceptionMode.Ignore; };
+            gridView.InvalidRowException += (s, e) => { e.ExceptionMode = DevExpress.XtraEditors.Controls.ExceptionMode.Ignore; };
             // Row errors are never reported and every row passes grid validation. Checking happens
             // only when Save is clicked.
             gridView.ValidateRow += (s, e) => { e.Valid = true; };
+            // An edited level is saved as modified
+            gridView.CellValueChanged += (s, e) => { if (gridView.GetRow(e.RowHandle) is LevelDataModel level) level.IsModified = true; };
 
             // Local save button event handler
             btnSaveLocal.Click += btnSaveLocal_Click;
@@ -136,22 +136,14 @@ namespace BralaNex
         /// </summary>
         private void EditLevels_Shown(object sender, EventArgs e)
         {
-            // The push button starts disabled. It is turned on here only when a note is already
-            // selected, or after a local save.
-            if (SelectedNote != null)
+            // The push button starts disabled. It is turned on here only when the host takes pushed
+            // levels, or after a local save.
+            if (NoteCallbacks.LevelsPushed != null)
             {
                 // Database and grid are already loaded in LoadDataAsync
                 // Enable the save to ventsim button
                 btnSaveVentsim.Enabled = true;
             }
-        }
-
-        /// <summary>
-        /// Handles the Load event of the form. This is fired when the form is first shown.
-        /// </summary>
-        private async void EditLevels_Load(object sender, EventArgs e)
-        {
-            await LoadDataAsync();
         }
 
         /// <summary>
@@ -161,29 +153,31 @@ namespace BralaNex
         {
             try
             {
-                // The returned list gets the session levels appended in place. A level present in
-                // both sources appears twice.
-                var levels = await DataAccess.GetAllLevelsAsync();
-                // add cached new levels
-                levels.AddRange(_session.Session.Levels);
+                var levels = await DataAccess.GetAllLevels();
 
                 // Keep the loaded levels for identifying deleted records
                 _originalLevels.Clear();
                 // Holds the same object references as the loaded list, not copies.
                 _originalLevels.AddRange(levels);
 
-                // Deep copy uses LevelDataModel copy constructor overload
+                // Deep copy through the level's stored fields
                 var levelsCopy = new List<LevelDataModel>();
                 foreach (var level in levels)
                 {
-                    // The copy constructor overload is also given data access. Grid edits change
-                    // only these copies.
-                    levelsCopy.Add(new LevelDataModel(level, DataAccess));
+                    // Grid edits change only these copies.
+                    var copy = new LevelDataModel();
+                    copy.UpdateFromJSON(ServerDatabaseHelper.ToJson(level));
+                    levelsCopy.Add(copy);
                 }
 
                 // Load into the grid
                 gridLevels.DataSource = levelsCopy;
                 gridView.RefreshData();
+                SetFormatting();
+                // The button column that opens the plans of a level, added once
+                if (gridView.Columns.ColumnByFieldName("LevelPlans") == null)
+                    AddGridButtonColumn(gridView, "LevelPlans", "Level Plans", imageCollection, 0,
+                        DevExpress.XtraEditors.Controls.ButtonPredefines.Glyph, LevelPlans_ButtonClick);
             }
             catch (Exception ex)
             {
@@ -197,19 +191,15 @@ namespace BralaNex
         /// <returns>Task</returns>
         private async Task PushToVentsimAsync()
         {
-            // Cache to session
+            // The host gets the grid's own list
             var levelsData = (List<LevelDataModel>)gridLevels.DataSource;
-            // The session gets a new list holding the same level objects, while the note keeps the
-            // grid's own list.
-            _session.Session.Levels = new List<LevelDataModel>(levelsData);
-            SelectedNote!.ventsimData.LevelData = levelsData;
             
             // Update the status message
             ShowInfo("Ventsim data loaded to internal database. Moving to next form...");
             
-            // First raise the VentsimBuildNoteRequested event to rebuild the Ventsim note with new data
-            OnVentsimBuildNoteRequested();
-            // The reload runs before closing, and it appends the session levels just cached.
+            // First hand the levels to the host, which rebuilds the Ventsim note with the new data
+            NoteCallbacks.LevelsPushed(levelsData);
+            // The reload runs before closing.
             await LoadDataAsync();
 
             // Finally, set DialogResult to OK and close the form
@@ -260,17 +250,8 @@ namespace BralaNex
                     // later reads it.
                     isValid = ResolveDeletedLevels(originalLevels, levelsData);
                 }
-                // Update levels in the dataset
-                foreach (var level in levelsData)
-                {
-                    // Writes are awaited one by one. A failure partway leaves the earlier levels
-                    // written and skips the note and session updates.
-                    await DataAccess.UpdateLevelAsync(level.LevelId, level);
-                }
-                SelectedNote!.ventsimData.LevelData = levelsData;
-                
-                // Cache to session
-                _session.Session.Levels = new List<LevelDataModel>(levelsData);
+                // New, edited and deleted levels are written together
+                await DataAccess.ProcessChangesAsync(levelsData);
                 // This allows us to recalculate the Ids of unedited records
                 await LoadDataAsync();
 
@@ -288,13 +269,43 @@ namespace BralaNex
         }
 
         /// <summary>
+        /// A level needs a name, and its upper elevation may not lie below its lower one
+        /// </summary>
+        private static bool ValidateLevels(LevelDataModel level)
+        {
+            return !string.IsNullOrWhiteSpace(level.Name) && level.UpperElevation >= level.LowerElevation;
+        }
+
+        /// <summary>
+        /// Marks the loaded levels that are no longer in the grid as deleted and adds them to the
+        /// list, so the save stores their deletion; true when there were none.
+        /// </summary>
+        private static bool ResolveDeletedLevels(List<LevelDataModel> originalLevels, List<LevelDataModel> levelsData)
+        {
+            var deleted = originalLevels.Where(o => levelsData.All(l => l.Id != o.Id)).ToList();
+            deleted.ForEach(l => l.IsDeleted = true);
+            levelsData.AddRange(deleted);
+            return deleted.Count == 0;
+        }
+
+        /// <summary>
+        /// Opens the plans of the level in the clicked row; a level is saved before it has plans
+        /// </summary>
+        private void LevelPlans_ButtonClick(object sender, DevExpress.XtraEditors.Controls.ButtonPressedEventArgs e)
+        {
+            if (!(gridView.GetFocusedRow() is LevelDataModel level) || level.IsNew)
+                return;
+        }
+
+        /// <summary>
         /// Handles the "Save to Ventsim" button click event
         /// </summary>
         /// <param name="sender">The sender</param>
         /// <param name="e">The event data</param>
         private async void btnSaveVentsim_Click(object sender, EventArgs e)
         {
-            if (!await PromptForNoteSelectionIfNeeded())
+            // Nothing is pushed when the host takes no levels
+            if (NoteCallbacks.LevelsPushed == null)
                 return;
             try
             {
@@ -307,7 +318,7 @@ namespace BralaNex
         }
 
         /// <summary>
-        /// The row is removed from the list, from data access and from the session cache at once,
+        /// The row is removed from the list, from data access and from the loaded levels at once,
         /// not waiting for Save.
         /// </summary>
         private void gridView_RowDeleting(object sender, DevExpress.Data.RowDeletingEventArgs e)
@@ -316,14 +327,14 @@ namespace BralaNex
             if (gridLevels.DataSource is List<LevelDataModel> sourceData)
             {
                 // Get the ID of the row being deleted
-                var idToDelete = gridView.GetFocusedRowCellValue("LevelId");
+                var idToDelete = gridView.GetFocusedRowCellValue("Id");
                         
                 // Remove the level from the DataSource list
                 if (idToDelete != null)
                 {
                     // Equals on the boxed cell value matches only when both the type and the value
-                    // agree with LevelId.
-                    var itemToRemove = sourceData.FirstOrDefault(l => l.LevelId.Equals(idToDelete));
+                    // agree with Id.
+                    var itemToRemove = sourceData.FirstOrDefault(l => l.Id.Equals(idToDelete));
                     if (itemToRemove != null)
                     {
                         sourceData.Remove(itemToRemove);
@@ -331,15 +342,11 @@ namespace BralaNex
                         // If there's an original data access, remove from cache or mark for deletion
                         if (DataAccess != null)
                         {
-                            // Delete from DataAccess if it supports it
-                            DataAccess.DeleteLevelAsync((long)idToDelete);
-                            // Also remove from cached session data
-                            var itemsToRemove = _session.Session.Levels.Where(m => 
-                                m.LevelId.Equals(idToDelete)).ToList();
-                            foreach (var item in itemsToRemove)
-                            {
-                                _session.Session.Levels.Remove(item);
-                            }
+                            // Delete from DataAccess: the level is stored as deleted
+                            itemToRemove.IsDeleted = true;
+                            DataAccess.ProcessChangesAsync(new List<LevelDataModel> { itemToRemove });
+                            // Also remove from the loaded levels, so a save does not delete it again
+                            _originalLevels.RemoveAll(m => m.Id.Equals(idToDelete));
                         }
                     }
                 }

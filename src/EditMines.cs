@@ -9,12 +9,11 @@ using DevExpress.XtraEditors;
 using DevExpress.XtraGrid;
 using DevExpress.XtraGrid.Columns;
 using DevExpress.XtraGrid.Views.Grid;
-using ventsim_objects;
 using BralaNex.ColumnEditors;
 using BralaNex.DataAccess;
 using BralaNex.EditForms;
 using BralaNex.Model;
-using BralaNex.Services;
+using BralaNex.Utils;
 
 namespace BralaNex
 {
@@ -86,16 +85,17 @@ namespace BralaNex
             gridView.OptionsBehavior.Editable = true;
             gridView.OptionsView.NewItemRowPosition = DevExpress.XtraGrid.Views.Grid.NewItemRowPosition.Bottom;
 
-            // Form events
+            // Form events (the base form loads the data when it is shown)
             Shown += EditMines_Shown;
-            Load += EditMines_Load;
             
             // Grid events
-            gridView.InvalidRowException += (s, e) => { e.ExceptionMode = DevExpress.XtraEditors.Repository.ExceptionMode.Ignore; };
+            gridView.InvalidRowException += (s, e) => { e.ExceptionMode = DevExpress.XtraEditors.Controls.ExceptionMode.Ignore; };
             gridView.ValidateRow += (s, e) => { e.Valid = true; };
+            // An edited mine is saved as modified
+            gridView.CellValueChanged += (s, e) => { if (gridView.GetRow(e.RowHandle) is MineDataModel mine) mine.IsModified = true; };
             
             // Preview mode event handler - check value from row data prior to edit
-            gridView.ShowingEditor += gridView_ShowingEditor;
+            gridView.ShowingEditor += ValidationHelper.Grid_ShowingEditor_RestrictOfflineEdits;
             
             // Local save button event handler
             btnSaveLocal.Click += btnSaveLocal_Click;
@@ -108,9 +108,33 @@ namespace BralaNex
 
             // Enter key press handler to move to next cell in grid
             gridMines.KeyDown += gridMines_KeyDown;
-            
-            // Set up collapsible panel event
-            collapsiblePanel.ExpandedChanged += collapsiblePanel_ExpandedChanged;
+        }
+
+        /// <summary>
+        /// Makes Enter and Tab reach the grid's key handling instead of moving between controls
+        /// </summary>
+        private void PositionControl_PreviewKeyDown(object sender, PreviewKeyDownEventArgs e)
+        {
+            if (e.KeyCode == Keys.Enter || e.KeyCode == Keys.Tab)
+                e.IsInputKey = true;
+        }
+
+        /// <summary>
+        /// Focuses the next visible cell of the row, or the first cell of the next row
+        /// </summary>
+        private void MoveToNextCell()
+        {
+            var columns = gridView.VisibleColumns;
+            var index = columns.IndexOf(gridView.FocusedColumn);
+            if (index < columns.Count - 1)
+            {
+                gridView.FocusedColumn = columns[index + 1];
+            }
+            else if (gridView.FocusedRowHandle < gridView.RowCount - 1)
+            {
+                gridView.FocusedRowHandle++;
+                gridView.FocusedColumn = columns[0];
+            }
         }
         
         /// <summary>
@@ -145,9 +169,9 @@ namespace BralaNex
         /// </summary>
         private void EditMines_Shown(object sender, EventArgs e)
         {
-            // The push button starts disabled in the designer. It is turned on here only when a
-            // note is already selected, or after a local save.
-            if (SelectedNote != null)
+            // The push button starts disabled in the designer. It is turned on here only when the
+            // host takes pushed mines, or after a local save.
+            if (NoteCallbacks.MinesPushed != null)
             {
                 // Database and grid are already loaded in LoadDataAsync
                 // Just enable the load button
@@ -157,32 +181,17 @@ namespace BralaNex
         }
 
         /// <summary>
-        /// Handles the Load event of the form. This is fired when the form is first shown.
-        /// </summary>
-        private async void EditMines_Load(object sender, EventArgs e)
-        {
-            // The async void handler awaits the load. Its own try/catch shows errors in a message
-            // box, so none escape the handler.
-            await LoadDataAsync();
-        }
-
-        /// <summary>
         /// Loads the form data
         /// </summary>
         protected override async Task LoadDataAsync()
         {
             try
             {
-                // The list from data access is extended in place with the session mines. If a
-                // session mine is also returned by data access, it appears twice.
-                var allMines = await DataAccess.GetAllMinesAsync();
-                // append cached new mines
-                allMines.AddRange(_session.Session.Mines);
+                var allMines = await DataAccess.GetAllMines();
 
                 // Keep the loaded mines for identifying deleted records
                 _originalMines.Clear();
-                // Holds the same object references as the data access and session lists, not
-                // copies.
+                // Holds the same object references as the data access list, not copies.
                 _originalMines.AddRange(allMines);
 
                 // Deep copy for editing in the grid
@@ -191,17 +200,16 @@ namespace BralaNex
                 {
                     // Grid edits change only these copies. The originals stay as loaded until the
                     // next save or load.
-                    minesCopy.Add(new MineDataModel(
-                        mine.id, mine.name, mine.Description, mine.ResourceChargeDescription,
-                        mine.ownerid, mine.ReportRoyaltyOpt, mine.ReportPerformanceOpt, mine.cvTemp,
-                        mine.cvHum, mine.rockSg, mine.oreSg, mine.airSg, mine.waterSg, mine.cmForCFM, mine.staticFan,
-                        mine.codeMarker, mine.rectFlag));
+                    var copy = new MineDataModel();
+                    copy.UpdateFromJSON(ServerDatabaseHelper.ToJson(mine));
+                    minesCopy.Add(copy);
                 }
                 
                 // Load into the grid
                 gridMines.DataSource = minesCopy;
                 // RefreshData makes the view read the list again after the data source is swapped.
                 gridView.RefreshData();
+                SetFormatting();
             }
             catch (Exception ex)
             {
@@ -216,22 +224,14 @@ namespace BralaNex
         /// <returns>Task</returns>
         private async Task PushToVentsimAsync(bool close = true)
         {
-            // Cache to session
+            // The host gets the grid's own list
             var minesData = (List<MineDataModel>)gridMines.DataSource;
-            // The session gets a new list holding the same mine objects, while the note keeps the
-            // grid's own list.
-            _session.Session.Mines = new List<MineDataModel>(minesData);
-            // Throws if no note is selected. The click handler asks for a note first and reports
-            // any exception.
-            SelectedNote!.ventsimData.MineData = minesData;
             
             // Update the status message
             ShowInfo("Ventsim data loaded to internal database. Moving to next form...");
             
-            // First raise the VentsimBuildNoteRequested event to rebuild the Ventsim note with new data
-            OnVentsimBuildNoteRequested();
-            // Reloading after the rebuild request appends the session mines set above to the data
-            // access results.
+            // First hand the mines to the host, which rebuilds the Ventsim note with the new data
+            NoteCallbacks.MinesPushed(minesData);
             await LoadDataAsync();
 
             // The close flag defaults to true. With false, the form stays open after the push and
@@ -290,17 +290,8 @@ namespace BralaNex
                     // nothing later reads it.
                     isValid = ResolveDeletedMines(originalMines, minesData);
                 }
-                foreach (var mine in minesData)
-                {
-                    // Mines are written one at a time, and the next write waits for the previous
-                    // one. A failure partway leaves the earlier mines written and goes to the
-                    // catch.
-                    await DataAccess.UpdateMineAsync(mine.MineId, mine);
-                }
-                // The note and the session are only updated after every mine write has succeeded.
-                SelectedNote!.ventsimData.MineData = minesData;
-                // Cache to session
-                _session.Session.Mines = new List<MineDataModel>(minesData);
+                // New, edited and deleted mines are written together
+                await DataAccess.ProcessChangesAsync(minesData);
                 // this allows us to recalculate the id's of unedited records
                 await LoadDataAsync();
                 
@@ -318,13 +309,34 @@ namespace BralaNex
         }
 
         /// <summary>
+        /// A mine needs a name
+        /// </summary>
+        private static bool ValidateMine(MineDataModel mine)
+        {
+            return !string.IsNullOrWhiteSpace(mine.Name);
+        }
+
+        /// <summary>
+        /// Marks the loaded mines that are no longer in the grid as deleted and adds them to the
+        /// list, so the save stores their deletion; true when there were none.
+        /// </summary>
+        private static bool ResolveDeletedMines(List<MineDataModel> originalMines, List<MineDataModel> minesData)
+        {
+            var deleted = originalMines.Where(o => minesData.All(m => m.Id != o.Id)).ToList();
+            deleted.ForEach(m => m.IsDeleted = true);
+            minesData.AddRange(deleted);
+            return deleted.Count == 0;
+        }
+
+        /// <summary>
         /// Save data to the mines table
         /// </summary>
         /// <param name="sender">The sender</param>
         /// <param name="e">The event data</param>
         private async void btnSaveVentsim_Click(object sender, EventArgs e)
         {
-            if (!await PromptForNoteSelectionIfNeeded())
+            // Nothing is pushed when the host takes no mines
+            if (NoteCallbacks.MinesPushed == null)
                 return;
             try
             {
@@ -338,7 +350,7 @@ namespace BralaNex
 
         /// <summary>
         /// Removes the row from the bound list directly and deletes it from data access and from
-        /// the session cache at once, not waiting for Save.
+        /// the loaded mines at once, not waiting for Save.
         /// </summary>
         private void gridView_RowDeleting(object sender, DevExpress.Data.RowDeletingEventArgs e)
         {
@@ -346,14 +358,14 @@ namespace BralaNex
             if (gridMines.DataSource is List<MineDataModel> sourceData)
             {
                 // Get the ID of the row being deleted
-                var idToDelete = gridView.GetFocusedRowCellValue("MineId");
+                var idToDelete = gridView.GetFocusedRowCellValue("Id");
                 
                 // Remove the item from the DataSource list
                 if (idToDelete != null)
                 {
                     // Equals on the boxed cell value matches only when both the type and the value
-                    // agree with MineId.
-                    var itemToRemove = sourceData.FirstOrDefault(l => l.MineId.Equals(idToDelete));
+                    // agree with Id.
+                    var itemToRemove = sourceData.FirstOrDefault(l => l.Id.Equals(idToDelete));
                     if (itemToRemove != null)
                     {
                         sourceData.Remove(itemToRemove);
@@ -361,15 +373,11 @@ namespace BralaNex
                         // If there's an original data access, remove from cache or mark for deletion
                         if (DataAccess != null)
                         {
-                            // Delete from DataAccess if it supports it
-                            DataAccess.DeleteMineAsync((long)idToDelete);
-                            // Also remove from cached session data
-                            var itemsToRemove = _session.Session.Mines.Where(m => 
-                                m.MineId.Equals(idToDelete)).ToList();
-                            foreach (var item in itemsToRemove)
-                            {
-                                _session.Session.Mines.Remove(item);
-                            }
+                            // Delete from DataAccess: the mine is stored as deleted
+                            itemToRemove.IsDeleted = true;
+                            DataAccess.ProcessChangesAsync(new List<MineDataModel> { itemToRemove });
+                            // Also remove from the loaded mines, so a save does not delete it again
+                            _originalMines.RemoveAll(m => m.Id.Equals(idToDelete));
                         }
                     }
                 }
