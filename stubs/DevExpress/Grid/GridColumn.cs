@@ -42,6 +42,19 @@ namespace DevExpress.XtraGrid.Columns
 
     public delegate void FormatConditionContextEventHandler(object sender, FormatConditionContextEventArgs e);
 
+    /// <summary>A lookup's cell: the chosen entry's ValueMember is stored (Mono's combo box cell would store the shown text).</summary>
+    internal class LookUpCell : DataGridViewComboBoxCell
+    {
+        public override object ParseFormattedValue(object formattedValue, DataGridViewCellStyle cellStyle, TypeConverter formattedValueTypeConverter, TypeConverter valueTypeConverter)
+        {
+            if ((OwningColumn?.Tag as GridColumn)?.ColumnEdit is RepositoryItemLookUpEdit lookUp)
+                foreach (var item in lookUp.ListItems())
+                    if (lookUp.GetDisplayText(item) == Convert.ToString(formattedValue))
+                        return string.IsNullOrEmpty(lookUp.ValueMember) ? item : TypeDescriptor.GetProperties(item).Find(lookUp.ValueMember, true)?.GetValue(item);
+            return base.ParseFormattedValue(formattedValue, cellStyle, formattedValueTypeConverter, valueTypeConverter);
+        }
+    }
+
     /// <summary>
     /// A grid column bound to FieldName (a property of the row, or unbound when there is none). A new column is
     /// hidden until Visible is set; columns the grid makes from the data source are visible.
@@ -152,7 +165,7 @@ namespace DevExpress.XtraGrid.Columns
                     column = check;
                     break;
                 case RepositoryItemLookUpEdit lookUp:
-                    var combo = new DataGridViewComboBoxColumn { DisplayStyle = DataGridViewComboBoxDisplayStyle.Nothing, FlatStyle = FlatStyle.Flat };
+                    var combo = new DataGridViewComboBoxColumn { CellTemplate = new LookUpCell(), DisplayStyle = DataGridViewComboBoxDisplayStyle.Nothing, FlatStyle = FlatStyle.Flat };
                     lookUp.ApplyTo(combo);
                     column = combo;
                     break;
