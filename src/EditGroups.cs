@@ -24,13 +24,22 @@ namespace BralaNex
     {
         private readonly List<GroupDataModel> _userGroupPermissions;
 
+        /// <summary>
+        /// Rows deleted in the grid, stored as deleted on Save.
+        /// </summary>
+        private readonly List<GroupDataModel> _deletedGroups = new List<GroupDataModel>();
+
         public EditGroups()
         {
+            InitializeComponent();
+            InitialiseControls();
         }
 
         public EditGroups(INotesDataAccess notesDataAccess, VentsimNoteLookups ventsimNoteLookups) :
             base(notesDataAccess, ventsimNoteLookups)
         {
+            InitializeComponent();
+            InitialiseControls();
         }
 
         private void InitialiseControls()
@@ -40,6 +49,7 @@ namespace BralaNex
             _gridView.FocusRectStyle = DevExpress.XtraGrid.Views.Grid.DrawFocusRectStyle.CellFocus;
 
             _gridView.OptionsNavigation.AutoFocusNewRow = true;
+            _gridView.OptionsView.NewItemRowPosition = NewItemRowPosition.Bottom;
             _gridView.OptionsSelection.EnableAppearanceFocusedRow = false;
             _gridView.OptionsSelection.EnableAppearanceFocusedCell = false;
 
@@ -47,26 +57,29 @@ namespace BralaNex
             _gridView.ValidateRow += (s, e) => { e.Valid = true; };
             _gridView.InvalidRowException += (s, e) => { e.ExceptionMode = ExceptionMode.Ignore; };
             _gridView.InitNewRow += OnInitNewRow;
+            // An edited group is saved as modified
+            _gridView.CellValueChanged += (s, e) => { if (_gridView.GetRow(e.RowHandle) is GroupDataModel group) group.IsModified = true; };
             _gridView.KeyDown += GridView_KeyDown;
             _gridView.RowDeleting += _gridView_RowDeleting;
         }
 
         /// <summary>
-        /// The data source must be bound before Columns["GroupId"] exists, so the lookup editor is
+        /// The data source must be bound before Columns["ManagerId"] exists, so the lookup editor is
         /// attached only after binding.
         /// </summary>
         protected override async Task LoadDataAsync()
         {
-            var groups = await GroupDataModel.GetAllRecords();
+            // Read again, so the rows edited here are not the ones kept for the lookups
+            var groups = await DataAccess.GetAllGroups(true);
             var dataSource = new BindingList<GroupDataModel>(groups);
+            _deletedGroups.Clear();
             _gridControl.DataSource = dataSource;
-            var groupIdColumn = (GridColumn)_gridView.Columns["GroupId"];
+            SetFormatting();
+            var groupIdColumn = (GridColumn)_gridView.Columns["ManagerId"];
 
-            var groupRepo = await _ventsimNoteLookups.UserGroupLookups();
+            // The lookup shows the manager's name instead of the raw ManagerId
+            var groupRepo = await Lookups.GetManagersLookupEditor();
             groupIdColumn.ColumnEdit = groupRepo;
-            // The formatter shows the lookup's display text instead of the raw GroupId in cells
-            // that are not being edited.
-            groupIdColumn.DisplayFormat.Format = new GenericFormatter<RepositoryItemLookUpEdit>(groupRepo);
             groupRepo.ImmediatePopup = true;
             groupRepo.BestFitWidth = 0;
             _gridView.RefreshEditor(true);
@@ -82,15 +95,16 @@ namespace BralaNex
                 : null;
             if (previousRow is null)
                 return;
-            foreach (GridColumn column in _gridView.Columns)
+            // Only the shown columns are copied: the hidden ones hold the row's key and state
+            foreach (GridColumn column in _gridView.VisibleColumns)
             {
-                row.SetColumnValue(column.FieldName,
-                    previousRow.GetColumnValue(column.FieldName));
+                _gridView.SetRowCellValue(e.RowHandle, column,
+                    _gridView.GetRowCellValue(_gridView.RowCount - 2, column));
             }
 
-            // Copied values are kept except UserGroup, which is reset to 0 so each new row needs
+            // Copied values are kept except the manager, which is reset so each new row needs
             // its own choice.
-            row.UserGroup = 0;
+            row.ManagerId = Guid.Empty;
         }
 
         private async void SaveButton_Click(object sender, EventArgs e)
@@ -101,16 +115,18 @@ namespace BralaNex
                 // missing from the saved list.
                 _gridView.CloseEditor();
                 var data = _gridControl.DataSource as BindingList<GroupDataModel>;
-                // The whole list is written, unchanged rows included; the form closes only after
-                // the write finishes.
-                await GroupDataModel.AddOrUpdateRange(data!.ToList());
-                await Close(DialogResult.OK);
+                // The new, edited and deleted rows are written; the form closes only after the
+                // write finishes.
+                _deletedGroups.ForEach(g => g.IsDeleted = true);
+                await DataAccess.ProcessChangesAsync(data!.Concat(_deletedGroups).ToList());
+                DialogResult = DialogResult.OK;
+                Close();
             }
         }
 
         private void CancelButton_Click(object sender, EventArgs e)
         {
-            InvokeOnMainThread(() => { Close(DialogResult.Cancel); });
+            Close();
         }
 
         protected override void Dispose(bool disposing)
@@ -229,7 +245,6 @@ namespace BralaNex
             Controls.Add(_gridControl);
             Font = new System.Drawing.Font("Segoe UI", 9F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, 0);
             FormBorderStyle = System.Windows.Forms.FormBorderStyle.Sizable;
-            LookAndFeel.LookAndFeelStyle = DevExpress.LookAndFeel.LookAndFeelStyle.Skin;
             MaximizeBox = true;
             MinimizeBox = false;
             Name = "EditGroups";
@@ -266,6 +281,7 @@ namespace BralaNex
 
         private void _gridView_RowDeleting(object sender, DevExpress.Data.RowDeletingEventArgs e)
         {
+            ValidationHelper.Grid_RowDeleting(sender, e, _deletedGroups);
         }
     }
 }
