@@ -185,7 +185,7 @@ namespace DevExpress.XtraGrid
         /// Master-detail: the first level's view shows, in a pane under the grid, the list that the focused master row
         /// holds in the relation's property (an empty list of its item type when the row has none).
         /// </summary>
-        private void ShowDetail()
+        internal void ShowDetail()
         {
             var node = LevelTree.Nodes.Count > 0 ? LevelTree.Nodes[0] : null;
             if (!(_mainView is GridView master) || !(node?.LevelTemplate is GridView view) || !master.OptionsDetail.EnableMasterViewMode) return;
@@ -196,11 +196,11 @@ namespace DevExpress.XtraGrid
                 Controls.Add(_detail);
                 _detail.MainView = view;
             }
-            int handle = master.FocusedRowHandle;
+            int handle = _binding?.Position ?? -1; // the current row, also while the new-item row has the focus
             var property = _binding?.GetItemProperties(null).Find(master.GetRelationName(handle, node.RelationName), false);
             var row = master.GetRow(handle);
             _detail.DataSource = (row == null ? null : property?.GetValue(row))
-                                 ?? (property == null ? null : new BindingSource { DataSource = ListBindingHelper.GetListItemType(property.PropertyType), AllowNew = false });
+                                 ?? (property == null ? null : Array.CreateInstance(property.PropertyType.GetProperty("Item", new[] { typeof(int) })?.PropertyType ?? typeof(object), 0));
         }
 
         private void Binding_ListChanged(object sender, ListChangedEventArgs e) => _mainView?.OnListChanged(e);

@@ -291,6 +291,7 @@ namespace DevExpress.XtraGrid.Views.Grid
             if (!(binding.List is IBindingList)) RunSafely(() => binding.ResetBindings(false));
             _editedRow = handle;
             InitNewRow?.Invoke(this, new InitNewRowEventArgs(handle));
+            Host?.ShowDetail(); // the new row's details as InitNewRow left them
             return handle;
         }
 
