@@ -14,17 +14,15 @@ using DevExpress.XtraEditors.Repository;
 using BralaNex.DataAccess;
 using BralaNex.EditForms;
 using BralaNex.Model;
-using VentsimObjects.Helpers;
 using BralaNex.ColumnEditors;
 using System.Drawing;
-using BralaNex.Utilities;
 
 namespace BralaNex
 {
     /// <summary>
     /// Form for editing ReasonsRecordType Master-Detail.
-    /// Master: ReasonsRecordType
-    /// Detail: Reason
+    /// Master: Reason
+    /// Detail: ReasonsRecordType (the record types linked to the reason)
     /// </summary>
     public class EditReasons : VentsimNotesForm
     {
@@ -35,7 +33,6 @@ namespace BralaNex
         /// read this list, so it must stay in step with what is shown.
         /// </summary>
         private List<ReasonDataModel> _reasonList;
-        private List<ReasonsRecordTypeDataModel> _reasonsRecordTypeList;
         private RepositoryItemLookUpEdit _parentRecordTypeLookup;
 
         #endregion
@@ -59,6 +56,12 @@ namespace BralaNex
             : base(notesDataAccess, ventsimNoteLookups)
         {
             InitializeComponent();
+
+            // Setup grid event handlers
+            SetupGridEvents();
+
+            // Setup master-detail relationship
+            SetupMasterDetailRelationship();
         }
 
         #endregion
@@ -71,54 +74,46 @@ namespace BralaNex
         }
 
         /// <summary>
-        /// Master rows are bound before the Reason list is fetched, so the grid can draw before any
-        /// detail data exists. Events and the lookup are wired only after both loads finish.
+        /// The reasons come with their linked record types (the detail rows). The lookup is set up
+        /// only after the load, once the detail columns exist.
         /// </summary>
         protected override async Task LoadDataAsync()
         {
-            // Load master data first (ReasonsRecordType)
-            _reasonsRecordTypeList = await _dataAccess.GetAllReasonsRecordTypesAsync();
-            reasonsRecordTypeGridControl.DataSource = _reasonsRecordTypeList;
-
-            // Load detail data (Reason) for master-detail navigation
-            _reasonList = await _dataAccess.GetAllReasonsAsync();
-
-            // Setup grid event handlers
-            SetupGridEvents();
-
-            // Setup master-detail relationship
-            SetupMasterDetailRelationship();
+            // Load master data (Reason) with its detail rows; read again, so the rows edited here
+            // are not the ones kept for the lookups
+            _reasonList = await DataAccess.GetAllReasons(true);
+            reasonsRecordTypeGridControl.DataSource = _reasonList;
+            SetFormatting();
 
             // Setup parent RecordType lookup after data is loaded
             SetupParentRecordTypeLookup();
         }
 
         /// <summary>
-        /// Setup the lookup for Parent RecordType combobox
+        /// Setup the lookup for the RecordType combobox of the detail rows
         /// This prevents duplicate RecordTypes from appearing to viewer as a list of checkboxes when only one is supposed to be selected
         /// </summary>
         private void SetupParentRecordTypeLookup()
         {
-            // Copied to a local so the filter lambda below reads the lookup set at this moment.
-            var vsl = _ventsimNoteLookups;
+            // Copied to a local so the lookup reads the record types known at this moment.
+            var vsl = Lookups;
 
-            // Only record types whose ParentRecordTypeID matches a known RecordType enum value are
-            // offered; if the master list is null the lookup gets a null source.
+            // Every stored record type is offered by its name.
             _parentRecordTypeLookup = new RepositoryItemLookUpEdit
             {
                 DataSource = new BindingSource
                 {
-                    DataSource = _reasonsRecordTypeList?.Where(x => vsl.RecordTypes.Any(r => (int)r.RecordType == x.ParentRecordTypeID)).ToList()
+                    DataSource = vsl.RecordTypes
                 },
                 DisplayMember = "Name",
-                ValueMember = "RecordTypeID",
+                ValueMember = "Id",
                 ShowHeader = false,
                 BestFitMode = BestFitMode.BestFitResizePopup,
             };
 
-            // Columns are found by model property name, so renaming ParentRecordTypeID on the
+            // Columns are found by model property name, so renaming RecordTypeId on the
             // model silently leaves this column without the lookup.
-            var parentRecordTypeIDGridColumn = gridView_ReasonsRecordTypes.Columns[nameof(ReasonsRecordTypeDataModel.ParentRecordTypeID)];
+            var parentRecordTypeIDGridColumn = gridView_ReasonListing.Columns[nameof(ReasonsRecordTypeDataModel.RecordTypeId)];
             if (parentRecordTypeIDGridColumn != null)
             {
                 parentRecordTypeIDGridColumn.ColumnEdit = _parentRecordTypeLookup;
@@ -126,8 +121,7 @@ namespace BralaNex
         }
 
         /// <summary>
-        /// Called from LoadDataAsync, so every reload attaches these handlers again and each event
-        /// then runs once more per load.
+        /// Called once from the constructor; the handlers stay attached across reloads.
         /// </summary>
         private void SetupGridEvents()
         {
@@ -149,33 +143,15 @@ namespace BralaNex
 
             gridView_ReasonsRecordTypes.ValidateRow += (s, e) =>
             {
-                if (e.Row is ReasonsRecordTypeDataModel model)
+                if (e.Row is ReasonDataModel model)
                 {
                     ClearStatus();
-                    var errors = model.GetErrrors();
+                    // The first required field left empty, prefixed by the row's display line
+                    var msg = GetRowValidationMessage(e.RowHandle, s as ColumnView);
 
-                    // Check if the ReasonsRecordType ID is already in use
-                    if (e.Row is ReasonsRecordTypeDataModel)
+                    if (msg != null)
                     {
-                        // A row is refused when its RecordTypeID equals any value in the shared
-                        // RecordTypes lookup, which is how duplicate identifiers are kept out.
-                        if (_ventsimNoteLookups.RecordTypes.Any(x => (int)x.RecordType == (e.Row as ReasonsRecordTypeDataModel).RecordTypeID))
-                        {
-                            e.Valid = false;
-                            SetStatus("Reason Type ID is already in used.", Color.Red, true);
-                        }
-                    }
-
-                    // The model's own validation errors are checked after the duplicate check, so
-                    // their message replaces the duplicate message in the status bar when both
-                    // apply.
-                    if (errors.Any())
-                    {
-                        e.Valid = !errors.Any();
-                        // Only the first error is shown, prefixed by the focused row's display
-                        // line rather than the row being validated.
-                        var msg = $"Line {DisplayLineHelper.FromRowHandle(gridView_ReasonsRecordTypes.FocusedRowHandle)}: {errors.FirstOrDefault().ErrorMessage}";
-
+                        e.Valid = false;
                         SetStatus(msg, Color.Red, true);
                     }
                 }
@@ -206,19 +182,33 @@ namespace BralaNex
 
             gridView_ReasonListing.ValidateRow += (s, e) =>
             {
-                if (e.Row is ReasonDataModel model)
+                if (e.Row is ReasonsRecordTypeDataModel model)
                 {
                     ClearStatus();
-                    var errors = model.GetErrrors();
+                    var msg = GetRowValidationMessage(e.RowHandle, s as ColumnView);
 
-                    if (errors.Any())
+                    // A record type is linked to a reason once: the row is refused when its
+                    // reason already holds another link to the same record type.
+                    var reason = gridView_ReasonsRecordTypes.GetRow(gridView_ReasonsRecordTypes.FocusedRowHandle) as ReasonDataModel;
+                    if (reason?.RecordTypes?.Count(x => x.RecordTypeId == model.RecordTypeId) > 1)
                     {
-                        e.Valid = !errors.Any();
-                        var msg = $"{errors.FirstOrDefault().ErrorMessage}";
+                        msg = "Reason Type ID is already in used.";
+                    }
 
+                    if (msg != null)
+                    {
+                        e.Valid = false;
                         SetStatus(msg, Color.Red, true);
                     }
                 }
+            };
+
+            // Edited rows are saved as modified, and a reason with edited record types with them
+            gridView_ReasonsRecordTypes.CellValueChanged += (s, e) => MarkModified(gridView_ReasonsRecordTypes.GetRow(e.RowHandle));
+            gridView_ReasonListing.CellValueChanged += (s, e) =>
+            {
+                MarkModified(gridView_ReasonListing.GetRow(e.RowHandle));
+                MarkModified(gridView_ReasonsRecordTypes.GetRow(gridView_ReasonsRecordTypes.FocusedRowHandle));
             };
 
             // Second handler on the same Delete button; it acts only when a detail view has focus.
@@ -264,31 +254,27 @@ namespace BralaNex
         {
             // Enable the expand/collapse buttons in the master grid
             gridView_ReasonsRecordTypes.OptionsDetail.EnableMasterViewMode = true;
-            // Tabs and tooltips are hidden because there is only the single "Reasons" relation.
+            // Tabs and tooltips are hidden because there is only the single "RecordTypes" relation.
             gridView_ReasonsRecordTypes.OptionsDetail.ShowDetailTabs = false;
             gridView_ReasonsRecordTypes.OptionsDetail.EnableDetailToolTip = false;
 
             // Setup the master-detail relationship
-            // When a row is expanded, get all Reasons that belong to this RecordType
+            // When a row is expanded, get all RecordTypes linked to this Reason
             gridView_ReasonsRecordTypes.MasterRowGetRelationName += (s, e) =>
             {
                 // Must match the RelationName on the level node in InitializeComponent, or the
                 // detail view template is not applied.
-                e.RelationName = "Reasons";
+                e.RelationName = nameof(ReasonDataModel.RecordTypes);
             };
 
             // When a detail row is empty, hide the tab
             gridView_ReasonsRecordTypes.MasterRowEmpty += (sender, e) =>
             {
                 var masterView = sender as GridView;
-                // Reasons belong to a type by matching RecordUID, not by RecordTypeID.
-                var masterRow = masterView.GetRow(e.RowHandle) as ReasonsRecordTypeDataModel;
+                var masterRow = masterView.GetRow(e.RowHandle) as ReasonDataModel;
 
-                // Check if this RecordType has any Reasons
-                var reasons = _reasonList.Where(x => x.RecordUID == masterRow.RecordUID).ToList();
-                // Empty types show no expand button; the result follows _reasonList, not the
-                // grid's current rows.
-                e.IsEmpty = reasons.Count == 0;
+                // Reasons without linked record types show no expand button
+                e.IsEmpty = !(masterRow?.RecordTypes?.Count > 0);
             };
         }
 
@@ -298,14 +284,25 @@ namespace BralaNex
 
         private void gridView_ReasonListing_InitNewRow(object sender, InitNewRowEventArgs e)
         {
-            // Defaults come from the master grid control even for detail rows, because both views
-            // live in that control.
-            var colToSetDefaults = ColumnEditorSetup.ReceivingColumnDefaults(reasonsRecordTypeGridControl);
+            // A new linked record type is saved with its reason
+            MarkModified(gridView_ReasonsRecordTypes.GetRow(gridView_ReasonsRecordTypes.FocusedRowHandle));
+        }
 
-            foreach (var item in colToSetDefaults)
-            {
-                gridView_ReasonListing.SetRowCellValue(e.RowHandle, item.DestinationColumn, item.DefaultValue);
-            }
+        private static void MarkModified(object row)
+        {
+            if (row is TrackChangeProperties model)
+                model.IsModified = true;
+        }
+
+        /// <summary>
+        /// Stores the new and edited reasons, with their linked record types, then loads them again
+        /// </summary>
+        private async void saveButton_ReasonsRecordType_Click(object sender, EventArgs e)
+        {
+            gridView_ReasonListing.CloseEditor();
+            gridView_ReasonsRecordTypes.CloseEditor();
+            await DataAccess.ProcessChangesAsync(_reasonList);
+            await PerformReset();
         }
 
         private void resetButton_ReasonsRecordType_Click(object sender, EventArgs e)
@@ -333,15 +330,15 @@ namespace BralaNex
         }
 
         /// <summary>
-        /// Refuses deletion while _reasonList still holds a Reason with this RecordUID; the count
-        /// is quoted so the user knows how many to remove first.
+        /// Refuses deletion while the Reason still holds linked record types; the count is quoted
+        /// so the user knows how many to remove first.
         /// </summary>
         private void gridView_ReasonsRecordTypes_RowDeleting(object sender, DevExpress.Data.RowDeletingEventArgs e)
         {
-            var row = e.Row as ReasonsRecordTypeDataModel;
+            var row = e.Row as ReasonDataModel;
 
-            // Check if this Reason Record Type has associated reasons
-            var reasons = _reasonList.Where(x => x.RecordUID == row.RecordUID).ToList();
+            // Check if this Reason has linked record types
+            var reasons = row.RecordTypes?.ToList() ?? new List<ReasonsRecordTypeDataModel>();
 
             if(reasons.Count > 0)
             {
@@ -352,20 +349,22 @@ namespace BralaNex
             {
                 // The store delete is started without awaiting, so a failure there is not reported
                 // here and the row still leaves the grid.
-                _dataAccess.DeleteReasonsRecordTypeAsync(row.Id);
+                row.IsDeleted = true;
+                DataAccess.ProcessChangesAsync(new List<ReasonDataModel> { row });
+                _reasonList?.Remove(row);
             }
         }
 
         private void gridView_ReasonListing_RowDeleting(object sender, DevExpress.Data.RowDeletingEventArgs e)
         {
-            var row = e.Row as ReasonDataModel;
+            var row = e.Row as ReasonsRecordTypeDataModel;
 
             if (row != null)
             {
-                _dataAccess.DeleteReasonAsync(row.ID);
-                // Removing the row keeps the parent's delete guard and empty-detail check accurate
-                // once its last Reason is gone.
-                _reasonList?.Remove(row);
+                // The grid removes the row from its reason's list, which keeps the parent's delete
+                // guard and empty-detail check accurate once its last record type is gone.
+                row.IsDeleted = true;
+                DataAccess.ProcessChangesAsync(new List<ReasonsRecordTypeDataModel> { row });
             }
             else
             {
@@ -375,15 +374,9 @@ namespace BralaNex
 
         private void gridView_ReasonsRecordTypes_InitNewRow(object sender, InitNewRowEventArgs e)
         {
-            var colToSetDefaults = ColumnEditorSetup.ReceivingColumnDefaults(reasonsRecordTypeGridControl);
-
-            foreach (var item in colToSetDefaults)
-            {
-                gridView_ReasonsRecordTypes.SetRowCellValue(e.RowHandle, item.DestinationColumn, item.DefaultValue);
-            }
-            // New record types always start at TreeLevel 1, after the shared defaults are applied,
-            // so it overrides any default for that column.
-            gridView_ReasonsRecordTypes.SetRowCellValue(e.RowHandle, $"{nameof(ReasonsRecordTypeDataModel.TreeLevel)}", 1);
+            // New reasons always start with an empty list of record types, so the detail rows
+            // can be added to it.
+            gridView_ReasonsRecordTypes.SetRowCellValue(e.RowHandle, nameof(ReasonDataModel.RecordTypes), new BindingList<ReasonsRecordTypeDataModel>());
         }
 
         #endregion
@@ -395,6 +388,7 @@ namespace BralaNex
         private DevExpress.XtraGrid.GridControl reasonsRecordTypeGridControl;
         private GridView gridView_ReasonsRecordTypes;
         private SimpleButton resetButton_ReasonsRecordType;
+        private SimpleButton saveButton_ReasonsRecordType;
         private SimpleButton deleteButton_ReasonsRecordType;
         private LabelControl labelControl1;
         private LabelControl labelControl2;
@@ -407,6 +401,7 @@ namespace BralaNex
             this.reasonsRecordTypeGridControl = new DevExpress.XtraGrid.GridControl();
             this.gridView_ReasonsRecordTypes = new GridView();
             this.resetButton_ReasonsRecordType = new SimpleButton();
+            this.saveButton_ReasonsRecordType = new SimpleButton();
             this.deleteButton_ReasonsRecordType = new SimpleButton();
             this.labelControl1 = new LabelControl();
             this.labelControl2 = new LabelControl();
@@ -429,7 +424,7 @@ namespace BralaNex
                 | AnchorStyles.Left)
                 | AnchorStyles.Right)));
             reasonsLevelNode.LevelTemplate = this.gridView_ReasonListing;
-            reasonsLevelNode.RelationName = "Reasons";
+            reasonsLevelNode.RelationName = "RecordTypes";
             this.reasonsRecordTypeGridControl.LevelTree.Nodes.AddRange(new DevExpress.XtraGrid.GridLevelNode[] {
                 reasonsLevelNode});
             this.reasonsRecordTypeGridControl.Location = new Point(12, 31);
@@ -458,6 +453,16 @@ namespace BralaNex
             this.resetButton_ReasonsRecordType.TabIndex = 2;
             this.resetButton_ReasonsRecordType.Text = "Reset";
             this.resetButton_ReasonsRecordType.Click += new EventHandler(this.resetButton_ReasonsRecordType_Click);
+            //
+            // saveButton_ReasonsRecordType
+            //
+            this.saveButton_ReasonsRecordType.Anchor = ((AnchorStyles)((AnchorStyles.Bottom | AnchorStyles.Right)));
+            this.saveButton_ReasonsRecordType.Location = new Point(551, 405);
+            this.saveButton_ReasonsRecordType.Name = "saveButton_ReasonsRecordType";
+            this.saveButton_ReasonsRecordType.Size = new Size(75, 23);
+            this.saveButton_ReasonsRecordType.TabIndex = 5;
+            this.saveButton_ReasonsRecordType.Text = "Save";
+            this.saveButton_ReasonsRecordType.Click += new EventHandler(this.saveButton_ReasonsRecordType_Click);
             //
             // deleteButton_ReasonsRecordType
             //
@@ -492,6 +497,7 @@ namespace BralaNex
             this.Controls.Add(this.labelControl1);
             this.Controls.Add(this.deleteButton_ReasonsRecordType);
             this.Controls.Add(this.resetButton_ReasonsRecordType);
+            this.Controls.Add(this.saveButton_ReasonsRecordType);
             this.Controls.Add(this.reasonsRecordTypeGridControl);
             this.Name = "EditReasons";
             this.Text = "Reason Record Types";
