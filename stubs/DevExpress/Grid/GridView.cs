@@ -106,7 +106,8 @@ namespace DevExpress.XtraGrid.Views.Grid
                     else if (value == GridControl.InvalidRowHandle) RunSafely(() => grid.CurrentCell = null);
                     return;
                 }
-                int column = grid.CurrentCell?.ColumnIndex ?? FirstVisibleColumnIndex();
+                // The current cell's column, unless it was hidden after binding (e.g. a key column)
+                int column = grid.CurrentCell?.OwningColumn.Visible == true ? grid.CurrentCell.ColumnIndex : FirstVisibleColumnIndex();
                 if (column < 0) return;
                 MoveTo(index, column);
             }
@@ -900,7 +901,8 @@ namespace DevExpress.XtraGrid.Views.Grid
         private int FirstVisibleColumnIndex()
         {
             var grid = Grid;
-            var column = grid?.Columns.GetFirstColumn(DataGridViewElementStates.Visible);
+            // (Mono's Columns.GetFirstColumn finds no column here)
+            var column = grid?.Columns.Cast<DataGridViewColumn>().Where(c => c.Visible).OrderBy(c => c.DisplayIndex).FirstOrDefault();
             return column?.Index ?? -1;
         }
 
