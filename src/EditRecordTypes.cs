@@ -11,6 +11,7 @@ using BralaNex.ColumnEditors;
 using BralaNex.DataAccess;
 using BralaNex.EditForms;
 using BralaNex.Model;
+using MessageBox = DevExpress.XtraEditors.XtraMessageBox;
 
 namespace BralaNex
 {
@@ -62,7 +63,7 @@ namespace BralaNex
             if (row != null)
             {
 
-                if (ShowMessage("Deleting this item cannot be undone and will be removed from the database, are you ok with this?",
+                if (MessageBox.Show("Deleting this item cannot be undone and will be removed from the database, are you ok with this?",
                         "Are you sure?", MessageBoxButtons.YesNo) == DialogResult.Yes)
                 {
                     try
@@ -77,11 +78,11 @@ namespace BralaNex
                         recordTypes.Remove(row);
                         gridView1.RefreshData();
 
-                        ShowMessage("The item has been deleted.", "Note Deleted", MessageBoxButtons.OK);
+                        MessageBox.Show("The item has been deleted.", "Note Deleted");
                     }
                     catch (Exception exception)
                     {
-                        ShowMessage("Unable to delete item:\n" + exception.Message, "Operation Failed", MessageBoxButtons.OK);
+                        MessageBox.Show("Unable to delete item:\n" + exception.Message, "Operation Failed");
                     }
                 }
             }
@@ -121,14 +122,14 @@ namespace BralaNex
                 // was never loaded, and that error reaches the catch below.
                 await DataAccess.ProcessChangesAsync((BindingList<Model.RecordTypeDataModel>)item);
 
-                ShowMessage("Settings saved succesfully.", "", MessageBoxButtons.OK);
+                MessageBox.Show("Settings saved succesfully.");
 
                 // A full collection is forced after each successful save.
                 GC.Collect();
             }
             catch (Exception exception)
             {
-                ShowMessage("Unable to update item:\n" + exception.Message, "Operation Failed", MessageBoxButtons.OK);
+                MessageBox.Show("Unable to update item:\n" + exception.Message, "Operation Failed");
             }
         }
         protected override void Dispose(bool disposing)

@@ -9,6 +9,7 @@ using System.Windows.Forms;
 using BralaNex.ColumnEditors;
 using BralaNex.DataAccess;
 using BralaNex.EditForms;
+using MessageBox = DevExpress.XtraEditors.XtraMessageBox;
 
 namespace BralaNex
 {
@@ -67,7 +68,7 @@ namespace BralaNex
             if (row != null)
             {
 
-                if (ShowMessage("Deleting this item cannot be undone and will be removed from the database, are you ok with this?",
+                if (MessageBox.Show("Deleting this item cannot be undone and will be removed from the database, are you ok with this?",
                         "Are you sure?", MessageBoxButtons.YesNo) == DialogResult.Yes)
                 {
                     try
@@ -84,11 +85,11 @@ namespace BralaNex
                         // refreshed by hand after the removal.
                         gridView1.RefreshData();
 
-                        ShowMessage("The item has been deleted.", "Note Deleted", MessageBoxButtons.OK);
+                        MessageBox.Show("The item has been deleted.", "Note Deleted");
                     }
                     catch (Exception exception)
                     {
-                        ShowMessage("Unable to delete item:\n" + exception.Message, "Operation Failed", MessageBoxButtons.OK);
+                        MessageBox.Show("Unable to delete item:\n" + exception.Message, "Operation Failed");
                     }
                 }
             }

@@ -8,6 +8,7 @@ using System.Text.RegularExpressions;
 using System.Windows.Forms;
 using BralaNex.DataAccess;
 using BralaNex.Utils;
+using MessageBox = DevExpress.XtraEditors.XtraMessageBox;
 
 namespace BralaNex
 {
@@ -51,10 +52,6 @@ namespace BralaNex
 			InitializeComponent();
 		}
 
-		/// <summary>
-		/// Shows a message to the user; tests put their own in its place so no box opens.
-		/// </summary>
-		internal static Func<string, string, MessageBoxButtons, MessageBoxIcon, DialogResult> ShowMessage = MessageBox.Show;
 
 		/// <summary>
 		/// Async void event handler: an exception from LoginAsync is not caught here.
@@ -70,13 +67,13 @@ namespace BralaNex
 
 			if (isAuthenticated)
 			{
-				ShowMessage("Login successful!", "Success", MessageBoxButtons.OK, MessageBoxIcon.Information);
+				MessageBox.Show("Login successful!", "Success", MessageBoxButtons.OK, MessageBoxIcon.Information);
 				this.DialogResult = DialogResult.OK;
 				this.Hide();
 			}
 			else
 			{
-				ShowMessage("Login failed. Please check your username and password.",
+				MessageBox.Show("Login failed. Please check your username and password.",
 					"Login Failed", MessageBoxButtons.OK, MessageBoxIcon.Warning);
 			}
 		}
@@ -87,7 +84,7 @@ namespace BralaNex
 			var emailRegex = new Regex(@"^[^@\s]+@[^@\s]+\.[^@\s]+$");
 			if (!emailRegex.IsMatch(emailAddress))
 			{
-				ShowMessage("Please enter a valid email address.", "Invalid Email", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+				MessageBox.Show("Please enter a valid email address.", "Invalid Email", MessageBoxButtons.OK, MessageBoxIcon.Warning);
 				return;
 			}
 
@@ -95,7 +92,7 @@ namespace BralaNex
 			var confirm = this.confirmPasswordTextEdit.Text.Trim();
 			if (password != confirm)
 			{
-				ShowMessage("Passwords do not match.", "Invalid Input", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+				MessageBox.Show("Passwords do not match.", "Invalid Input", MessageBoxButtons.OK, MessageBoxIcon.Warning);
 				return;
 			}
 
@@ -103,7 +100,7 @@ namespace BralaNex
 			// Registration only goes on at "Strong"; "Medium" is rejected as well.
 			if (passwordStrength.ToString() != "Strong")
 			{
-				ShowMessage("Password is not strong enough. Please choose a stronger password.",
+				MessageBox.Show("Password is not strong enough. Please choose a stronger password.",
 					"Weak Password", MessageBoxButtons.OK, MessageBoxIcon.Warning);
 				return;
 			}
@@ -119,14 +116,14 @@ namespace BralaNex
 					bool isBreached = await new Constants.HIBPChecker("VentsimNotes").CheckPasswordAsync(password, TimeSpan.FromSeconds(3));
 					if (isBreached)
 					{
-						ShowMessage("Invalid password.", "", MessageBoxButtons.OK, MessageBoxIcon.None);
+						MessageBox.Show("Invalid password.");
 						return;
 					}
 				}
 			}
 			catch (Exception ex)
 			{
-				ShowMessage("We cannot tell if this is a valid password now. Please, try again later.", "", MessageBoxButtons.OK, MessageBoxIcon.None);
+				MessageBox.Show("We cannot tell if this is a valid password now. Please, try again later.");
 				return;
 			}
 			finally
@@ -146,12 +143,12 @@ namespace BralaNex
 			// A refused registration is treated as an existing account for this email.
 			if (!resp)
 			{
-				ShowMessage("It seems an account already exists with this email. Try logging in instead or using another email address. \r\n"
-					+ "If you have forgotten your password, go to www.notesportal.example (under products) and click on Ventsim Notes.", "", MessageBoxButtons.OK, MessageBoxIcon.None);
+				MessageBox.Show("It seems an account already exists with this email. Try logging in instead or using another email address. \r\n"
+					+ "If you have forgotten your password, go to www.notesportal.example (under products) and click on Ventsim Notes.");
 				return;
 			}
 
-			ShowMessage("Thank you for registering. You can login now.", "Thank for registering", MessageBoxButtons.OK, MessageBoxIcon.Information);
+			MessageBox.Show("Thank you for registering. You can login now.", "Thank for registering", MessageBoxButtons.OK, MessageBoxIcon.Information);
 			this.DialogResult = DialogResult.OK;
 			this.Hide();
 		}

@@ -11,6 +11,7 @@ using BralaNex.DataAccess;
 using BralaNex.EditForms;
 using BralaNex.Model;
 using DevExpress.XtraGrid.Views.Grid;
+using DevExpress.XtraEditors;
 using Xunit;
 
 namespace BralaNex.Tests
@@ -30,13 +31,13 @@ namespace BralaNex.Tests
 		{
 			SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
 			_data = new NotesDataAccess(_file);
-			VentsimNotesForm.ShowMessage = (text, caption, buttons) => { _messages.Add(text); return DialogResult.Yes; };
+			XtraMessageBox.ShowMessage = (owner, text, caption, buttons, icon) => { _messages.Add(text); return DialogResult.Yes; };
 		}
 
 		public void Dispose()
 		{
 			_form?.Dispose();
-			VentsimNotesForm.ShowMessage = MessageBox.Show;
+			XtraMessageBox.ShowMessage = (owner, text, caption, buttons, icon) => MessageBox.Show(owner, text, caption, buttons, icon);
 			SynchronizationContext.SetSynchronizationContext(_savedContext);
 			File.Delete(_file);
 		}

@@ -7,6 +7,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Forms;
 using BralaNex.DataAccess;
+using DevExpress.XtraEditors;
 using Xunit;
 
 namespace BralaNex.Tests
@@ -27,12 +28,12 @@ namespace BralaNex.Tests
 			AppConfig.OnlineMode = true;
 			_data = new NotesDataAccess(_file);
 			_data.SetUrl(api.Url);
-			NoteLogin.ShowMessage = (text, caption, buttons, icon) => { _messages.Add(text); return DialogResult.OK; };
+			XtraMessageBox.ShowMessage = (owner, text, caption, buttons, icon) => { _messages.Add(text); return DialogResult.OK; };
 		}
 
 		public void Dispose()
 		{
-			NoteLogin.ShowMessage = MessageBox.Show;
+			XtraMessageBox.ShowMessage = (owner, text, caption, buttons, icon) => MessageBox.Show(owner, text, caption, buttons, icon);
 			AppConfig.ApiURL = _savedUrl;
 			AppConfig.OnlineMode = _savedOnline;
 			AppConfig.Save();

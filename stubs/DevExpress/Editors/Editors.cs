@@ -62,7 +62,7 @@ namespace DevExpress.XtraEditors
         public static Func<IWin32Window, string, string, MessageBoxButtons, MessageBoxIcon, DialogResult> ShowMessage =
             (owner, text, caption, buttons, icon) => MessageBox.Show(owner, text, caption, buttons, icon);
 
-        public static DialogResult Show(string text, string caption, MessageBoxButtons buttons, MessageBoxIcon icon)
+        public static DialogResult Show(string text, string caption = "", MessageBoxButtons buttons = MessageBoxButtons.OK, MessageBoxIcon icon = MessageBoxIcon.None)
             => ShowMessage(null, text, caption, buttons, icon);
 
         public static DialogResult Show(IWin32Window owner, string text, string caption, MessageBoxButtons buttons, MessageBoxIcon icon)
