@@ -1,4 +1,3 @@
-using ChasmCommon.Dtos.Core;
 using DevExpress.Data;
 using DevExpress.Utils;
 using DevExpress.XtraEditors;
@@ -16,13 +15,8 @@ using System.Drawing;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Windows.Forms;
-using VentsimCommon.Models;
-using VentsimCommon.Models.Exhibits;
-using VentsimCommon.Services;
 using BralaNex.DataAccess;
 using BralaNex.EditForms;
-using BralaNex.FileProcessing;
-using VentsimObjects;
 
 namespace BralaNex;
 
@@ -44,8 +38,8 @@ public class EditLevelPlans : VentsimNotesForm
     private ImageCollection imageCollection;
 
     public EditLevelPlans()
-        : base(SharedServices.Instance.GetRequiredService<INotesDataAccess>(),
-              SharedServices.Instance.GetRequiredService<ColumnEditors.VentsimNoteLookups>())
+        : base(VentsimNote.GetNotesDataAccess(),
+              VentsimNote.GetVentsimNoteLookups())
     {
         planData = new List<LevelPlanDataModel>();
         InitializeComponent();
@@ -53,13 +47,13 @@ public class EditLevelPlans : VentsimNotesForm
     }
 
     /// <summary>
-    /// A null argument falls back to the service registered in SharedServices, so callers may pass
+    /// A null argument falls back to the service registered in VentsimNote, so callers may pass
     /// only one of the two.
     /// </summary>
     public EditLevelPlans(INotesDataAccess notesDataAccess,
                          ColumnEditors.VentsimNoteLookups ventsimNoteLookups)
-        : base(notesDataAccess ?? SharedServices.Instance.GetRequiredService<INotesDataAccess>(),
-              ventsimNoteLookups ?? SharedServices.Instance.GetRequiredService<ColumnEditors.VentsimNoteLookups>())
+        : base(notesDataAccess ?? VentsimNote.GetNotesDataAccess(),
+              ventsimNoteLookups ?? VentsimNote.GetVentsimNoteLookups())
     {
         // Initialize with empty list
         planData = new List<LevelPlanDataModel>();
@@ -74,8 +68,8 @@ public class EditLevelPlans : VentsimNotesForm
     public EditLevelPlans(INotesDataAccess notesDataAccess,
                          ColumnEditors.VentsimNoteLookups ventsimNoteLookups,
                          Guid levelId)
-        : base(notesDataAccess ?? SharedServices.Instance.GetRequiredService<INotesDataAccess>(),
-              ventsimNoteLookups ?? SharedServices.Instance.GetRequiredService<ColumnEditors.VentsimNoteLookups>())
+        : base(notesDataAccess ?? VentsimNote.GetNotesDataAccess(),
+              ventsimNoteLookups ?? VentsimNote.GetVentsimNoteLookups())
     {
         this.levelId = levelId;
         // Plans of the level are loaded when the form is shown
@@ -100,7 +94,7 @@ public class EditLevelPlans : VentsimNotesForm
         {
             if (levelId != Guid.Empty)
             {
-                var plans = await DataAccess.GetLevelPlansAsync(levelId);
+                var plans = await DataAccess.GetLevelPlanDataForLevel(levelId, null);
                 // Cleared only after the fetch returns, so a failed fetch keeps the old rows.
                 planData.Clear();
                 if (plans != null)
@@ -114,7 +108,6 @@ public class EditLevelPlans : VentsimNotesForm
             if (planData == null || planData.Count == 0)
             {
                 levelPlansGrid.DataSource = new List<LevelPlanDataModel>();
-                OriginalDataCount = 0;
                 return;
             }
 
@@ -122,12 +115,11 @@ public class EditLevelPlans : VentsimNotesForm
             // land in the list that Save reads back.
             levelPlansGrid.DataSource = planData;
             ApplyGridFilter();
-            OriginalDataCount = planData.Count;
         }
         catch (Exception ex)
         {
             NLog.LogManager.GetCurrentClassLogger().Error(ex, "Error refreshing level plan data");
-            UpdateStatusPanel($"Error refreshing data: {ex.Message}");
+            SetStatus($"Error refreshing data: {ex.Message}");
         }
     }
 
@@ -141,22 +133,22 @@ public class EditLevelPlans : VentsimNotesForm
         var currentData = levelPlansGrid.DataSource as List<LevelPlanDataModel> ?? new List<LevelPlanDataModel>();
         // Deleted rows stay in the list (see RowDeleting), so IsDeleted is how a delete reaches
         // the database.
-        var pendingChanges = currentData.Where(l => l.IsNewOrModified || l.IsDeleted).ToList();
+        var pendingChanges = currentData.Where(l => (l.IsNew || l.IsModified) || l.IsDeleted).ToList();
 
         // Also check for added and deleted items explicitly
-        var addedItems = currentData.Where(l => l.LevelPlanId == Guid.Empty).ToList();
+        var addedItems = currentData.Where(l => l.Id == Guid.Empty).ToList();
         var deletedItems = currentData.Where(l => l.IsDeleted &&
             !pendingChanges.Contains(l)).ToList();
 
         pendingChanges.AddRange(addedItems);
         pendingChanges.AddRange(deletedItems);
 
-        // Remove duplicates by LevelPlanId
-        pendingChanges = pendingChanges.GroupBy(l => l.LevelPlanId).Select(g => g.First()).ToList();
+        // Remove duplicates by Id
+        pendingChanges = pendingChanges.GroupBy(l => l.Id).Select(g => g.First()).ToList();
 
         if (pendingChanges.Count == 0)
         {
-            UpdateStatusPanel("No changes to save");
+            SetStatus("No changes to save");
             Close();
             return;
         }
@@ -165,13 +157,13 @@ public class EditLevelPlans : VentsimNotesForm
         var saveSuccess = await SavePlanChangesAsync(pendingChanges);
         if (saveSuccess)
         {
-            UpdateStatusPanel($"Successfully saved {pendingChanges.Count} level plan changes");
+            SetStatus($"Successfully saved {pendingChanges.Count} level plan changes");
             // Close the editor after saving
             Close();
         }
         else
         {
-            UpdateStatusPanel("Error occurred while saving level plan changes");
+            SetStatus("Error occurred while saving level plan changes");
         }
     }
 
@@ -185,7 +177,7 @@ public class EditLevelPlans : VentsimNotesForm
         {
             var changesCount = pendingChanges.Count;
             var deletedCount = pendingChanges.Count(l => l.IsDeleted);
-            var addedCount = pendingChanges.Count(l => l.LevelPlanId == Guid.Empty);
+            var addedCount = pendingChanges.Count(l => l.Id == Guid.Empty);
             // Whatever is neither deleted nor new counts as modified, e.g. 5 changes with 1
             // deleted and 2 new give 2 modified.
             var modifiedCount = changesCount - deletedCount - addedCount;
@@ -196,36 +188,30 @@ public class EditLevelPlans : VentsimNotesForm
 
             foreach (var change in pendingChanges)
             {
-                if (change.LevelPlanId == Guid.Empty)
+                if (change.Id == Guid.Empty)
                 {
                     NLog.LogManager.GetCurrentClassLogger().Debug(
-                        $"Saving new item - LevelPlanId: {change.LevelPlanId}, TempId: {change.TempId}");
-                    // A fresh TempId is assigned on every save of a new row, replacing any earlier
-                    // value.
-                    change.TempId = Guid.NewGuid().ToString();
-                    change.IsNoteLinked = false;
-                    // Ensure backward compatibility - set LinkId to match TempId for UI linking
-                    change.LinkId = change.TempId;
-                    await DataAccess.UpsertLevelPlan(change);
+                        $"Saving new item - LevelPlanId: {change.Id}");
+                    await DataAccess.ProcessChangesAsync(new[] { change });
                 }
                 else
                 {
                     NLog.LogManager.GetCurrentClassLogger().Debug(
-                        $"Updating existing item - LevelPlanId: {change.LevelPlanId}, TempId: {change.TempId}, IsDeleted: {change.IsDeleted}");
-                    await DataAccess.UpsertLevelPlan(change);
+                        $"Updating existing item - LevelPlanId: {change.Id}, IsDeleted: {change.IsDeleted}");
+                    await DataAccess.ProcessChangesAsync(new[] { change });
                 }
             }
 
             NLog.LogManager.GetCurrentClassLogger().Info(
                 $"Level plan changes committed successfully! {pendingChanges.Count} changes applied.");
 
-            UpdateStatusPanel($"Changes saved: {pendingChanges.Count} items processed (New: {addedCount}, Modified: {modifiedCount}, Deleted: {deletedCount})");
+            SetStatus($"Changes saved: {pendingChanges.Count} items processed (New: {addedCount}, Modified: {modifiedCount}, Deleted: {deletedCount})");
             return true;
         }
         catch (Exception ex)
         {
             NLog.LogManager.GetCurrentClassLogger().Error(ex, "Error committing level plan changes");
-            UpdateStatusPanel($"Error saving changes: {ex.Message}");
+            SetStatus($"Error saving changes: {ex.Message}");
             return false;
         }
     }
@@ -244,13 +230,11 @@ public class EditLevelPlans : VentsimNotesForm
         {
             // The id is set here, before Save, so new grid rows already carry a non-empty
             // LevelPlanId when Save runs.
-            newRow.LevelPlanId = Guid.NewGuid();
-            newRow.LevelPlanName = "New Level";
-            newRow.AnnSettingsFile = "1.0";
-            newRow.CreatedBy = Environment.UserName;
-            newRow.ModifiedBy = Environment.UserName;
-            newRow.CreatedUtc = DateTime.UtcNow;
-            newRow.ModifiedUtc = DateTime.UtcNow;
+            newRow.Id = Guid.NewGuid();
+            newRow.LevelId = levelId;
+            newRow.Comment = "New Level";
+            newRow.CreatedAt = DateTime.UtcNow;
+            newRow.UpdatedAt = DateTime.UtcNow;
             ((DevExpress.XtraGrid.Views.Grid.GridView)levelPlansGrid.MainView).OptionsBehavior.EditingMode = DevExpress.XtraGrid.Views.Grid.GridEditingMode.Inplace;
         }
     }
@@ -263,14 +247,21 @@ public class EditLevelPlans : VentsimNotesForm
         NLog.LogManager.GetCurrentClassLogger().Debug("Cancel button clicked - canceling all changes");
         // Cancel button - discard all changes and close
         levelPlansGrid.DataSource = new List<LevelPlanDataModel>();
-        OriginalDataCount = 0;
-        await ReloadDataAsync();
+        await LoadDataAsync();
         Close();
     }
 
     private void EditLevelPlans_Shown(object sender, EventArgs e)
     {
         ApplyGridFilter();
+    }
+
+    /// <summary>
+    /// Hides the plans flagged deleted; they stay in the bound list until Save.
+    /// </summary>
+    private void ApplyGridFilter()
+    {
+        levelPlansView.ActiveFilterString = "[IsDeleted] = False";
     }
 
     private void AddRowButton_Pressed(object sender, DevExpress.XtraEditors.Controls.ButtonPressedEventArgs e)
@@ -290,85 +281,6 @@ public class EditLevelPlans : VentsimNotesForm
     }
 
     /// <summary>
-    /// Turns the focused plan's stored GeoJSON into polygon bytes and stores one polygon record per
-    /// plan and workspace. Every failure, including missing GeoJSON, ends in the status panel
-    /// rather than an exception.
-    /// </summary>
-    private async void CreateShapesButton_Pressed(object sender, DevExpress.XtraEditors.Controls.ButtonPressedEventArgs e)
-    {
-        try
-        {
-            // Get the current record
-            var record = levelPlansView.GetRow(levelPlansView.FocusedRowHandle) as LevelPlanDataModel;
-            
-            if (record != null)
-            {
-                // Thrown only to reach the catch below and show the message.
-                if (record.LevelPlanGeoJson == null)
-                {
-                    throw new Exception("No geojson data found for the selected level");
-                }
-
-                // The stored GeoJSON is held as UTF-8 bytes.
-                string featuresJsonString = System.Text.Encoding.UTF8.GetString(record.LevelPlanGeoJson);
-
-                // Process and insert the polygons into MapObjectVertex and MapObjectPoly tables
-                byte[] polygonData = await ProcessPolygons.ConvertSingleFeatureStringToRawBytesFormat(featuresJsonString);
-
-                    if (polygonData != null)
-                {
-                    // Save the data to the database
-                    var existingrecords = await DataAccess.GetLevelPolygonsByIdAsync(record.LevelPlanId, record.WorkspaceId);
-                    // Null means no shapes exist yet for this plan in this workspace, so a new
-                    // record is posted.
-                    if (existingrecords == null)
-                    {
-                        await DataAccess.PostLevelPolygonAsync(new LevelPolygonDataModel()
-                        {
-                            LevelPolygonId = Guid.NewGuid(),
-                            LevelPlanId = record.LevelPlanId,
-                            CreatedBy = Environment.UserName,
-                            ModifiedBy = Environment.UserName,
-                            CreatedUtc = DateTime.UtcNow,
-                            ModifiedUtc = DateTime.UtcNow,
-                            PolygonRawData = polygonData
-                        });
-                        UpdateStatusPanel("Shapes created successfully from level plan.");
-                    }
-                    else
-                    {
-                        // Shapes are replaced only on OK; Cancel leaves the stored polygons
-                        // untouched and reports nothing.
-                        if (XtraMessageBox.Show("Overwrite the existed shapes for this level plan?", "Ventsim Note Editor", MessageBoxButtons.OKCancel, MessageBoxIcon.Question) == DialogResult.OK)
-                        {
-                            // The existing record keeps its id and creation fields; only the data
-                            // and modified fields change.
-                            existingrecords.PolygonRawData = polygonData;
-                            existingrecords.ModifiedBy = Environment.UserName;
-                            existingrecords.ModifiedUtc = DateTime.UtcNow;
-
-                            await DataAccess.PostLevelPolygonAsync(existingrecords);
-                            UpdateStatusPanel("Shapes overwritten successfully from level plan.");
-                        }
-                    }
-                }
-                else
-                {
-                    UpdateStatusPanel("No polygons found in the file");
-                }
-            }
-            else
-            {
-                UpdateStatusPanel("No level is selected");
-            }
-        }
-        catch (Exception ex)
-        {
-            UpdateStatusPanel($"Error processing file: {ex.Message}");
-        }
-    }
-
-    /// <summary>
     /// The edit dialog receives the row object itself, so changes it makes show in this grid and
     /// are saved with the rest.
     /// </summary>
@@ -379,7 +291,7 @@ public class EditLevelPlans : VentsimNotesForm
         if (record != null)
         {
             // Code to get the selected row, edit its attributes
-            var editLevelPlanForm = new EditLevelPlanSingle(DataAccess, NotesLookup, record); // Create an instance of the edit form
+            var editLevelPlanForm = new EditLevelPlanSingle(DataAccess, Lookups, record); // Create an instance of the edit form
 
             editLevelPlanForm.Text = "Edit Exhibit Level Plan";
 
@@ -387,7 +299,7 @@ public class EditLevelPlans : VentsimNotesForm
         }
         else
         {
-            UpdateStatusPanel("No level plan is selected to edit.");
+            SetStatus("No level plan is selected to edit.");
         }
     }
 
@@ -409,18 +321,14 @@ public class EditLevelPlans : VentsimNotesForm
             var currentData = levelPlansGrid.DataSource as List<LevelPlanDataModel> ?? new List<LevelPlanDataModel>();
 
             // Find the plan and update it (in case it was modified by the AddLevelPlanForm)
-            var existingPlan = currentData.FirstOrDefault(p => p.LevelPlanId == linkedPlanData.LevelPlanId);
+            var existingPlan = currentData.FirstOrDefault(p => p.Id == linkedPlanData.Id);
             // A plan already in the grid is updated field by field so the row object, and any
             // pending flags on it, stay the same.
             if (existingPlan != null)
             {
-                existingPlan.LevelPlanName = linkedPlanData.LevelPlanName;
-                // Null settings file or creator fall back to the same defaults as new grid rows.
-                existingPlan.AnnSettingsFile = linkedPlanData.AnnSettingsFile ?? "1.0";
-                existingPlan.LevelPlanImage = linkedPlanData.LevelPlanImage;
-                existingPlan.CreatedBy = linkedPlanData.CreatedBy ?? Environment.UserName;
-                existingPlan.ModifiedBy = linkedPlanData.ModifiedBy;
-                existingPlan.ModifiedUtc = DateTime.UtcNow;
+                existingPlan.Comment = linkedPlanData.Comment;
+                existingPlan.LevelPlanPdfBytes = linkedPlanData.LevelPlanPdfBytes;
+                existingPlan.UpdatedAt = DateTime.UtcNow;
 
                 // Refresh the grid
                 levelPlansGrid.DataSource = currentData;
@@ -428,6 +336,7 @@ public class EditLevelPlans : VentsimNotesForm
             else
             {
                 // If plan doesn't exist in the data source for some reason
+                linkedPlanData.LevelId = levelId;
                 currentData.Add(linkedPlanData);
                 // Reassigning the same list makes the grid pick up the added or changed row.
                 levelPlansGrid.DataSource = currentData;
@@ -444,7 +353,6 @@ public class EditLevelPlans : VentsimNotesForm
     {
         // Reset state for possible form reuse
         levelPlansGrid.DataSource = new List<LevelPlanDataModel>();
-        OriginalDataCount = 0;
     }
 
     /// <summary>
@@ -488,14 +396,12 @@ public class EditLevelPlans : VentsimNotesForm
         var addRowEdit = new RepositoryItemButtonEdit();
         var editPlanEdit = new RepositoryItemButtonEdit();
         var addPlanEdit = new RepositoryItemButtonEdit();
-        var createShapesEdit = new RepositoryItemButtonEdit();
         ((ISupportInitialize)levelPlansGrid).BeginInit();
         ((ISupportInitialize)levelPlansView).BeginInit();
         ((ISupportInitialize)imageCollection).BeginInit();
         ((ISupportInitialize)addRowEdit).BeginInit();
         ((ISupportInitialize)editPlanEdit).BeginInit();
         ((ISupportInitialize)addPlanEdit).BeginInit();
-        ((ISupportInitialize)createShapesEdit).BeginInit();
         SuspendLayout();
 
         // addRowEdit
@@ -513,17 +419,12 @@ public class EditLevelPlans : VentsimNotesForm
         addPlanEdit.TextEditStyle = TextEditStyles.HideTextEditor;
         addPlanEdit.ButtonClick += AddLevelPlanButton_Pressed;
 
-        // createShapesEdit
-        createShapesEdit.Name = "createShapesEdit";
-        createShapesEdit.TextEditStyle = TextEditStyles.HideTextEditor;
-        createShapesEdit.ButtonClick += CreateShapesButton_Pressed;
-
         // levelPlansGrid
         levelPlansGrid.Anchor = AnchorStyles.Top | AnchorStyles.Bottom | AnchorStyles.Left | AnchorStyles.Right;
         levelPlansGrid.Location = new Point(12, 12);
         levelPlansGrid.MainView = levelPlansView;
         levelPlansGrid.Name = "levelPlansGrid";
-        levelPlansGrid.RepositoryItems.AddRange(new RepositoryItem[] { addRowEdit, editPlanEdit, addPlanEdit, createShapesEdit });
+        levelPlansGrid.RepositoryItems.AddRange(new RepositoryItem[] { addRowEdit, editPlanEdit, addPlanEdit });
         levelPlansGrid.Size = new Size(760, 396);
         levelPlansGrid.TabIndex = 0;
         levelPlansGrid.ViewCollection.AddRange(new BaseView[] { levelPlansView });
@@ -531,21 +432,22 @@ public class EditLevelPlans : VentsimNotesForm
         // levelPlansView
         levelPlansView.Columns.AddRange(new GridColumn[]
         {
-            new GridColumn { FieldName = "LevelPlanName", Caption = "Level Plan", Visible = true },
-            new GridColumn { FieldName = "AnnSettingsFile", Caption = "Settings File", Visible = true },
-            new GridColumn { FieldName = "CreatedBy", Caption = "Created By", Visible = true },
-            new GridColumn { FieldName = "ModifiedUtc", Caption = "Modified (UTC)", Visible = true },
+            new GridColumn { FieldName = "Date", Caption = "Date", Visible = true },
+            new GridColumn { FieldName = "Comment", Caption = "Level Plan", Visible = true },
+            new GridColumn { FieldName = "IsActive", Caption = "Active", Visible = true },
+            new GridColumn { FieldName = "UpdatedAt", Caption = "Modified (UTC)", Visible = true, OptionsColumn = { AllowEdit = false } },
             new GridColumn { FieldName = "AddRowAction", Caption = "Add Row", UnboundDataType = typeof(string), ColumnEdit = addRowEdit, Visible = true },
             new GridColumn { FieldName = "EditPlanAction", Caption = "Edit", UnboundDataType = typeof(string), ColumnEdit = editPlanEdit, Visible = true },
-            new GridColumn { FieldName = "AddPlanAction", Caption = "Add Plan", UnboundDataType = typeof(string), ColumnEdit = addPlanEdit, Visible = true },
-            new GridColumn { FieldName = "CreateShapesAction", Caption = "Create Shapes", UnboundDataType = typeof(string), ColumnEdit = createShapesEdit, Visible = true }
+            new GridColumn { FieldName = "AddPlanAction", Caption = "Add Plan", UnboundDataType = typeof(string), ColumnEdit = addPlanEdit, Visible = true }
         });
         levelPlansView.GridControl = levelPlansGrid;
         levelPlansView.Name = "levelPlansView";
         levelPlansView.OptionsSelection.MultiSelect = true;
         levelPlansView.OptionsView.ShowButtonMode = ShowButtonModeEnum.ShowAlways;
+        levelPlansView.OptionsView.NewItemRowPosition = NewItemRowPosition.Bottom;
         levelPlansView.InitNewRow += LevelPlansView_InitNewRow;
         levelPlansView.RowDeleting += LevelPlansView_RowDeleting;
+        levelPlansView.CellValueChanged += (s, e) => { if (levelPlansView.GetRow(e.RowHandle) is LevelPlanDataModel plan) plan.IsModified = true; };
 
         // saveButton
         saveButton.Anchor = AnchorStyles.Bottom | AnchorStyles.Right;
@@ -589,7 +491,6 @@ public class EditLevelPlans : VentsimNotesForm
         ((ISupportInitialize)addRowEdit).EndInit();
         ((ISupportInitialize)editPlanEdit).EndInit();
         ((ISupportInitialize)addPlanEdit).EndInit();
-        ((ISupportInitialize)createShapesEdit).EndInit();
         ((ISupportInitialize)imageCollection).EndInit();
         ((ISupportInitialize)levelPlansView).EndInit();
         ((ISupportInitialize)levelPlansGrid).EndInit();

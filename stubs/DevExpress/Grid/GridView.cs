@@ -34,6 +34,7 @@ namespace DevExpress.XtraGrid.Views.Grid
         private bool _committingNewRow;
         private bool _settingCell;
         private int _columnPanelRowHeight = -1;
+        private string _activeFilterString;
 
         public GridView()
         {
@@ -361,6 +362,40 @@ namespace DevExpress.XtraGrid.Views.Grid
         /// <summary>Removes the column filters the user set (the stand-in offers none).</summary>
         public void ClearColumnsFilter() { }
 
+        /// <summary>Shows only the rows that match the filter; the stand-in reads filters of the form "[Field] = Value".</summary>
+        public string ActiveFilterString
+        {
+            get => _activeFilterString;
+            set { _activeFilterString = value; ApplyFilter(); }
+        }
+
+        /// <summary>
+        /// Hides the rows that do not match ActiveFilterString. The DataGridView keeps the row at the binding's position
+        /// visible, so the position moves to a shown row first; when no row matches, the grid is left unbound (empty).
+        /// </summary>
+        private void ApplyFilter()
+        {
+            var grid = Grid;
+            var binding = Binding;
+            if (grid == null || binding == null || string.IsNullOrEmpty(_activeFilterString)) return;
+            var match = System.Text.RegularExpressions.Regex.Match(_activeFilterString, @"^\s*\[(\w+)\]\s*=\s*'?(.*?)'?\s*$");
+            var property = match.Success ? FindProperty(match.Groups[1].Value) : null;
+            var shown = Enumerable.Range(0, binding.Count).Select(i => property == null || string.Equals(
+                Convert.ToString(property.GetValue(binding[i]), CultureInfo.InvariantCulture), match.Groups[2].Value, StringComparison.OrdinalIgnoreCase)).ToList();
+            bool any = shown.Count == 0 || shown.Contains(true);
+            _rebinding = true;
+            try
+            {
+                var source = any ? binding : null;
+                if (grid.DataSource != source) grid.DataSource = source;
+                if (!any) return;
+                if (binding.Position >= 0 && binding.Position < shown.Count && !shown[binding.Position]) binding.Position = shown.IndexOf(true);
+                for (int i = 0; i < grid.Rows.Count && i < shown.Count; i++)
+                    if (grid.Rows[i].Visible != shown[i]) grid.Rows[i].Visible = shown[i];
+            }
+            finally { _rebinding = false; }
+        }
+
         public void BestFitColumns()
         {
             var grid = Grid;
@@ -454,10 +489,14 @@ namespace DevExpress.XtraGrid.Views.Grid
             finally { _rebinding = false; }
             _editedRow = -1;
             ApplyOptions();
+            ApplyFilter();
         }
 
         internal override void OnListChanged(ListChangedEventArgs e)
         {
+            // The DataGridView remakes its rows after this handler: filter them once it is done.
+            var grid = Grid;
+            if (!string.IsNullOrEmpty(_activeFilterString) && grid != null && grid.IsHandleCreated) grid.BeginInvoke((Action)ApplyFilter);
             if (Columns.Count == 0 && (e.ListChangedType == ListChangedType.Reset || e.ListChangedType == ListChangedType.PropertyDescriptorChanged))
             {
                 var properties = ItemProperties();

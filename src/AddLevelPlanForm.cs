@@ -1,0 +1,25 @@
+using System;
+
+namespace BralaNex;
+
+/// <summary>
+/// Takes a new level plan (date, comment, active flag, PDF); OK hands it on through
+/// LinkNoteRequested, and the caller adds it to its list.
+/// </summary>
+public class AddLevelPlanForm : EditLevelPlanSingle
+{
+    public event EventHandler<LevelPlanDataModel> LinkNoteRequested;
+
+    public AddLevelPlanForm()
+        : base(VentsimNote.GetNotesDataAccess(), VentsimNote.GetVentsimNoteLookups(),
+              new LevelPlanDataModel { Id = Guid.NewGuid(), Date = DateTime.Today, IsActive = true })
+    {
+        Name = "AddLevelPlanForm";
+    }
+
+    protected override void OkButton_Click(object sender, EventArgs e)
+    {
+        base.OkButton_Click(sender, e);
+        LinkNoteRequested?.Invoke(this, plan);
+    }
+}
