@@ -219,8 +219,7 @@ public class EditLevelPlans : VentsimNotesForm
     #region Event Handlers
 
     /// <summary>
-    /// Defaults for a row added through the grid; "1.0" matches the settings-file fallback used
-    /// when a plan comes back from AddLevelPlanForm.
+    /// Defaults for a row added through the grid; the new plan belongs to the form's level.
     /// </summary>
     private void LevelPlansView_InitNewRow(object sender, InitNewRowEventArgs e)
     {
