@@ -42,7 +42,7 @@ namespace BralaNex.Tests
 		private EditLevelPlans Open()
 		{
 			// Continuations of the window's async handlers run on this thread, pumped by PumpUntil.
-			SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
+			StartTests.UseWindowsContextOnThisThread();
 			var form = new EditLevelPlans(_data, VentsimNote.GetVentsimNoteLookups(), _level);
 			var grid = Field<DevExpress.XtraGrid.GridControl>(form, "levelPlansGrid");
 			var empty = grid.DataSource;

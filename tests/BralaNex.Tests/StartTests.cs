@@ -23,7 +23,7 @@ namespace BralaNex.Tests
 		public StartTests(ApiServerFixture api)
 		{
 			// Continuations of the windows' async handlers run on this thread, pumped by PumpUntil.
-			SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
+			UseWindowsContextOnThisThread();
 			AppConfig.OnlineMode = true;
 			_data = new NotesDataAccess(_file);
 			_data.SetUrl(api.Url);
@@ -38,6 +38,19 @@ namespace BralaNex.Tests
 			AppConfig.Save();
 			SynchronizationContext.SetSynchronizationContext(_savedContext);
 			File.Delete(_file);
+		}
+
+		/// <summary>
+		/// Mono posts every WindowsFormsSynchronizationContext's work to one control, made on the
+		/// first thread that used one, and only that thread's message loop runs it; the tests run
+		/// on several threads, so each test gives it a control of its own thread (as .NET does).
+		/// </summary>
+		internal static void UseWindowsContextOnThisThread()
+		{
+			var control = new Control();
+			control.CreateControl();
+			typeof(WindowsFormsSynchronizationContext).GetField("invoke_control", BindingFlags.NonPublic | BindingFlags.Static)?.SetValue(null, control);
+			SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
 		}
 
 		/// <summary>
