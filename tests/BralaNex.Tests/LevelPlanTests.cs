@@ -98,9 +98,9 @@ namespace BralaNex.Tests
 		{
 			string savedUrl = AppConfig.ApiURL;
 			bool savedOnline = AppConfig.OnlineMode;
+			var api = new ApiServerFixture();
 			try
 			{
-				var api = new ApiServerFixture();
 				AppConfig.OnlineMode = true;
 				_data.SetUrl(api.Url);
 				var email = $"plans{Guid.NewGuid():N}@example.com";
@@ -113,10 +113,12 @@ namespace BralaNex.Tests
 
 				Assert.Equal(_pdf, await _data.GetLevelPlanPdf(_level, plan.Id, name, plan.Date));
 				api.Dispose();
+				api = null;
 				Assert.Equal(_pdf, await _data.GetLevelPlanPdf(_level, plan.Id, name, plan.Date));
 			}
 			finally
 			{
+				api?.Dispose();
 				AppConfig.ApiURL = savedUrl;
 				AppConfig.OnlineMode = savedOnline;
 				AppConfig.Save();
