@@ -295,6 +295,8 @@ namespace BralaNex
         {
             if (!(gridView.GetFocusedRow() is LevelDataModel level) || level.IsNew)
                 return;
+            using (var plans = new EditLevelPlans(DataAccess, Lookups, level.Id))
+                plans.ShowDialog(this);
         }
 
         /// <summary>

@@ -36,6 +36,7 @@ namespace BralaNex.DataAccess
 		/// </summary>
 		public async Task Initialize()
 		{
+			ServerDatabaseHelper.Api = _api;
 			LoadSettings();
 			await LoadSchemaVersionAndMigrateAsync();
 			OnlineMode = AppConfig.OnlineMode && await CheckApiHealthAsync();
@@ -64,6 +65,7 @@ namespace BralaNex.DataAccess
 			bool done = await _api.LoginAsync(email, password, _currentUser);
 			if (done)
 			{
+				ServerDatabaseHelper.Api = _api;
 				OnlineMode = true;
 				ResetOfflineCaches();
 			}
