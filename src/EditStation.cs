@@ -1,6 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.Drawing;
+using System.IO;
+using System.Linq;
 using System.Threading.Tasks;
 using System.Windows.Forms;
 using DevExpress.XtraEditors;
@@ -126,18 +129,30 @@ namespace BralaNex
         private DevExpress.XtraEditors.SimpleButton browseImageButton;
         private DevExpress.XtraLayout.LayoutControlItem layoutControlItem32;
 
+        /// <summary>
+        /// The station the form was opened with; null for a new station.
+        /// </summary>
+        private StationDataModel ExistingEntity { get; }
+
         // ---- Designer-friendly parameterless constructor -----------------
-        public EditStation()
+        public EditStation() : this(null, null, null)
         {
         }
 
         // ---- Production constructor
         public EditStation(INotesDataAccess notesDataAccess, VentsimNoteLookups ventsimNoteLookups, StationDataModel station = null)
+            : base(notesDataAccess, ventsimNoteLookups)
         {
+            InitializeComponent();
+            ExistingEntity = station;
+            // The one station edited here, in the list form the save takes; a new one is recorded
+            // by the signed-in user.
+            _stations = new List<StationDataModel> { station ?? new StationDataModel { RecordedById = notesDataAccess?.UserId ?? Guid.Empty } };
         }
 
         // 2-arg overload.
         public EditStation(INotesDataAccess notesDataAccess, VentsimNoteLookups ventsimNoteLookups)
+            : this(notesDataAccess, ventsimNoteLookups, null)
         {
         }
 
@@ -145,13 +160,19 @@ namespace BralaNex
 
         protected override async Task LoadDataAsync()
         {
-            // With no existing entity the form opens blank, for a new station.
-            if (ExistingEntity != null)
-            {
-                // Fields are bound before the photo and table work starts, so the text and lookup
-                // values appear first.
-                BindStation(ExistingEntity);
-            }
+            // The lists the lookups choose from come first, so the bound ids show as names.
+            await Lookups.PrepareLookup(DataAccess.GetAllMines, categoryLookupEdit, "Id", "Name");
+            await Lookups.PrepareLookup(DataAccess.GetAllGroups, typeLookupEdit, "Id", "Name");
+            await Lookups.PrepareLookup(DataAccess.GetAllLevels, projectIdLookupEdit, "Id", "Name");
+            var areaUnits = await Lookups.GetAreaUnitLookupEditor();
+            databaseNameLookupEdit.Properties.ValueMember = areaUnits.ValueMember;
+            databaseNameLookupEdit.Properties.DisplayMember = areaUnits.DisplayMember;
+            databaseNameLookupEdit.Properties.DataSource = areaUnits.DataSource;
+
+            // With no existing entity the form opens blank, bound to the new station.
+            // Fields are bound before the photo work starts, so the text and lookup values
+            // appear first.
+            BindStation(_stations[0]);
 
             // Skipped in the designer, where there is no data access and no image store to read
             // from.
@@ -161,32 +182,184 @@ namespace BralaNex
                 // exception from this task is not observed here, so LoadImageAsync has to handle
                 // its own failures.
                 _ = LoadImageAsync();
-
-                // The returned task is neither awaited nor stored, so the form keeps loading while
-                // the table is created, and a failure here never reaches this method.
-                NotesDataAccess.WithRetriesOnBusy(() => NotesDataAccess.CreateTableAsync<StationDataModel>());
             }
-
-            // Keeps the async signature the base class expects while everything above either runs
-            // synchronously or is left to finish in the background.
-            await Task.CompletedTask;
         }
 
         /// <summary>
-        /// An async void event handler: an exception thrown by the export is raised on the UI
-        /// thread's synchronization context and is not caught here.
+        /// Each editor shows and sets one field of the station.
         /// </summary>
-        private async void ExportButton_Click(object sender, EventArgs e)
+        private void BindStation(StationDataModel station)
         {
-            // Exports the entity the form was opened with, not the values being edited, so unsaved
-            // edits are not part of the export; with no existing entity this passes null.
-            await ExportStationAsync(ExistingEntity);
+            BindingSource.DataSource = station;
+            void Bind(Control editor, string field)
+            {
+                var binding = editor.DataBindings.Add("EditValue", BindingSource, field, true, DataSourceUpdateMode.OnPropertyChanged);
+                // The value goes back as the field's own type: Mono's binding converts to no
+                // nullable type (a spin's decimal to a double?).
+                binding.Parse += (s, e) => e.Value = e.Value == null || e.Value is DBNull ? null
+                    : Convert.ChangeType(e.Value, Nullable.GetUnderlyingType(e.DesiredType) ?? e.DesiredType);
+            }
+            Bind(stationTextEdit, nameof(StationDataModel.StationName));
+            Bind(categoryLookupEdit, nameof(StationDataModel.MineId));
+            Bind(typeLookupEdit, nameof(StationDataModel.GroupId));
+            Bind(projectIdLookupEdit, nameof(StationDataModel.LevelId));
+            Bind(spinEdit1, nameof(StationDataModel.Area));
+            Bind(databaseNameLookupEdit, nameof(StationDataModel.AreaUnit));
+            Bind(locationEastingSpinEdit, nameof(StationDataModel.X));
+            Bind(locationNorthingSpinEdit, nameof(StationDataModel.Y));
+            Bind(zSpinEdit, nameof(StationDataModel.Z));
+            Bind(showInfoCheckEdit, nameof(StationDataModel.Temporary));
+            Bind(showGraphicsCheckEdit, nameof(StationDataModel.Archived));
+            Bind(EMemoEdit, nameof(StationDataModel.Description));
+            bearingControl1.AddBinding(BindingSource, nameof(StationDataModel.HorizontalBearing));
+            photoPathTextEdit.Text = station.ImageUrl;
+        }
+
+        /// <summary>
+        /// The photo file of a station in the image store, the name the sync also gives it.
+        /// </summary>
+        private static string ImageFileName(StationDataModel station) => $"station_{station.Id}.jpg";
+
+        /// <summary>
+        /// Shows the stored photo of an existing station; a photo that cannot be read leaves the
+        /// picture empty.
+        /// </summary>
+        private async Task LoadImageAsync()
+        {
+            if (ExistingEntity == null || string.IsNullOrEmpty(ExistingEntity.ImageUrl))
+                return;
+            try
+            {
+                imagePictureEdit.EditValue = await DataAccess.GetStationImage(ExistingEntity.Id, ImageFileName(ExistingEntity), ExistingEntity.ImageUpdatedAt);
+            }
+            catch (Exception ex)
+            {
+                Logger.Warn(ex, "The station photo could not be loaded.");
+            }
+        }
+
+        private void BrowseImageButton_Click(object sender, EventArgs e)
+        {
+            using (var dialog = new OpenFileDialog())
+            {
+                var extensions = string.Join(";", DataAccess.SupportedImageFormats.Keys.Select(x => "*" + x));
+                dialog.Filter = $"Images ({extensions})|{extensions}";
+                if (dialog.ShowDialog(this) != DialogResult.OK)
+                    return;
+                imagePictureEdit.EditValue = File.ReadAllBytes(dialog.FileName);
+                photoPathTextEdit.Text = dialog.FileName;
+            }
+        }
+
+        /// <summary>
+        /// Stores the station, then its photo when another file was chosen; the photo needs the
+        /// station's id, which a new station only has once stored.
+        /// </summary>
+        private async void SaveButton_Click(object sender, EventArgs e)
+        {
+            var station = _stations[0];
+            if (!ValidationHelper.ValidateRequiredFields(station, out var message))
+            {
+                ShowWarning(message);
+                return;
+            }
+            station.IsModified = true;
+            await DataAccess.ProcessChangesAsync(_stations);
+            // A station still marked modified was not saved; the errors have been shown.
+            if (station.IsModified)
+                return;
+            var photoPath = photoPathTextEdit.Text;
+            if (!string.IsNullOrEmpty(photoPath) && photoPath != station.ImageUrl && File.Exists(photoPath))
+                await DataAccess.UpdateStationImageApi(station.Id, DateTime.UtcNow, File.ReadAllBytes(photoPath), ImageFileName(station));
+            DialogResult = DialogResult.OK;
+            Close();
         }
 
         /// <summary>
         /// Closes without saving; edits made on the form are dropped.
         /// </summary>
         private void CancelButton_Click(object sender, EventArgs e) => Close();
+
+        private void InitializeComponent()
+        {
+            this.components = new System.ComponentModel.Container();
+            this.layoutControl1 = new DevExpress.XtraLayout.LayoutControl();
+            this.stationTextEdit = new DevExpress.XtraEditors.TextEdit();
+            this.categoryLookupEdit = new DevExpress.XtraEditors.LookUpEdit();
+            this.typeLookupEdit = new DevExpress.XtraEditors.LookUpEdit();
+            this.projectIdLookupEdit = new DevExpress.XtraEditors.LookUpEdit();
+            this.spinEdit1 = new DevExpress.XtraEditors.SpinEdit();
+            this.databaseNameLookupEdit = new DevExpress.XtraEditors.LookUpEdit();
+            this.locationEastingSpinEdit = new DevExpress.XtraEditors.SpinEdit();
+            this.locationNorthingSpinEdit = new DevExpress.XtraEditors.SpinEdit();
+            this.zSpinEdit = new DevExpress.XtraEditors.SpinEdit();
+            this.showInfoCheckEdit = new DevExpress.XtraEditors.CheckEdit();
+            this.showGraphicsCheckEdit = new DevExpress.XtraEditors.CheckEdit();
+            this.EMemoEdit = new DevExpress.XtraEditors.MemoEdit();
+            this.bearingControl1 = new Controls.BearingControl();
+            this.imagePictureEdit = new DevExpress.XtraEditors.PictureEdit();
+            this.photoPathTextEdit = new DevExpress.XtraEditors.TextEdit();
+            this.browseImageButton = new DevExpress.XtraEditors.SimpleButton();
+            this.saveButton = new DevExpress.XtraEditors.SimpleButton();
+            this.cancelButton = new DevExpress.XtraEditors.SimpleButton();
+            this.layoutControl1.SuspendLayout();
+            this.SuspendLayout();
+            // 
+            // layoutControl1: captions on the left, the station's fields beside them, the
+            // compass, photo and buttons on the right
+            // 
+            this.layoutControl1.Dock = System.Windows.Forms.DockStyle.Fill;
+            this.layoutControl1.Name = "layoutControl1";
+            foreach (var (caption, top) in new[] { ("Station", 15), ("Mine", 43), ("Group", 71), ("Level", 99), ("Area / unit", 127),
+                ("Easting (X)", 155), ("Northing (Y)", 183), ("Elevation (Z)", 211), ("Description", 267) })
+                this.layoutControl1.Controls.Add(new DevExpress.XtraEditors.LabelControl { Text = caption, Location = new Point(12, top) });
+            this.stationTextEdit.SetBounds(110, 12, 210, 20);
+            this.categoryLookupEdit.SetBounds(110, 40, 210, 20);
+            this.typeLookupEdit.SetBounds(110, 68, 210, 20);
+            this.projectIdLookupEdit.SetBounds(110, 96, 210, 20);
+            this.spinEdit1.SetBounds(110, 124, 90, 20);
+            this.databaseNameLookupEdit.SetBounds(206, 124, 114, 20);
+            this.locationEastingSpinEdit.SetBounds(110, 152, 210, 20);
+            this.locationNorthingSpinEdit.SetBounds(110, 180, 210, 20);
+            this.zSpinEdit.SetBounds(110, 208, 210, 20);
+            this.showInfoCheckEdit.Properties.Caption = "Temporary";
+            this.showInfoCheckEdit.SetBounds(110, 236, 100, 20);
+            this.showGraphicsCheckEdit.Properties.Caption = "Archived";
+            this.showGraphicsCheckEdit.SetBounds(216, 236, 100, 20);
+            this.EMemoEdit.SetBounds(110, 264, 210, 60);
+            this.bearingControl1.Location = new Point(400, 8);
+            this.bearingControl1.Name = "bearingControl1";
+            this.bearingControl1.TabIndex = 1;
+            this.imagePictureEdit.BorderStyle = System.Windows.Forms.BorderStyle.FixedSingle;
+            this.imagePictureEdit.SetBounds(340, 200, 270, 130);
+            this.photoPathTextEdit.ReadOnly = true;
+            this.photoPathTextEdit.SetBounds(340, 338, 180, 20);
+            this.browseImageButton.Text = "Browse...";
+            this.browseImageButton.SetBounds(526, 336, 84, 24);
+            this.browseImageButton.Click += new System.EventHandler(this.BrowseImageButton_Click);
+            this.saveButton.Text = "Save";
+            this.saveButton.SetBounds(436, 382, 84, 24);
+            this.saveButton.Click += new System.EventHandler(this.SaveButton_Click);
+            this.cancelButton.Text = "Cancel";
+            this.cancelButton.SetBounds(526, 382, 84, 24);
+            this.cancelButton.Click += new System.EventHandler(this.CancelButton_Click);
+            this.layoutControl1.Controls.AddRange(new System.Windows.Forms.Control[] {
+                this.stationTextEdit, this.categoryLookupEdit, this.typeLookupEdit, this.projectIdLookupEdit, this.spinEdit1,
+                this.databaseNameLookupEdit, this.locationEastingSpinEdit, this.locationNorthingSpinEdit, this.zSpinEdit,
+                this.showInfoCheckEdit, this.showGraphicsCheckEdit, this.EMemoEdit, this.bearingControl1,
+                this.imagePictureEdit, this.photoPathTextEdit, this.browseImageButton, this.saveButton, this.cancelButton });
+            // 
+            // EditStation
+            // 
+            this.AcceptButton = this.saveButton;
+            this.CancelButton = this.cancelButton;
+            this.ClientSize = new Size(624, 420);
+            this.Controls.Add(this.layoutControl1);
+            this.Name = "EditStation";
+            this.Text = "Edit Station";
+            this.layoutControl1.ResumeLayout(false);
+            this.ResumeLayout(false);
+        }
 
         protected override void Dispose(bool disposing)
         {

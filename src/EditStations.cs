@@ -27,7 +27,7 @@ namespace BralaNex
         {
             // The embedded view does its own loading, using the data access handed in through the
             // constructor.
-            await viewStationsControl1.LoadStationsAsync(notesDataAccess);
+            await viewStationsControl1.LoadStationsAsync(DataAccess, Lookups);
         }
 
         protected override void Dispose(bool disposing)

@@ -93,7 +93,11 @@ public static class Extensions
         BindingSource source,
         string propertyName)
     {
-        bearingControl.DataBindings.Add(nameof(BearingControl.Bearing), source, propertyName, true, DataSourceUpdateMode.OnPropertyChanged);
+        // No bearing is -1 on the compass and null in the field.
+        var binding = bearingControl.DataBindings.Add(nameof(BearingControl.Bearing), source, propertyName, true, DataSourceUpdateMode.OnPropertyChanged, -1);
+        binding.Parse += (s, e) => e.Value = (int)e.Value < 0 ? null : e.Value;
+        // The compass tells its changes through PropertyChanged, which Mono's binding does not hear.
+        bearingControl.PropertyChanged += (s, e) => binding.WriteValue();
     }
 
     /// <summary>

@@ -17,8 +17,6 @@ namespace BralaNex
     using System.Threading;
     using System.Threading.Tasks;
     using System.Windows.Forms;
-    using Chasm.Systems.VentControllerTagUtility;
-    using ChasmCommon.Extensions.Mvvm.Containers;
     using DevExpress.XtraEditors;
     using DevExpress.XtraEditors.Controls;
     using DevExpress.XtraEditors.Repository;
@@ -33,10 +31,6 @@ namespace BralaNex
     using BralaNex.EditForms;
     using BralaNex.Model;
     using BralaNex.Utils;
-    using BralaNex.Views;
-    using Repo = ChasmCommon.Sqlite.Repositories;
-    using Time = ChasmCommon.Sqlite.Repositories.Time;
-    using VentsimObjects.Utils;
 
     /// <summary>
     /// Dialog for searching the stations and choosing one to link.
@@ -82,12 +76,12 @@ namespace BralaNex
                 _selectedStation = value;
                 if (_selectedStation != null)
                 {
-                    Logger.Info($"Selected station: {_selectedStation.StationName} (ID: {_selectedStation.StationId})");
+                    Logger.Info($"Selected station: {_selectedStation.StationName} (ID: {_selectedStation.Id})");
                 }
             }
         }
 
-        public LinkStation()
+        public LinkStation() : this(null, null)
         {
             this.Text = "Link Station";
             this.Size = new Size(1100, 600);
@@ -98,49 +92,11 @@ namespace BralaNex
             InitializeComponent();
         }
 
-        /// <summary>
-        /// The two lookups run concurrently. Their Result is read only after WhenAll, so reading it
-        /// does not block the UI thread.
-        /// </summary>
         protected override async Task LoadDataAsync()
         {
-            SetFormLoading(true);
             this.UseWaitCursor = true;
             try
             {
-                // Hide the general loading panel for this form if it's shown
-                loadingPanel1.Visible = false; 
-
-                // Load lookup data in parallel
-                Task<DevExpress.XtraEditors.Repository.RepositoryItemLookUpEdit> linkVentilationTask = VentsimNoteLookups.LinkVentilationLookupItems();
-                Task<DevExpress.XtraEditors.Repository.RepositoryItemLookUpEdit> linkEventTask = VentsimNoteLookups.LinkEventsLookupItems();
-
-                // Wait for all tasks to complete
-                await Task.WhenAll(linkVentilationTask, linkEventTask);
-
-                // Assign lookups to the grid columns
-                var linkVentilationColumn = grdSetup.Columns.ColumnByFieldName("linkVentilation");
-                // A missing column is logged rather than thrown, so the form stays usable without
-                // that lookup editor.
-                if (linkVentilationColumn != null)
-                {
-                    linkVentilationColumn.ColumnEdit = linkVentilationTask.Result;
-                }
-                else
-                {
-                    Logger.Warn("Column 'linkVentilation' not found in Setup grid.");
-                }
-
-                var linkEventColumn = grdSetup.Columns.ColumnByFieldName("linkEvent");
-                if (linkEventColumn != null)
-                {
-                    linkEventColumn.ColumnEdit = linkEventTask.Result;
-                }
-                 else
-                {
-                    Logger.Warn("Column 'linkEvent' not found in Setup grid.");
-                }
-                
                 Logger.Debug("LinkStation form loading completed");
             }
             catch (Exception ex)
@@ -153,9 +109,7 @@ namespace BralaNex
             }
             finally
             {
-                // This runs on every path, so the wait cursor and loading state are always
-                // cleared.
-                SetFormLoading(false);
+                // This runs on every path, so the wait cursor is always cleared.
                 this.UseWaitCursor = false;
             }
         }
@@ -226,12 +180,11 @@ namespace BralaNex
                 if (cancellationToken.IsCancellationRequested) return;
 
                 // Every search fetches the full station list, and filtering happens in memory.
-                var allStationsDto = await NotesDataAccess.GetAllStationsForLinkingAsync();
+                var allStationsDto = await DataAccess.GetAllStations();
 
                 // A null result is treated as an empty list. Sorting by name before filtering
                 // keeps the filtered list in name order.
-                var allStations = (allStationsDto ?? new List<Domain.Models.StationInfo>())
-                    .Select(s => new StationDataModel { StationId = s.Id, StationName = s.Name })
+                var allStations = (allStationsDto ?? new List<StationDataModel>())
                     .OrderBy(s => s.StationName)
                     .ToList();
 
@@ -267,6 +220,7 @@ namespace BralaNex
                         // rows before binding the new list.
                         gcSetup.DataSource = null;
                         gcSetup.DataSource = filteredStations;
+                        grdSetup.ApplyCustomGridAttributes();
                         lblSearchStatus.Text = $"Showing {filteredStations.Count} station(s)";
                     }));
                 }
@@ -512,7 +466,7 @@ namespace BralaNex
         private SimpleButton btnRefresh;
         private LabelControl lblInfo;
 
-        public VentsimNoteRecoverRecords()
+        public VentsimNoteRecoverRecords() : this(null)
         {
             this.Text = "Recover Records";
             this.Size = new Size(800, 600);
@@ -527,17 +481,6 @@ namespace BralaNex
             // errors are ignored, so the read-only grid never blocks selection.
             grdResults.InvalidRowException += (s, e) => e.ExceptionMode = ExceptionMode.Ignore;
             grdResults.ValidateRow += (s, e) => e.Valid = true;
-        }
-
-        private bool FilterDeletedRecords(TrackChangeProperties x)
-        {
-            // Only records whose status is "Deleted" pass, compared case-insensitively. The type
-            // and search checks always pass.
-            var statusMatch = string.IsNullOrEmpty("Deleted") || string.Equals(x.Status, "Deleted", StringComparison.OrdinalIgnoreCase);
-            var typeMatch = true;
-            var searchMatch = true;
-
-            return statusMatch && typeMatch && searchMatch;
         }
 
         private async void BtnRecover_Click(object sender, EventArgs e)
@@ -565,12 +508,14 @@ namespace BralaNex
 
         protected void SetFormatting()
         {
+            grdResults.ApplyCustomGridAttributes();
         }
 
         private void UpdateBindingSource()
         {
             BindingSource.DataSource = _deletedRecords;
             gcResults.DataSource = BindingSource;
+            SetFormatting();
         }
 
         protected async Task LoadDataAsync()
@@ -578,7 +523,7 @@ namespace BralaNex
             try
             {
                 UseWaitCursor = true;
-                _deletedRecords = await _recoveryService.FetchDeletedRecordsAsync();
+                _deletedRecords = await _recoveryService.GetDeletedRecordsAsync();
                 UpdateBindingSource();
                 Logger.Info("Recovery list refresh completed.");
             }
@@ -614,7 +559,9 @@ namespace BralaNex
                 // are dropped here.
                 var validSelectedRows = selectedRows.Where(i => i != null).ToList();
 
-                var result = await _recoveryService.RecoverDeletedRecordAsync(validSelectedRows);
+                // The grid is read-only, so the selection is what marks the rows to recover.
+                validSelectedRows.ForEach(r => r.Recover = true);
+                var result = await _recoveryService.RecoverRecordsAsync(new BindingList<DeletedRecordRecoveryRow>(validSelectedRows));
                 HandleRecoveryCompleted(result);
             }
             catch (Exception ex)
@@ -626,14 +573,14 @@ namespace BralaNex
             finally
             {
                 UseWaitCursor = false;
-                _progressController?.HideProgress();
+                _progressController?.CloseProgress();
             }
         }
 
         private void HandleRecoveryCompleted(DeletedItemsRecoveryResult result)
         {
             Logger.Info("Recovery completed.");
-            MessageBox.Show("Recovery completed.", "Recovery Complete",
+            MessageBox.Show($"Recovered {result.RecoveredRecordCount} record(s), {result.FailedCount} failed.", "Recovery Complete",
                 MessageBoxButtons.OK, MessageBoxIcon.Information);
             // The list is reloaded after the completion message so it reflects the recovery.
             _ = LoadDataAsync();

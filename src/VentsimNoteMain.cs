@@ -1,4 +1,5 @@
 using System;
+using System.Threading.Tasks;
 using BralaNex.ColumnEditors;
 using BralaNex.DataAccess;
 using BralaNex.EditForms;
@@ -38,6 +39,14 @@ namespace BralaNex
 
             VentsimNoteLookups = ventsimNoteLookups;
             NotesDataAccess = notesDataAccess;
+        }
+
+        /// <summary>
+        /// The Data tab lists the stations with their record counts.
+        /// </summary>
+        protected override async Task LoadDataAsync()
+        {
+            await planeAndStationGridControl1.LoadStationsAsync(DataAccess, Lookups);
         }
 
         /// <summary>

@@ -69,12 +69,15 @@ namespace BralaNex
         /// </summary>
         protected void SetFormatting()
         {
+            gvTrackChanges.ApplyCustomGridAttributes();
+            if (gvTrackChanges.Columns["btnRecover"] == null)
+                gvTrackChanges.Columns.Insert(gvTrackChanges.VisibleColumns.Count, new GridColumn { FieldName = "btnRecover", Caption = " ", UnboundDataType = typeof(object), Visible = true });
             //set look and feel grid for show ok/not ok checkbox 
             GridFormattingHelper.ConfigureRecoverColumns(gvTrackChanges,
                 "ok", "not ok",
                 null,
                 0, ButtonPredefines.Plus,
-                (o, e) =>
+                async (o, e) =>
                 {
                     // Only the Plus button restores a station; any other button kind is ignored.
                     switch (e.Button.Kind)
@@ -83,13 +86,13 @@ namespace BralaNex
                             // This restores the focused row, not necessarily the row whose button
                             // was pressed, so the two must agree for the right station to be
                             // restored.
-                            _recoveryService.RestoreStation(
+                            await RestoreStation(
                                 (DeletedStationRecoveryRow)gvTrackChanges.GetFocusedRow()
                             );
 
-                            // After a restore, focus moves to the recovered-state column of the
-                            // same row.
-                            gvTrackChanges.FocusedColumn = gvTrackChanges.Columns.ColumnByFieldName("IsRecovered");
+                            // After a restore, focus moves to the recover column of the reloaded
+                            // list.
+                            gvTrackChanges.FocusedColumn = gvTrackChanges.Columns.ColumnByFieldName("Recover");
 
                             break;
                         default:
@@ -100,34 +103,30 @@ namespace BralaNex
         }
 
         /// <summary>
-        /// This reapplies the column formatting on every load and refresh, before the new data
-        /// source is assigned. ConfigureRecoverColumns only touches the "IsRecovered" and
-        /// "btnRecover" columns if the view already has them.
+        /// This reapplies the column formatting on every load and refresh, after the new data
+        /// source is assigned, so the view has the "Recover" and "btnRecover" columns that
+        /// ConfigureRecoverColumns sets up.
         /// </summary>
         protected virtual async Task LoadDataAsync()
         {
-            this.SetFormatting();
-            var repState = await GetFromDatabaseAsync();
-            _deletedStations =
-                new BindingList<DeletedStationRecoveryRow>(repState.ChangeProperties);
+            _deletedStations = await GetFromDatabaseAsync();
             gridControl1.DataSource = _deletedStations;
+            this.SetFormatting();
         }
 
         /// <summary>
-        /// This method contains no await, so the service call runs synchronously on the UI thread.
+        /// The stations deleted in the last 90 days.
         /// </summary>
-        private async Task<DeletedItemsRecoveryResult> GetFromDatabaseAsync()
+        private async Task<BindingList<DeletedStationRecoveryRow>> GetFromDatabaseAsync()
         {
             try
             {
                 // _recoveryService is null when the parameterless constructor was used. In that
                 // case, and when loading throws, the grid gets an empty list instead of no data
                 // source.
-                return _recoveryService?.GetDeletedItemsForRecovery() ??
-                       new DeletedItemsRecoveryResult
-                       {
-                           ChangeProperties = new BindingList<DeletedStationRecoveryRow>()
-                       };
+                return _recoveryService == null
+                    ? new BindingList<DeletedStationRecoveryRow>()
+                    : await _recoveryService.GetDeletedStationsAsync();
             }
             catch (Exception ex)
             {
@@ -138,11 +137,18 @@ namespace BralaNex
                     "Load Error",
                     MessageBoxButtons.OK,
                     MessageBoxIcon.Error);
-                return new DeletedItemsRecoveryResult
-                {
-                    ChangeProperties = new BindingList<DeletedStationRecoveryRow>()
-                };
+                return new BindingList<DeletedStationRecoveryRow>();
             }
+        }
+
+        /// <summary>
+        /// Restores the one station, then lists what is still deleted and tells how it went.
+        /// </summary>
+        private async Task RestoreStation(DeletedStationRecoveryRow row)
+        {
+            var result = await _recoveryService.RecoverStationsAsync(new BindingList<DeletedStationRecoveryRow> { row });
+            await LoadDataAsync();
+            lblInfo.Text = $"Restored {result.RecoveredRecordCount} station(s), {result.FailedCount} failed";
         }
 
         private async void ButtonEdit_Click(object sender, EventArgs e)
@@ -150,12 +156,12 @@ namespace BralaNex
             await LoadDataAsync();
         }
 
-        private void btnRecover_Click(object sender, EventArgs e)
+        private async void btnRecover_Click(object sender, EventArgs e)
         {
             // The type pattern also covers an empty grid, where GetFocusedRow returns null, so the
             // service is never called without a row.
             if (gvTrackChanges.GetFocusedRow() is DeletedStationRecoveryRow focusedRow)
-                _recoveryService.RestoreStation(focusedRow);
+                await RestoreStation(focusedRow);
             else
                 MessageBox.Show("Please select a station to recover", "No Selection", MessageBoxButtons.OK,
                     MessageBoxIcon.Warning);
@@ -266,7 +272,7 @@ namespace BralaNex
         internal static readonly Color BorderColor = Color.DarkGray;
 
         /// <summary>
-        /// A missing "IsRecovered" column is skipped, but a missing "btnRecover" column ends the
+        /// A missing "Recover" column is skipped, but a missing "btnRecover" column ends the
         /// method early. Columns must already exist in the view by these field names.
         /// </summary>
         internal static void ConfigureRecoverColumns(
@@ -279,7 +285,7 @@ namespace BralaNex
             DevExpress.XtraEditors.Controls.ButtonPressedEventHandler pressHandler,
             int buttonColumnWidth = 80)
         {
-            var colIsRecovered = (DevExpress.XtraGrid.Columns.GridColumn)gridView.Columns["IsRecovered"];
+            var colIsRecovered = (DevExpress.XtraGrid.Columns.GridColumn)gridView.Columns["Recover"];
             if (colIsRecovered != null)
             {
                 colIsRecovered.ColumnEdit = new DevExpress.XtraEditors.Repository.RepositoryItemCheckEdit();
@@ -289,10 +295,10 @@ namespace BralaNex
                 repoCheck.Caption = colIsRecoveredCaption ?? "ok";
                 repoCheck.NullText = colIsRecoveredNotCaption ?? "not ok";
                 repoCheck.Images = imageCollection;
-                // The recovered flag is bound as an integer. 1 shows checked, 0 shows unchecked,
+                // The recover flag is bound as a bool. true shows checked, false shows unchecked,
                 // and any other value, null included, shows NullText.
-                repoCheck.ValueChecked = 1;
-                repoCheck.ValueUnchecked = 0;
+                repoCheck.ValueChecked = true;
+                repoCheck.ValueUnchecked = false;
             }
 
             var colRecover =
@@ -316,41 +322,6 @@ namespace BralaNex
             // FixedWidth keeps the button column at buttonColumnWidth when other columns are
             // auto-sized.
             colRecover.OptionsColumn.FixedWidth = true;
-        }
-
-        /// <summary>
-        /// Adds a mapping entry for every imported name that matches a lookup item by name or ID.
-        /// </summary>
-        internal static void PopulateMappedItems<TLookup, TId>(
-            BindingList<ImportMappingSelection<TId>> allItems,
-            IEnumerable<string> importedNames,
-            IEnumerable<TLookup> lookupSource,
-            Func<TLookup, TId> getId,
-            Func<TLookup, string> getName,
-            ImportMappingStatus status)
-        {
-            // Every imported name is checked against every lookup item, and each match adds a
-            // separate entry. A name that matches two lookup items yields two entries, and
-            // repeated imported names are added again.
-            foreach (var name in importedNames)
-            foreach (var lookup in lookupSource)
-            {
-                var importedValue = name;
-                var lookupName = getName(lookup);
-                // The comparison is exact and case-sensitive, and the ID is compared through its
-                // ToString. For example, the name "12" matches an item whose Id is 12 or whose
-                // name is "12", and gives one entry per matching item.
-                if (importedValue == lookupName || importedValue == getId(lookup).ToString())
-                {
-                    allItems.Add(new ImportMappingSelection<TId>
-                    {
-                        ImportedName = name,
-                        MatchedId = getId(lookup),
-                        MatchName = lookupName,
-                        Status = status
-                    });
-                }
-            }
         }
 
         internal static void ApplyCellErrorStyle(

@@ -24,6 +24,13 @@ public partial class BearingControl : UserControl, INotifyPropertyChanged
     {
         InitializeComponent();
         base.Load += BearingControl_Load;
+        // A click on a direction sets its bearing, clockwise from N in steps of 45 degrees.
+        RadioButton[] buttons = GetDirectionButtons();
+        for (int i = 0; i < buttons.Length; i++)
+        {
+            int index = i;
+            buttons[i].Click += (s, e) => Bearing = index * 45;
+        }
     }
 
 

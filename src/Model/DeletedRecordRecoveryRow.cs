@@ -107,7 +107,7 @@ namespace BralaNex.Model
 
         public override string IdString
         {
-            get { return null; }
+            get { return RecordId.ToString(); }
         }
     }
 }
