@@ -49,7 +49,17 @@ namespace Host
             }
             if (!SignIn())
                 return 0;
-            var form = (Form)Activator.CreateInstance(formType, VentsimNote.GetNotesDataAccess(), VentsimNote.GetVentsimNoteLookups());
+            // The recovery windows take the data access alone.
+            var form = (Form)(formType.GetConstructor(new[] { typeof(BralaNex.DataAccess.INotesDataAccess) }) != null
+                ? Activator.CreateInstance(formType, VentsimNote.GetNotesDataAccess())
+                : Activator.CreateInstance(formType, VentsimNote.GetNotesDataAccess(), VentsimNote.GetVentsimNoteLookups()));
+            if (form is LinkStation link)
+            {
+                // The host links the station the dialog returns.
+                if (link.ShowDialog() == DialogResult.OK)
+                    Console.WriteLine($"Linked station: {link.SelectedStation?.Id} {link.SelectedStation?.StationName}");
+                return 0;
+            }
             Application.Run(form);
             return 0;
         }
