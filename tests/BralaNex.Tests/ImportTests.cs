@@ -112,11 +112,6 @@ namespace BralaNex.Tests
 
 	}
 
-	/// <summary>
-	/// Under Mono every window's async continuations go to the thread that made the first control, so
-	/// the tests that open windows share one collection, run on one thread.
-	/// </summary>
-	[Collection("Windows")]
 	public class StationImporterTests : ImportTestBase
 	{
 		/// <summary>Pumps the window's messages until done holds (the form's handlers run on this thread).</summary>
@@ -154,7 +149,7 @@ namespace BralaNex.Tests
 
 			// The window's async handlers continue on this thread, pumped by Pump.
 			var savedContext = SynchronizationContext.Current;
-			SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
+			StartTests.UseWindowsContextOnThisThread();
 			using (var form = new VentsimNoteStationImporter(_data, new VentsimNoteLookups(_data)))
 			try
 			{

@@ -7,11 +7,11 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Forms;
 using BralaNex.DataAccess;
+using DevExpress.XtraEditors;
 using Xunit;
 
 namespace BralaNex.Tests
 {
-	[Collection("Windows")]
 	public class StartTests : IClassFixture<ApiServerFixture>, IDisposable
 	{
 		private readonly string _file = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".db");
@@ -24,21 +24,34 @@ namespace BralaNex.Tests
 		public StartTests(ApiServerFixture api)
 		{
 			// Continuations of the windows' async handlers run on this thread, pumped by PumpUntil.
-			SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
+			UseWindowsContextOnThisThread();
 			AppConfig.OnlineMode = true;
 			_data = new NotesDataAccess(_file);
 			_data.SetUrl(api.Url);
-			NoteLogin.ShowMessage = (text, caption, buttons, icon) => { _messages.Add(text); return DialogResult.OK; };
+			XtraMessageBox.ShowMessage = (owner, text, caption, buttons, icon) => { _messages.Add(text); return DialogResult.OK; };
 		}
 
 		public void Dispose()
 		{
-			NoteLogin.ShowMessage = MessageBox.Show;
+			XtraMessageBox.ShowMessage = (owner, text, caption, buttons, icon) => MessageBox.Show(owner, text, caption, buttons, icon);
 			AppConfig.ApiURL = _savedUrl;
 			AppConfig.OnlineMode = _savedOnline;
 			AppConfig.Save();
 			SynchronizationContext.SetSynchronizationContext(_savedContext);
 			File.Delete(_file);
+		}
+
+		/// <summary>
+		/// Mono posts every WindowsFormsSynchronizationContext's work to one control, made on the
+		/// first thread that used one, and only that thread's message loop runs it; the tests run
+		/// on several threads, so each test gives it a control of its own thread (as .NET does).
+		/// </summary>
+		internal static void UseWindowsContextOnThisThread()
+		{
+			var control = new Control();
+			control.CreateControl();
+			typeof(WindowsFormsSynchronizationContext).GetField("invoke_control", BindingFlags.NonPublic | BindingFlags.Static)?.SetValue(null, control);
+			SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
 		}
 
 		/// <summary>

@@ -34,6 +34,7 @@ namespace DevExpress.XtraGrid.Views.Grid
         private bool _committingNewRow;
         private bool _settingCell;
         private int _columnPanelRowHeight = -1;
+        private string _activeFilterString;
 
         public GridView()
         {
@@ -106,7 +107,7 @@ namespace DevExpress.XtraGrid.Views.Grid
                     else if (value == GridControl.InvalidRowHandle) RunSafely(() => grid.CurrentCell = null);
                     return;
                 }
-                int column = grid.CurrentCell?.ColumnIndex ?? FirstVisibleColumnIndex();
+                int column = grid.CurrentCell?.OwningColumn.Visible == true ? grid.CurrentCell.ColumnIndex : FirstVisibleColumnIndex();
                 if (column < 0) return;
                 MoveTo(index, column);
             }
@@ -140,14 +141,29 @@ namespace DevExpress.XtraGrid.Views.Grid
         public event CustomColumnDisplayTextEventHandler CustomColumnDisplayText;
         public event CellValueChangedEventHandler CellValueChanged;
 
-        /// <summary>Master-detail events: kept for callers; the stand-in shows master rows only and does not raise them.</summary>
+        /// <summary>Master-detail events: MasterRowGetRelationName names the relation the detail pane shows; MasterRowEmpty is kept for callers (not raised).</summary>
         public event MasterRowEmptyEventHandler MasterRowEmpty;
         public event MasterRowGetRelationNameEventHandler MasterRowGetRelationName;
 
         public event KeyEventHandler KeyDown;
         public event MouseEventHandler MouseDown;
 
-        internal void RaiseKeyDown(KeyEventArgs e) => KeyDown?.Invoke(this, e);
+        /// <summary>Raises KeyDown; unless a handler took it, Ctrl+Del deletes the selected rows of an editable view.</summary>
+        internal void RaiseKeyDown(KeyEventArgs e)
+        {
+            KeyDown?.Invoke(this, e);
+            if (e.Handled || e.KeyData != (Keys.Control | Keys.Delete) || !OptionsBehavior.Editable || OptionsBehavior.ReadOnly || IsEditing) return;
+            DeleteSelectedRows();
+            e.Handled = true;
+        }
+
+        /// <summary>The relation a row's details come from: the level's, or the one MasterRowGetRelationName names.</summary>
+        internal string GetRelationName(int rowHandle, string levelRelation)
+        {
+            var args = new MasterRowGetRelationNameEventArgs(rowHandle, 0) { RelationName = levelRelation };
+            MasterRowGetRelationName?.Invoke(this, args);
+            return args.RelationName;
+        }
 
         internal void RaiseMouseDown(MouseEventArgs e) => MouseDown?.Invoke(this, e);
 
@@ -276,6 +292,7 @@ namespace DevExpress.XtraGrid.Views.Grid
             if (!(binding.List is IBindingList)) RunSafely(() => binding.ResetBindings(false));
             _editedRow = handle;
             InitNewRow?.Invoke(this, new InitNewRowEventArgs(handle));
+            Host?.ShowDetail(); // the new row's details as InitNewRow left them
             return handle;
         }
 
@@ -360,6 +377,40 @@ namespace DevExpress.XtraGrid.Views.Grid
 
         /// <summary>Removes the column filters the user set (the stand-in offers none).</summary>
         public void ClearColumnsFilter() { }
+
+        /// <summary>Shows only the rows that match the filter; the stand-in reads filters of the form "[Field] = Value".</summary>
+        public string ActiveFilterString
+        {
+            get => _activeFilterString;
+            set { _activeFilterString = value; ApplyFilter(); }
+        }
+
+        /// <summary>
+        /// Hides the rows that do not match ActiveFilterString. The DataGridView keeps the row at the binding's position
+        /// visible, so the position moves to a shown row first; when no row matches, the grid is left unbound (empty).
+        /// </summary>
+        private void ApplyFilter()
+        {
+            var grid = Grid;
+            var binding = Binding;
+            if (grid == null || binding == null || string.IsNullOrEmpty(_activeFilterString)) return;
+            var match = System.Text.RegularExpressions.Regex.Match(_activeFilterString, @"^\s*\[(\w+)\]\s*=\s*'?(.*?)'?\s*$");
+            var property = match.Success ? FindProperty(match.Groups[1].Value) : null;
+            var shown = Enumerable.Range(0, binding.Count).Select(i => property == null || string.Equals(
+                Convert.ToString(property.GetValue(binding[i]), CultureInfo.InvariantCulture), match.Groups[2].Value, StringComparison.OrdinalIgnoreCase)).ToList();
+            bool any = shown.Count == 0 || shown.Contains(true);
+            _rebinding = true;
+            try
+            {
+                var source = any ? binding : null;
+                if (grid.DataSource != source) grid.DataSource = source;
+                if (!any) return;
+                if (binding.Position >= 0 && binding.Position < shown.Count && !shown[binding.Position]) binding.Position = shown.IndexOf(true);
+                for (int i = 0; i < grid.Rows.Count && i < shown.Count; i++)
+                    if (grid.Rows[i].Visible != shown[i]) grid.Rows[i].Visible = shown[i];
+            }
+            finally { _rebinding = false; }
+        }
 
         public void BestFitColumns()
         {
@@ -454,10 +505,14 @@ namespace DevExpress.XtraGrid.Views.Grid
             finally { _rebinding = false; }
             _editedRow = -1;
             ApplyOptions();
+            ApplyFilter();
         }
 
         internal override void OnListChanged(ListChangedEventArgs e)
         {
+            // The DataGridView remakes its rows after this handler: filter them once it is done.
+            var grid = Grid;
+            if (!string.IsNullOrEmpty(_activeFilterString) && grid != null && grid.IsHandleCreated) grid.BeginInvoke((Action)ApplyFilter);
             if (Columns.Count == 0 && (e.ListChangedType == ListChangedType.Reset || e.ListChangedType == ListChangedType.PropertyDescriptorChanged))
             {
                 var properties = ItemProperties();
@@ -884,7 +939,8 @@ namespace DevExpress.XtraGrid.Views.Grid
         private int FirstVisibleColumnIndex()
         {
             var grid = Grid;
-            var column = grid?.Columns.GetFirstColumn(DataGridViewElementStates.Visible);
+            // (Mono's GetFirstColumn finds no column once some are hidden.)
+            var column = grid?.Columns.Cast<DataGridViewColumn>().Where(c => c.Visible).OrderBy(c => c.DisplayIndex).FirstOrDefault();
             return column?.Index ?? -1;
         }
 

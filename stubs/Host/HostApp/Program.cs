@@ -3,6 +3,7 @@ using System.Linq;
 using System.Threading.Tasks;
 using System.Windows.Forms;
 using BralaNex;
+using BralaNex.Utils;
 
 namespace Host
 {
@@ -12,6 +13,7 @@ namespace Host
     ///   Host.exe [--api URL] FormName   opens that form as the host's menu does, after signing in
     ///   Host.exe map                    maps stations' readings onto a small airway model
     ///   Host.exe records [file.xlsx]    runs the record import calls on a file made from the record template
+    ///   Host.exe records [file.xlsx]    runs the record import calls on a file made from the record template
     /// --api sets the API address in the module's settings first.
     /// </summary>
     internal static class Program
@@ -20,21 +22,24 @@ namespace Host
         private static int Main(string[] args)
         {
             Application.EnableVisualStyles();
-            if (args.Length > 0 && args[0] == "map")
-            {
-                MapExample.Run(args);
-                return 0;
-            }
-            if (args.Length > 0 && args[0] == "records")
-            {
-                RecordImportExample.Run(args);
-                return 0;
-            }
+            // The host's Ventsim note takes the mines and levels pushed from EditMines/EditLevels
+            NoteCallbacks.MinesPushed = mines => Console.WriteLine("Host received mines: " + string.Join(", ", mines.Select(m => m.Name)));
+            NoteCallbacks.LevelsPushed = levels => Console.WriteLine("Host received levels: " + string.Join(", ", levels.Select(l => $"{l.Name} ({l.LowerElevation}..{l.UpperElevation})")));
             var rest = args.ToList();
             if (rest.Count >= 2 && rest[0] == "--api")
             {
                 VentsimNote.GetNotesDataAccess().SetUrl(rest[1]);
                 rest.RemoveRange(0, 2);
+            }
+            if (rest.Count > 0 && rest[0] == "map")
+            {
+                MapExample.Run(rest.ToArray());
+                return 0;
+            }
+            if (rest.Count > 0 && rest[0] == "records")
+            {
+                RecordImportExample.Run(rest.ToArray());
+                return 0;
             }
 
             if (rest.Count == 0)
@@ -55,7 +60,23 @@ namespace Host
             }
             if (!SignIn())
                 return 0;
-            var form = (Form)Activator.CreateInstance(formType, VentsimNote.GetNotesDataAccess(), VentsimNote.GetVentsimNoteLookups());
+            if (formType == typeof(LicenseActivation))
+            {
+                // The host opens the licence dialog through the data access, with the licence it holds.
+                VentsimNote.GetNotesDataAccess().PromptForActivation();
+                return 0;
+            }
+            // The recovery windows take the data access alone.
+            var form = (Form)(formType.GetConstructor(new[] { typeof(BralaNex.DataAccess.INotesDataAccess) }) != null
+                ? Activator.CreateInstance(formType, VentsimNote.GetNotesDataAccess())
+                : Activator.CreateInstance(formType, VentsimNote.GetNotesDataAccess(), VentsimNote.GetVentsimNoteLookups()));
+            if (form is LinkStation link)
+            {
+                // The host links the station the dialog returns.
+                if (link.ShowDialog() == DialogResult.OK)
+                    Console.WriteLine($"Linked station: {link.SelectedStation?.Id} {link.SelectedStation?.StationName}");
+                return 0;
+            }
             Application.Run(form);
             return 0;
         }
