@@ -26,7 +26,7 @@ namespace BralaNex.Tests
 
 		public AccountTests(ApiServerFixture api)
 		{
-			SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
+			StartTests.UseWindowsContextOnThisThread();
 			AppConfig.OnlineMode = true;
 			_data = new NotesDataAccess(_file);
 			_data.SetUrl(api.Url);

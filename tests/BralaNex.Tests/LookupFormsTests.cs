@@ -29,7 +29,7 @@ namespace BralaNex.Tests
 
 		public LookupFormsTests()
 		{
-			SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
+			StartTests.UseWindowsContextOnThisThread();
 			_data = new NotesDataAccess(_file);
 			XtraMessageBox.ShowMessage = (owner, text, caption, buttons, icon) => { _messages.Add(text); return DialogResult.Yes; };
 		}

@@ -31,7 +31,7 @@ namespace BralaNex.Tests
 
 		public SiteFormsTests()
 		{
-			SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
+			StartTests.UseWindowsContextOnThisThread();
 			_data = new NotesDataAccess(_file);
 			XtraMessageBox.ShowMessage = (owner, text, caption, buttons, icon) => { _messages.Add(text); return DialogResult.Yes; };
 		}

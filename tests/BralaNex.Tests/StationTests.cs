@@ -29,7 +29,7 @@ namespace BralaNex.Tests
 
 		public StationTests()
 		{
-			SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
+			StartTests.UseWindowsContextOnThisThread();
 			_data = new NotesDataAccess(_file);
 			_lookups = new VentsimNoteLookups(_data);
 		}
