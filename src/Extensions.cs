@@ -73,11 +73,12 @@ public static class Extensions
     }
 
     /// <summary>
-    /// The type of the items of a list or binding source; null for no data source.
+    /// The type of the items of a list or binding source (read from the list it wraps); null for
+    /// no data source.
     /// </summary>
     private static Type GetListItemType(object dataSource)
     {
-        return dataSource == null ? null : ListBindingHelper.GetListItemType(dataSource);
+        return dataSource == null ? null : ListBindingHelper.GetListItemType(dataSource is BindingSource source ? source.List : dataSource);
     }
 
     public static void AddBinding(

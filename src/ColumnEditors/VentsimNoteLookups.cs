@@ -37,6 +37,8 @@ namespace BralaNex.ColumnEditors
 
         public List<SiteStatusDataModel> SiteStatuses => Task.Run(() => _dataAccess.GetAllSiteStatuses()).GetAwaiter().GetResult();
 
+        public List<ReasonDataModel> Reasons => Task.Run(() => _dataAccess.GetAllReasons()).GetAwaiter().GetResult();
+
         /// <summary>
         /// Builds a new grid repository editor and fills it from the loader. Each call creates a
         /// separate item, so editors are never shared between columns.

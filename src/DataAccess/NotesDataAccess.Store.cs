@@ -218,7 +218,30 @@ namespace BralaNex.DataAccess
 
 		public Task<List<RecordTypeDataModel>> GetAllRecordTypes(bool forceRefresh = false) => GetLookupAsync<RecordTypeDataModel>(forceRefresh);
 
-		public Task<List<RecordTypeWithUnitDataModel>> GetAllRecordTypesWithUnits(bool forceRefresh = false) => GetLookupAsync<RecordTypeWithUnitDataModel>(forceRefresh);
+		/// <summary>
+		/// The stored record types with units, and each record type not among them with the unit its
+		/// UnitId names (its custom unit when it uses one), so the record types kept by the module
+		/// are all listed.
+		/// </summary>
+		public async Task<List<RecordTypeWithUnitDataModel>> GetAllRecordTypesWithUnits(bool forceRefresh = false)
+		{
+			var withUnits = await GetLookupAsync<RecordTypeWithUnitDataModel>(forceRefresh);
+			var units = (await GetAllUnits(forceRefresh)).ToDictionary(u => u.Id);
+			foreach (var type in (await GetAllRecordTypes(forceRefresh)).Where(t => withUnits.All(w => w.Id != t.Id)))
+			{
+				units.TryGetValue(type.UnitId, out var unit);
+				bool custom = type.UseCustomUnit == true;
+				withUnits.Add(new RecordTypeWithUnitDataModel
+				{
+					Id = type.Id, ShortName = type.ShortName, Name = type.Name, MinRange = type.MinRange, MaxRange = type.MaxRange,
+					Favourite = type.Favourite, History = type.History,
+					Unit = custom ? unit?.CustomUnit : unit?.MetricDefault,
+					UnitAddition = custom ? unit?.CustomToMetricAddition ?? 0 : 0,
+					UnitMultiplication = custom ? unit?.CustomToMetricMultiplication ?? 1 : 1,
+				});
+			}
+			return withUnits;
+		}
 
 		public Task<List<UnitDataModel>> GetAllUnits(bool forceRefresh = false) => GetLookupAsync<UnitDataModel>(forceRefresh);
 
