@@ -2,10 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Data;
+using System.Drawing;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Windows.Forms;
-using ChasmCommon.Models.TrackingModels;
 using DevExpress.Data;
 using DevExpress.XtraEditors;
 using DevExpress.XtraEditors.Repository;
@@ -88,21 +88,24 @@ namespace BralaNex
         public EditRecords(INotesDataAccess notesDataAccess, VentsimNoteLookups ventsimNoteLookups)
             : base(notesDataAccess, ventsimNoteLookups)
         {
-            this.Record = new RecordDataModel();
+            this._record = new RecordDataModel { SelectedRecordTypes = new BindingList<SelectedRecordTypeDataModel>() };
 
             InitializeComponent();
 
-            // At this point Record is the new empty RecordDataModel, so this binding starts out
+            // At this point the record is the new empty RecordDataModel, so this binding starts out
             // with no rows.
             this._selectedRecordTypesBindingSource = new BindingSource()
             {
-                DataSource = Record.SelectedRecordTypes.GroupBy(r => r.TypeId).Select(r => r.FirstOrDefault()).ToList(),
+                DataSource = _record.SelectedRecordTypes,
             };
+            this._selectedRecordTypesBindingSource.ListChanged += SelectedRecordTypesDataSource_ListChanged;
+            this._selectedRecordTypesBindingSource.AddingNew += SelectedRecordTypesSource_AddingNew;
+            this.gridControl1.DataSource = this._selectedRecordTypesBindingSource;
 
             // Copies the lookup reasons into a separate list, so changes here do not touch the
             // shared lookups. If VentsimNoteLookups is null, the List constructor gets null and
             // throws ArgumentNullException.
-            _reasonsSource = new List<ReasonDataModel>(VentsimNoteLookups?.Reasons);
+            _reasonsSource = new List<ReasonDataModel>(Lookups?.Reasons);
 
             _recordTypesSource = new List<RecordTypeWithUnitDataModel>();
 
@@ -117,8 +120,8 @@ namespace BralaNex
 
             HideCancelButton();
             
-            // A stationId of 0 or less leaves the station lookup unset.
-            if (stationId > 0)
+            // A stationId of 0 leaves the station lookup unset (ids made offline are negative).
+            if (stationId != 0)
             {
                 stationIdLookUpEdit.EditValue = stationId;
             }
@@ -126,21 +129,19 @@ namespace BralaNex
             // Collapses entries that share a TypeId, keeping the first of each. For example, types
             // 3, 3, 5 become 3, 5. The deduplicated list replaces the record's own list, so later
             // counts see distinct types only.
-            var selectedTypes = this._record.SelectedRecordTypes.GroupBy(r => r.TypeId).Select(r => r.FirstOrDefault())
+            var selectedTypes = this._record.SelectedRecordTypes.GroupBy(r => r.RecordTypeId).Select(r => r.FirstOrDefault())
                 .ToList();
 
-            _record.SelectedRecordTypes = selectedTypes;
+            _record.SelectedRecordTypes = new BindingList<SelectedRecordTypeDataModel>(selectedTypes);
             // Runs after the deduplication, so visibility is worked out from the distinct types.
             SetFieldVisibility();
-
-            this.noteTypeIdLookUpEdit.EditValue = record.NoteTypeId;
 
             // Rebinds the grid to the deduplicated list. Until this line it showed the empty
             // record created by the chained constructor.
             this._selectedRecordTypesBindingSource.DataSource = this._record.SelectedRecordTypes;
         }
 
-        protected override Task LoadDataAsync()
+        protected override async Task LoadDataAsync()
         {
             this._selectedRecordTypesDataSource?.Clear();
             // Copies the types only when there are two or more. With zero or one type, a single
@@ -153,11 +154,187 @@ namespace BralaNex
             {
                 this._selectedRecordTypesDataSource?.Add(new SelectedRecordTypeDataModel());
             }
-            return Task.CompletedTask;
+
+            _recordTypesSource = await DataAccess.GetAllRecordTypesWithUnits();
+            var recordTypeColumn = gridView1.Columns[nameof(SelectedRecordTypeDataModel.RecordTypeId)];
+            recordTypeColumn.Caption = "Record Type";
+            recordTypeColumn.ColumnEdit = new RepositoryItemLookUpEdit
+            {
+                DataSource = _recordTypesSource,
+                ValueMember = nameof(RecordTypeWithUnitDataModel.Id),
+                DisplayMember = nameof(RecordTypeWithUnitDataModel.Name),
+            };
+            await Lookups.PrepareLookup(DataAccess.GetAllStations, stationIdLookUpEdit, "Id", "StationName");
+            await Lookups.PrepareLookup(_ => Task.FromResult(_reasonsSource), reasonIdLookUpEdit, "Id", "Name");
+            await Lookups.PrepareLookup(DataAccess.GetAllActivities, lookUpEdit1, "Name", "Name");
+            await Lookups.PrepareLookup(DataAccess.GetAllSiteStatuses, lookUpEdit2, "Status", "Status");
+            await Lookups.PrepareLookup(DataAccess.GetAllRespiratoryProtections, lookUpEdit3, "Name", "Name");
+
+            if (_record.StationId != 0)
+            {
+                stationIdLookUpEdit.EditValue = _record.StationId;
+            }
+            reasonIdLookUpEdit.EditValue = _record.ReasonId;
+            timeEdit1.EditValue = _record.RecordDate ?? DateTime.Now;
+            lookUpEdit1.EditValue = _record.Activity;
+            lookUpEdit2.EditValue = _record.SiteStatus;
+            lookUpEdit3.EditValue = _record.RespiratoryProtection;
+            spinEdit1.EditValue = _record.PersonnelPresent;
+            memoEdit1.Text = _record.Comments;
+
+            // Attached once the editors show the record, so loading it neither adds record types
+            // nor runs the duplicate check more than once.
+            reasonIdLookUpEdit.EditValueChanged += ReasonIdLookUpEdit_EditValueChanged;
+            stationIdLookUpEdit.EditValueChanged += async (s, e) => await CheckDuplicateAsync();
+            timeEdit1.EditValueChanged += async (s, e) => await CheckDuplicateAsync();
+
+            SetFormatting();
+            SetFieldVisibility();
+            await CheckDuplicateAsync();
         }
 
+        /// <summary>
+        /// Rows added or removed change which fields are shown.
+        /// </summary>
         private void SelectedRecordTypesDataSource_ListChanged(object sender, ListChangedEventArgs e)
         {
+            if (e.ListChangedType == ListChangedType.ItemAdded || e.ListChangedType == ListChangedType.ItemDeleted)
+            {
+                SetFieldVisibility();
+            }
+        }
+
+        /// <summary>
+        /// An edited measurement is marked modified, so the save sends it; choosing another record
+        /// type shows that type's unit.
+        /// </summary>
+        private void gridView1_CellValueChanged(object sender, CellValueChangedEventArgs e)
+        {
+            if (!(gridView1.GetRow(e.RowHandle) is SelectedRecordTypeDataModel row))
+                return;
+            row.IsModified = true;
+            if (e.Column.FieldName == nameof(SelectedRecordTypeDataModel.RecordTypeId))
+            {
+                row.Unit = _recordTypesSource.FirstOrDefault(t => t.Id == row.RecordTypeId)?.Unit;
+            }
+        }
+
+        /// <summary>
+        /// Adds a row for each record type the chosen reason asks for that the record does not hold
+        /// yet.
+        /// </summary>
+        private void ReasonIdLookUpEdit_EditValueChanged(object sender, EventArgs e)
+        {
+            var reason = _reasonsSource.FirstOrDefault(r => r.Id == (reasonIdLookUpEdit.EditValue as int?));
+            if (reason == null || !IsTypeValidForReason(reason))
+                return;
+            var selectedTypeIds = GetSelectedRecordTypeIds();
+            foreach (var link in reason.RecordTypes.Where(rt => !selectedTypeIds.Contains(rt.RecordTypeId)))
+            {
+                _selectedRecordTypesBindingSource.Add(new SelectedRecordTypeDataModel
+                {
+                    RecordTypeId = link.RecordTypeId,
+                    Unit = _recordTypesSource.FirstOrDefault(t => t.Id == link.RecordTypeId)?.Unit,
+                });
+            }
+        }
+
+        /// <summary>
+        /// The date and time the editor shows, to the minute.
+        /// </summary>
+        private DateTime GetRecordDate()
+        {
+            var date = (DateTime)timeEdit1.EditValue;
+            return new DateTime(date.Year, date.Month, date.Day, date.Hour, date.Minute, 0);
+        }
+
+        /// <summary>
+        /// Flags the record, and warns on the status line, when another record of the same station
+        /// has the same date and time.
+        /// </summary>
+        private async Task CheckDuplicateAsync()
+        {
+            var date = GetRecordDate();
+            var records = await DataAccess.GetRecordDuplicateCheckData(new DuplicateCheckParameters { StartDate = date, EndDate = date.AddMinutes(1).AddTicks(-1) });
+            _isDuplicated = records.Any(r => r.Id != _record.Id && r.StationId == (stationIdLookUpEdit.EditValue as int?));
+            if (_isDuplicated)
+                SetStatus("A record of this station at this date and time already exists.", Color.Red, true);
+            else
+                ClearStatus();
+        }
+
+        private async void SaveButton_Click(object sender, EventArgs e)
+        {
+            gridView1.CloseEditor();
+            if (!(stationIdLookUpEdit.EditValue is int stationId))
+            {
+                ShowError("Choose the station of the record.");
+                return;
+            }
+            await CheckDuplicateAsync();
+            if (_isDuplicated && XtraMessageBox.Show(this, "A record of this station at this date and time already exists. Save this one as well?",
+                    Text, MessageBoxButtons.YesNo, MessageBoxIcon.Warning) != DialogResult.Yes)
+                return;
+
+            _record.StationId = stationId;
+            _record.RecordDate = GetRecordDate();
+            _record.ReasonId = reasonIdLookUpEdit.EditValue as int?;
+            _record.Activity = lookUpEdit1.EditValue as string;
+            _record.SiteStatus = lookUpEdit2.EditValue as string;
+            _record.RespiratoryProtection = lookUpEdit3.EditValue as string;
+            _record.PersonnelPresent = (int)spinEdit1.Value;
+            _record.Comments = memoEdit1.Text;
+            if (_record.IsNew)
+                _record.RecordedById = DataAccess.UserId;
+            _record.IsModified = true;
+
+            ShowProgress("Saving...");
+            try
+            {
+                await DataAccess.ProcessChangesAsync(new List<RecordDataModel> { _record });
+                DialogResult = DialogResult.OK;
+                Close();
+            }
+            catch (Exception ex)
+            {
+                ShowError("The record could not be saved: " + ex.Message, ex);
+            }
+            finally
+            {
+                CloseProgress();
+            }
+        }
+
+        /// <summary>
+        /// Opens a record for editing; OK when it was saved.
+        /// </summary>
+        public static DialogResult Edit(INotesDataAccess dataAccess, VentsimNoteLookups lookups, RecordDataModel record)
+        {
+            using (var form = new EditRecords(dataAccess, lookups, record))
+                return form.ShowDialog();
+        }
+
+        /// <summary>
+        /// Opens a new record of the station of the record given; OK when it was saved.
+        /// </summary>
+        public static DialogResult New(INotesDataAccess dataAccess, VentsimNoteLookups lookups, RecordDataModel record)
+        {
+            var newRecord = new RecordDataModel { SelectedRecordTypes = new BindingList<SelectedRecordTypeDataModel>() };
+            using (var form = new EditRecords(dataAccess, lookups, newRecord, record.StationId))
+                return form.ShowDialog();
+        }
+
+        private void HideCancelButton()
+        {
+            simpleButton2.Visible = false;
+        }
+
+        /// <summary>
+        /// The record types grid is shown once the record has record types to fill in.
+        /// </summary>
+        private void SetFieldVisibility()
+        {
+            gridControl1.Visible = _record.SelectedRecordTypes.Count > 0;
         }
 
         private List<int> GetSelectedRecordTypeIds()
@@ -168,32 +345,41 @@ namespace BralaNex
             // An empty selection returns an empty list rather than null.
             if (appliedRecordType.Count > 0)
             {
-                recordTypeIds.AddRange(appliedRecordType.Select(r => r.TypeId));
+                recordTypeIds.AddRange(appliedRecordType.Select(r => r.RecordTypeId));
             }
             return recordTypeIds;
         }
 
+        /// <summary>
+        /// A measurement marked for deletion is struck through until the record is saved.
+        /// </summary>
         private void recordTypesGridView_RowCellStyle(object sender, RowCellStyleEventArgs e)
         {
-           var sql = DataAccess.Value.LastStatement;
-           sql +=  DataAccess.Value.LastStatement;
+            if ((gridView1.GetRow(e.RowHandle) as SelectedRecordTypeDataModel)?.IsDeleted == true)
+            {
+                e.Appearance.Font = new Font(e.Appearance.Font ?? Font, FontStyle.Strikeout);
+            }
         }
 
         protected override void Dispose(bool disposing)
         {
+            if (disposing)
+            {
+                components?.Dispose();
+            }
             base.Dispose(disposing);
         }
 
         private void SelectedRecordTypesSource_AddingNew(object sender, AddingNewEventArgs e)
         {
-            
+            e.NewObject = new SelectedRecordTypeDataModel { RecordId = _record.Id };
         }
 
         private bool IsTypeExisted(ReasonDataModel r)
         {
-            // Returns true only when some selected type has TypeId 0. A null SelectedTypes list
+            // Returns true only when some linked type has RecordTypeId 0. A null RecordTypes list
             // gives false.
-            return r.SelectedTypes?.Any(t => t.TypeId == 0) ?? false;
+            return r.RecordTypes?.Any(t => t.RecordTypeId == 0) ?? false;
         }
 
         private bool IsTypeValidForReason(ReasonDataModel r)
@@ -201,43 +387,54 @@ namespace BralaNex
             var reasonId = r.Id;
 
             // Checks whether any reason/record-type link exists for this reason's Id.
-            return DataAccess.Value.ReasonsRecordTypes.Any(rt => rt.ReasonId == reasonId);
+            return r.RecordTypes?.Any(rt => rt.ReasonId == reasonId) ?? false;
         }
 
         private void gridView1_KeyDown(object sender, KeyEventArgs e)
         {
-            
+            if (e.KeyCode == Keys.Delete)
+            {
+                gridView1.DeleteSelectedRows();
+            }
         }
 
         private void recordTypesGridView_RowDeleting(object sender, RowDeletingEventArgs e)
         {
-            var type = (gridView1.GetRow(e.RowHandle) as SelectedRecordTypeDataModel)?.RecordType;
+            var row = gridView1.GetRow(e.RowHandle) as SelectedRecordTypeDataModel;
+            var type = _recordTypesSource.FirstOrDefault(t => t.Id == row?.RecordTypeId);
             
             // Refuses to delete the last remaining type. Setting e.Cancel keeps the row in the
             // grid.
-            if (this._record.SelectedRecordTypes.Count == 1)
+            if (this._record.SelectedRecordTypes.Count(t => !t.IsDeleted) == 1)
             {
-                this.ShowErrorMessageBox("Selected Record Types must have at least 2 record types.");
+                this.ShowError("Selected Record Types must have at least 2 record types.");
                 e.Cancel = true ;
                 return;
             }
             // Refuses the deletion when the chosen reason has no reason/record-type links. When no
             // reason is selected, the cast gives null, nothing matches, and the deletion is
             // refused as well.
-            if (!DataAccess.Value.ReasonsRecordTypes.Any(r => r.ReasonId == (int?)reasonIdLookUpEdit.EditValue))
+            if (!(_reasonsSource.FirstOrDefault(r => r.Id == (int?)reasonIdLookUpEdit.EditValue)?.RecordTypes?.Any() ?? false))
             {
-                this.ShowErrorMessageBox("Selected Record Types should have at least 2 record types.");
+                this.ShowError("Selected Record Types should have at least 2 record types.");
                 e.Cancel =true;
                 return;
             }
 
             // The user is asked to confirm only after both checks pass. Answering No cancels the
-            // deletion, and Yes lets it go ahead.
+            // deletion, and Yes lets it go ahead: a saved measurement stays in the list marked
+            // deleted, so the save removes it.
             var result = MessageBox.Show($"Are sure you want to delete record type '{type?.Name}'", "Delete RecordType", MessageBoxButtons.YesNo, MessageBoxIcon.Question);
 
             if (result.Equals(DialogResult.No))
             {
                 e.Cancel =true ;
+            }
+            else if (row?.IsNew == false)
+            {
+                row.IsDeleted = true;
+                e.Cancel = true;
+                gridView1.RefreshData();
             }
         }
     }
