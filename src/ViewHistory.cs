@@ -3,7 +3,6 @@ using System;
 using System.Diagnostics;
 using System.Threading.Tasks;
 using System.Windows.Forms;
-using Microsoft.Extensions.DependencyInjection;
 using BralaNex.ColumnEditors;
 using BralaNex.DataAccess;
 using BralaNex.Model;
@@ -25,6 +24,11 @@ namespace BralaNex
         /// <param name="disposing">Flag to indicate if the object should be disposed of the resources.</param>
         protected override void Dispose(bool disposing)
         {
+            if (disposing)
+            {
+                components?.Dispose();
+            }
+            base.Dispose(disposing);
         }
 
         /// <summary>
@@ -53,6 +57,36 @@ namespace BralaNex
         [DebuggerStepThrough()]
         private void InitializeComponent()
         {
+            this.components = new System.ComponentModel.Container();
+            this.viewHistoryControl1 = new ViewHistoryControl();
+            this.closeButton = new DevExpress.XtraEditors.SimpleButton();
+            this.SuspendLayout();
+            // 
+            // viewHistoryControl1
+            // 
+            this.viewHistoryControl1.Location = new System.Drawing.Point(0, 0);
+            this.viewHistoryControl1.Size = new System.Drawing.Size(900, 520);
+            this.viewHistoryControl1.Anchor = AnchorStyles.Top | AnchorStyles.Bottom | AnchorStyles.Left | AnchorStyles.Right;
+            this.viewHistoryControl1.Name = "viewHistoryControl1";
+            // 
+            // closeButton
+            // 
+            this.closeButton.Location = new System.Drawing.Point(793, 528);
+            this.closeButton.Size = new System.Drawing.Size(95, 25);
+            this.closeButton.Anchor = AnchorStyles.Bottom | AnchorStyles.Right;
+            this.closeButton.Name = "closeButton";
+            this.closeButton.Text = "Close";
+            this.closeButton.Click += new EventHandler(this.CloseButton_Click);
+            // 
+            // ViewHistory
+            // 
+            this.CancelButton = this.closeButton;
+            this.ClientSize = new System.Drawing.Size(900, 582);
+            this.Controls.Add(this.viewHistoryControl1);
+            this.Controls.Add(this.closeButton);
+            this.Name = "ViewHistory";
+            this.Text = "History";
+            this.ResumeLayout(false);
         }
 
         #endregion Windows Form Designer generated code
@@ -63,13 +97,7 @@ namespace BralaNex
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         protected override async Task LoadDataAsync()
         {
-        }
-
-        /// <summary>
-        /// Called by the base form during load; data retrieval is kept in LoadDataAsync.
-        /// </summary>
-        protected override async Task OnFormLoadAsync()
-        {
+            await viewHistoryControl1.Initialize(DataAccess, Lookups);
         }
 
         /// <summary>
@@ -77,6 +105,7 @@ namespace BralaNex
         /// </summary>
         private void CloseButton_Click(object sender, EventArgs e)
         {
+            Close();
         }
 
         #region VentsimNoteForm Template Methods
@@ -89,6 +118,7 @@ namespace BralaNex
             ventsimNoteLookups)
                         : base(notesDataAccess, ventsimNoteLookups)
         {
+            InitializeComponent();
         }
         #endregion VentsimNoteForm Template Methods
     }

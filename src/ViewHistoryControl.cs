@@ -6,12 +6,15 @@ using DevExpress.XtraGrid.Columns;
 using DevExpress.XtraGrid.Views.Grid;
 using NLog;
 using System;
+using System.Data;
+using System.Linq;
 using System.Drawing;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Forms;
 using BralaNex.ColumnEditors;
 using BralaNex.DataAccess;
+using BralaNex.Model;
 using BralaNex.Utils;
 
 namespace BralaNex
@@ -27,6 +30,9 @@ namespace BralaNex
         protected INotesDataAccess? DataAccess;
         private readonly RepositoryItemButtonEdit _openFormButton;
         private EventHandler? _syncStatusChanged;
+        private const int PageSize = 100;
+        private DataTable? _historyTable;
+        private int _pageIndex;
 
         private System.ComponentModel.IContainer components;
         private SimpleButton btnSearch;
@@ -88,12 +94,20 @@ namespace BralaNex
             _openFormButton.Buttons.Add(editButton);
             // The lambda is async void from the grid's point of view; exceptions escaping
             // LoadSelectedRecordInMainFormAsync are not caught here.
-            _openFormButton.ButtonPressed += async (s, e) => await LoadSelectedRecordInMainFormAsync(newRecord: false);
+            _openFormButton.ButtonPressed += async (s, e) => await LoadSelectedRecordInMainFormAsync(EditRecords.Edit);
 
             BindingSource = new();
             gridControlHistory.DataSource = BindingSource;
             gridViewHistory.OptionsNavigation.EnterMoveNextColumn = true;
             gridViewHistory.OptionsView.BestFitMode = GridBestFitMode.Fast;
+            gridControlHistory.DoubleClick += gridViewHistory_DoubleClick;
+
+            btnSearch.Click += async (s, e) => await RefreshData();
+            simpleButton7.Click += async (s, e) => await ClearFiltersAsync();
+            btnPreviousPage.Click += (s, e) => ShowPage(_pageIndex - 1);
+            btnNextPage.Click += (s, e) => ShowPage(_pageIndex + 1);
+            foreach (var pageButton in PageButtons)
+                pageButton.Click += (s, e) => ShowPage(int.Parse(((Control)s).Text) - 1);
 
             DoubleBuffered = true;
         }
@@ -191,13 +205,8 @@ namespace BralaNex
 
                 if (gridViewHistory != null)
                 {
-                    BindingSource.DataSource = dataTable;
-
-                    // The report carries the PDF column, which is not meant for display; it is
-                    // hidden after each rebind because assigning a new data source can recreate
-                    // the grid columns.
-                    if (gridViewHistory.Columns["ConvertedRecordPdf"] != null)
-                        gridViewHistory.Columns["ConvertedRecordPdf"].Visible = false;
+                    _historyTable = dataTable;
+                    ShowPage(0);
                 }
           
             }
@@ -218,12 +227,12 @@ namespace BralaNex
 
         private async Task EditSelectedRecordAsync()
         {
-            await LoadSelectedRecordInMainFormAsync(newRecord: false);
+            await LoadSelectedRecordInMainFormAsync(EditRecords.Edit);
         }
 
         private async Task CreateNewRecordAsync()
         {
-            await LoadSelectedRecordInMainFormAsync(newRecord: true);
+            await LoadSelectedRecordInMainFormAsync(EditRecords.New);
         }
 
         private async void gridViewHistory_DoubleClick(object? sender, EventArgs e)
@@ -231,12 +240,104 @@ namespace BralaNex
             await EditSelectedRecordAsync();
         }
 
-        // Left for the issue on records and history, which fills them: the filter lookups, the
-        // filters read from them, and opening the selected record.
-        private Task RefreshLookupControls() => Task.CompletedTask;
+        private SimpleButton[] PageButtons => new[] { simpleButton1, simpleButton2, simpleButton3, simpleButton4, simpleButton5, simpleButton6 };
 
-        private HistoryReportFilterParams GetCurrentReportFilterParameters() => new HistoryReportFilterParams();
+        /// <summary>
+        /// Shows one page of the report: the page buttons number the pages around it.
+        /// </summary>
+        private void ShowPage(int pageIndex)
+        {
+            if (_historyTable == null)
+                return;
+            var pageCount = Math.Max(1, (_historyTable.Rows.Count + PageSize - 1) / PageSize);
+            _pageIndex = Math.Max(0, Math.Min(pageIndex, pageCount - 1));
+            var page = _historyTable.Clone();
+            foreach (var row in _historyTable.Rows.Cast<DataRow>().Skip(_pageIndex * PageSize).Take(PageSize))
+                page.ImportRow(row);
 
-        private Task LoadSelectedRecordInMainFormAsync(bool newRecord) => Task.CompletedTask;
+            // The columns are made again from the report, whose optional columns follow the
+            // filter's Include switches, and the edit button goes first.
+            gridViewHistory.Columns.Clear();
+            BindingSource.DataSource = page;
+            var editColumn = new GridColumn { FieldName = "Edit", Caption = " ", ColumnEdit = _openFormButton, UnboundDataType = typeof(object), Visible = true, Width = 40 };
+            editColumn.OptionsColumn.FixedWidth = true;
+            gridViewHistory.Columns.Insert(0, editColumn);
+
+            // The report carries the PDF column, which is not meant for display; it is
+            // hidden after each rebind because assigning a new data source can recreate
+            // the grid columns.
+            if (gridViewHistory.Columns["ConvertedRecordPdf"] != null)
+                gridViewHistory.Columns["ConvertedRecordPdf"].Visible = false;
+
+            var pageButtons = PageButtons;
+            var first = Math.Max(0, Math.Min(_pageIndex - pageButtons.Length / 2, pageCount - pageButtons.Length));
+            for (var i = 0; i < pageButtons.Length; i++)
+            {
+                pageButtons[i].Text = (first + i + 1).ToString();
+                pageButtons[i].Visible = first + i < pageCount;
+                pageButtons[i].Enabled = first + i != _pageIndex;
+            }
+            btnPreviousPage.Enabled = _pageIndex > 0;
+            btnNextPage.Enabled = _pageIndex < pageCount - 1;
+            lblStatus.Text = $"Page {_pageIndex + 1} of {pageCount} ({_historyTable.Rows.Count} rows)";
+        }
+
+        /// <summary>
+        /// Fills the filter lookups; an empty choice leaves that filter off.
+        /// </summary>
+        private async Task RefreshLookupControls()
+        {
+            await Lookups.PrepareLookup(DataAccess!.GetAllStations, lookUpEdit1, "Id", "StationName");
+            await Lookups.PrepareLookup(DataAccess.GetAllMines, lookUpEdit2, "Id", "Name");
+            await Lookups.PrepareLookup(DataAccess.GetAllGroups, lookUpEdit3, "Id", "Name");
+            await Lookups.PrepareLookup(DataAccess.GetAllLevels, lookUpEdit4, "Id", "Name");
+            await Lookups.PrepareLookup(DataAccess.GetAllReasons, lookUpEdit5, "Id", "Name");
+            await Lookups.PrepareLookup(DataAccess.GetAllSiteStatuses, lookUpEdit6, "Status", "Status");
+            await Lookups.PrepareLookup(DataAccess.GetAllUsers, lookUpEdit7, "Id", "Name");
+        }
+
+        /// <summary>
+        /// The filters as the controls show them: the dates take whole days, and the ticked boxes
+        /// keep their optional columns.
+        /// </summary>
+        private HistoryReportFilterParams GetCurrentReportFilterParameters() => new HistoryReportFilterParams
+        {
+            StationId = lookUpEdit1.EditValue as int?,
+            MineId = lookUpEdit2.EditValue as int?,
+            GroupId = lookUpEdit3.EditValue as Guid?,
+            LevelId = lookUpEdit4.EditValue as Guid?,
+            ReasonId = lookUpEdit5.EditValue as int?,
+            SiteStatus = lookUpEdit6.EditValue as string,
+            RecordedBy = lookUpEdit7.EditValue as Guid?,
+            StartDate = (dateEditFromDate.EditValue as DateTime?)?.Date,
+            EndDate = (dateEditToDate.EditValue as DateTime?)?.Date.AddDays(1).AddTicks(-1),
+            IncludeSiteStatus = checkEdit1.Checked,
+            IncludeReasonReading = checkEdit2.Checked,
+            IncludeMineName = checkEdit3.Checked,
+            IncludeLevelName = checkEdit4.Checked,
+            IncludeGroupName = checkEdit5.Checked,
+        };
+
+        private async Task ClearFiltersAsync()
+        {
+            foreach (var lookUpEdit in new[] { lookUpEdit1, lookUpEdit2, lookUpEdit3, lookUpEdit4, lookUpEdit5, lookUpEdit6, lookUpEdit7 })
+                lookUpEdit.EditValue = null;
+            dateEditFromDate.EditValue = null;
+            dateEditToDate.EditValue = null;
+            await RefreshData();
+        }
+
+        /// <summary>
+        /// Loads the record of the focused row and opens it with the form given (EditRecords.Edit
+        /// or EditRecords.New); the list is searched again when it was saved.
+        /// </summary>
+        private async Task LoadSelectedRecordInMainFormAsync(Func<INotesDataAccess, VentsimNoteLookups, RecordDataModel, DialogResult> openRecord)
+        {
+            if (!(gridViewHistory.GetFocusedRow() is DataRowView row) || DataAccess == null)
+                return;
+            var record = await DataAccess.GetRow<RecordDataModel>(row[nameof(HistoryBaseRow.RecordID)].ToString());
+            if (record != null && openRecord(DataAccess, Lookups, record) == DialogResult.OK)
+                await RefreshData();
+        }
     }
 }

@@ -16,7 +16,6 @@ namespace BralaNex
     using BralaNex.EditForms;
     using BralaNex.Model;
     using BralaNex.Utils;
-    using BralaNex.Views;
 
     /// <summary>
     /// Dialog form for showing a single station's detailed history
@@ -68,15 +67,14 @@ namespace BralaNex
                 }
 
                 // Create and configure the ViewStationHistoryControl
-                viewStationHistoryControl = new ViewStationHistoryControl(_stationId)
+                viewStationHistoryControl = new ViewStationHistoryControl
                 {
                     Dock = DockStyle.Fill,
-                    ShowTitle = false,
-                    ShowDebugInfo = true // Show debug info to help with troubleshooting
                 };
 
                 // Add the control to the form
                 this.Controls.Add(viewStationHistoryControl);
+                await viewStationHistoryControl.Initialize(DataAccess, Lookups, _stationId, _stationName);
                 
                 Logger.Debug($"Created ViewStationHistoryControl for StationId: {_stationId}");
             }

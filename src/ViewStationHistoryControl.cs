@@ -17,7 +17,6 @@ using DevExpress.XtraGrid.Views.Base;
 using DevExpress.XtraGrid.Views.Grid;
 using NLog;
 using BralaNex.ColumnEditors;
-using BralaNex.Common;
 using BralaNex.DataAccess;
 using BralaNex.Model;
 using BralaNex.Utils;
@@ -74,7 +73,8 @@ namespace BralaNex
         {
             DataAccess = dataAccess;
             Lookups = lookups;
-
+            _stationId = stationId;
+            await Lookups.PrepareLookup(DataAccess.GetAllUsers, cbEditedBy, "Id", "Name");
 
             await LoadDataAsync();
         }
@@ -158,7 +158,7 @@ namespace BralaNex
 
             // Binding to the element type keeps the grid's column schema while the old rows are
             // removed, so the user never sees stale rows during the fetch.
-            BindingSource.DataSource = typeof(PivotedHistoryRecord);
+            BindingSource.DataSource = typeof(HistoryBaseRow);
 
             // An unset date editor reports DateTime.MinValue; that is mapped to null so the filter
             // treats the bound as open rather than as the year 1.
@@ -167,22 +167,14 @@ namespace BralaNex
 
             var filterParams = new HistoryReportFilterParams
             {
-                StationName = cbStation.Text,
-                EditedBy = cbEditedBy.Text,
-                TransactionTypeFilter = cbTransactionType.Text,
-                NoteKey = cbNoteKey.Text,
-                FromDate = fromDate,
-                ToDate = toDate
+                StationId = _stationId,
+                RecordedBy = cbEditedBy.EditValue as Guid?,
+                StartDate = fromDate,
+                EndDate = toDate
             };
             
-            // Only the visible columns' field names are requested, so a column hidden by the user
-            // is not fetched. Paging from 0 with int.MaxValue asks for every matching row in one
-            // call.
-            var resp = await DataAccess.GetHistoryReportPivot(
-                filterParams,
-                gridViewHistory.GetVisibleColumns().Select(x => x.FieldName),
-                pagingStart: 0, 
-                pagingCount: int.MaxValue);
+            // Every matching row comes in one call, one row per measurement.
+            var resp = await DataAccess.GetHistoryReport(filterParams);
 
             // A load that has been superseded returns here without touching the binding, so only
             // the newest request's rows are shown.
@@ -200,24 +192,19 @@ namespace BralaNex
         
         private async void editButton_ButtonClick(object sender, ButtonPressedEventArgs e)
         {
-            // The grid is bound to PivotedHistoryRecord, so this cast target must match whatever
-            // row type GetCurrentEditableRow can return, otherwise record is null and the click
-            // does nothing.
-            var record = Helpers.GetCurrentEditableRow<ViewEditHistoryRecord>(gridViewHistory);
+            // The grid is bound to the report's rows, so the focused row gives the record id; when
+            // no row is focused the click does nothing.
+            if (!(gridViewHistory.GetFocusedRow() is DataRowView row))
+                return;
+            var record = await DataAccess.GetRow<RecordDataModel>(row[nameof(HistoryBaseRow.RecordID)].ToString());
             if (record == null)
                 return;
 
-            var editMrr = new EditRecords();
-            editMrr.DataAccess = DataAccess;
+            var editMrr = new EditRecords(DataAccess, Lookups, record);
             editMrr.Location = Cursor.Position;
-            var recordDataModel = await Helpers.OpenEditRecordDialog(editMrr, record);
-            // Update only the properties of the row that changed
-            record.Reading = recordDataModel.StationReadings.FirstOrDefault(x=>x.TypeName == "Reading")?.Reading;
-            record.TimeRead = recordDataModel.TimeRead;
-            record.Notes = recordDataModel.Notes;
-            record.DeviceId = recordDataModel.DeviceId;
-            record.SessionId = recordDataModel.SessionId;
-            gridViewHistory.RefreshData();
+            // The record has a row per measurement, so the list is loaded again once it is saved.
+            if (editMrr.ShowDialog(this) == DialogResult.OK)
+                await LoadDataAsync();
         }
 
         #region UI Event Handlers
@@ -227,12 +214,12 @@ namespace BralaNex
             try
             {
                 await LoadDataAsync();
-                Helpers.ShowSuccessMessage("Data search completed successfully");
+                XtraMessageBox.Show("Data search completed successfully", "Search", MessageBoxButtons.OK, MessageBoxIcon.Information);
             }
             catch (Exception ex)
             {
                 Logger?.Error(ex, "Error in btnSearch_Click");
-                Helpers.ShowErrorMessage($"Search failed: {ex.Message}");
+                XtraMessageBox.Show($"Search failed: {ex.Message}", "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
             }
         }
 
@@ -245,22 +232,19 @@ namespace BralaNex
             try
             {
                 // Clear search fields
-                cbStation.Text = "";
                 cbEditedBy.Text = "";
-                cbTransactionType.Text = "";
-                cbNoteKey.Text = "";
                 cuDateFrom.DateTime = DateTime.Today.AddDays(-30);
                 cuDateTo.DateTime = DateTime.Today;
                 
                 // Clear data
                 BindingSource.DataSource = null;
                 
-                Helpers.ShowSuccessMessage("Search criteria and results cleared");
+                XtraMessageBox.Show("Search criteria and results cleared", "Clear", MessageBoxButtons.OK, MessageBoxIcon.Information);
             }
             catch (Exception ex)
             {
                 Logger?.Error(ex, "Error in btnClear_Click");
-                Helpers.ShowErrorMessage($"Clear operation failed: {ex.Message}");
+                XtraMessageBox.Show($"Clear operation failed: {ex.Message}", "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
             }
         }
 
@@ -285,24 +269,34 @@ namespace BralaNex
             });
         }
 
+        private void InvokeIfRequired(Action action)
+        {
+            if (InvokeRequired)
+                Invoke(action);
+            else
+                action();
+        }
+
         private void SetupGridView()
         {
             // Make grid read-only - no editing allowed
             gridViewHistory.OptionsBehavior.Editable = false;
             gridViewHistory.OptionsBehavior.ReadOnly = false;
             _editButton.ButtonClick += editButton_ButtonClick;
+            gridViewHistory.MouseDown += gridViewHistory_MouseDown;
+            btnSearch.Click += btnSearch_Click;
+            btnClear.Click += btnClear_Click;
+
+            // The columns are made from the report's row, and the edit button goes first.
+            BindingSource.DataSource = typeof(HistoryBaseRow);
+            gridControlHistory.ForceInitialize();
+            var editColumn = new GridColumn { FieldName = "Edit", Caption = " ", ColumnEdit = _editButton, UnboundDataType = typeof(object), Visible = true, Width = 50 };
+            editColumn.OptionsColumn.FixedWidth = true;
+            gridViewHistory.Columns.Insert(0, editColumn);
+
             // Customize display text
             gridViewHistory.CustomColumnDisplayText += (s, e) =>
             {
-                // A null ExpData cell shows the configured null placeholder instead of an empty
-                // cell.
-                if (e.Column.FieldName == "ExpData")
-                {
-                    e.DisplayText = e.Value == null ? 
-                        Properties.Settings.Default.GridCellNullValue : e.DisplayText;
-                    return;
-                }
-                    
                 // Pivoted reading columns are named with a " Reading" suffix and keep the grid's
                 // default text.
                 if (e.Column.FieldName.Contains(" Reading"))
@@ -331,13 +325,13 @@ namespace BralaNex
 
         private void CopyRowData()
         {
-            PivotedHistoryRecord dataRow;
+            DataRowView dataRow;
             try
             {
                 // The "as" cast yields null rather than throwing when the focused row is not a
-                // PivotedHistoryRecord, and the values are read through FocusedRowHandle instead
+                // report row, and the values are read through FocusedRowHandle instead
                 // of dataRow.
-                dataRow = gridViewHistory.GetFocusedRow() as PivotedHistoryRecord;
+                dataRow = gridViewHistory.GetFocusedRow() as DataRowView;
             }
             catch 
             {
