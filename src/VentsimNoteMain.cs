@@ -1,4 +1,5 @@
 using System;
+using System.Threading.Tasks;
 using BralaNex.ColumnEditors;
 using BralaNex.DataAccess;
 using BralaNex.EditForms;
@@ -46,6 +47,14 @@ namespace BralaNex
         private async void timerData_Tick(object sender, EventArgs e)
         {
             await LoadDataAsync();
+        }
+
+        /// <summary>
+        /// The Audit tab lists the history report.
+        /// </summary>
+        protected override async Task LoadDataAsync()
+        {
+            await auditTrail.Initialize(DataAccess, Lookups);
         }
     }
 }
