@@ -3,6 +3,7 @@ using System.Windows.Forms;
 using DevExpress.XtraGrid;
 using DevExpress.XtraGrid.Views.Grid;
 using BralaNex.DataAccess;
+using BralaNex.Model;
 
 namespace BralaNex
 {
@@ -17,6 +18,19 @@ namespace BralaNex
         public ViewStationsControl()
         {
             InitializeComponent();
+            gridControlStations.ContextMenuStrip = new ContextMenuStrip();
+            gridControlStations.ContextMenuStrip.Items.Add("View History", null, (s, e) => OpenStationHistory());
+        }
+
+        /// <summary>
+        /// Shows the history of the focused station.
+        /// </summary>
+        private void OpenStationHistory()
+        {
+            if (!(gridViewStations.GetFocusedRow() is StationDataModel station))
+                return;
+            using (var history = new ViewStationHistory(VentsimNote.GetNotesDataAccess(), VentsimNote.GetVentsimNoteLookups(), station.Id, station.StationName))
+                history.ShowDialog(this);
         }
 
         public async Task LoadStationsAsync(INotesDataAccess dataAccess)
