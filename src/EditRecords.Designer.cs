@@ -128,6 +128,7 @@ namespace BralaNex
             this.simpleButton2.Name = "simpleButton2";
             this.simpleButton2.Text = "Cancel";
             this.simpleButton2.DialogResult = DialogResult.Cancel;
+            this.simpleButton2.Click += new System.EventHandler(this.CancelButton_Click);
             // 
             // layoutControl1
             // 

@@ -324,6 +324,11 @@ namespace BralaNex
                 return form.ShowDialog();
         }
 
+        private void CancelButton_Click(object sender, EventArgs e)
+        {
+            Close();
+        }
+
         private void HideCancelButton()
         {
             simpleButton2.Visible = false;
@@ -351,13 +356,14 @@ namespace BralaNex
         }
 
         /// <summary>
-        /// A measurement marked for deletion is struck through until the record is saved.
+        /// A measurement marked for deletion is struck through and greyed until the record is saved.
         /// </summary>
         private void recordTypesGridView_RowCellStyle(object sender, RowCellStyleEventArgs e)
         {
             if ((gridView1.GetRow(e.RowHandle) as SelectedRecordTypeDataModel)?.IsDeleted == true)
             {
                 e.Appearance.Font = new Font(e.Appearance.Font ?? Font, FontStyle.Strikeout);
+                e.Appearance.ForeColor = SystemColors.GrayText;
             }
         }
 
