@@ -26,6 +26,7 @@ namespace BralaNex
         {
             InitializeComponent();
             timerData.Tick += new System.EventHandler(timerData_Tick);
+            xtraTabControl1.SelectedPageChanged += async (s, e) => await LoadDataAsync();
 
             // When this timer fires, the value held in MainFormLastEditTemp moves into
             // MainFormLastEditUse, the temp is cleared, and the timer switches itself off so the
@@ -50,11 +51,12 @@ namespace BralaNex
         }
 
         /// <summary>
-        /// The Audit tab lists the history report.
+        /// The Audit tab lists the history report while it is the tab shown.
         /// </summary>
         protected override async Task LoadDataAsync()
         {
-            await auditTrail.Initialize(DataAccess, Lookups);
+            if (xtraTabControl1.SelectedTabPage == AuditTab)
+                await auditTrail.Initialize(DataAccess, Lookups);
         }
     }
 }
