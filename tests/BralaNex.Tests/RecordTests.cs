@@ -16,6 +16,12 @@ using Xunit;
 
 namespace BralaNex.Tests
 {
+	/// <summary>
+	/// In the "Windows" collection with the other tests that open windows: Mono's WinForms sends
+	/// every posted continuation to the thread that made the process's first window, so those
+	/// tests must follow each other on one thread.
+	/// </summary>
+	[Collection("Windows")]
 	public class RecordTests : IDisposable
 	{
 		private readonly string _file = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".db");

@@ -11,6 +11,7 @@ using Xunit;
 
 namespace BralaNex.Tests
 {
+	[Collection("Windows")]
 	public class StartTests : IClassFixture<ApiServerFixture>, IDisposable
 	{
 		private readonly string _file = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".db");
