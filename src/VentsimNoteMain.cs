@@ -26,6 +26,7 @@ namespace BralaNex
         {
             InitializeComponent();
             timerData.Tick += new System.EventHandler(timerData_Tick);
+            xtraTabControl1.SelectedPageChanged += async (s, e) => await LoadDataAsync();
 
             // When this timer fires, the value held in MainFormLastEditTemp moves into
             // MainFormLastEditUse, the temp is cleared, and the timer switches itself off so the
@@ -42,11 +43,14 @@ namespace BralaNex
         }
 
         /// <summary>
-        /// The Data tab lists the stations with their record counts.
+        /// The Data tab lists the stations with their record counts; the Audit tab lists the
+        /// history report while it is the tab shown.
         /// </summary>
         protected override async Task LoadDataAsync()
         {
             await planeAndStationGridControl1.LoadStationsAsync(DataAccess, Lookups);
+            if (xtraTabControl1.SelectedTabPage == AuditTab)
+                await auditTrail.Initialize(DataAccess, Lookups);
         }
 
         /// <summary>
@@ -56,5 +60,6 @@ namespace BralaNex
         {
             await LoadDataAsync();
         }
+
     }
 }
