@@ -1,11 +1,7 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
-using System.Reflection;
-using System.Threading;
 using System.Windows.Forms;
-using BralaNex.DataAccess;
 using BralaNex.EditForms;
 using DevExpress.XtraEditors;
 using DevExpress.XtraGrid;
@@ -13,42 +9,31 @@ using Xunit;
 
 namespace BralaNex.Tests
 {
-	public class AccountTests : IClassFixture<ApiServerFixture>, IDisposable
+	public class AccountTests : WindowTests, IClassFixture<ApiServerFixture>
 	{
-		private readonly string _file = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".db");
 		private readonly string _email = $"user{Guid.NewGuid():N}@example.com";
-		private readonly NotesDataAccess _data;
 		private readonly string _savedUrl = AppConfig.ApiURL;
 		private readonly bool _savedOnline = AppConfig.OnlineMode;
-		private readonly SynchronizationContext _savedContext = SynchronizationContext.Current;
 		private readonly Func<IWin32Window, string, string, MessageBoxButtons, MessageBoxIcon, DialogResult> _savedShow = XtraMessageBox.ShowMessage;
 		private readonly List<string> _messages = new List<string>();
 
 		public AccountTests(ApiServerFixture api)
 		{
-			StartTests.UseWindowsContextOnThisThread();
 			AppConfig.OnlineMode = true;
-			_data = new NotesDataAccess(_file);
 			_data.SetUrl(api.Url);
 			XtraMessageBox.ShowMessage = (owner, text, caption, buttons, icon) => { _messages.Add(text); return DialogResult.OK; };
 			Wait(() => _data.UserRegistration(new RegisterRequestDto { Firstname = "Ann", LastName = "Lee", Email = _email, Password = "Str0ng!Pass#2026" }));
 			Assert.True(Wait(() => _data.LoginAsync(_email, "Str0ng!Pass#2026")));
 		}
 
-		public void Dispose()
+		public override void Dispose()
 		{
 			XtraMessageBox.ShowMessage = _savedShow;
 			AppConfig.ApiURL = _savedUrl;
 			AppConfig.OnlineMode = _savedOnline;
 			AppConfig.Save();
-			SynchronizationContext.SetSynchronizationContext(_savedContext);
-			File.Delete(_file);
+			base.Dispose();
 		}
-
-		private static T Wait<T>(Func<System.Threading.Tasks.Task<T>> call) => System.Threading.Tasks.Task.Run(call).GetAwaiter().GetResult();
-
-		private static T Field<T>(Form form, string name) =>
-			(T)form.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
 
 		private static void Type(Form form, string field, string text) => Field<TextBox>(form, field).Text = text;
 
@@ -59,7 +44,7 @@ namespace BralaNex.Tests
 		{
 			int shown = _messages.Count;
 			Field<Button>(form, button).PerformClick();
-			StartTests.PumpUntil(() => _messages.Count > shown);
+			PumpUntil(() => _messages.Count > shown);
 			return _messages.Last();
 		}
 
@@ -112,7 +97,7 @@ namespace BralaNex.Tests
 			{
 				list.Show();
 				UserDataModel user = null;
-				StartTests.PumpUntil(() => (user = (Field<GridControl>(list, "gridControl1").DataSource as List<UserDataModel>)?.SingleOrDefault(u => u.Email == email)) != null);
+				PumpUntil(() => (user = (Field<GridControl>(list, "gridControl1").DataSource as List<UserDataModel>)?.SingleOrDefault(u => u.Email == email)) != null);
 				Assert.Equal(("Ben", "Miner"), (user.Firstname, user.Lastname));
 				Assert.Equal(new[] { false, true, false, true, false }, new[] { user.Admin, user.Manager, user.VentOfficer, user.ShiftSupervisor, user.Viewer });
 			}

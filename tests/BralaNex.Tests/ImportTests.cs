@@ -7,7 +7,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Forms;
 using BralaNex.ColumnEditors;
-using BralaNex.DataAccess;
 using BralaNex.Model;
 using BralaNex.Utils;
 using DevExpress.XtraEditors;
@@ -19,20 +18,20 @@ using Xunit;
 namespace BralaNex.Tests
 {
 	/// <summary>A temporary offline store and a temporary .xlsx file for each test.</summary>
-	public abstract class ImportTestBase : IDisposable
+	public abstract class ImportTestBase : WindowTests
 	{
-		private readonly string _file = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".db");
 		protected readonly string _xlsx = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".xlsx");
-		protected readonly NotesDataAccess _data;
 
-		protected ImportTestBase()
+		/// <summary>
+		/// Without Mono's WinForms context: the analysis test is async, and the window test takes the context itself.
+		/// </summary>
+		protected ImportTestBase() : base(useWindowsContext: false)
 		{
-			_data = new NotesDataAccess(_file);
 		}
 
-		public void Dispose()
+		public override void Dispose()
 		{
-			File.Delete(_file);
+			base.Dispose();
 			File.Delete(_xlsx);
 		}
 
@@ -149,7 +148,7 @@ namespace BralaNex.Tests
 
 			// The window's async handlers continue on this thread, pumped by Pump.
 			var savedContext = SynchronizationContext.Current;
-			StartTests.UseWindowsContextOnThisThread();
+			UseWindowsContextOnThisThread();
 			using (var form = new VentsimNoteStationImporter(_data, new VentsimNoteLookups(_data)))
 			try
 			{

@@ -5,36 +5,24 @@ using System.Reflection;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Forms;
-using BralaNex.DataAccess;
 using BralaNex.Utils;
 using DevExpress.XtraGrid.Views.Grid;
 using Xunit;
 
 namespace BralaNex.Tests
 {
-	public class LevelPlanTests : IDisposable
+	public class LevelPlanTests : WindowTests
 	{
-		private readonly string _file = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".db");
-		private readonly NotesDataAccess _data;
 		private readonly Guid _level = Guid.NewGuid();
 		private readonly byte[] _pdf = System.Text.Encoding.ASCII.GetBytes("%PDF-1.4 plan " + Guid.NewGuid());
-		private readonly SynchronizationContext _savedContext = SynchronizationContext.Current;
 
-		public LevelPlanTests()
+		/// <summary>
+		/// Takes Mono's WinForms context only when a test opens the window (see Open), as its
+		/// async test must not wait on a message loop.
+		/// </summary>
+		public LevelPlanTests() : base(useWindowsContext: false)
 		{
-			_data = new NotesDataAccess(_file);
 		}
-
-		public void Dispose()
-		{
-			SynchronizationContext.SetSynchronizationContext(_savedContext);
-			File.Delete(_file);
-		}
-
-		private static T Wait<T>(Func<Task<T>> call) => Task.Run(call).GetAwaiter().GetResult();
-
-		private static T Field<T>(EditLevelPlans form, string name) =>
-			(T)typeof(EditLevelPlans).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
 
 		/// <summary>
 		/// Opens the plans of the level as EditLevels does and waits for them to load.
@@ -42,19 +30,19 @@ namespace BralaNex.Tests
 		private EditLevelPlans Open()
 		{
 			// Continuations of the window's async handlers run on this thread, pumped by PumpUntil.
-			StartTests.UseWindowsContextOnThisThread();
+			UseWindowsContextOnThisThread();
 			var form = new EditLevelPlans(_data, VentsimNote.GetVentsimNoteLookups(), _level);
 			var grid = Field<DevExpress.XtraGrid.GridControl>(form, "levelPlansGrid");
 			var empty = grid.DataSource;
 			form.Show();
-			StartTests.PumpUntil(() => grid.DataSource != empty);
+			PumpUntil(() => grid.DataSource != empty);
 			return form;
 		}
 
 		private static void Save(EditLevelPlans form)
 		{
 			Field<Button>(form, "saveButton").PerformClick();
-			StartTests.PumpUntil(() => form.IsDisposed);
+			PumpUntil(() => form.IsDisposed);
 		}
 
 		private LevelPlanDataModel NewPlan(Guid level) =>

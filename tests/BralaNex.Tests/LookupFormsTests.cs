@@ -1,9 +1,6 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
-using System.Reflection;
-using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Forms;
 using BralaNex.ColumnEditors;
@@ -19,37 +16,21 @@ namespace BralaNex.Tests
 	/// <summary>
 	/// The lookup forms opened on the offline store, as the host opens them.
 	/// </summary>
-	public class LookupFormsTests : IDisposable
+	public class LookupFormsTests : WindowTests
 	{
-		private readonly string _file = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".db");
-		private readonly NotesDataAccess _data;
-		private readonly SynchronizationContext _savedContext = SynchronizationContext.Current;
 		private readonly List<string> _messages = new List<string>();
 		private Form _form;
 
 		public LookupFormsTests()
 		{
-			StartTests.UseWindowsContextOnThisThread();
-			_data = new NotesDataAccess(_file);
 			XtraMessageBox.ShowMessage = (owner, text, caption, buttons, icon) => { _messages.Add(text); return DialogResult.Yes; };
 		}
 
-		public void Dispose()
+		public override void Dispose()
 		{
 			_form?.Dispose();
 			XtraMessageBox.ShowMessage = (owner, text, caption, buttons, icon) => MessageBox.Show(owner, text, caption, buttons, icon);
-			SynchronizationContext.SetSynchronizationContext(_savedContext);
-			File.Delete(_file);
-		}
-
-		private static T Field<T>(object owner, string name)
-		{
-			for (var type = owner.GetType(); ; type = type.BaseType)
-			{
-				var field = type.GetField(name, BindingFlags.NonPublic | BindingFlags.Instance);
-				if (field != null)
-					return (T)field.GetValue(owner);
-			}
+			base.Dispose();
 		}
 
 		private void Store<T>(params T[] rows) where T : class, ITracksStateChange =>
@@ -69,7 +50,7 @@ namespace BralaNex.Tests
 			_form = (Form)Activator.CreateInstance(typeof(T), _data, new VentsimNoteLookups(_data));
 			_form.Show();
 			var gridView = Field<GridView>(_form, view);
-			StartTests.PumpUntil(() => gridView.GridControl.DataSource != null && gridView.RowCount == rows);
+			PumpUntil(() => gridView.GridControl.DataSource != null && gridView.RowCount == rows);
 			return gridView;
 		}
 
@@ -79,7 +60,7 @@ namespace BralaNex.Tests
 		private static void Focus(GridView view, int rowHandle)
 		{
 			view.FocusedRowHandle = rowHandle;
-			StartTests.PumpUntil(() => view.FocusedRowHandle == rowHandle);
+			PumpUntil(() => view.FocusedRowHandle == rowHandle);
 		}
 
 		private void Click(string button, string message = null)
@@ -88,7 +69,7 @@ namespace BralaNex.Tests
 			Field<Button>(_form, button).PerformClick();
 			if (message != null)
 			{
-				StartTests.PumpUntil(() => _messages.Count > shown);
+				PumpUntil(() => _messages.Count > shown);
 				Assert.Equal(message, _messages.Last());
 			}
 		}
@@ -134,7 +115,7 @@ namespace BralaNex.Tests
 			Focus(view, 0);
 			view.DeleteSelectedRows();
 			Click("btnSave");
-			StartTests.PumpUntil(() => Stored(d => d.GetAllActivities()).Count == 1);
+			PumpUntil(() => Stored(d => d.GetAllActivities()).Count == 1);
 
 			var activity = Stored(d => d.GetAllActivities()).Single();
 			Assert.Equal(("Blasting", true), (activity.Name, activity.IsActive));
@@ -151,7 +132,7 @@ namespace BralaNex.Tests
 			Focus(view, 0);
 			view.DeleteSelectedRows();
 			Click("OkBtn");
-			StartTests.PumpUntil(() => !_form.Visible);
+			PumpUntil(() => !_form.Visible);
 
 			Assert.Equal("Full face", Stored(d => d.GetAllRespiratoryProtections(false)).Single().Name);
 		}
@@ -166,7 +147,7 @@ namespace BralaNex.Tests
 			view.SetRowCellValue(1, "Status", "Closed");
 			Focus(view, 0);
 			view.DeleteSelectedRows();
-			StartTests.PumpUntil(() => Stored(d => d.GetAllSiteStatuses()).Count == 1);
+			PumpUntil(() => Stored(d => d.GetAllSiteStatuses()).Count == 1);
 
 			Assert.Equal("Closed", Stored(d => d.GetAllSiteStatuses()).Single().Status);
 		}

@@ -1,13 +1,9 @@
 using System;
 using System.ComponentModel;
 using System.Data;
-using System.IO;
 using System.Linq;
-using System.Reflection;
-using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Forms;
-using BralaNex.ColumnEditors;
 using BralaNex.DataAccess;
 using BralaNex.Model;
 using DevExpress.XtraEditors;
@@ -16,36 +12,8 @@ using Xunit;
 
 namespace BralaNex.Tests
 {
-	/// <summary>
-	/// In the "Windows" collection with the other tests that open windows: Mono's WinForms sends
-	/// every posted continuation to the thread that made the process's first window, so those
-	/// tests must follow each other on one thread.
-	/// </summary>
-	public class RecordTests : IDisposable
+	public class RecordTests : WindowTests
 	{
-		private readonly string _file = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".db");
-		private readonly NotesDataAccess _data;
-		private readonly VentsimNoteLookups _lookups;
-		private readonly SynchronizationContext _savedContext = SynchronizationContext.Current;
-
-		public RecordTests()
-		{
-			StartTests.UseWindowsContextOnThisThread();
-			_data = new NotesDataAccess(_file);
-			_lookups = new VentsimNoteLookups(_data);
-		}
-
-		public void Dispose()
-		{
-			SynchronizationContext.SetSynchronizationContext(_savedContext);
-			File.Delete(_file);
-		}
-
-		private static T Field<T>(object owner, string name) =>
-			(T)owner.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(owner);
-
-		private static T Wait<T>(Func<Task<T>> call) => Task.Run(call).GetAwaiter().GetResult();
-
 		private void Store<T>(params T[] rows) where T : class, ITracksStateChange =>
 			Task.Run(() => _data.ProcessChangesAsync(rows)).GetAwaiter().GetResult();
 
@@ -69,7 +37,7 @@ namespace BralaNex.Tests
 		private static void Save(EditRecords form)
 		{
 			Field<SimpleButton>(form, "simpleButton1").PerformClick();
-			StartTests.PumpUntil(() => form.DialogResult == DialogResult.OK);
+			PumpUntil(() => form.DialogResult == DialogResult.OK);
 		}
 
 		[Fact]
@@ -79,7 +47,7 @@ namespace BralaNex.Tests
 			using (var form = new EditRecords(_data, _lookups))
 			{
 				form.Show();
-				StartTests.PumpUntil(() => Field<LookUpEdit>(form, "lookUpEdit3").Properties.DataSource != null);
+				PumpUntil(() => Field<LookUpEdit>(form, "lookUpEdit3").Properties.DataSource != null);
 				Field<LookUpEdit>(form, "stationIdLookUpEdit").EditValue = station.Id;
 				Field<LookUpEdit>(form, "reasonIdLookUpEdit").EditValue = reason.Id;
 				var grid = Field<GridView>(form, "gridView1");
@@ -97,7 +65,7 @@ namespace BralaNex.Tests
 			using (var form = new EditRecords(_data, _lookups, record))
 			{
 				form.Show();
-				StartTests.PumpUntil(() => Field<LookUpEdit>(form, "lookUpEdit3").Properties.DataSource != null);
+				PumpUntil(() => Field<LookUpEdit>(form, "lookUpEdit3").Properties.DataSource != null);
 				var grid = Field<GridView>(form, "gridView1");
 				grid.SetRowCellValue(Enumerable.Range(0, 2).Single(i => ((SelectedRecordTypeDataModel)grid.GetRow(i)).Value == 2.5), "Value", 3.5);
 				Save(form);
@@ -116,9 +84,9 @@ namespace BralaNex.Tests
 			using (var form = new EditRecords(_data, _lookups, second, station.Id))
 			{
 				form.Show();
-				StartTests.PumpUntil(() => Field<bool>(form, "_isDuplicated"));
+				PumpUntil(() => Field<bool>(form, "_isDuplicated"));
 				Field<TimeEdit>(form, "timeEdit1").EditValue = time.AddHours(1);
-				StartTests.PumpUntil(() => !Field<bool>(form, "_isDuplicated"));
+				PumpUntil(() => !Field<bool>(form, "_isDuplicated"));
 			}
 		}
 
@@ -135,14 +103,14 @@ namespace BralaNex.Tests
 				form.Show();
 				var control = Field<ViewHistoryControl>(form, "viewHistoryControl1");
 				var grid = control.gridViewHistory;
-				StartTests.PumpUntil(() => grid.RowCount == 3);
+				PumpUntil(() => grid.RowCount == 3);
 				Assert.NotNull(grid.Columns["Mine"]);
 
 				Field<LookUpEdit>(control, "lookUpEdit1").EditValue = stations[0].Id;
 				Field<DateEdit>(control, "dateEditToDate").EditValue = new DateTime(2026, 2, 1);
 				Field<CheckEdit>(control, "checkEdit3").Checked = false;
 				Field<SimpleButton>(control, "btnSearch").PerformClick();
-				StartTests.PumpUntil(() => grid.RowCount == 1);
+				PumpUntil(() => grid.RowCount == 1);
 				var row = (DataRowView)grid.GetRow(0);
 				Assert.Equal(("A", new DateTime(2026, 1, 10)), ((string)row["Station"], (DateTime)row["DateTime"]));
 				Assert.Null(grid.Columns["Mine"]);

@@ -1,10 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
-using System.IO;
 using System.Linq;
-using System.Reflection;
-using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Forms;
 using BralaNex.ColumnEditors;
@@ -22,33 +19,22 @@ namespace BralaNex.Tests
 	/// <summary>
 	/// EditMines, EditLevels, EditGroups and EditReasons on the offline store, shown under Xvfb.
 	/// </summary>
-	public class SiteFormsTests : IDisposable
+	public class SiteFormsTests : WindowTests
 	{
-		private readonly string _file = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".db");
-		private readonly NotesDataAccess _data;
-		private readonly SynchronizationContext _savedContext = SynchronizationContext.Current;
 		private readonly List<string> _messages = new List<string>();
 
 		public SiteFormsTests()
 		{
-			StartTests.UseWindowsContextOnThisThread();
-			_data = new NotesDataAccess(_file);
 			XtraMessageBox.ShowMessage = (owner, text, caption, buttons, icon) => { _messages.Add(text); return DialogResult.Yes; };
 		}
 
-		public void Dispose()
+		public override void Dispose()
 		{
 			XtraMessageBox.ShowMessage = (owner, text, caption, buttons, icon) => MessageBox.Show(owner, text, caption, buttons, icon);
 			NoteCallbacks.MinesPushed = null;
 			NoteCallbacks.LevelsPushed = null;
-			SynchronizationContext.SetSynchronizationContext(_savedContext);
-			File.Delete(_file);
+			base.Dispose();
 		}
-
-		private static T Field<T>(object form, string name) =>
-			(T)form.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
-
-		private static T Wait<T>(Func<Task<T>> call) => Task.Run(call).GetAwaiter().GetResult();
 
 		private void Store<T>(params T[] rows) where T : class, ITracksStateChange =>
 			Task.Run(() => _data.ProcessChangesAsync(rows.ToList())).GetAwaiter().GetResult();
@@ -60,7 +46,7 @@ namespace BralaNex.Tests
 		{
 			var form = (T)Activator.CreateInstance(typeof(T), _data, new VentsimNoteLookups(_data));
 			form.Show();
-			StartTests.PumpUntil(() => Field<GridControl>(form, grid).DataSource != null);
+			PumpUntil(() => Field<GridControl>(form, grid).DataSource != null);
 			Application.DoEvents();
 			return form;
 		}
@@ -73,7 +59,7 @@ namespace BralaNex.Tests
 		private static void Delete(GridView view, int row)
 		{
 			view.FocusedRowHandle = row;
-			StartTests.PumpUntil(() => view.FocusedRowHandle == row);
+			PumpUntil(() => view.FocusedRowHandle == row);
 			view.DeleteSelectedRows();
 		}
 
@@ -97,9 +83,9 @@ namespace BralaNex.Tests
 			view.SetRowCellValue(Names(view).IndexOf("South"), "Name", "South Pit");
 			Add(view, "Name", "East");
 			Field<SimpleButton>(form, "btnSaveLocal").PerformClick();
-			StartTests.PumpUntil(() => _messages.Contains("All mines data has been saved locally."));
+			PumpUntil(() => _messages.Contains("All mines data has been saved locally."));
 			Field<SimpleButton>(form, "btnSaveVentsim").PerformClick();
-			StartTests.PumpUntil(() => pushed != null && form.IsDisposed);
+			PumpUntil(() => pushed != null && form.IsDisposed);
 
 			Assert.Equal(new[] { "East", "South Pit" }, pushed.Select(m => m.Name).OrderBy(n => n));
 			Assert.Equal(new[] { "East", "South Pit" }, Wait(() => new NotesDataAccess(_file).GetAllMines(true)).Select(m => m.Name).OrderBy(n => n));
@@ -118,13 +104,13 @@ namespace BralaNex.Tests
 			Delete(view, "L200");
 			Add(view, "Name", "L300");
 			Field<SimpleButton>(form, "btnSaveLocal").PerformClick();
-			StartTests.PumpUntil(() => _messages.Contains("All levels data has been saved locally."));
+			PumpUntil(() => _messages.Contains("All levels data has been saved locally."));
 			var stored = Wait(() => new NotesDataAccess(_file).GetAllLevels(true));
 			Assert.Equal(new[] { "L100", "L300" }, stored.Select(l => l.Name).OrderBy(n => n));
 			Assert.Equal(120f, stored.Single(l => l.Name == "L100").UpperElevation);
 
 			Field<SimpleButton>(form, "btnSaveVentsim").PerformClick();
-			StartTests.PumpUntil(() => pushed != null && form.IsDisposed);
+			PumpUntil(() => pushed != null && form.IsDisposed);
 			Assert.Equal(new[] { "L100", "L300" }, pushed.Select(l => l.Name).OrderBy(n => n));
 		}
 
@@ -144,7 +130,7 @@ namespace BralaNex.Tests
 			view.SetRowCellValue(1, "ManagerId", manager.Id);
 			Delete(view, "Crew A");
 			Field<SimpleButton>(form, "_saveButton").PerformClick();
-			StartTests.PumpUntil(() => form.IsDisposed);
+			PumpUntil(() => form.IsDisposed);
 
 			var group = Assert.Single(Wait(() => new NotesDataAccess(_file).GetAllGroups(true)));
 			Assert.Equal(("Crew B", manager.Id), (group.Name, group.ManagerId));
@@ -171,7 +157,7 @@ namespace BralaNex.Tests
 			Add(links, "RecordTypeId", types[1].Id);
 			var shown = Field<List<ReasonDataModel>>(form, "_reasonList");
 			Field<SimpleButton>(form, "saveButton_ReasonsRecordType").PerformClick();
-			StartTests.PumpUntil(() => Field<List<ReasonDataModel>>(form, "_reasonList") != shown);
+			PumpUntil(() => Field<List<ReasonDataModel>>(form, "_reasonList") != shown);
 			form.Close();
 
 			var stored = Wait(() => new NotesDataAccess(_file).GetAllReasons(true)).ToDictionary(r => r.Name);

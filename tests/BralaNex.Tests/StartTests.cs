@@ -1,75 +1,33 @@
-using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
-using System.Reflection;
-using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Forms;
-using BralaNex.DataAccess;
 using DevExpress.XtraEditors;
 using Xunit;
 
 namespace BralaNex.Tests
 {
-	public class StartTests : IClassFixture<ApiServerFixture>, IDisposable
+	public class StartTests : WindowTests, IClassFixture<ApiServerFixture>
 	{
-		private readonly string _file = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".db");
-		private readonly NotesDataAccess _data;
 		private readonly string _savedUrl = AppConfig.ApiURL;
 		private readonly bool _savedOnline = AppConfig.OnlineMode;
-		private readonly SynchronizationContext _savedContext = SynchronizationContext.Current;
 		private readonly List<string> _messages = new List<string>();
 
 		public StartTests(ApiServerFixture api)
 		{
-			// Continuations of the windows' async handlers run on this thread, pumped by PumpUntil.
-			UseWindowsContextOnThisThread();
 			AppConfig.OnlineMode = true;
-			_data = new NotesDataAccess(_file);
 			_data.SetUrl(api.Url);
 			XtraMessageBox.ShowMessage = (owner, text, caption, buttons, icon) => { _messages.Add(text); return DialogResult.OK; };
 		}
 
-		public void Dispose()
+		public override void Dispose()
 		{
 			XtraMessageBox.ShowMessage = (owner, text, caption, buttons, icon) => MessageBox.Show(owner, text, caption, buttons, icon);
 			AppConfig.ApiURL = _savedUrl;
 			AppConfig.OnlineMode = _savedOnline;
 			AppConfig.Save();
-			SynchronizationContext.SetSynchronizationContext(_savedContext);
-			File.Delete(_file);
+			base.Dispose();
 		}
-
-		/// <summary>
-		/// Mono posts every WindowsFormsSynchronizationContext's work to one control, made on the
-		/// first thread that used one, and only that thread's message loop runs it; the tests run
-		/// on several threads, so each test gives it a control of its own thread (as .NET does).
-		/// </summary>
-		internal static void UseWindowsContextOnThisThread()
-		{
-			var control = new Control();
-			control.CreateControl();
-			typeof(WindowsFormsSynchronizationContext).GetField("invoke_control", BindingFlags.NonPublic | BindingFlags.Static)?.SetValue(null, control);
-			SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
-		}
-
-		/// <summary>
-		/// Runs the window's messages until the condition holds; fails after 20 seconds.
-		/// </summary>
-		internal static void PumpUntil(Func<bool> done)
-		{
-			var until = DateTime.UtcNow.AddSeconds(20);
-			while (!done())
-			{
-				Assert.True(DateTime.UtcNow < until, "timed out");
-				Application.DoEvents();
-				Thread.Sleep(20);
-			}
-		}
-
-		private static T Field<T>(NoteLogin login, string name) =>
-			(T)typeof(NoteLogin).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(login);
 
 		private string Click(NoteLogin login, string button)
 		{
@@ -78,11 +36,6 @@ namespace BralaNex.Tests
 			PumpUntil(() => _messages.Count > shown);
 			return _messages.Last();
 		}
-
-		/// <summary>
-		/// Waits for a data call off this thread, whose messages only PumpUntil runs.
-		/// </summary>
-		private static T Wait<T>(Func<Task<T>> call) => Task.Run(call).GetAwaiter().GetResult();
 
 		private void Register(string email, string password)
 		{

@@ -4,11 +4,7 @@ using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
 using System.Linq;
-using System.Reflection;
-using System.Threading;
-using System.Threading.Tasks;
 using System.Windows.Forms;
-using BralaNex.ColumnEditors;
 using BralaNex.DataAccess;
 using BralaNex.Model;
 using DevExpress.XtraGrid.Views.Grid;
@@ -20,41 +16,8 @@ namespace BralaNex.Tests
 	/// <summary>
 	/// The station windows and the recovery of deleted items, on an offline store.
 	/// </summary>
-	public class StationTests : IDisposable
+	public class StationTests : WindowTests
 	{
-		private readonly string _file = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".db");
-		private readonly NotesDataAccess _data;
-		private readonly VentsimNoteLookups _lookups;
-		private readonly SynchronizationContext _savedContext = SynchronizationContext.Current;
-
-		public StationTests()
-		{
-			StartTests.UseWindowsContextOnThisThread();
-			_data = new NotesDataAccess(_file);
-			_lookups = new VentsimNoteLookups(_data);
-		}
-
-		public void Dispose()
-		{
-			SynchronizationContext.SetSynchronizationContext(_savedContext);
-			File.Delete(_file);
-		}
-
-		private static T Field<T>(object form, string name)
-		{
-			for (var type = form.GetType(); type != null; type = type.BaseType)
-			{
-				var field = type.GetField(name, BindingFlags.NonPublic | BindingFlags.Instance);
-				if (field != null)
-					return (T)field.GetValue(form);
-			}
-			throw new ArgumentException(name);
-		}
-
-		private static T Wait<T>(Func<Task<T>> call) => Task.Run(call).GetAwaiter().GetResult();
-
-		private static void Wait(Func<Task> call) => Task.Run(call).GetAwaiter().GetResult();
-
 		private StationDataModel Store(string name)
 		{
 			var station = new StationDataModel { StationName = name, Area = 10, AreaUnit = "METRE SQUARE" };
@@ -74,14 +37,14 @@ namespace BralaNex.Tests
 		private static T Open<T>(T form, Func<T, bool> loaded) where T : Form
 		{
 			form.Show();
-			StartTests.PumpUntil(() => loaded(form));
+			PumpUntil(() => loaded(form));
 			return form;
 		}
 
 		private static void SaveAndWait(EditStation form)
 		{
 			Field<Button>(form, "saveButton").PerformClick();
-			StartTests.PumpUntil(() => form.IsDisposed);
+			PumpUntil(() => form.IsDisposed);
 		}
 
 		[Fact]
@@ -148,7 +111,7 @@ namespace BralaNex.Tests
 			{
 				Field<ComboBox>(link, "lkpStation").Text = "RETURN";
 				Field<Button>(link, "btnSearch").PerformClick();
-				StartTests.PumpUntil(() => Field<Label>(link, "lblSearchStatus").Text == "Showing 1 station(s)");
+				PumpUntil(() => Field<Label>(link, "lblSearchStatus").Text == "Showing 1 station(s)");
 				Field<Button>(link, "btnLink").PerformClick();
 				Assert.Equal((DialogResult.OK, wanted.Id), (link.DialogResult, link.SelectedStation.Id));
 			}
@@ -182,7 +145,7 @@ namespace BralaNex.Tests
 				var view = Field<GridView>(form, "gvTrackChanges");
 				view.FocusedRowHandle = Enumerable.Range(0, 2).Single(i => ((DeletedStationRecoveryRow)view.GetRow(i)).StationName == "Fan Drive");
 				Field<Button>(form, "btnRecover").PerformClick();
-				StartTests.PumpUntil(() => view.RowCount == 1);
+				PumpUntil(() => view.RowCount == 1);
 			}
 			Assert.Equal("Fan Drive", Wait(() => _data.GetAllStations(true)).Single().StationName);
 			Assert.Equal("Pump Station", Wait(() => _data.GetDeletedStations()).Single().StationName);
