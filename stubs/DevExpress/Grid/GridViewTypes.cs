@@ -115,20 +115,10 @@ namespace DevExpress.XtraGrid.Views.Grid
     public delegate void InitNewRowEventHandler(object sender, InitNewRowEventArgs e);
 
     /// <summary>Raised for each cell as it is painted; Appearance colours the cell.</summary>
-    public class RowCellStyleEventArgs : EventArgs
+    public class RowCellStyleEventArgs : DevExpress.XtraGrid.Views.Base.RowCellCustomDrawEventArgs
     {
         public RowCellStyleEventArgs(int rowHandle, GridColumn column, object cellValue, AppearanceObject appearance)
-        {
-            RowHandle = rowHandle;
-            Column = column;
-            CellValue = cellValue;
-            Appearance = appearance;
-        }
-
-        public int RowHandle { get; }
-        public GridColumn Column { get; }
-        public object CellValue { get; }
-        public AppearanceObject Appearance { get; }
+            : base(rowHandle, column, cellValue, appearance) { }
     }
 
     public delegate void RowCellStyleEventHandler(object sender, RowCellStyleEventArgs e);
