@@ -197,7 +197,7 @@ namespace BralaNex
             // Update the status message
             ShowInfo("Ventsim data loaded to internal database. Moving to next form...");
             
-            // First hand the levels to the host, which rebuilds the Ventsim note with the new data
+            // First hand the levels to the host, which rebuilds its note with the new data
             NoteCallbacks.LevelsPushed(levelsData);
             // The reload runs before closing.
             await LoadDataAsync();

@@ -457,7 +457,7 @@ namespace BralaNex
             this.Controls.Add(this.xtraTabControl1);
             this.Name = "VentsimNoteMain";
             this.StartPosition = System.Windows.Forms.FormStartPosition.CenterScreen;
-            this.Text = "Ventsim Notes";
+            this.Text = "Notes";
             this.tabNFM.ResumeLayout(false);
             this.frameEditor.ResumeLayout(false);
             this.tabData.ResumeLayout(false);

@@ -16,8 +16,8 @@ namespace BralaNex.Utils
         public static Func<string>? GetCurrentMineModelJson;
 
         /// <summary>
-        /// Receive the mines and levels that EditMines and EditLevels push ("Push To Ventsim") to
-        /// the host's Ventsim note; null while the host takes none.
+        /// Receive the mines and levels that EditMines and EditLevels hand over with their push button
+        /// to the host; null while the host takes none.
         /// </summary>
         public static Action<List<MineDataModel>>? MinesPushed;
 

@@ -22,7 +22,7 @@ namespace Host
         private static int Main(string[] args)
         {
             Application.EnableVisualStyles();
-            // The host's Ventsim note takes the mines and levels pushed from EditMines/EditLevels
+            // The host takes the mines and levels pushed from EditMines/EditLevels
             NoteCallbacks.MinesPushed = mines => Console.WriteLine("Host received mines: " + string.Join(", ", mines.Select(m => m.Name)));
             NoteCallbacks.LevelsPushed = levels => Console.WriteLine("Host received levels: " + string.Join(", ", levels.Select(l => $"{l.Name} ({l.LowerElevation}..{l.UpperElevation})")));
             var rest = args.ToList();
