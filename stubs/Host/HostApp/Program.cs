@@ -12,7 +12,7 @@ namespace Host
     ///   Host.exe [--api URL]            launches the module (VentsimNote.LaunchMain)
     ///   Host.exe [--api URL] FormName   opens that form as the host's menu does, after signing in
     ///   Host.exe map                    maps stations' readings onto a small airway model
-    ///   Host.exe records [file.xlsx]    runs the record import calls on a file made from the record template
+    ///   Host.exe offline|online [...] switches the module offline, or back online (syncing)
     ///   Host.exe records [file.xlsx]    runs the record import calls on a file made from the record template
     /// --api sets the API address in the module's settings first.
     /// </summary>
@@ -40,6 +40,20 @@ namespace Host
             {
                 RecordImportExample.Run(rest.ToArray());
                 return 0;
+            }
+            if (rest.Count > 0 && (rest[0] == "offline" || rest[0] == "online"))
+            {
+                // The host's menu switches the module to work offline, or back online sending what
+                // was changed offline; the rest of the arguments then go on as usual.
+                if (!SignIn())
+                    return 0;
+                var dataAccess = VentsimNote.GetNotesDataAccess();
+                if (rest[0] == "offline")
+                    dataAccess.ShowErrorsToUser(Task.Run(() => dataAccess.GoOfflineMode()).GetAwaiter().GetResult());
+                else if (dataAccess.UserConfirmSwapToOnline())
+                    dataAccess.ShowErrorsToUser(Task.Run(() => dataAccess.GoOnlineMode()).GetAwaiter().GetResult());
+                Console.WriteLine(dataAccess.OnlineMode ? "Working online" : "Working offline");
+                rest.RemoveAt(0);
             }
 
             if (rest.Count == 0)
