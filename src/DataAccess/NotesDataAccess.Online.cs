@@ -222,10 +222,15 @@ namespace BralaNex.DataAccess
 		/// The rows of the item's child lists (such as a record's measurements).
 		/// </summary>
 		private static IEnumerable<TrackChangeProperties> ChildRows(TrackChangeProperties item) =>
+			ChildLists(item).SelectMany(l => l.OfType<TrackChangeProperties>()).ToList();
+
+		/// <summary>
+		/// The item's child lists (its BindingList properties that are set).
+		/// </summary>
+		private static IEnumerable<System.Collections.IList> ChildLists(TrackChangeProperties item) =>
 			item.GetType().GetProperties()
 				.Where(p => p.PropertyType.IsGenericType && p.PropertyType.GetGenericTypeDefinition() == typeof(BindingList<>))
-				.SelectMany(p => (p.GetValue(item) as System.Collections.IEnumerable)?.OfType<TrackChangeProperties>() ?? Enumerable.Empty<TrackChangeProperties>())
-				.ToList();
+				.Select(p => p.GetValue(item) as System.Collections.IList).Where(l => l != null);
 
 		/// <summary>
 		/// Starts a new round of change tracking on a saved item and its child rows; deleted child
@@ -234,9 +239,7 @@ namespace BralaNex.DataAccess
 		private static void MarkSaved(TrackChangeProperties item)
 		{
 			item.StartTrackingPerFieldChanges();
-			foreach (var list in item.GetType().GetProperties()
-				.Where(p => p.PropertyType.IsGenericType && p.PropertyType.GetGenericTypeDefinition() == typeof(BindingList<>))
-				.Select(p => p.GetValue(item) as System.Collections.IList).Where(l => l != null))
+			foreach (var list in ChildLists(item))
 			{
 				foreach (var child in list.OfType<TrackChangeProperties>().ToList())
 				{
