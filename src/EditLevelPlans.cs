@@ -17,6 +17,7 @@ using System.Threading.Tasks;
 using System.Windows.Forms;
 using BralaNex.DataAccess;
 using BralaNex.EditForms;
+using BralaNex.FileProcessing;
 
 namespace BralaNex;
 
@@ -280,6 +281,85 @@ public class EditLevelPlans : VentsimNotesForm
     }
 
     /// <summary>
+    /// Turns the focused plan's stored GeoJSON into polygon bytes and stores one polygon record per
+    /// plan and workspace. Every failure, including missing GeoJSON, ends in the status panel
+    /// rather than an exception.
+    /// </summary>
+    private async void CreateShapesButton_Pressed(object sender, DevExpress.XtraEditors.Controls.ButtonPressedEventArgs e)
+    {
+        try
+        {
+            // Get the current record
+            var record = levelPlansView.GetRow(levelPlansView.FocusedRowHandle) as LevelPlanDataModel;
+            
+            if (record != null)
+            {
+                // Thrown only to reach the catch below and show the message.
+                if (record.LevelPlanGeoJson == null)
+                {
+                    throw new Exception("No geojson data found for the selected level");
+                }
+
+                // The stored GeoJSON is held as UTF-8 bytes.
+                string featuresJsonString = System.Text.Encoding.UTF8.GetString(record.LevelPlanGeoJson);
+
+                // Process and insert the polygons into MapObjectVertex and MapObjectPoly tables
+                byte[] polygonData = await ProcessPolygons.ConvertSingleFeatureStringToRawBytesFormat(featuresJsonString);
+
+                    if (polygonData != null)
+                {
+                    // Save the data to the database
+                    var existingrecords = await DataAccess.GetLevelPolygonsByIdAsync(record.Id, record.WorkspaceId);
+                    // Null means no shapes exist yet for this plan in this workspace, so a new
+                    // record is posted.
+                    if (existingrecords == null)
+                    {
+                        await DataAccess.PostLevelPolygonAsync(new LevelPolygonDataModel()
+                        {
+                            LevelPolygonId = Guid.NewGuid(),
+                            LevelPlanId = record.Id,
+                            CreatedBy = Environment.UserName,
+                            ModifiedBy = Environment.UserName,
+                            CreatedUtc = DateTime.UtcNow,
+                            ModifiedUtc = DateTime.UtcNow,
+                            PolygonRawData = polygonData
+                        });
+                        SetStatus("Shapes created successfully from level plan.");
+                    }
+                    else
+                    {
+                        // Shapes are replaced only on OK; Cancel leaves the stored polygons
+                        // untouched and reports nothing.
+                        if (XtraMessageBox.Show("Overwrite the existed shapes for this level plan?", "Ventsim Note Editor", MessageBoxButtons.OKCancel, MessageBoxIcon.Question) == DialogResult.OK)
+                        {
+                            // The existing record keeps its id and creation fields; only the data
+                            // and modified fields change.
+                            existingrecords.PolygonRawData = polygonData;
+                            existingrecords.ModifiedBy = Environment.UserName;
+                            existingrecords.ModifiedUtc = DateTime.UtcNow;
+
+                            await DataAccess.PostLevelPolygonAsync(existingrecords);
+                            SetStatus("Shapes overwritten successfully from level plan.");
+                        }
+                    }
+                }
+                else
+                {
+                    SetStatus("No polygons found in the file");
+                }
+            }
+            else
+            {
+                SetStatus("No level is selected");
+            }
+        }
+        catch (Exception ex)
+        {
+            SetStatus($"Error processing file: {ex.Message}");
+        }
+    }
+
+    /// <summary>
     /// The edit dialog receives the row object itself, so changes it makes show in this grid and
     /// are saved with the rest.
     /// </summary>
@@ -395,12 +475,14 @@ public class EditLevelPlans : VentsimNotesForm
         var addRowEdit = new RepositoryItemButtonEdit();
         var editPlanEdit = new RepositoryItemButtonEdit();
         var addPlanEdit = new RepositoryItemButtonEdit();
+        var createShapesEdit = new RepositoryItemButtonEdit();
         ((ISupportInitialize)levelPlansGrid).BeginInit();
         ((ISupportInitialize)levelPlansView).BeginInit();
         ((ISupportInitialize)imageCollection).BeginInit();
         ((ISupportInitialize)addRowEdit).BeginInit();
         ((ISupportInitialize)editPlanEdit).BeginInit();
         ((ISupportInitialize)addPlanEdit).BeginInit();
+        ((ISupportInitialize)createShapesEdit).BeginInit();
         SuspendLayout();
 
         // addRowEdit
@@ -418,12 +500,17 @@ public class EditLevelPlans : VentsimNotesForm
         addPlanEdit.TextEditStyle = TextEditStyles.HideTextEditor;
         addPlanEdit.ButtonClick += AddLevelPlanButton_Pressed;
 
+        // createShapesEdit
+        createShapesEdit.Name = "createShapesEdit";
+        createShapesEdit.TextEditStyle = TextEditStyles.HideTextEditor;
+        createShapesEdit.ButtonClick += CreateShapesButton_Pressed;
+
         // levelPlansGrid
         levelPlansGrid.Anchor = AnchorStyles.Top | AnchorStyles.Bottom | AnchorStyles.Left | AnchorStyles.Right;
         levelPlansGrid.Location = new Point(12, 12);
         levelPlansGrid.MainView = levelPlansView;
         levelPlansGrid.Name = "levelPlansGrid";
-        levelPlansGrid.RepositoryItems.AddRange(new RepositoryItem[] { addRowEdit, editPlanEdit, addPlanEdit });
+        levelPlansGrid.RepositoryItems.AddRange(new RepositoryItem[] { addRowEdit, editPlanEdit, addPlanEdit, createShapesEdit });
         levelPlansGrid.Size = new Size(760, 396);
         levelPlansGrid.TabIndex = 0;
         levelPlansGrid.ViewCollection.AddRange(new BaseView[] { levelPlansView });
@@ -437,7 +524,8 @@ public class EditLevelPlans : VentsimNotesForm
             new GridColumn { FieldName = "UpdatedAt", Caption = "Modified (UTC)", Visible = true, OptionsColumn = { AllowEdit = false } },
             new GridColumn { FieldName = "AddRowAction", Caption = "Add Row", UnboundDataType = typeof(string), ColumnEdit = addRowEdit, Visible = true },
             new GridColumn { FieldName = "EditPlanAction", Caption = "Edit", UnboundDataType = typeof(string), ColumnEdit = editPlanEdit, Visible = true },
-            new GridColumn { FieldName = "AddPlanAction", Caption = "Add Plan", UnboundDataType = typeof(string), ColumnEdit = addPlanEdit, Visible = true }
+            new GridColumn { FieldName = "AddPlanAction", Caption = "Add Plan", UnboundDataType = typeof(string), ColumnEdit = addPlanEdit, Visible = true },
+            new GridColumn { FieldName = "CreateShapesAction", Caption = "Create Shapes", UnboundDataType = typeof(string), ColumnEdit = createShapesEdit, Visible = true }
         });
         levelPlansView.GridControl = levelPlansGrid;
         levelPlansView.Name = "levelPlansView";
@@ -490,6 +578,7 @@ public class EditLevelPlans : VentsimNotesForm
         ((ISupportInitialize)addRowEdit).EndInit();
         ((ISupportInitialize)editPlanEdit).EndInit();
         ((ISupportInitialize)addPlanEdit).EndInit();
+        ((ISupportInitialize)createShapesEdit).EndInit();
         ((ISupportInitialize)imageCollection).EndInit();
         ((ISupportInitialize)levelPlansView).EndInit();
         ((ISupportInitialize)levelPlansGrid).EndInit();

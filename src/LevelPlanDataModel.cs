@@ -38,6 +38,16 @@ namespace BralaNex
         [GridColumnWidth(80), GridCentre]
         public bool IsActive { get; set; }
 
+        /// <summary>
+        /// The plan's GeoJSON feature as UTF-8 bytes, as the server holds it; Create Shapes turns it
+        /// into polygons.
+        /// </summary>
+        [GridHidden]
+        public byte[] LevelPlanGeoJson { get; set; }
+
+        [GridHidden]
+        public Guid WorkspaceId { get; set; }
+
         public override string ToString()
         {
             return $"{IdString}";
@@ -69,6 +79,8 @@ namespace BralaNex
             this.Date = (DateTime?)dynamicObject.date ?? this.Date;
             this.IsActive = (bool?)dynamicObject.isActive ?? this.IsActive;
             this.PlanUrl = (string)dynamicObject.planUrl;
+            this.WorkspaceId = Guid.TryParse((string)dynamicObject.workspaceId, out Guid workspaceId) ? workspaceId : this.WorkspaceId;
+            this.LevelPlanGeoJson = (string)dynamicObject.levelPlanGeoJson is string geoJson ? System.Text.Encoding.UTF8.GetBytes(geoJson) : null;
         }
 
         public override string IdString { get { return Id.ToString(); } }

@@ -105,6 +105,17 @@ namespace BralaNex.DataAccess
 
 		Task<List<LevelPlanDataModel>> GetLevelPlanDataForLevel(Guid levelId, DateTime? annotationsDate);
 
+		/// <summary>
+		/// The shapes stored for a level plan in a workspace, or null when it has none.
+		/// </summary>
+		Task<LevelPolygonDataModel> GetLevelPolygonsByIdAsync(Guid levelPlanId, Guid workspaceId);
+
+		/// <summary>
+		/// Stores a plan's shapes, in its plan's workspace: a new record, or the stored one with the
+		/// same id replaced.
+		/// </summary>
+		Task PostLevelPolygonAsync(LevelPolygonDataModel levelPolygon);
+
 		Task<List<AnnotationsDataModel>> GetAnnotations(AnnotationsFilterParams filters);
 
 		/// <summary>

@@ -45,7 +45,7 @@ namespace BralaNex.DataAccess
 			typeof(RecordTypeDataModel), typeof(RecordTypeWithUnitDataModel), typeof(RespiratoryProtectionDataModel),
 			typeof(ReasonDataModel), typeof(ReasonsRecordTypeDataModel), typeof(MeasurementMethodDataModel),
 			typeof(InstrumentDataModel), typeof(InstrumentCorrectionDataModel), typeof(UserDataModel), typeof(ManagerDataModel),
-			typeof(GroupDataModel), typeof(LevelDataModel), typeof(LevelPlanDataModel), typeof(AnnotationsDataModel),
+			typeof(GroupDataModel), typeof(LevelDataModel), typeof(LevelPlanDataModel), typeof(LevelPolygonDataModel), typeof(AnnotationsDataModel),
 			typeof(StationDataModel), typeof(RecordDataModel), typeof(SelectedRecordTypeDataModel), typeof(VelocityMeasurementDataModel),
 		};
 
@@ -514,6 +514,29 @@ namespace BralaNex.DataAccess
 				await RefreshLevelPlansAsync();
 			return LocalRows<LevelPlanDataModel>().Where(p => p.LevelId == levelId && !p.IsDeleted)
 				.OrderByDescending(p => p.Date).ToList();
+		}
+
+		public async Task<LevelPolygonDataModel> GetLevelPolygonsByIdAsync(Guid levelPlanId, Guid workspaceId)
+		{
+			await RefreshWhenOnlineAsync(typeof(LevelPolygonDataModel));
+			return LocalRows<LevelPolygonDataModel>().FirstOrDefault(p => p.LevelPlanId == levelPlanId && p.WorkspaceId == workspaceId && !p.IsDeleted);
+		}
+
+		/// <summary>
+		/// Failures are thrown, with the first error's message.
+		/// </summary>
+		public async Task PostLevelPolygonAsync(LevelPolygonDataModel levelPolygon)
+		{
+			lock (_dbLock)
+			{
+				levelPolygon.IsNew = Db.Find<LevelPolygonDataModel>(levelPolygon.Id) == null;
+				if (levelPolygon.WorkspaceId == Guid.Empty)
+					levelPolygon.WorkspaceId = Db.Find<LevelPlanDataModel>(levelPolygon.LevelPlanId)?.WorkspaceId ?? Guid.Empty;
+			}
+			levelPolygon.IsModified = true;
+			var errors = await ProcessChangesRawAsync(new[] { levelPolygon });
+			if (errors.Count > 0)
+				throw new InvalidOperationException(errors[0].UserMessage);
 		}
 
 		public async Task<List<AnnotationsDataModel>> GetAnnotations(AnnotationsFilterParams filters)

@@ -6,6 +6,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Forms;
 using BralaNex.Utils;
+using DevExpress.XtraEditors;
 using DevExpress.XtraGrid.Views.Grid;
 using Xunit;
 
@@ -67,6 +68,71 @@ namespace BralaNex.Tests
 			Assert.Equal(plan.Id, stored.Id);
 			Assert.Equal(other.Id, Assert.Single(Wait(() => _data.GetLevelPlanDataForLevel(other.LevelId, null))).Id);
 			Assert.Equal(_pdf, Wait(() => _data.GetLevelPlanPdf(_level, stored.Id, "2030-06-01.pdf", stored.Date)));
+		}
+
+		private static string Square(int side) =>
+			$"{{\"type\":\"Feature\",\"geometry\":{{\"type\":\"Polygon\",\"coordinates\":[[[0,0],[{side},0],[{side},{side}],[0,{side}],[0,0]]]}}}}";
+
+		private static int RowOf(GridView view, Guid planId) =>
+			Enumerable.Range(0, view.RowCount).First(i => ((LevelPlanDataModel)view.GetRow(i)).Id == planId);
+
+		/// <summary>
+		/// Clicks the Create Shapes button of a row as the user does.
+		/// </summary>
+		private static void PressCreateShapes(EditLevelPlans form, Guid planId)
+		{
+			int row = RowOf(Field<GridView>(form, "levelPlansView"), planId);
+			var grid = Field<DevExpress.XtraGrid.GridControl>(form, "levelPlansGrid").Controls.OfType<DataGridView>().First(g => g.Dock == DockStyle.Fill);
+			int column = grid.Columns.Cast<DataGridViewColumn>().First(c => c.HeaderText == "Create Shapes").Index;
+			typeof(DataGridView).GetMethod("OnCellContentClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(grid, new object[] { new DataGridViewCellEventArgs(column, row) });
+		}
+
+		/// <summary>
+		/// The distinct vertices of the polygon bytes (one polygon of one ring).
+		/// </summary>
+		private static (double, double)[] Corners(byte[] polygon)
+		{
+			using var reader = new BinaryReader(new MemoryStream(polygon));
+			Assert.Equal((1, 1), (reader.ReadInt32(), reader.ReadInt32()));
+			return Enumerable.Range(0, reader.ReadInt32()).Select(_ => (reader.ReadDouble(), reader.ReadDouble())).Distinct().OrderBy(c => c).ToArray();
+		}
+
+		[Fact]
+		public void CreateShapesStoresThePlansPolygonReplacesItOnOkAndNeedsGeoJson()
+		{
+			var plan = NewPlan(_level);
+			plan.LevelPlanGeoJson = System.Text.Encoding.UTF8.GetBytes(Square(10));
+			var bare = NewPlan(_level);
+			Wait(async () => { await _data.ProcessChangesAsync(new[] { plan, bare }); return 0; });
+			var asked = new System.Collections.Generic.List<string>();
+			var savedShow = XtraMessageBox.ShowMessage;
+			XtraMessageBox.ShowMessage = (owner, text, caption, buttons, icon) => { asked.Add(text); return DialogResult.OK; };
+			try
+			{
+				var form = Open();
+				var status = Field<Label>(form, "statusLabel");
+				PressCreateShapes(form, plan.Id);
+				PumpUntil(() => status.Text == "Shapes created successfully from level plan.");
+				var stored = Wait(() => _data.GetLevelPolygonsByIdAsync(plan.Id, plan.WorkspaceId));
+				Assert.Equal(new[] { (0.0, 0.0), (0.0, 10.0), (10.0, 0.0), (10.0, 10.0) }, Corners(stored.PolygonRawData));
+
+				var view = Field<GridView>(form, "levelPlansView");
+				((LevelPlanDataModel)view.GetRow(RowOf(view, plan.Id))).LevelPlanGeoJson = System.Text.Encoding.UTF8.GetBytes(Square(20));
+				PressCreateShapes(form, plan.Id);
+				PumpUntil(() => status.Text == "Shapes overwritten successfully from level plan.");
+				Assert.Equal(new[] { "Overwrite the existed shapes for this level plan?" }, asked);
+				var replaced = Wait(() => _data.GetLevelPolygonsByIdAsync(plan.Id, plan.WorkspaceId));
+				Assert.Equal(stored.LevelPolygonId, replaced.LevelPolygonId);
+				Assert.Equal(20.0, Corners(replaced.PolygonRawData).Max(c => c.Item1));
+
+				PressCreateShapes(form, bare.Id);
+				PumpUntil(() => status.Text.Contains("No geojson data found for the selected level"));
+				Assert.Null(Wait(() => _data.GetLevelPolygonsByIdAsync(bare.Id, bare.WorkspaceId)));
+			}
+			finally
+			{
+				XtraMessageBox.ShowMessage = savedShow;
+			}
 		}
 
 		[Fact]
