@@ -38,6 +38,9 @@ namespace BralaNex
         {
             gridView1.InvalidRowException += (s, e) => e.ExceptionMode = ExceptionMode.Ignore;
             gridView1.ValidateRow += (s, e) => e.Valid = true;
+            // The names and unit are entered on a new row only; a stored row keeps them read-only.
+            gridView1.ShowingEditor += (s, e) => e.Cancel = RecordTypeList.EnteredOnNewRows.Contains(gridView1.FocusedColumn?.FieldName)
+                && gridView1.GetFocusedRow() is RecordTypeDataModel { IsNew: false };
 
             // The unit lookup is loaded before binding so it is ready to attach once the grid has
             // built its columns.
@@ -45,7 +48,7 @@ namespace BralaNex
 
             // A BindingList is used so that removing a row notifies the grid, and so that the save
             // handler can cast the data source back to this type.
-            var data = new BindingList<RecordTypeDataModel>(await DataAccess.GetAllRecordTypes(true));
+            var data = new RecordTypeList(await DataAccess.GetAllRecordTypes(true));
             gridControl1.DataSource = data;
             SetFormatting();
 
@@ -53,6 +56,23 @@ namespace BralaNex
             // When no UnitId column exists, the lookup is not attached and the raw id is shown.
             if (categoryColumn != null)
                 categoryColumn.ColumnEdit = categories;
+        }
+
+        /// <summary>
+        /// The record types as the grid edits them: Short Name, Name and Unit, read-only on the
+        /// model, can be written here so that a new row takes them.
+        /// </summary>
+        private class RecordTypeList : BindingList<RecordTypeDataModel>, ITypedList
+        {
+            internal static readonly string[] EnteredOnNewRows = { nameof(RecordTypeDataModel.ShortName), nameof(RecordTypeDataModel.Name), nameof(RecordTypeDataModel.UnitId) };
+
+            public RecordTypeList(IList<RecordTypeDataModel> list) : base(list) { }
+
+            public string GetListName(PropertyDescriptor[] listAccessors) => "";
+
+            public PropertyDescriptorCollection GetItemProperties(PropertyDescriptor[] listAccessors) =>
+                new PropertyDescriptorCollection(TypeDescriptor.GetProperties(typeof(RecordTypeDataModel)).Cast<PropertyDescriptor>()
+                    .Select(p => EnteredOnNewRows.Contains(p.Name) ? TypeDescriptor.CreateProperty(typeof(RecordTypeDataModel), p, ReadOnlyAttribute.No) : p).ToArray());
         }
 
         private async void DeleteItemBtn_Click(object sender, EventArgs e)

@@ -111,7 +111,6 @@ namespace BralaNex
             this.gridView1.OptionsView.NewItemRowPosition = DevExpress.XtraGrid.Views.Grid.NewItemRowPosition.Bottom;
             this.gridView1.CellValueChanged += new DevExpress.XtraGrid.Views.Base.CellValueChangedEventHandler(this.gridView1_CellValueChanged);
             this.gridView1.KeyDown += new KeyEventHandler(this.gridView1_KeyDown);
-            this.gridView1.RowCellStyle += new DevExpress.XtraGrid.Views.Grid.RowCellStyleEventHandler(this.recordTypesGridView_RowCellStyle);
             this.gridView1.RowDeleting += new DevExpress.Data.RowDeletingEventHandler(this.recordTypesGridView_RowDeleting);
             // 
             // simpleButton1: Save, simpleButton2: Cancel

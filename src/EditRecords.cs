@@ -189,6 +189,9 @@ namespace BralaNex
             timeEdit1.EditValueChanged += async (s, e) => await CheckDuplicateAsync();
 
             SetFormatting();
+            // After the changed-cell marking SetFormatting attaches, so a deleted measurement stays
+            // greyed and struck through.
+            gridView1.RowCellStyle += recordTypesGridView_RowCellStyle;
             SetFieldVisibility();
             await CheckDuplicateAsync();
         }

@@ -110,7 +110,7 @@ namespace BralaNex
                     ClearStatus();
                     var errorMessage = GetRowValidationMessage(e.RowHandle, gridView_SiteStatuses);
 
-                    // Check if the SiteStatus is already in use
+                    // Check if the SiteStatus ID is already in use
                     if (e.Row is SiteStatusDataModel)
                     {
                         // A status whose name already appears on another status of the shared
@@ -118,7 +118,7 @@ namespace BralaNex
                         if (Lookups.SiteStatuses.Any(x => x.Id != model.Id && x.Status == model.Status))
                         {
                             e.Valid = false;
-                            e.ErrorText = "Site Status is already in use.";
+                            e.ErrorText = "Site Status ID is already in used.";
                             SetStatus(e.ErrorText, Color.Red, true);
                         }
                     }

@@ -580,7 +580,7 @@ namespace BralaNex
         private void HandleRecoveryCompleted(DeletedItemsRecoveryResult result)
         {
             Logger.Info("Recovery completed.");
-            MessageBox.Show($"Recovered {result.RecoveredRecordCount} record(s), {result.FailedCount} failed.", "Recovery Complete",
+            MessageBox.Show("Recovery completed.", "Recovery Complete",
                 MessageBoxButtons.OK, MessageBoxIcon.Information);
             // The list is reloaded after the completion message so it reflects the recovery.
             _ = LoadDataAsync();

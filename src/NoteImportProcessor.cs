@@ -103,8 +103,8 @@ public static class NoteImportProcessor
 
     /// <summary>
     /// Copies each imported row and resolves its station, user and reason names to ids. A missing
-    /// date or a failed mapping marks the copy ignored and appends to its reason, but the row is
-    /// kept. With null input the result is an empty list.
+    /// date, user, station or comment, or a failed mapping, marks the copy ignored and appends to
+    /// its reason, but the row is kept. With null input the result is an empty list.
     /// </summary>
     [MethodImpl(MethodImplOptions.NoInlining)]
     public static List<MappedImportedRecordRow> ApplyMappings(
@@ -117,12 +117,34 @@ public static class NoteImportProcessor
 
         foreach (var row in importedRows ?? Enumerable.Empty<ImportedRecordRow>())
         {
+            var validationMessages = new List<string>();
+
+            if (!row.RecordDate.HasValue)
+            {
+                validationMessages.Add("Record Date is required.");
+            }
+
+            if (string.IsNullOrWhiteSpace(row.UserName))
+            {
+                validationMessages.Add("User Name is required.");
+            }
+
+            if (string.IsNullOrWhiteSpace(row.StationName))
+            {
+                validationMessages.Add("Station Name is required.");
+            }
+
+            if (string.IsNullOrWhiteSpace(row.Comments))
+            {
+                validationMessages.Add("Comments are required.");
+            }
+
             var mappedRow = new MappedImportedRecordRow
             {
                 SourceRow = row,
                 RecordDate = row.RecordDate ?? default(DateTime),
-                IsIgnored = !row.RecordDate.HasValue,
-                IgnoreReason = row.RecordDate.HasValue ? null : "Record Date is required."
+                IgnoreReason = string.Join(" ", validationMessages.ToArray()),
+                IsIgnored = validationMessages.Count != 0
             };
             mappedRow.Measurements.AddRange(row.Measurements);
 
@@ -1385,11 +1407,33 @@ public static class NoteImportProcessor
 
         foreach (var row in importedRows ?? Enumerable.Empty<ImportedStationRow>())
         {
+            var validationMessages = new List<string>();
+
+            if (string.IsNullOrWhiteSpace(row.StationName))
+            {
+                validationMessages.Add("Station Name is required.");
+            }
+
+            if (string.IsNullOrWhiteSpace(row.MineName))
+            {
+                validationMessages.Add("Mine Name is required.");
+            }
+
+            if (string.IsNullOrWhiteSpace(row.LevelName))
+            {
+                validationMessages.Add("Level Name is required.");
+            }
+
+            if (string.IsNullOrWhiteSpace(row.GroupName))
+            {
+                validationMessages.Add("Group Name is required.");
+            }
+
             var mappedRow = new MappedImportedStationRow
             {
                 SourceRow = row,
-                IsIgnored = string.IsNullOrWhiteSpace(row.StationName),
-                IgnoreReason = string.IsNullOrWhiteSpace(row.StationName) ? "Station Name is required." : null
+                IgnoreReason = string.Join(" ", validationMessages.ToArray()),
+                IsIgnored = validationMessages.Count != 0
             };
 
             TryApplyStationMapping(

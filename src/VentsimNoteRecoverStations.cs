@@ -324,6 +324,40 @@ namespace BralaNex
             colRecover.OptionsColumn.FixedWidth = true;
         }
 
+        /// <summary>
+        /// Adds a mapping entry for every imported name that matches a lookup item by name or ID.
+        /// </summary>
+        internal static void PopulateMappedItems<TLookup, TId>(
+            BindingList<ImportMappingSelection<TId>> allItems,
+            IEnumerable<string> importedNames,
+            IEnumerable<TLookup> lookupSource,
+            Func<TLookup, TId> getId,
+            Func<TLookup, string> getName,
+            ImportMappingStatus status)
+        {
+            // Every imported name is checked against every lookup item, and each match adds a
+            // separate entry. A name that matches two lookup items yields two entries, and
+            // repeated imported names are added again.
+            foreach (var name in importedNames)
+            foreach (var lookup in lookupSource)
+            {
+                var importedValue = name;
+                var lookupName = getName(lookup);
+                // The comparison is exact and case-sensitive, and the ID is compared through its
+                // ToString. For example, the name "12" matches an item whose Id is 12 or whose
+                // name is "12", and gives one entry per matching item.
+                if (importedValue == lookupName || importedValue == getId(lookup).ToString())
+                {
+                    allItems.Add(new ImportMappingSelection<TId>
+                    {
+                        ImportedValue = name,
+                        Id = getId(lookup),
+                        Status = status
+                    });
+                }
+            }
+        }
+
         internal static void ApplyCellErrorStyle(
             DevExpress.XtraGrid.Views.Grid.GridView gridView,
             DevExpress.XtraGrid.Views.Grid.RowCellStyleEventArgs e,

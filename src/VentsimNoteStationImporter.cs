@@ -943,19 +943,17 @@ namespace BralaNex
         }
 
         /// <summary>
-        /// A name already in the list keeps its mapping. The comparison with stored names ignores
-        /// case and surrounding spaces.
+        /// A name already in the list keeps its mapping. A new name that matches a stored item by
+        /// name or id is mapped to it (GridFormattingHelper.PopulateMappedItems); any other is added
+        /// unmapped.
         /// </summary>
         private static void AddMappings<TLookup, TId>(BindingList<ImportMappingSelection<TId>> mappings, IEnumerable<string> importedNames,
             IEnumerable<TLookup> lookups, Func<TLookup, TId> getId, Func<TLookup, string> getName)
         {
-            foreach (var name in importedNames.Where(n => !mappings.Any(m => string.Equals(m.ImportedValue, n, StringComparison.OrdinalIgnoreCase))))
-            {
-                var match = (lookups ?? Enumerable.Empty<TLookup>()).FirstOrDefault(x => string.Equals(Normalize(getName(x)), name, StringComparison.OrdinalIgnoreCase));
-                mappings.Add(match == null
-                    ? new ImportMappingSelection<TId> { ImportedValue = name }
-                    : new ImportMappingSelection<TId> { ImportedValue = name, Id = getId(match), Status = ImportMappingStatus.Mapped });
-            }
+            var newNames = importedNames.Where(n => !mappings.Any(m => string.Equals(m.ImportedValue, n, StringComparison.OrdinalIgnoreCase))).ToList();
+            GridFormattingHelper.PopulateMappedItems(mappings, newNames, lookups ?? Enumerable.Empty<TLookup>(), getId, getName, ImportMappingStatus.Mapped);
+            foreach (var name in newNames.Where(n => !mappings.Any(m => m.ImportedValue == n)))
+                mappings.Add(new ImportMappingSelection<TId> { ImportedValue = name });
         }
 
         /// <summary>

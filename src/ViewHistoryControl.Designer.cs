@@ -48,6 +48,7 @@ namespace BralaNex
             this.dateEditToDate = new DateEdit();
             this.lookUpEdit7 = new LookUpEdit();
             this.simpleButton7 = new SimpleButton();
+            this.btnNew = new SimpleButton();
             this.gridControlHistory = new GridControl();
             this.gridViewHistory = new GridView();
             ((System.ComponentModel.ISupportInitialize)(this.gridControlHistory)).BeginInit();
@@ -178,6 +179,13 @@ namespace BralaNex
             this.simpleButton7.Name = "simpleButton7";
             this.simpleButton7.Text = "Clear";
             // 
+            // btnNew
+            // 
+            this.btnNew.Location = new System.Drawing.Point(548, 68);
+            this.btnNew.Size = new System.Drawing.Size(100, 23);
+            this.btnNew.Name = "btnNew";
+            this.btnNew.Text = "New";
+            // 
             // checkEdit1
             // 
             this.checkEdit1.Location = new System.Drawing.Point(8, 100);
@@ -248,6 +256,7 @@ namespace BralaNex
             this.panelFilters.Controls.Add(this.dateEditToDate);
             this.panelFilters.Controls.Add(this.lookUpEdit7);
             this.panelFilters.Controls.Add(this.simpleButton7);
+            this.panelFilters.Controls.Add(this.btnNew);
             // 
             // btnPreviousPage
             // 
@@ -356,5 +365,6 @@ namespace BralaNex
 
         private System.Windows.Forms.Panel panelFilters;
         private System.Windows.Forms.Panel panelPages;
+        private SimpleButton btnNew;
     }
 }

@@ -104,6 +104,7 @@ namespace BralaNex
 
             btnSearch.Click += async (s, e) => await RefreshData();
             simpleButton7.Click += async (s, e) => await ClearFiltersAsync();
+            btnNew.Click += async (s, e) => await CreateNewRecordAsync();
             btnPreviousPage.Click += (s, e) => ShowPage(_pageIndex - 1);
             btnNextPage.Click += (s, e) => ShowPage(_pageIndex + 1);
             foreach (var pageButton in PageButtons)

@@ -34,7 +34,7 @@ namespace BralaNex
         {
             if (!(gridViewStations.GetFocusedRow() is StationDataModel station))
                 return;
-            using (var history = new ViewStationHistory(VentsimNote.GetNotesDataAccess(), VentsimNote.GetVentsimNoteLookups(), station.Id, station.StationName))
+            using (var history = new ViewStationHistory(_dataAccess, _lookups, station.Id, station.StationName))
                 history.ShowDialog(this);
         }
 

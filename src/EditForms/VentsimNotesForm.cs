@@ -125,13 +125,22 @@ namespace BralaNex.EditForms
 
         #region Utility Methodss
         /// <summary>
-        /// Applies the models' grid attributes (hidden, width, centred) to every grid on the form.
+        /// Applies the models' grid attributes (hidden, width, centred) to every grid on the form,
+        /// and marks its changed cells, with their original values as tooltips (attached once per
+        /// grid).
         /// </summary>
         protected void SetFormatting()
         {
             foreach (var gridView in FindGridViews(this))
             {
                 gridView.ApplyCustomGridAttributes();
+                if (gridView.GridControl.ToolTipController == null)
+                {
+                    gridView.RowCellStyle += ValidationHelper.Grid_RowCellStyle_TrackChangeProperties;
+                    ValidationHelper.SetToolTipController(gridView.GridControl);
+                    // A cell edited in the grid counts as a change of that field of its row.
+                    gridView.CellValueChanged += (s, e) => (gridView.GetRow(e.RowHandle) as TrackChangeProperties)?.ModifiedFields.Add(e.Column?.FieldName);
+                }
             }
         }
 

@@ -263,7 +263,7 @@ namespace BralaNex.Utils
             e.Appearance.Options.UseFont = true;
             e.Appearance.Options.UseBackColor = true;
 
-            var hasErrorTip = _recordTooltips.TryGetValue(row.IdString, out var fields)
+            var hasErrorTip = _recordTooltips.TryGetValue(row.IdString ?? "", out var fields)
                               && fields.TryGetValue(e.Column.FieldName, out var toolTipInfo)
                               && toolTipInfo.HasErrorTip;
 
@@ -293,7 +293,7 @@ namespace BralaNex.Utils
             var originalValueString = GetOriginalValueTip(row, columnName);
             
             // Get ToolTipInfo for this record and field (don't create if doesn't exist)
-            if (_recordTooltips.TryGetValue(row.IdString, out var fields) && fields.TryGetValue(columnName, out var toolTipInfo)) {
+            if (_recordTooltips.TryGetValue(row.IdString ?? "", out var fields) && fields.TryGetValue(columnName, out var toolTipInfo)) {
                 if (!string.IsNullOrEmpty(originalValueString)) {
                     toolTipInfo.OriginalValueTip = originalValueString;
                 }

@@ -81,9 +81,10 @@ namespace BralaNex.Tests
 				new object[] { day1, "Ann", "V1", null, "same", 500.0 },
 				new object[] { day2, "Ann", "V1", null, "changed", 450.0 },
 				new object[] { day3, "Ann", "V1", null, "new", 300.0 },
-				new object[] { day3, "Ann", "Nowhere", null, "unmapped", 1.0 });
+				new object[] { day3, "Ann", "Nowhere", null, "unmapped", 1.0 },
+				new object[] { day3, "Ann", "V1", null, " ", 2.0 });
 			var file = NoteImportProcessor.ReadRecordImportFile(_xlsx);
-			Assert.Equal(4, file.ImportedRows.Count);
+			Assert.Equal(5, file.ImportedRows.Count);
 			Assert.Contains("Velocity", file.PreviewTable.Columns.Cast<System.Data.DataColumn>().Select(c => c.ColumnName));
 
 			var mapped = NoteImportProcessor.ApplyMappings(file.ImportedRows,
@@ -91,15 +92,16 @@ namespace BralaNex.Tests
 				NoteImportProcessor.BuildMappingDictionary(new[] { new ImportMappingSelection<Guid> { ImportedValue = "Ann", Status = ImportMappingStatus.Mapped, Id = user } }),
 				null);
 			Assert.Equal("Station 'Nowhere' has not been mapped.", mapped[3].IgnoreReason);
+			Assert.Equal((true, "Comments are required."), (mapped[4].IsIgnored, mapped[4].IgnoreReason));
 			var stored = await _data.GetRecordDuplicateCheckData(NoteImportProcessor.BuildDuplicateCheckParameters(file.ImportedRows));
 			var analysis = NoteImportProcessor.AnalyseImport(mapped, stored);
 			var review = NoteImportProcessor.BuildImportReviewRows(analysis);
 
-			Assert.Equal(new[] { ImportedMeasurementStatus.ExactDuplicate, ImportedMeasurementStatus.ValueConflict, ImportedMeasurementStatus.NewRecordMeasurement, ImportedMeasurementStatus.ExactDuplicate },
+			Assert.Equal(new[] { ImportedMeasurementStatus.ExactDuplicate, ImportedMeasurementStatus.ValueConflict, ImportedMeasurementStatus.NewRecordMeasurement, ImportedMeasurementStatus.ExactDuplicate, ImportedMeasurementStatus.ExactDuplicate },
 				review.Select(r => r.Status).ToArray());
-			Assert.Equal(new[] { ImportReviewAction.Ignore, ImportReviewAction.Import, ImportReviewAction.Import, ImportReviewAction.Ignore }, review.Select(r => r.Action).ToArray());
+			Assert.Equal(new[] { ImportReviewAction.Ignore, ImportReviewAction.Import, ImportReviewAction.Import, ImportReviewAction.Ignore, ImportReviewAction.Ignore }, review.Select(r => r.Action).ToArray());
 			Assert.Equal(400, review[1].ExistingValue);
-			Assert.Equal((1, 1, 1), (analysis.NewRecordCount, analysis.ConflictCount, analysis.IgnoredRowCount));
+			Assert.Equal((1, 1, 2), (analysis.NewRecordCount, analysis.ConflictCount, analysis.IgnoredRowCount));
 
 			Assert.Equal(1.524, review[2].ImportedMetricValue, 6);
 			velocity.Unit = "ft/s";
@@ -143,7 +145,7 @@ namespace BralaNex.Tests
 			ImportTemplateBuilder.CreateStationTemplateFile(_xlsx);
 			FillDetail(
 				new object[] { "S1", "North", "L1", "Vent", "Ann Lee", 1.0, 2.0, 3.0 },
-				new object[] { "S2", "north", "L1", "Vent", "Ann Lee", 10.0, 20.0, 30.0 },
+				new object[] { "S2", mine.Id.ToString(), "L1", "Vent", "Ann Lee", 10.0, 20.0, 30.0 },
 				new object[] { "S3", "North", "L1", "Vent", "Ann Lee", 11.0, 21.0, 31.0 });
 
 			// The window's async handlers continue on this thread, pumped by Pump.

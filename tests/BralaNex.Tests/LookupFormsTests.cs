@@ -167,7 +167,7 @@ namespace BralaNex.Tests
 			view.AddNewRow();
 			view.SetRowCellValue(2, "Status", "Operating");
 			Focus(view, 0);
-			Assert.Equal("Site Status is already in use.", status.Text);
+			Assert.Equal("Site Status ID is already in used.", status.Text);
 
 			Assert.Equal(new[] { "Operating" }, Stored(d => d.GetAllSiteStatuses()).Select(s => s.Status));
 		}

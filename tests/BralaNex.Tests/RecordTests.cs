@@ -116,5 +116,36 @@ namespace BralaNex.Tests
 				Assert.Null(grid.Columns["Mine"]);
 			}
 		}
+		[Fact]
+		public void NewRecordFromTheHistoryIsStoredForTheFocusedRowsStation()
+		{
+			var stations = new[] { new StationDataModel { StationName = "A" }, new StationDataModel { StationName = "B" } };
+			Store(stations);
+			Store(new RecordDataModel { StationId = stations[0].Id, RecordDate = new DateTime(2026, 1, 10) },
+				new RecordDataModel { StationId = stations[1].Id, RecordDate = new DateTime(2026, 1, 12) });
+			using (var form = new ViewHistory(_data, _lookups))
+			{
+				form.Show();
+				var control = Field<ViewHistoryControl>(form, "viewHistoryControl1");
+				PumpUntil(() => control.gridViewHistory.RowCount == 2);
+				control.gridViewHistory.FocusedRowHandle = Enumerable.Range(0, 2).Single(i => (string)((DataRowView)control.gridViewHistory.GetRow(i))["Station"] == "A");
+				// The record window is a dialog: it is filled in and saved from within its own loop.
+				var timer = new Timer { Interval = 50 };
+				timer.Tick += (s, e) =>
+				{
+					var editor = Application.OpenForms.OfType<EditRecords>().FirstOrDefault();
+					if (editor == null || Field<LookUpEdit>(editor, "lookUpEdit3").Properties.DataSource == null)
+						return;
+					timer.Stop();
+					Field<MemoEdit>(editor, "memoEdit1").Text = "entered from the history";
+					Field<SimpleButton>(editor, "simpleButton1").PerformClick();
+				};
+				timer.Start();
+				Field<SimpleButton>(control, "btnNew").PerformClick();
+				PumpUntil(() => control.gridViewHistory.RowCount == 3);
+			}
+			var added = Assert.Single(Wait(() => _data.GetRecordDuplicateCheckData(new DuplicateCheckParameters())), r => r.Comments == "entered from the history");
+			Assert.Equal(stations[0].Id, added.StationId);
+		}
 	}
 }
