@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.ComponentModel;
 using System.Drawing;
 using System.Drawing.Imaging;
@@ -149,6 +150,31 @@ namespace BralaNex.Tests
 			}
 			Assert.Equal("Fan Drive", Wait(() => _data.GetAllStations(true)).Single().StationName);
 			Assert.Equal("Pump Station", Wait(() => _data.GetDeletedStations()).Single().StationName);
+		}
+
+		[Fact]
+		public void RecoveringOneOfTwoDeletedRecordsListsTheOtherWithoutAnError()
+		{
+			var station = Store("Return Drive");
+			var records = new[] { "first", "second" }.Select(c => new RecordDataModel { StationId = station.Id, RecordDate = DateTime.Now, Comments = c }).ToList();
+			Wait(() => _data.ProcessChangesAsync(records));
+			records.ForEach(Delete);
+			// The window asks and reports through message boxes: each is answered Yes and its caption kept.
+			var shown = new List<string>();
+			using (var answer = new Timer { Interval = 50 })
+			using (var form = Open(new VentsimNoteRecoverRecords(_data), f => Field<GridView>(f, "grdResults").RowCount == 2))
+			{
+				answer.Tick += (s, e) => Application.OpenForms.Cast<Form>().Where(f => f.GetType().Name == "MessageBoxForm").ToList()
+					.ForEach(box => { shown.Add(box.Text); box.DialogResult = DialogResult.Yes; });
+				answer.Start();
+				var view = Field<GridView>(form, "grdResults");
+				var other = ((DeletedRecordRecoveryRow)view.GetRow(0)).RecordId;
+				view.FocusedRowHandle = 1;
+				Field<Button>(form, "btnRecover").PerformClick();
+				PumpUntil(() => view.RowCount == 1);
+				Assert.Equal(other, ((DeletedRecordRecoveryRow)view.GetRow(0)).RecordId);
+			}
+			Assert.Equal(new[] { "Confirm Recovery", "Recovery Complete" }, shown);
 		}
 
 		[Fact]

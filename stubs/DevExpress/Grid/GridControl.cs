@@ -169,12 +169,17 @@ namespace DevExpress.XtraGrid
             if (_binding != null)
             {
                 _binding.ListChanged -= Binding_ListChanged;
+                _binding.CurrencyManager.MetaDataChanged -= Binding_MetaDataChanged;
             }
             var old = _ownsBinding ? _binding : null;
             _binding = _dataSource as BindingSource;
             _ownsBinding = _binding == null && _dataSource != null;
             if (_ownsBinding) _binding = new BindingSource(_dataSource, "");
-            if (_binding != null) _binding.ListChanged += Binding_ListChanged;
+            if (_binding != null)
+            {
+                _binding.ListChanged += Binding_ListChanged;
+                _binding.CurrencyManager.MetaDataChanged += Binding_MetaDataChanged;
+            }
             if (_mainView != null) _mainView.OnDataSourceChanged();
             else Grid.DataSource = _binding;
             old?.Dispose();
@@ -205,6 +210,16 @@ namespace DevExpress.XtraGrid
 
         private void Binding_ListChanged(object sender, ListChangedEventArgs e) => _mainView?.OnListChanged(e);
 
+        /// <summary>
+        /// The BindingSource was given another list: Mono's CurrencyManager keeps its old position while the
+        /// DataGridView remakes its rows, which fails when the new list is shorter; bring the position into the new list first.
+        /// </summary>
+        private void Binding_MetaDataChanged(object sender, EventArgs e)
+        {
+            var manager = _binding?.CurrencyManager;
+            if (manager != null && manager.Position >= manager.Count) manager.Refresh();
+        }
+
         protected override void OnContextMenuStripChanged(EventArgs e)
         {
             base.OnContextMenuStripChanged(e);
@@ -221,7 +236,11 @@ namespace DevExpress.XtraGrid
         {
             if (disposing)
             {
-                if (_binding != null) _binding.ListChanged -= Binding_ListChanged;
+                if (_binding != null)
+                {
+                    _binding.ListChanged -= Binding_ListChanged;
+                    _binding.CurrencyManager.MetaDataChanged -= Binding_MetaDataChanged;
+                }
                 if (_ownsBinding) _binding?.Dispose();
             }
             base.Dispose(disposing);
