@@ -165,7 +165,7 @@ namespace BralaNex.Tests
 			Assert.Equal("Line 2: Required field 'Status' is missing a value.  Please enter a value for this field.", status.Text);
 
 			view.AddNewRow();
-			view.SetRowCellValue(2, "Status", "Operating");
+			view.SetRowCellValue(1, "Status", "Operating");
 			Focus(view, 0);
 			Assert.Equal("Site Status is already in use.", status.Text);
 

@@ -164,5 +164,27 @@ namespace BralaNex.Tests
 			Assert.Empty(stored["Check"].RecordTypes);
 			Assert.Equal(types[1].Id, Assert.Single(stored["Blast"].RecordTypes).RecordTypeId);
 		}
+
+		[Fact]
+		public void RecordTypeLinkedTwiceToAReasonIsStoredOnce()
+		{
+			var type = new RecordTypeDataModel { Name = "Temperature" };
+			Store(type);
+			Store(new ReasonDataModel { Name = "Check", RecordTypes = new BindingList<ReasonsRecordTypeDataModel> { new ReasonsRecordTypeDataModel { RecordTypeId = type.Id } } });
+			var form = Open<EditReasons>("reasonsRecordTypeGridControl");
+			var links = Field<GridView>(form, "gridView_ReasonListing");
+
+			// The second link is refused when its row is left, and dropped.
+			Add(links, "RecordTypeId", type.Id);
+			links.FocusedRowHandle = 0;
+			Assert.Equal(1, links.RowCount);
+			var shown = Field<List<ReasonDataModel>>(form, "_reasonList");
+			Field<SimpleButton>(form, "saveButton_ReasonsRecordType").PerformClick();
+			PumpUntil(() => Field<List<ReasonDataModel>>(form, "_reasonList") != shown);
+			form.Close();
+
+			var stored = Assert.Single(Wait(() => new NotesDataAccess(_file).GetAllReasons(true)));
+			Assert.Equal(type.Id, Assert.Single(stored.RecordTypes).RecordTypeId);
+		}
 	}
 }

@@ -29,6 +29,8 @@ namespace DevExpress.XtraGrid.Views.Grid
         private int _syncSuspended;
         private bool _rebinding;
         private int _editedRow = -1;
+        private object _rowBeforeEdit;
+        private List<KeyValuePair<PropertyDescriptor, object>> _valuesBeforeEdit;
         private bool _showingError;
         private bool _returning;
         private bool _committingNewRow;
@@ -291,6 +293,8 @@ namespace DevExpress.XtraGrid.Views.Grid
             if (handle < 0) return -1;
             if (!(binding.List is IBindingList)) RunSafely(() => binding.ResetBindings(false));
             _editedRow = handle;
+            _rowBeforeEdit = item;
+            _valuesBeforeEdit = null; // added: nothing to go back to
             InitNewRow?.Invoke(this, new InitNewRowEventArgs(handle));
             Host?.ShowDetail(); // the new row's details as InitNewRow left them
             return handle;
@@ -812,10 +816,39 @@ namespace DevExpress.XtraGrid.Views.Grid
 
         private void Grid_CellBeginEdit(object sender, DataGridViewCellCancelEventArgs e)
         {
-            if (ShowingEditor == null) return;
-            var args = new CancelEventArgs();
-            ShowingEditor(this, args);
-            if (args.Cancel) e.Cancel = true;
+            if (ShowingEditor != null)
+            {
+                var args = new CancelEventArgs();
+                ShowingEditor(this, args);
+                if (args.Cancel) { e.Cancel = true; return; }
+            }
+            if (sender == Grid && e.RowIndex != _editedRow) RememberRow(GetRow(e.RowIndex));
+        }
+
+        /// <summary>Editing starts on a row: keep its values, for an ignored invalid row to go back to.</summary>
+        private void RememberRow(object row)
+        {
+            _rowBeforeEdit = row;
+            _valuesBeforeEdit = ItemProperties()?.Cast<PropertyDescriptor>()
+                .Select(p => new KeyValuePair<PropertyDescriptor, object>(p, p.GetValue(row))).ToList();
+        }
+
+        /// <summary>An invalid row is ignored: a row added since is removed, an edited row gets its values from before the edit back.</summary>
+        private void DiscardRowChanges(object row)
+        {
+            var binding = Binding;
+            if (row == null || row != _rowBeforeEdit || binding == null) return;
+            _rowBeforeEdit = null;
+            if (_valuesBeforeEdit == null)
+            {
+                int index = binding.IndexOf(row);
+                if (index >= 0) binding.RemoveAt(index);
+                if (!(binding.List is IBindingList)) RunSafely(() => binding.ResetBindings(false));
+                return;
+            }
+            foreach (var pair in _valuesBeforeEdit)
+                if (!pair.Key.IsReadOnly) pair.Key.SetValue(row, pair.Value);
+            RefreshRow(binding.IndexOf(row));
         }
 
         private void Grid_CellEndEdit(object sender, DataGridViewCellEventArgs e)
@@ -883,7 +916,7 @@ namespace DevExpress.XtraGrid.Views.Grid
             var row = GetRow(rowIndex);
             var args = new ValidateRowEventArgs(rowIndex, row);
             ValidateRow?.Invoke(this, args);
-            if (args.Valid) { _editedRow = -1; return true; }
+            if (args.Valid) { _editedRow = -1; _rowBeforeEdit = null; return true; }
 
             var failure = new InvalidRowExceptionEventArgs(rowIndex, row, args.ErrorText);
             InvalidRowException?.Invoke(this, failure);
@@ -891,6 +924,7 @@ namespace DevExpress.XtraGrid.Views.Grid
             {
                 case ExceptionMode.Ignore:
                     _editedRow = -1;
+                    DiscardRowChanges(row);
                     return true;
                 case ExceptionMode.NoAction:
                     return false;
