@@ -447,6 +447,7 @@ namespace DevExpress.XtraGrid.Views.Grid
             strip.CellBeginEdit += Grid_CellBeginEdit;
             strip.CellValueChanged += NewRow_CellValueChanged;
             strip.CurrentCellDirtyStateChanged += Grid_CurrentCellDirtyStateChanged;
+            strip.CellContentClick += Grid_CellContentClick;
             strip.DataError += Grid_DataError;
             grid.ColumnWidthChanged += Grid_ColumnWidthChanged;
             grid.Scroll += Grid_Scroll;
@@ -476,6 +477,7 @@ namespace DevExpress.XtraGrid.Views.Grid
                 strip.CellBeginEdit -= Grid_CellBeginEdit;
                 strip.CellValueChanged -= NewRow_CellValueChanged;
                 strip.CurrentCellDirtyStateChanged -= Grid_CurrentCellDirtyStateChanged;
+                strip.CellContentClick -= Grid_CellContentClick;
                 strip.DataError -= Grid_DataError;
                 strip.Columns.Clear();
                 strip.Visible = false;
@@ -877,13 +879,15 @@ namespace DevExpress.XtraGrid.Views.Grid
                 grid.CommitEdit(DataGridViewDataErrorContexts.Commit);
         }
 
+        /// <summary>A button cell, of a row or of the new-item row, focuses its row and raises its editor's button events.</summary>
         private void Grid_CellContentClick(object sender, DataGridViewCellEventArgs e)
         {
-            var grid = Grid;
-            if (grid == null || e.RowIndex < 0 || e.ColumnIndex < 0) return;
+            var grid = sender as DataGridView;
+            if (grid == null || Host == null || e.RowIndex < 0 || e.ColumnIndex < 0) return;
             if (grid.Columns[e.ColumnIndex].Tag is GridColumn column && column.ColumnEdit is RepositoryItemButtonEdit edit)
             {
-                if (grid.CurrentCell == null || grid.CurrentCell.RowIndex != e.RowIndex) MoveTo(e.RowIndex, e.ColumnIndex);
+                if (grid == Host.NewRowGrid) FocusNewRowStrip(e.ColumnIndex);
+                else if (grid.CurrentCell == null || grid.CurrentCell.RowIndex != e.RowIndex) MoveTo(e.RowIndex, e.ColumnIndex);
                 edit.RaiseButton(this);
             }
         }
