@@ -29,6 +29,8 @@ namespace DevExpress.XtraGrid.Views.Grid
         private int _syncSuspended;
         private bool _rebinding;
         private int _editedRow = -1;
+        private object _rowBeforeEdit;
+        private List<KeyValuePair<PropertyDescriptor, object>> _valuesBeforeEdit;
         private bool _showingError;
         private bool _returning;
         private bool _committingNewRow;
@@ -291,6 +293,8 @@ namespace DevExpress.XtraGrid.Views.Grid
             if (handle < 0) return -1;
             if (!(binding.List is IBindingList)) RunSafely(() => binding.ResetBindings(false));
             _editedRow = handle;
+            _rowBeforeEdit = item;
+            _valuesBeforeEdit = null; // added: nothing to go back to
             InitNewRow?.Invoke(this, new InitNewRowEventArgs(handle));
             Host?.ShowDetail(); // the new row's details as InitNewRow left them
             return handle;
@@ -443,6 +447,7 @@ namespace DevExpress.XtraGrid.Views.Grid
             strip.CellBeginEdit += Grid_CellBeginEdit;
             strip.CellValueChanged += NewRow_CellValueChanged;
             strip.CurrentCellDirtyStateChanged += Grid_CurrentCellDirtyStateChanged;
+            strip.CellContentClick += Grid_CellContentClick;
             strip.DataError += Grid_DataError;
             grid.ColumnWidthChanged += Grid_ColumnWidthChanged;
             grid.Scroll += Grid_Scroll;
@@ -472,6 +477,7 @@ namespace DevExpress.XtraGrid.Views.Grid
                 strip.CellBeginEdit -= Grid_CellBeginEdit;
                 strip.CellValueChanged -= NewRow_CellValueChanged;
                 strip.CurrentCellDirtyStateChanged -= Grid_CurrentCellDirtyStateChanged;
+                strip.CellContentClick -= Grid_CellContentClick;
                 strip.DataError -= Grid_DataError;
                 strip.Columns.Clear();
                 strip.Visible = false;
@@ -812,10 +818,39 @@ namespace DevExpress.XtraGrid.Views.Grid
 
         private void Grid_CellBeginEdit(object sender, DataGridViewCellCancelEventArgs e)
         {
-            if (ShowingEditor == null) return;
-            var args = new CancelEventArgs();
-            ShowingEditor(this, args);
-            if (args.Cancel) e.Cancel = true;
+            if (ShowingEditor != null)
+            {
+                var args = new CancelEventArgs();
+                ShowingEditor(this, args);
+                if (args.Cancel) { e.Cancel = true; return; }
+            }
+            if (sender == Grid && e.RowIndex != _editedRow) RememberRow(GetRow(e.RowIndex));
+        }
+
+        /// <summary>Editing starts on a row: keep its values, for an ignored invalid row to go back to.</summary>
+        private void RememberRow(object row)
+        {
+            _rowBeforeEdit = row;
+            _valuesBeforeEdit = ItemProperties()?.Cast<PropertyDescriptor>()
+                .Select(p => new KeyValuePair<PropertyDescriptor, object>(p, p.GetValue(row))).ToList();
+        }
+
+        /// <summary>An invalid row is ignored: a row added since is removed, an edited row gets its values from before the edit back.</summary>
+        private void DiscardRowChanges(object row)
+        {
+            var binding = Binding;
+            if (row == null || row != _rowBeforeEdit || binding == null) return;
+            _rowBeforeEdit = null;
+            if (_valuesBeforeEdit == null)
+            {
+                int index = binding.IndexOf(row);
+                if (index >= 0) binding.RemoveAt(index);
+                if (!(binding.List is IBindingList)) RunSafely(() => binding.ResetBindings(false));
+                return;
+            }
+            foreach (var pair in _valuesBeforeEdit)
+                if (!pair.Key.IsReadOnly) pair.Key.SetValue(row, pair.Value);
+            RefreshRow(binding.IndexOf(row));
         }
 
         private void Grid_CellEndEdit(object sender, DataGridViewCellEventArgs e)
@@ -844,13 +879,15 @@ namespace DevExpress.XtraGrid.Views.Grid
                 grid.CommitEdit(DataGridViewDataErrorContexts.Commit);
         }
 
+        /// <summary>A button cell, of a row or of the new-item row, focuses its row and raises its editor's button events.</summary>
         private void Grid_CellContentClick(object sender, DataGridViewCellEventArgs e)
         {
-            var grid = Grid;
-            if (grid == null || e.RowIndex < 0 || e.ColumnIndex < 0) return;
+            var grid = sender as DataGridView;
+            if (grid == null || Host == null || e.RowIndex < 0 || e.ColumnIndex < 0) return;
             if (grid.Columns[e.ColumnIndex].Tag is GridColumn column && column.ColumnEdit is RepositoryItemButtonEdit edit)
             {
-                if (grid.CurrentCell == null || grid.CurrentCell.RowIndex != e.RowIndex) MoveTo(e.RowIndex, e.ColumnIndex);
+                if (grid == Host.NewRowGrid) FocusNewRowStrip(e.ColumnIndex);
+                else if (grid.CurrentCell == null || grid.CurrentCell.RowIndex != e.RowIndex) MoveTo(e.RowIndex, e.ColumnIndex);
                 edit.RaiseButton(this);
             }
         }
@@ -883,7 +920,7 @@ namespace DevExpress.XtraGrid.Views.Grid
             var row = GetRow(rowIndex);
             var args = new ValidateRowEventArgs(rowIndex, row);
             ValidateRow?.Invoke(this, args);
-            if (args.Valid) { _editedRow = -1; return true; }
+            if (args.Valid) { _editedRow = -1; _rowBeforeEdit = null; return true; }
 
             var failure = new InvalidRowExceptionEventArgs(rowIndex, row, args.ErrorText);
             InvalidRowException?.Invoke(this, failure);
@@ -891,6 +928,7 @@ namespace DevExpress.XtraGrid.Views.Grid
             {
                 case ExceptionMode.Ignore:
                     _editedRow = -1;
+                    DiscardRowChanges(row);
                     return true;
                 case ExceptionMode.NoAction:
                     return false;
