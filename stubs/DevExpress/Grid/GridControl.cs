@@ -55,6 +55,7 @@ namespace DevExpress.XtraGrid
             Grid.MouseDown += (s, e) => { (MainView as GridView)?.RaiseMouseDown(e); OnMouseDown(e); };
             Grid.MouseUp += (s, e) => OnMouseUp(e);
             Grid.MouseMove += (s, e) => OnMouseMove(e);
+            Grid.MouseLeave += (s, e) => _toolTipController?.HideHint();
             Grid.MouseClick += (s, e) => OnMouseClick(e);
             Grid.MouseDoubleClick += (s, e) => OnMouseDoubleClick(e);
             Grid.Click += (s, e) => OnClick(e);

@@ -900,7 +900,7 @@ namespace DevExpress.XtraGrid.Views.Grid
         {
             var grid = Grid;
             if (_rebinding || _returning || grid == null || e.RowIndex != _editedRow) return;
-            if (ValidateLeavingRow(e.RowIndex)) return;
+            if (ValidateLeavingRow(e.RowIndex, duringMove: true)) return;
             int row = e.RowIndex, column = Math.Max(0, e.ColumnIndex);
             if (!grid.IsHandleCreated) return;
             grid.BeginInvoke((Action)(() =>
@@ -912,7 +912,7 @@ namespace DevExpress.XtraGrid.Views.Grid
         }
 
         /// <summary>Raises ValidateRow for an edited row; on failure raises InvalidRowException and applies its ExceptionMode. True: the row may be left.</summary>
-        private bool ValidateLeavingRow(int rowIndex)
+        private bool ValidateLeavingRow(int rowIndex, bool duringMove = false)
         {
             var grid = Grid;
             if (grid == null || rowIndex != _editedRow || rowIndex >= RowCount) return true;
@@ -928,7 +928,9 @@ namespace DevExpress.XtraGrid.Views.Grid
             {
                 case ExceptionMode.Ignore:
                     _editedRow = -1;
-                    DiscardRowChanges(row);
+                    // While the DataGridView itself moves to another row, its rows change once the move is done.
+                    if (duringMove && grid.IsHandleCreated) grid.BeginInvoke((Action)(() => DiscardRowChanges(row)));
+                    else DiscardRowChanges(row);
                     return true;
                 case ExceptionMode.NoAction:
                     return false;
