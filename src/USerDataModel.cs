@@ -55,16 +55,16 @@ namespace BralaNex
         [GridColumnWidth(80)]
         [GridCentre]
 
-        public bool Admin { get; set; } = true;
+        public bool Admin { get; set; }
         [GridColumnWidth(80)]
         [GridCentre]
-        public bool Manager { get; set; } = true;
+        public bool Manager { get; set; }
         [GridColumnWidth(80)]
         [GridCentre]
-        public bool VentOfficer { get; set; } = true;
+        public bool VentOfficer { get; set; }
         [GridColumnWidth(80)]
         [GridCentre]
-        public bool ShiftSupervisor { get; set; } = true;
+        public bool ShiftSupervisor { get; set; }
 
         [GridCentre]
         [GridColumnWidth(80)]

@@ -10,6 +10,7 @@ using BralaNex.EditForms;
 using BralaNex.Model;
 using BralaNex.Utils;
 using DevExpress.XtraEditors;
+using DevExpress.XtraEditors.Repository;
 using DevExpress.XtraGrid;
 using DevExpress.XtraGrid.Views.Grid;
 using Xunit;
@@ -118,11 +119,15 @@ namespace BralaNex.Tests
 		public void GroupsAreStoredWithTheirManagerOnSave()
 		{
 			var manager = new UserDataModel { Firstname = "Max", Lastname = "Boss", Manager = true };
-			Store(manager);
+			Store(manager, new UserDataModel { Firstname = "Sam", Lastname = "Crew" });
 			Store(new GroupDataModel { Name = "Crew A", Description = "Day shift" });
 			var form = Open<EditGroups>("_gridControl");
 			var view = Field<GridView>(form, "_gridView");
 			Assert.Equal(new[] { "Crew A" }, Names(view));
+			// A user stored without roles is no manager.
+			PumpUntil(() => view.Columns["ManagerId"].ColumnEdit is RepositoryItemLookUpEdit);
+			var managers = (List<ManagerDataModel>)((RepositoryItemLookUpEdit)view.Columns["ManagerId"].ColumnEdit).DataSource;
+			Assert.Equal(new[] { "Max Boss" }, managers.Select(m => m.Name));
 
 			// A new row starts from the previous row's shown values.
 			Add(view, "Name", "Crew B");
