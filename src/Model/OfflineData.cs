@@ -345,7 +345,8 @@ namespace BralaNex.Model
                 // Id must already hold the saved instrument key, otherwise the corrections get
                 // linked to the default 0.
                 corr.InstrumentId = Id;
-                db.InsertOrReplace(corr);
+                // A new correction (Id 0) is inserted, so the store gives it its own key.
+                if (corr.Id == 0) db.Insert(corr); else db.InsertOrReplace(corr);
             }
         }
 

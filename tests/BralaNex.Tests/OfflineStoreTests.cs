@@ -69,6 +69,24 @@ namespace BralaNex.Tests
 		}
 
 		[Fact]
+		public async Task InstrumentKeepsItsNewCorrections()
+		{
+			var instrument = new InstrumentDataModel
+			{
+				Name = "Anemometer",
+				InstrumentCorrections = new BindingList<InstrumentCorrectionDataModel>
+				{
+					new InstrumentCorrectionDataModel { IndicatedValue = 1 },
+					new InstrumentCorrectionDataModel { IndicatedValue = 2 },
+				}
+			};
+			await _data.ProcessChangesAsync(new[] { instrument });
+
+			var reread = await new NotesDataAccess(_file).GetRow<InstrumentDataModel>(instrument.IdString);
+			Assert.Equal(new[] { 1.0, 2.0 }, reread.InstrumentCorrections.Select(c => c.IndicatedValue).OrderBy(v => v));
+		}
+
+		[Fact]
 		public async Task HistoryReportFollowsItsFiltersAndColumnSwitches()
 		{
 			var stations = new[] { new StationDataModel { StationName = "A" }, new StationDataModel { StationName = "B" } };
