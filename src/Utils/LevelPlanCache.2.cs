@@ -9,7 +9,7 @@ namespace BralaNex.Utils
 {
     /// <summary>
     /// Manages offline caching of level plan PDF files.
-    /// Files are stored under the cache root in a flat "LevelPlans\" folder,
+    /// Files are stored under the cache root in a "LevelPlans\" folder, one sub-folder per level,
     /// named by the level plan's date in yyyy-MM-dd format (e.g. "2026-02-12.pdf").
     /// A manifest.json file tracks metadata for the most recent plan per level
     /// so the UI can grey out rows that have changed since the last cache.
@@ -149,7 +149,8 @@ namespace BralaNex.Utils
                     !manifest.Entries.Values.Any(e => e != entry && e.PdfFilePath == entry.PdfFilePath))
                 {
                     // Files are named only by plan date, so two levels with plans on the same day
-                    // share one path; the check above keeps a file another level still points at.
+                    // shared one path before each level had its own folder; the check above keeps a
+                    // file another level still points at.
                     try { File.Delete(entry.PdfFilePath); }
                     catch (Exception ex) { Debug.WriteLine($"Warning, couldn't delete old cached pdf '{entry.PdfFilePath}': {ex.Message}"); }
                 }
@@ -158,7 +159,8 @@ namespace BralaNex.Utils
                 string newFileName = $"{planDate:yyyy-MM-dd}.pdf";
                 // Writing after the delete matters when the old and new plans share a date: the
                 // same path is removed and then rewritten with the new bytes.
-                newPdfPath = Path.Combine(CacheDir, newFileName);
+                newPdfPath = Path.Combine(CacheDir, levelId.ToString(), newFileName);
+                Directory.CreateDirectory(Path.GetDirectoryName(newPdfPath));
                 await Task.Run(() => File.WriteAllBytes(newPdfPath, pdfBytes));
 
                 // ---- 5. Update manifest ----

@@ -148,6 +148,18 @@ namespace BralaNex.Tests
 		}
 
 		[Fact]
+		public async Task PlansOfTwoLevelsOnOneDayKeepTheirOwnPdfs()
+		{
+			var plan = NewPlan(_level);
+			var other = NewPlan(Guid.NewGuid());
+			other.Date = plan.Date;
+			other.LevelPlanPdfBytes = System.Text.Encoding.ASCII.GetBytes("%PDF-1.4 other plan");
+			await _data.ProcessChangesAsync(new[] { plan, other });
+
+			Assert.Equal(_pdf, await _data.GetLevelPlanPdf(_level, plan.Id, $"{plan.Date:yyyy-MM-dd}.pdf", plan.Date));
+		}
+
+		[Fact]
 		public async Task PlanPdfComesFromTheCacheWithoutTheServerTheSecondTime()
 		{
 			string savedUrl = AppConfig.ApiURL;
@@ -163,7 +175,7 @@ namespace BralaNex.Tests
 				var plan = NewPlan(_level);
 				await _data.ProcessChangesAsync(new[] { plan });
 				string name = $"{plan.Date:yyyy-MM-dd}.pdf";
-				File.Delete(Path.Combine(LevelPlanCache.CacheDir, name));
+				File.Delete(Path.Combine(LevelPlanCache.CacheDir, _level.ToString(), name));
 
 				Assert.Equal(_pdf, await _data.GetLevelPlanPdf(_level, plan.Id, name, plan.Date));
 				api.Dispose();
