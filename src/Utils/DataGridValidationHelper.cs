@@ -28,6 +28,9 @@ namespace BralaNex.Utils
         // Dictionary to store tooltips per column per record
         private readonly Dictionary<string, Dictionary<string, ToolTipInfo>> _recordTooltips = new();
 
+        // Fonts made for the cell style event, per base font and style, reused on every repaint
+        private readonly Dictionary<(Font, FontStyle), Font> _cellFonts = new();
+
         public DataGridValidationHelper(INotesDataAccess dataAccess, BindingSource bindingSource, Func<TrackChangeProperties, bool> canFullEditDeleteRow = null)
         {
             this.dataAccess = dataAccess;
@@ -239,7 +242,7 @@ namespace BralaNex.Utils
                     else if (control.Tag?.ToString() == "RequiredFieldHighlighted")
                     {
                         // Remove lighter red background if it now has a valid value
-                        control.BackColor = SystemColors.Control; // Default background
+                        control.BackColor = SystemColors.Window; // Default background
                         control.Tag = null;
                     }
                     break;
@@ -258,7 +261,7 @@ namespace BralaNex.Utils
             var toolTip = GetToolTipForCell(gridView, e, row);
 
             e.Appearance.ForeColor = SystemColors.ControlText;
-            e.Appearance.Font = new Font(e.Appearance.Font, FontStyle.Regular);
+            e.Appearance.Font = CellFont(e.Appearance.Font, FontStyle.Regular);
             e.Appearance.Options.UseForeColor = true;
             e.Appearance.Options.UseFont = true;
             e.Appearance.Options.UseBackColor = true;
@@ -271,7 +274,7 @@ namespace BralaNex.Utils
             {
                 e.Appearance.BackColor = Color.Pink;
                 e.Appearance.ForeColor = SystemColors.GrayText;
-                e.Appearance.Font = new Font(e.Appearance.Font, FontStyle.Italic);
+                e.Appearance.Font = CellFont(e.Appearance.Font, FontStyle.Italic);
                 e.Appearance.Options.UseForeColor = true;
                 e.Appearance.Options.UseFont = true;
             }
@@ -279,6 +282,17 @@ namespace BralaNex.Utils
             {
                 e.Appearance.BackColor = Color.LightGreen;
             }
+        }
+
+        /// <summary>
+        /// The font in the given style, made once per base font and style, so a repaint makes no
+        /// new GDI font.
+        /// </summary>
+        private Font CellFont(Font font, FontStyle style)
+        {
+            if (!_cellFonts.TryGetValue((font, style), out var cellFont))
+                _cellFonts[(font, style)] = cellFont = new Font(font, style);
+            return cellFont;
         }
         
         /// <summary>

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Drawing;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Windows.Forms;
@@ -119,6 +120,24 @@ namespace BralaNex.Tests
 
 			var activity = Stored(d => d.GetAllActivities()).Single();
 			Assert.Equal(("Blasting", true), (activity.Name, activity.IsActive));
+		}
+
+		[Fact]
+		public void RepaintedGridReusesItsCellFonts()
+		{
+			Store(new ActivitiesDataModel { Name = "Drilling", IsActive = true });
+			var view = Open<EditActivities>("gDActivity", 1);
+			var fonts = new List<Font>();
+			view.RowCellStyle += (s, e) => fonts.Add(e.Appearance.Font);
+
+			view.GridControl.Invalidate(true);
+			PumpUntil(() => fonts.Count > 0);
+			var painted = fonts.ToList();
+			view.GridControl.Invalidate(true);
+			PumpUntil(() => fonts.Count > painted.Count);
+
+			// The repaint styles its cells with the fonts made for the first paint.
+			Assert.All(fonts, f => Assert.Contains(painted, p => ReferenceEquals(p, f)));
 		}
 
 		[Fact]
