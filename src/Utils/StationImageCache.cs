@@ -204,9 +204,8 @@ namespace BralaNex.Utils
         /// </summary>
         public static async Task AddOfflineStationImageAsync(int stationId, DateTime imageDate, byte[] imageBytes, string fileName)
         {
-            // Every failure is swallowed, so the caller cannot tell whether the photo or the
-            // manifest was saved.
-            try
+            // A failure to write the photo or the manifest reaches the caller, so the photo is not
+            // taken as stored.
             {
                 Directory.CreateDirectory(CacheDir);
 
@@ -228,7 +227,6 @@ namespace BralaNex.Utils
                 if (idx >= 0) manifest.Stations[idx] = entry; else manifest.Stations.Add(entry);
                 await SaveManifestAsync(manifest);
             }
-            catch { }
         }
     }
     // --- END download and cache image for single station --- //

@@ -101,6 +101,9 @@ namespace BralaNex.Tests
 			using (var again = Open(new EditStation(_data, _lookups, Wait(() => _data.GetRow<StationDataModel>(stored.IdString))),
 				f => Field<PictureBox>(f, "imagePictureEdit").Image != null))
 				Assert.Equal(new Size(7, 5), Field<PictureBox>(again, "imagePictureEdit").Image.Size);
+
+			// A photo that cannot be written is not taken as stored.
+			Assert.ThrowsAny<IOException>(() => Wait(() => _data.UpdateStationImageApi(stored.Id, DateTime.UtcNow, new byte[] { 1 }, "no-such-folder/photo.jpg")));
 		}
 
 		[Fact]
