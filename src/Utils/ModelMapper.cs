@@ -23,6 +23,12 @@ namespace BralaNex.Utils
 
         private readonly INotesDataAccess _notesDataAccess;
 
+        /// <summary>
+        /// The unit multiplier the last MapLocationsToAirways applied to the locations, so that
+        /// MapNoteDataToAirways can turn them back into model coordinates.
+        /// </summary>
+        private float _unitMultiplier = 1.0f;
+
         #endregion
 
         #region Public Events
@@ -251,6 +257,7 @@ namespace BralaNex.Utils
             // This should verify that conversion only happens once. If the units are already in meters, we should
             // not subtract this value. Conversion only takes place once. If FeetToMeters is already true, then stop.
             var unitMultiplier = convertLocationUnits && !ChasmVentSimModel.bFeetToMeters ? (float) ChasmDefinesModule.FEET_TO_METERS: 1.0f;
+            _unitMultiplier = unitMultiplier;
 
             // The box comes from visible airways only; an empty visibleAirwaysCache makes Min and
             // Max throw InvalidOperationException.
@@ -368,11 +375,11 @@ namespace BralaNex.Utils
                     return;
                 }
 
-                // Adds back the origin offset removed during mapping so the sensor holds raw model
-                // coordinates, provided no unit conversion took place.
-                sensor.X = sensor.SensorLocation.X + ChasmVentSimModel.minXDim;
-                sensor.Y = sensor.SensorLocation.Y + ChasmVentSimModel.minYDim; 
-                sensor.Z = sensor.SensorLocation.Z + ChasmVentSimModel.minZDim;
+                // Undoes the unit conversion and adds back the origin offset removed during mapping,
+                // so the sensor holds raw model coordinates.
+                sensor.X = sensor.SensorLocation.X / _unitMultiplier + ChasmVentSimModel.minXDim;
+                sensor.Y = sensor.SensorLocation.Y / _unitMultiplier + ChasmVentSimModel.minYDim; 
+                sensor.Z = sensor.SensorLocation.Z / _unitMultiplier + ChasmVentSimModel.minZDim;
                 sensor.AirwayID = sensor.SensorLocation.AirwayID;
 
                 lock (localSelectList)

@@ -86,6 +86,24 @@ namespace BralaNex.Tests
 		}
 
 		[Fact]
+		public async Task ReadingMappedFromFeetKeepsItsStationsPosition()
+		{
+			int station = await StoreStation(50, 2);
+			await _data.ProcessChangesAsync(new[] { new RecordDataModel
+			{
+				StationId = station,
+				RecordDate = new DateTime(2026, 5, 1),
+				SelectedRecordTypes = new BindingList<SelectedRecordTypeDataModel> { new SelectedRecordTypeDataModel { RecordTypeId = 4, Value = 2.5 } },
+			} });
+
+			var locations = await _mapper.MapLocationsToAirways(_model, null, _visible, convertLocationUnits: true);
+			await _data.GetModelMappingData(new ModelMappingDataFilterParams());
+			var sensor = Assert.Single(_mapper.MapNoteDataToAirways(_model, _data.MappedVentsimNoteDataCache, locations));
+
+			Assert.Equal((50.0, 2.0), (Math.Round(sensor.X.Value, 6), Math.Round(sensor.Y.Value, 6)));
+		}
+
+		[Fact]
 		public void HorizontalAndVerticalAirwaysGiveTheirBearings()
 		{
 			var east = _model.AirwaysArray[0];
