@@ -292,9 +292,11 @@ public abstract class TrackChangeProperties : ITracksStateChange, INotifyPropert
       {
         var idType = idProp.PropertyType;
         // For a non-Guid Id this yields a string such as "202401311530451234" from
-        // yyyyMMddHHmmssffff, and SetValue throws if the property is not a string.
+        // yyyyMMddHHmmssffff, which only a string Id can hold; an int Id is left to the store.
         var newId = GetDefaultId(idType);
 
+        if(!idType.IsInstanceOfType(newId))
+          return;
         idProp.SetValue(this, newId);
       }
     }
