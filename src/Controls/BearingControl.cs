@@ -83,6 +83,7 @@ public partial class BearingControl : UserControl, INotifyPropertyChanged
             {
                 button.Checked = false;
             }
+            pictureBoxArrow.Image?.Dispose();
             pictureBoxArrow.Image = null;
             return;
         }
@@ -96,7 +97,10 @@ public partial class BearingControl : UserControl, INotifyPropertyChanged
         if (pictureBoxArrowDirectionImage != null)
         {
             // Rotates by the raw bearing. GDI+ positive angles turn clockwise on screen.
+            Image? shownArrow = pictureBoxArrow.Image;
             pictureBoxArrow.Image = RotateImage(pictureBoxArrowDirectionImage, bearing);
+            // The arrow shown before is a rotated copy made here, so it is released.
+            shownArrow?.Dispose();
         }
     }
 

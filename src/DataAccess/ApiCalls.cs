@@ -247,7 +247,7 @@ public partial class ApiCalls
             using HttpClient httpClient = CreateS3HttpClient();
             // Goes through SendRequestAsync, so an expired access token is refreshed before the
             // logout call.
-            var response = await SendRequestAsync(HttpMethod.Post, "/api/v1/user/logout").ConfigureAwait(false);
+            using var response = await SendRequestAsync(HttpMethod.Post, "/api/v1/user/logout").ConfigureAwait(false);
             if (response.IsSuccessStatusCode)
             {
                 // Stored and in-memory credentials are wiped only on a success status. After a

@@ -65,6 +65,7 @@ namespace BralaNex.Model
     public override void UpdateFromJSON(string jsonString)
     {
       JsonConvert.PopulateObject(jsonString, this);
+      base.UpdateFromJSON(jsonString);
     }
 
   }

@@ -120,6 +120,10 @@ namespace BralaNex.Utils
             // Guards against a Tick that was already queued when Dispose ran.
             if (_disposed) return;
 
+            // An earlier indicator still held (one not visible, e.g. its owner on a tab page not
+            // shown) is closed and released before the new one replaces it.
+            CloseProgress();
+
             // Create and show on the UI thread
             _progress = new ProgressIndicator
             {

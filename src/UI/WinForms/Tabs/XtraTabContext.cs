@@ -19,6 +19,12 @@ namespace BralaNex.UI.WinForms.Tabs
 
 		private int schemeIndex;
 
+		/// <summary>
+		/// The gradient Paint handler added to each control, with its brush, so applying a scheme
+		/// again replaces it.
+		/// </summary>
+		private readonly Dictionary<Control, (PaintEventHandler Paint, Brush Brush)> gradientPainters = new Dictionary<Control, (PaintEventHandler Paint, Brush Brush)>();
+
 		public XtraTabContext(Control control)
 		{
 			// Each scheme is keyed by its Name in the table below; Hashtable.Add throws on a
@@ -85,9 +91,14 @@ namespace BralaNex.UI.WinForms.Tabs
 								// and captured by the handler, so a later resize still paints with
 								// the original gradient bounds.
 								LinearGradientBrush? brushes = new LinearGradientBrush(control.ClientRectangle, scheme.FillColor0, scheme.FillColor1, scheme.GradientMode);
-								// Each call adds another Paint handler; applying a two-colour
-								// scheme repeatedly stacks handlers on the same control.
-								control.Paint += delegate(object sender, PaintEventArgs e)
+								// The handler and brush of an earlier call are removed and released,
+								// so applying a two-colour scheme again leaves one handler on the control.
+								if (gradientPainters.TryGetValue(control, out var previous))
+								{
+									control.Paint -= previous.Paint;
+									previous.Brush.Dispose();
+								}
+								PaintEventHandler paint = delegate(object sender, PaintEventArgs e)
 								{
 									// The cast assumes every control tagged "Tab" is an
 									// XtraTabControl; any other control type throws here when
@@ -95,6 +106,8 @@ namespace BralaNex.UI.WinForms.Tabs
 									XtraTabControl xtraTabControl = (XtraTabControl)sender;
 									e.Graphics.FillRectangle(brushes, xtraTabControl.ClientRectangle);
 								};
+								control.Paint += paint;
+								gradientPainters[control] = (paint, brushes);
 								control.ForeColor = scheme.TextColor;
 							}
 						}
