@@ -334,12 +334,13 @@ namespace BralaNex
                 // Remove the level from the DataSource list
                 if (idToDelete != null)
                 {
-                    // Equals on the boxed cell value matches only when both the type and the value
-                    // agree with Id.
-                    var itemToRemove = sourceData.FirstOrDefault(l => l.Id.Equals(idToDelete));
+                    // The row being deleted itself, as new levels all share the empty Id
+                    var itemToRemove = sourceData.FirstOrDefault(l => l == e.Row);
                     if (itemToRemove != null)
                     {
                         sourceData.Remove(itemToRemove);
+                        // Removed here, so the grid does not remove another row in its place
+                        e.Cancel = true;
                                 
                         // If there's an original data access, remove from cache or mark for deletion
                         if (DataAccess != null)
@@ -348,7 +349,7 @@ namespace BralaNex
                             itemToRemove.IsDeleted = true;
                             DataAccess.ProcessChangesAsync(new List<LevelDataModel> { itemToRemove });
                             // Also remove from the loaded levels, so a save does not delete it again
-                            _originalLevels.RemoveAll(m => m.Id.Equals(idToDelete));
+                            _originalLevels.RemoveAll(m => m.Id == itemToRemove.Id);
                         }
                     }
                 }

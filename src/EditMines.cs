@@ -363,12 +363,13 @@ namespace BralaNex
                 // Remove the item from the DataSource list
                 if (idToDelete != null)
                 {
-                    // Equals on the boxed cell value matches only when both the type and the value
-                    // agree with Id.
-                    var itemToRemove = sourceData.FirstOrDefault(l => l.Id.Equals(idToDelete));
+                    // The row being deleted itself, as new mines all share the Id 0
+                    var itemToRemove = sourceData.FirstOrDefault(l => l == e.Row);
                     if (itemToRemove != null)
                     {
                         sourceData.Remove(itemToRemove);
+                        // Removed here, so the grid does not remove another row in its place
+                        e.Cancel = true;
                         
                         // If there's an original data access, remove from cache or mark for deletion
                         if (DataAccess != null)
@@ -377,7 +378,7 @@ namespace BralaNex
                             itemToRemove.IsDeleted = true;
                             DataAccess.ProcessChangesAsync(new List<MineDataModel> { itemToRemove });
                             // Also remove from the loaded mines, so a save does not delete it again
-                            _originalMines.RemoveAll(m => m.Id.Equals(idToDelete));
+                            _originalMines.RemoveAll(m => m.Id == itemToRemove.Id);
                         }
                     }
                 }

@@ -92,6 +92,19 @@ namespace BralaNex.Tests
 		}
 
 		[Fact]
+		public void DeletingOneOfTwoNewMinesKeepsTheOther()
+		{
+			using (var form = Open<EditMines>("gridMines"))
+			{
+				var view = Field<GridView>(form, "gridView");
+				Add(view, "Name", "East");
+				Add(view, "Name", "West");
+				Delete(view, "West");
+				Assert.Equal(new[] { "East" }, Names(view));
+			}
+		}
+
+		[Fact]
 		public void LevelsAreStoredAndPushedToTheHost()
 		{
 			Store(new LevelDataModel { Name = "L100", UpperElevation = 120, LowerElevation = 80 }, new LevelDataModel { Name = "L200" });
@@ -112,6 +125,19 @@ namespace BralaNex.Tests
 			Field<SimpleButton>(form, "btnSaveVentsim").PerformClick();
 			PumpUntil(() => pushed != null && form.IsDisposed);
 			Assert.Equal(new[] { "L100", "L300" }, pushed.Select(l => l.Name).OrderBy(n => n));
+		}
+
+		[Fact]
+		public void DeletingOneOfTwoNewLevelsKeepsTheOther()
+		{
+			using (var form = Open<EditLevels>("gridLevels"))
+			{
+				var view = Field<GridView>(form, "gridView");
+				Add(view, "Name", "L300");
+				Add(view, "Name", "L400");
+				Delete(view, "L400");
+				Assert.Equal(new[] { "L300" }, Names(view));
+			}
 		}
 
 		[Fact]
