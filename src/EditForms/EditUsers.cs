@@ -193,6 +193,8 @@ namespace BralaNex.EditForms
             }
             finally
             {
+                // A load step that throws closes the progress too
+                CloseProgress();
                 // The grid is bound even if a load step throws, using whatever _data holds at that
                 // point. The binding is marshalled to the UI thread when this code runs elsewhere.
                 if (gridControl1.InvokeRequired)
@@ -315,7 +317,7 @@ namespace BralaNex.EditForms
         /// </summary>
         private async void btn_Log_Click(object sender, EventArgs e)
         {
-            EditUser newForm = new EditUser(DataAccess, Lookups);
+            using EditUser newForm = new EditUser(DataAccess, Lookups);
             System.Windows.Forms.DialogResult result;
             result = newForm.ShowDialog();
 

@@ -5,6 +5,7 @@ using System.Windows.Forms;
 using BralaNex.EditForms;
 using DevExpress.XtraEditors;
 using DevExpress.XtraGrid;
+using DevExpress.XtraWaitForm;
 using Xunit;
 
 namespace BralaNex.Tests
@@ -100,6 +101,21 @@ namespace BralaNex.Tests
 				PumpUntil(() => (user = (Field<GridControl>(list, "gridControl1").DataSource as List<UserDataModel>)?.SingleOrDefault(u => u.Email == email)) != null);
 				Assert.Equal(("Ben", "Miner"), (user.Firstname, user.Lastname));
 				Assert.Equal(new[] { false, true, false, true, false }, new[] { user.Admin, user.Manager, user.VentOfficer, user.ShiftSupervisor, user.Viewer });
+			}
+		}
+
+		[Fact]
+		public void UsersListThatCannotBeReadShowsNoProgressAfterwards()
+		{
+			// The server no longer answers once signed in
+			_data.SetUrl("http://127.0.0.1:9");
+			using (var list = new EditUsers(_data, null))
+			{
+				list.Show();
+				var shown = DateTime.UtcNow;
+				PumpUntil(() => DateTime.UtcNow > shown.AddSeconds(2));
+				Assert.Null(Field<GridControl>(list, "gridControl1").DataSource);
+				Assert.DoesNotContain(list.Controls.OfType<ProgressIndicator>(), p => p.Visible);
 			}
 		}
 
