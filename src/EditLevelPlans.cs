@@ -144,8 +144,8 @@ public class EditLevelPlans : VentsimNotesForm
         pendingChanges.AddRange(addedItems);
         pendingChanges.AddRange(deletedItems);
 
-        // Remove duplicates by Id
-        pendingChanges = pendingChanges.GroupBy(l => l.Id).Select(g => g.First()).ToList();
+        // Remove rows listed twice; new plans may all still hold the empty Id
+        pendingChanges = pendingChanges.Distinct().ToList();
 
         if (pendingChanges.Count == 0)
         {
@@ -370,7 +370,7 @@ public class EditLevelPlans : VentsimNotesForm
         if (record != null)
         {
             // Code to get the selected row, edit its attributes
-            var editLevelPlanForm = new EditLevelPlanSingle(DataAccess, Lookups, record); // Create an instance of the edit form
+            using var editLevelPlanForm = new EditLevelPlanSingle(DataAccess, Lookups, record); // Create an instance of the edit form
 
             editLevelPlanForm.Text = "Edit Exhibit Level Plan";
 
@@ -389,7 +389,7 @@ public class EditLevelPlans : VentsimNotesForm
     private void AddLevelPlanButton_Pressed(object sender, DevExpress.XtraEditors.Controls.ButtonPressedEventArgs e)
     {
         // add new line dialog
-        var addLevelPlanForm = new AddLevelPlanForm(); // Create an instance of the add form
+        using var addLevelPlanForm = new AddLevelPlanForm(); // Create an instance of the add form
 
         addLevelPlanForm.Text = "Add New Exhibit Level Plan";
 
