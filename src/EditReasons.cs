@@ -130,15 +130,15 @@ namespace BralaNex
             {
                 string errorMsg = GetRowValidationMessage(e.RowHandle, s as ColumnView);
                 SetStatus(errorMsg, Color.Red);
-                // Ignore suppresses the grid's own error dialog and keeps the user on the row; the
+                // NoAction suppresses the grid's own error dialog and keeps the user on the row; the
                 // message goes to the status bar instead.
-                e.ExceptionMode = DevExpress.XtraEditors.Controls.ExceptionMode.Ignore;
+                e.ExceptionMode = DevExpress.XtraEditors.Controls.ExceptionMode.NoAction;
             };
             gridView_ReasonListing.InvalidRowException += (o, k) =>
             {
-                string errorMsg = GetRowValidationMessage(k.RowHandle, o as ColumnView);
+                string errorMsg = GetRowValidationMessage(k.RowHandle, o as ColumnView) ?? k.ErrorText;
                 SetStatus(errorMsg, Color.Red);
-                k.ExceptionMode = DevExpress.XtraEditors.Controls.ExceptionMode.Ignore;
+                k.ExceptionMode = DevExpress.XtraEditors.Controls.ExceptionMode.NoAction;
             };
 
             gridView_ReasonsRecordTypes.ValidateRow += (s, e) =>
@@ -198,6 +198,7 @@ namespace BralaNex
                     if (msg != null)
                     {
                         e.Valid = false;
+                        e.ErrorText = msg;
                         SetStatus(msg, Color.Red, true);
                     }
                 }
@@ -301,6 +302,12 @@ namespace BralaNex
         {
             gridView_ReasonListing.CloseEditor();
             gridView_ReasonsRecordTypes.CloseEditor();
+            // A link refused as a duplicate keeps the user on its row; it is not stored either.
+            if (_reasonList.Any(r => r.RecordTypes?.GroupBy(x => x.RecordTypeId).Any(g => g.Count() > 1) == true))
+            {
+                SetStatus("Reason Type ID is already in used.", Color.Red, true);
+                return;
+            }
             await DataAccess.ProcessChangesAsync(_reasonList);
             await PerformReset();
         }

@@ -174,13 +174,14 @@ namespace BralaNex.Tests
 			var form = Open<EditReasons>("reasonsRecordTypeGridControl");
 			var links = Field<GridView>(form, "gridView_ReasonListing");
 
-			// The second link is refused when its row is left, and dropped.
+			// The second link is refused when its row is left: the user stays on it, told why, and
+			// Save stores nothing while it is there.
 			Add(links, "RecordTypeId", type.Id);
 			links.FocusedRowHandle = 0;
-			Assert.Equal(1, links.RowCount);
-			var shown = Field<List<ReasonDataModel>>(form, "_reasonList");
+			Assert.Equal(1, links.FocusedRowHandle);
+			Assert.Equal("Reason Type ID is already in used.", Field<Label>(form, "statusLabel").Text);
 			Field<SimpleButton>(form, "saveButton_ReasonsRecordType").PerformClick();
-			PumpUntil(() => Field<List<ReasonDataModel>>(form, "_reasonList") != shown);
+			Application.DoEvents();
 			form.Close();
 
 			var stored = Assert.Single(Wait(() => new NotesDataAccess(_file).GetAllReasons(true)));
