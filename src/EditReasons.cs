@@ -219,8 +219,8 @@ namespace BralaNex
                 var parentRowHandle = gridView_ReasonsRecordTypes.FocusedRowHandle;
 
                 // Detail views are clones of the level template, so this comparison against the
-                // template view may never match a focused clone.
-                if (focusedView == null || focusedView != gridView_ReasonListing) return;
+                // master view, not the template, lets a focused clone through.
+                if (focusedView == null || focusedView == gridView_ReasonsRecordTypes) return;
 
                 if (focusedView.FocusedRowHandle < 0)
                 {
