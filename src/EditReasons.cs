@@ -340,7 +340,7 @@ namespace BralaNex
         /// Refuses deletion while the Reason still holds linked record types; the count is quoted
         /// so the user knows how many to remove first.
         /// </summary>
-        private void gridView_ReasonsRecordTypes_RowDeleting(object sender, DevExpress.Data.RowDeletingEventArgs e)
+        private async void gridView_ReasonsRecordTypes_RowDeleting(object sender, DevExpress.Data.RowDeletingEventArgs e)
         {
             var row = e.Row as ReasonDataModel;
 
@@ -354,24 +354,48 @@ namespace BralaNex
             }
             else
             {
-                // The store delete is started without awaiting, so a failure there is not reported
-                // here and the row still leaves the grid.
+                // The row leaves the grid only after the awaited store delete; a delete that throws
+                // keeps it and says why.
+                e.Cancel = true;
                 row.IsDeleted = true;
-                DataAccess.ProcessChangesAsync(new List<ReasonDataModel> { row });
+                try
+                {
+                    await DataAccess.ProcessChangesAsync(new List<ReasonDataModel> { row });
+                }
+                catch (Exception ex)
+                {
+                    row.IsDeleted = false;
+                    ShowError("The reason could not be deleted: " + ex.Message, ex);
+                    return;
+                }
                 _reasonList?.Remove(row);
+                gridView_ReasonsRecordTypes.RefreshData();
             }
         }
 
-        private void gridView_ReasonListing_RowDeleting(object sender, DevExpress.Data.RowDeletingEventArgs e)
+        private async void gridView_ReasonListing_RowDeleting(object sender, DevExpress.Data.RowDeletingEventArgs e)
         {
             var row = e.Row as ReasonsRecordTypeDataModel;
 
             if (row != null)
             {
-                // The grid removes the row from its reason's list, which keeps the parent's delete
-                // guard and empty-detail check accurate once its last record type is gone.
+                // The row leaves its reason's list only after the awaited store delete, which keeps the
+                // parent's delete guard and empty-detail check accurate once its last record type is
+                // gone; a delete that throws keeps it and says why.
+                var reason = gridView_ReasonsRecordTypes.GetRow(gridView_ReasonsRecordTypes.FocusedRowHandle) as ReasonDataModel;
+                e.Cancel = true;
                 row.IsDeleted = true;
-                DataAccess.ProcessChangesAsync(new List<ReasonsRecordTypeDataModel> { row });
+                try
+                {
+                    await DataAccess.ProcessChangesAsync(new List<ReasonsRecordTypeDataModel> { row });
+                }
+                catch (Exception ex)
+                {
+                    row.IsDeleted = false;
+                    ShowError("The record type could not be deleted: " + ex.Message, ex);
+                    return;
+                }
+                reason?.RecordTypes?.Remove(row);
             }
             else
             {

@@ -188,13 +188,25 @@ namespace BralaNex
             }
         }
 
-        private void gridView__SiteStatuses_RowDeleting(object sender, DevExpress.Data.RowDeletingEventArgs e)
+        private async void gridView__SiteStatuses_RowDeleting(object sender, DevExpress.Data.RowDeletingEventArgs e)
         {
             var row = e.Row as SiteStatusDataModel;
-            // The store delete is not awaited, so the grid row goes regardless of whether the
-            // delete succeeds.
+            // The grid row goes only after the awaited store delete; a delete that throws keeps it
+            // and says why.
+            e.Cancel = true;
             row.IsDeleted = true;
-            DataAccess.ProcessChangesAsync(new[] { row });
+            try
+            {
+                await DataAccess.ProcessChangesAsync(new[] { row });
+            }
+            catch (Exception ex)
+            {
+                row.IsDeleted = false;
+                ShowError("The site status could not be deleted: " + ex.Message, ex);
+                return;
+            }
+            _siteStatusesList.Remove(row);
+            gridView_SiteStatuses.RefreshData();
         }
 
         #endregion
