@@ -193,11 +193,18 @@ namespace BralaNex
 
         /// <summary>
         /// async void is only acceptable here as an event handler; an exception from the save
-        /// surfaces on the UI message loop instead of returning to a caller.
+        /// is shown to the user instead of surfacing on the UI message loop.
         /// </summary>
         private async void BtnSave_Click(object sender, EventArgs e)
         {
-            await SaveGridAsync().ConfigureAwait(true);
+            try
+            {
+                await SaveGridAsync().ConfigureAwait(true);
+            }
+            catch (Exception ex)
+            {
+                ShowError("The activities could not be saved: " + ex.Message, ex);
+            }
         }
 
         private async void BtnRefresh_Click(object sender, EventArgs e)

@@ -308,7 +308,15 @@ namespace BralaNex
                 SetStatus("Reason Type ID is already in used.", Color.Red, true);
                 return;
             }
-            await DataAccess.ProcessChangesAsync(_reasonList);
+            try
+            {
+                await DataAccess.ProcessChangesAsync(_reasonList);
+            }
+            catch (Exception ex)
+            {
+                ShowError("The reasons could not be saved: " + ex.Message, ex);
+                return;
+            }
             await PerformReset();
         }
 

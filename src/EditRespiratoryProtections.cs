@@ -114,8 +114,15 @@ namespace BralaNex
             // Save the in-progress changes
             // The form closes only after the save completes; if the save throws or is refused, it
             // stays open.
-            if (await SaveRespiratoryProtectionsAsync())
-                this.Close();
+            try
+            {
+                if (await SaveRespiratoryProtectionsAsync())
+                    this.Close();
+            }
+            catch (Exception ex)
+            {
+                ShowError("The respiratory protections could not be saved: " + ex.Message, ex);
+            }
         }
 
 

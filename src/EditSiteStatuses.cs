@@ -134,7 +134,14 @@ namespace BralaNex
                     if (e.Valid)
                     {
                         model.IsModified = true;
-                        await DataAccess.ProcessChangesAsync(new[] { model });
+                        try
+                        {
+                            await DataAccess.ProcessChangesAsync(new[] { model });
+                        }
+                        catch (Exception ex)
+                        {
+                            ShowError("The site status could not be saved: " + ex.Message, ex);
+                        }
                     }
                 }
             };
