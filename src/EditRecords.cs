@@ -144,9 +144,9 @@ namespace BralaNex
         protected override async Task LoadDataAsync()
         {
             this._selectedRecordTypesDataSource?.Clear();
-            // Copies the types only when there are two or more. With zero or one type, a single
-            // blank entry is added instead, so the list always holds at least one row.
-            if (_record?.SelectedRecordTypes?.Count > 1)
+            // Copies the types when there are any. With no type, a single blank entry is added
+            // instead, so the list always holds at least one row.
+            if (_record?.SelectedRecordTypes?.Count > 0)
             {
                 this._selectedRecordTypesDataSource?.AddRange(this._record.SelectedRecordTypes);
             }
