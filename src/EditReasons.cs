@@ -130,15 +130,15 @@ namespace BralaNex
             {
                 string errorMsg = GetRowValidationMessage(e.RowHandle, s as ColumnView);
                 SetStatus(errorMsg, Color.Red);
-                // Ignore suppresses the grid's own error dialog and keeps the user on the row; the
+                // NoAction suppresses the grid's own error dialog and keeps the user on the row; the
                 // message goes to the status bar instead.
-                e.ExceptionMode = DevExpress.XtraEditors.Controls.ExceptionMode.Ignore;
+                e.ExceptionMode = DevExpress.XtraEditors.Controls.ExceptionMode.NoAction;
             };
             gridView_ReasonListing.InvalidRowException += (o, k) =>
             {
-                string errorMsg = GetRowValidationMessage(k.RowHandle, o as ColumnView);
+                string errorMsg = GetRowValidationMessage(k.RowHandle, o as ColumnView) ?? k.ErrorText;
                 SetStatus(errorMsg, Color.Red);
-                k.ExceptionMode = DevExpress.XtraEditors.Controls.ExceptionMode.Ignore;
+                k.ExceptionMode = DevExpress.XtraEditors.Controls.ExceptionMode.NoAction;
             };
 
             gridView_ReasonsRecordTypes.ValidateRow += (s, e) =>
@@ -198,6 +198,7 @@ namespace BralaNex
                     if (msg != null)
                     {
                         e.Valid = false;
+                        e.ErrorText = msg;
                         SetStatus(msg, Color.Red, true);
                     }
                 }
@@ -218,8 +219,8 @@ namespace BralaNex
                 var parentRowHandle = gridView_ReasonsRecordTypes.FocusedRowHandle;
 
                 // Detail views are clones of the level template, so this comparison against the
-                // template view may never match a focused clone.
-                if (focusedView == null || focusedView != gridView_ReasonListing) return;
+                // master view, not the template, lets a focused clone through.
+                if (focusedView == null || focusedView == gridView_ReasonsRecordTypes) return;
 
                 if (focusedView.FocusedRowHandle < 0)
                 {
@@ -301,7 +302,21 @@ namespace BralaNex
         {
             gridView_ReasonListing.CloseEditor();
             gridView_ReasonsRecordTypes.CloseEditor();
-            await DataAccess.ProcessChangesAsync(_reasonList);
+            // A link refused as a duplicate keeps the user on its row; it is not stored either.
+            if (_reasonList.Any(r => r.RecordTypes?.GroupBy(x => x.RecordTypeId).Any(g => g.Count() > 1) == true))
+            {
+                SetStatus("Reason Type ID is already in used.", Color.Red, true);
+                return;
+            }
+            try
+            {
+                await DataAccess.ProcessChangesAsync(_reasonList);
+            }
+            catch (Exception ex)
+            {
+                ShowError("The reasons could not be saved: " + ex.Message, ex);
+                return;
+            }
             await PerformReset();
         }
 
@@ -333,7 +348,7 @@ namespace BralaNex
         /// Refuses deletion while the Reason still holds linked record types; the count is quoted
         /// so the user knows how many to remove first.
         /// </summary>
-        private void gridView_ReasonsRecordTypes_RowDeleting(object sender, DevExpress.Data.RowDeletingEventArgs e)
+        private async void gridView_ReasonsRecordTypes_RowDeleting(object sender, DevExpress.Data.RowDeletingEventArgs e)
         {
             var row = e.Row as ReasonDataModel;
 
@@ -347,24 +362,48 @@ namespace BralaNex
             }
             else
             {
-                // The store delete is started without awaiting, so a failure there is not reported
-                // here and the row still leaves the grid.
+                // The row leaves the grid only after the awaited store delete; a delete that throws
+                // keeps it and says why.
+                e.Cancel = true;
                 row.IsDeleted = true;
-                DataAccess.ProcessChangesAsync(new List<ReasonDataModel> { row });
+                try
+                {
+                    await DataAccess.ProcessChangesAsync(new List<ReasonDataModel> { row });
+                }
+                catch (Exception ex)
+                {
+                    row.IsDeleted = false;
+                    ShowError("The reason could not be deleted: " + ex.Message, ex);
+                    return;
+                }
                 _reasonList?.Remove(row);
+                gridView_ReasonsRecordTypes.RefreshData();
             }
         }
 
-        private void gridView_ReasonListing_RowDeleting(object sender, DevExpress.Data.RowDeletingEventArgs e)
+        private async void gridView_ReasonListing_RowDeleting(object sender, DevExpress.Data.RowDeletingEventArgs e)
         {
             var row = e.Row as ReasonsRecordTypeDataModel;
 
             if (row != null)
             {
-                // The grid removes the row from its reason's list, which keeps the parent's delete
-                // guard and empty-detail check accurate once its last record type is gone.
+                // The row leaves its reason's list only after the awaited store delete, which keeps the
+                // parent's delete guard and empty-detail check accurate once its last record type is
+                // gone; a delete that throws keeps it and says why.
+                var reason = gridView_ReasonsRecordTypes.GetRow(gridView_ReasonsRecordTypes.FocusedRowHandle) as ReasonDataModel;
+                e.Cancel = true;
                 row.IsDeleted = true;
-                DataAccess.ProcessChangesAsync(new List<ReasonsRecordTypeDataModel> { row });
+                try
+                {
+                    await DataAccess.ProcessChangesAsync(new List<ReasonsRecordTypeDataModel> { row });
+                }
+                catch (Exception ex)
+                {
+                    row.IsDeleted = false;
+                    ShowError("The record type could not be deleted: " + ex.Message, ex);
+                    return;
+                }
+                reason?.RecordTypes?.Remove(row);
             }
             else
             {

@@ -134,7 +134,14 @@ namespace BralaNex
                     if (e.Valid)
                     {
                         model.IsModified = true;
-                        await DataAccess.ProcessChangesAsync(new[] { model });
+                        try
+                        {
+                            await DataAccess.ProcessChangesAsync(new[] { model });
+                        }
+                        catch (Exception ex)
+                        {
+                            ShowError("The site status could not be saved: " + ex.Message, ex);
+                        }
                     }
                 }
             };
@@ -188,13 +195,25 @@ namespace BralaNex
             }
         }
 
-        private void gridView__SiteStatuses_RowDeleting(object sender, DevExpress.Data.RowDeletingEventArgs e)
+        private async void gridView__SiteStatuses_RowDeleting(object sender, DevExpress.Data.RowDeletingEventArgs e)
         {
             var row = e.Row as SiteStatusDataModel;
-            // The store delete is not awaited, so the grid row goes regardless of whether the
-            // delete succeeds.
+            // The grid row goes only after the awaited store delete; a delete that throws keeps it
+            // and says why.
+            e.Cancel = true;
             row.IsDeleted = true;
-            DataAccess.ProcessChangesAsync(new[] { row });
+            try
+            {
+                await DataAccess.ProcessChangesAsync(new[] { row });
+            }
+            catch (Exception ex)
+            {
+                row.IsDeleted = false;
+                ShowError("The site status could not be deleted: " + ex.Message, ex);
+                return;
+            }
+            _siteStatusesList.Remove(row);
+            gridView_SiteStatuses.RefreshData();
         }
 
         #endregion
