@@ -352,10 +352,10 @@ namespace BralaNex
                     "Saving ...",
                     "Saving note information ...");
 
-                // A zero count is reported as a failure, so a batch where nothing needed saving
-                // also shows the error message. Stations are reloaded only after a successful
+                // A zero count is reported as a failure unless nothing was sent: a batch where nothing
+                // needed saving shows 0 saved. Stations are reloaded only after a successful
                 // save, so the next comparison sees the new records.
-                if (created > 0)
+                if (created > 0 || toProcess.Count == 0)
                 {
                     // This reload runs on the UI thread, unlike the parallel preload at start-up.
                     _existingStations = await DataAccess.GetAllStations(true);
