@@ -234,7 +234,7 @@ namespace BralaNex
                 Logger.Error(ex, "Error during station search");
                 // Error display is posted with BeginInvoke so the message box and label update run
                 // on the UI thread.
-                BeginInvoke(new Action(() =>
+                if (IsHandleCreated) BeginInvoke(new Action(() =>
                 {
                     lblSearchStatus.Text = "Error searching";
                     ShowError("Search failed", ex);
@@ -243,7 +243,7 @@ namespace BralaNex
             finally
             {
                 // Reset UI
-                BeginInvoke(new Action(() =>
+                if (IsHandleCreated) BeginInvoke(new Action(() =>
                 {
                     // The flag and controls are reset on every outcome, including cancellation.
                     // Without this the Search button would stay disabled.
