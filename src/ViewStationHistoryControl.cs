@@ -113,13 +113,13 @@ namespace BralaNex
 
         #region Data Operations
 
-        protected async Task LoadDataAsync()
+        protected async Task<bool> LoadDataAsync()
         {
             // The _isDataLoading flag drops a second load while one is in flight instead of
             // queuing it, so a search clicked mid-load does nothing. It is a plain bool, which
             // holds because every caller runs on the UI thread.
             if (DataAccess == null || _isDataLoading)
-                return;
+                return false;
 
             _isDataLoading = true;
 
@@ -128,6 +128,7 @@ namespace BralaNex
                 ShowLoadingIndicator();
 
                 await LoadHistoryAsync();
+                return true;
             }
             catch (OperationCanceledException)
             {
@@ -144,6 +145,7 @@ namespace BralaNex
                 _isDataLoading = false;
                 HideLoadingIndicator();
             }
+            return false;
         }
 
         private async Task LoadHistoryAsync()
@@ -213,7 +215,8 @@ namespace BralaNex
         {
             try
             {
-                await LoadDataAsync();
+                if (!await LoadDataAsync())
+                    return;
                 XtraMessageBox.Show("Data search completed successfully", "Search", MessageBoxButtons.OK, MessageBoxIcon.Information);
             }
             catch (Exception ex)
@@ -334,6 +337,11 @@ namespace BralaNex
                 dataRow = gridViewHistory.GetFocusedRow() as DataRowView;
             }
             catch 
+            {
+                XtraMessageBox.Show("No row selected.", "Copy Row Data", MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                return;
+            }
+            if (dataRow == null)
             {
                 XtraMessageBox.Show("No row selected.", "Copy Row Data", MessageBoxButtons.OK, MessageBoxIcon.Warning);
                 return;
