@@ -165,6 +165,9 @@ namespace BralaNex.Tests
 				var applied = form.ApplyImportedStationRowsAsync(read.Result.Parser);
 				Pump(() => applied.IsCompleted);
 				var rows = (BindingList<StationImportReviewRow>)review.DataSource;
+				// The file grid, bound before any file was read, shows the rows read.
+				var fileCells = Descendants(grids.Single(g => g.Name == "gridControl1")).OfType<DataGridView>().SelectMany(d => d.Rows.Cast<DataGridViewRow>()).Select(r => r.Cells[1].Value);
+				Assert.Equal(new object[] { "S1", "S2", "S3" }, fileCells.Where(v => v != null));
 				Assert.Equal(new[] { ImportedStationStatus.ExactDuplicate, ImportedStationStatus.NewStation, ImportedStationStatus.NewStation }, rows.Select(r => r.Status).ToArray());
 				Assert.All(rows, r => Assert.Equal((mine.Id, level.Id, group.Id, (Guid?)user.Id), (r.MineId, r.LevelId, r.GroupId, r.RecordedById)));
 

@@ -519,15 +519,17 @@ namespace DevExpress.XtraGrid.Views.Grid
             // The DataGridView remakes its rows after this handler: filter them once it is done.
             var grid = Grid;
             if (!string.IsNullOrEmpty(_activeFilterString) && grid != null && grid.IsHandleCreated) grid.BeginInvoke((Action)ApplyFilter);
-            if (Columns.Count == 0 && (e.ListChangedType == ListChangedType.Reset || e.ListChangedType == ListChangedType.PropertyDescriptorChanged))
+            if (e.ListChangedType == ListChangedType.Reset || e.ListChangedType == ListChangedType.PropertyDescriptorChanged)
             {
                 var properties = ItemProperties();
-                if (properties != null && properties.Count > 0)
+                // Columns made before the list had items get bound to their fields once it has them.
+                bool unbound = Columns.Any(c => c.GridViewColumn?.DataPropertyName == "" && properties?.Find(c.FieldName ?? "", false) != null);
+                if (properties != null && properties.Count > 0 && (Columns.Count == 0 || unbound))
                 {
                     _rebinding = true;
                     try
                     {
-                        PopulateColumns();
+                        if (Columns.Count == 0) PopulateColumns();
                         RebuildGridColumns();
                     }
                     finally { _rebinding = false; }
