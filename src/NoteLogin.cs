@@ -56,7 +56,7 @@ namespace BralaNex
 		/// <summary>
 		/// Async void event handler: an exception from LoginAsync is not caught here.
 		/// </summary>
-		private async void LoginButton_Click(object a, EventArgs b)
+		private async void LoginButton_Click(object sender, EventArgs e)
 		{
 			var email = this.loginEmailTextEdit.Text.Trim();
 			// Passwords are trimmed, so leading or trailing spaces are never part of the password,
@@ -78,7 +78,7 @@ namespace BralaNex
 			}
 		}
 
-		private async void RegisterButton_Click(object a, EventArgs b)
+		private async void RegisterButton_Click(object sender, EventArgs e)
 		{
 			var emailAddress = this.registerEmailTextEdit.Text.Trim();
 			var emailRegex = new Regex(@"^[^@\s]+@[^@\s]+\.[^@\s]+$");
@@ -156,12 +156,12 @@ namespace BralaNex
 		private string GetPasswordBreachMessage(string password)
 		{
 			var progressText = "Checking password";
-			var hIBPChecker = new Constants.HIBPChecker("VentsimNotes");
+			var hibpChecker = new Constants.HIBPChecker("VentsimNotes");
 
 			progressController.ShowProgress(progressText);
 			try
 			{
-				var response = hIBPChecker.CheckPasswordAsync(password, TimeSpan.FromSeconds(3));
+				var response = hibpChecker.CheckPasswordAsync(password, TimeSpan.FromSeconds(3));
 				var isBreached = response.Result;
 				if (isBreached)
 				{

@@ -151,7 +151,7 @@ namespace BralaNex
             lblInfo.Text = $"Restored {result.RecoveredRecordCount} station(s), {result.FailedCount} failed";
         }
 
-        private async void ButtonEdit_Click(object sender, EventArgs e)
+        private async void btnRefresh_Click(object sender, EventArgs e)
         {
             await LoadDataAsync();
         }
@@ -223,7 +223,7 @@ namespace BralaNex
             this.btnRefresh.Size = new Size(75, 23);
             this.btnRefresh.TabIndex = 2;
             this.btnRefresh.Text = "Refresh";
-            this.btnRefresh.Click += new EventHandler(this.ButtonEdit_Click);
+            this.btnRefresh.Click += new EventHandler(this.btnRefresh_Click);
             //
             // btnRecover
             //

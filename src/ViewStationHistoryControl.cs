@@ -202,10 +202,10 @@ namespace BralaNex
             if (record == null)
                 return;
 
-            var editMrr = new EditRecords(DataAccess, Lookups, record);
-            editMrr.Location = Cursor.Position;
+            var editRecordForm = new EditRecords(DataAccess, Lookups, record);
+            editRecordForm.Location = Cursor.Position;
             // The record has a row per measurement, so the list is loaded again once it is saved.
-            if (editMrr.ShowDialog(this) == DialogResult.OK)
+            if (editRecordForm.ShowDialog(this) == DialogResult.OK)
                 await LoadDataAsync();
         }
 

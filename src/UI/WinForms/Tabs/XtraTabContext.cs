@@ -90,7 +90,7 @@ namespace BralaNex.UI.WinForms.Tabs
 								// The brush is created once from the control's size at this moment
 								// and captured by the handler, so a later resize still paints with
 								// the original gradient bounds.
-								LinearGradientBrush? brushes = new LinearGradientBrush(control.ClientRectangle, scheme.FillColor0, scheme.FillColor1, scheme.GradientMode);
+								LinearGradientBrush? gradientBrush = new LinearGradientBrush(control.ClientRectangle, scheme.FillColor0, scheme.FillColor1, scheme.GradientMode);
 								// The handler and brush of an earlier call are removed and released,
 								// so applying a two-colour scheme again leaves one handler on the control.
 								if (gradientPainters.TryGetValue(control, out var previous))
@@ -104,10 +104,10 @@ namespace BralaNex.UI.WinForms.Tabs
 									// XtraTabControl; any other control type throws here when
 									// painted.
 									XtraTabControl xtraTabControl = (XtraTabControl)sender;
-									e.Graphics.FillRectangle(brushes, xtraTabControl.ClientRectangle);
+									e.Graphics.FillRectangle(gradientBrush, xtraTabControl.ClientRectangle);
 								};
 								control.Paint += paint;
-								gradientPainters[control] = (paint, brushes);
+								gradientPainters[control] = (paint, gradientBrush);
 								control.ForeColor = scheme.TextColor;
 							}
 						}
