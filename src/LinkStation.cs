@@ -101,7 +101,7 @@ namespace BralaNex
             }
             catch (Exception ex)
             {
-                var msg = $"Failed to load initial data for Link Station form.";
+                var msg = "Failed to load initial data for Link Station form.";
                 Logger.Error(ex, msg);
                 // Load failures are reported but do not close the dialog. The user can still
                 // search or press Refresh.
@@ -162,8 +162,7 @@ namespace BralaNex
             UseWaitCursor = true;
 
             // Debounced search
-            var searchTask = PerformSearchAsync();
-            _ = searchTask; // Fire and forget
+            _ = PerformSearchAsync(); // Fire and forget
         }
 
         private async Task PerformSearchAsync()
@@ -529,7 +528,7 @@ namespace BralaNex
             }
             catch (Exception ex)
             {
-                var message = $"Failed to refresh recovery list.";
+                var message = "Failed to refresh recovery list.";
                 Logger.Error(ex, message);
                 MessageBox.Show($"{message}\n\n{ex.Message}", "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
             }

@@ -98,7 +98,7 @@ namespace BralaNex
 
 			var passwordStrength = this.GetPasswordStrength(password);
 			// Registration only goes on at "Strong"; "Medium" is rejected as well.
-			if (passwordStrength.ToString() != "Strong")
+			if (passwordStrength != "Strong")
 			{
 				MessageBox.Show("Password is not strong enough. Please choose a stronger password.",
 					"Weak Password", MessageBoxButtons.OK, MessageBoxIcon.Warning);

@@ -285,7 +285,7 @@ namespace BralaNex
             DevExpress.XtraEditors.Controls.ButtonPressedEventHandler pressHandler,
             int buttonColumnWidth = 80)
         {
-            var colIsRecovered = (DevExpress.XtraGrid.Columns.GridColumn)gridView.Columns["Recover"];
+            var colIsRecovered = gridView.Columns["Recover"];
             if (colIsRecovered != null)
             {
                 colIsRecovered.ColumnEdit = new DevExpress.XtraEditors.Repository.RepositoryItemCheckEdit();
@@ -302,7 +302,7 @@ namespace BralaNex
             }
 
             var colRecover =
-                (GridColumn)gridView.Columns["btnRecover"];
+                gridView.Columns["btnRecover"];
             if (colRecover == null)
             {
                 return;
@@ -341,12 +341,11 @@ namespace BralaNex
             foreach (var name in importedNames)
             foreach (var lookup in lookupSource)
             {
-                var importedValue = name;
                 var lookupName = getName(lookup);
                 // The comparison is exact and case-sensitive, and the ID is compared through its
                 // ToString. For example, the name "12" matches an item whose Id is 12 or whose
                 // name is "12", and gives one entry per matching item.
-                if (importedValue == lookupName || importedValue == getId(lookup).ToString())
+                if (name == lookupName || name == getId(lookup).ToString())
                 {
                     allItems.Add(new ImportMappingSelection<TId>
                     {

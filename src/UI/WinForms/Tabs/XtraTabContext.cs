@@ -71,9 +71,8 @@ namespace BralaNex.UI.WinForms.Tabs
 				object value = property.GetValue(parent);
 				// Only properties whose value is a Control are visited, so controls reachable only
 				// through the Controls collection are not styled.
-				if (value is Control)
+				if (value is Control control)
 				{
-					Control control = (Control)value;
 					if (control.Tag is string)
 					{
 						// A tagged control is styled and not recursed into; untagged controls are
