@@ -152,7 +152,7 @@ namespace BralaNex
         {
             // Cancelling the previous source marks any earlier load as stale, so its result is
             // discarded at the IsCancellationRequested check and cannot overwrite newer data. The
-            // token is checked after the fetch but is not passed to GetHistoryReportPivot, so the
+            // token is checked after the fetch but is not passed to GetHistoryReport, so the
             // query itself always runs to completion.
             _cancellationTokenSource?.Cancel();
             _cancellationTokenSource = new CancellationTokenSource();
