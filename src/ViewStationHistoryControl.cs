@@ -152,7 +152,7 @@ namespace BralaNex
         {
             // Cancelling the previous source marks any earlier load as stale, so its result is
             // discarded at the IsCancellationRequested check and cannot overwrite newer data. The
-            // token is checked after the fetch but is not passed to GetHistoryReportPivot, so the
+            // token is checked after the fetch but is not passed to GetHistoryReport, so the
             // query itself always runs to completion.
             _cancellationTokenSource?.Cancel();
             _cancellationTokenSource = new CancellationTokenSource();
@@ -202,10 +202,10 @@ namespace BralaNex
             if (record == null)
                 return;
 
-            var editMrr = new EditRecords(DataAccess, Lookups, record);
-            editMrr.Location = Cursor.Position;
+            var editRecordForm = new EditRecords(DataAccess, Lookups, record);
+            editRecordForm.Location = Cursor.Position;
             // The record has a row per measurement, so the list is loaded again once it is saved.
-            if (editMrr.ShowDialog(this) == DialogResult.OK)
+            if (editRecordForm.ShowDialog(this) == DialogResult.OK)
                 await LoadDataAsync();
         }
 
