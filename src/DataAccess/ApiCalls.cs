@@ -119,7 +119,7 @@ public partial class ApiCalls
     /// <summary>
     /// Creates the HTTP client used for API requests
     /// </summary>
-    private HttpClient CreateS3HttpClient()
+    private HttpClient CreateHttpClient()
     {
         // A new client on every call. Each caller disposes it through its using declaration.
         return new HttpClient();
@@ -142,7 +142,7 @@ public partial class ApiCalls
                 password = password
             };
 
-            using HttpClient httpClient = CreateS3HttpClient();
+            using HttpClient httpClient = CreateHttpClient();
             var requestContent = new StringContent(JsonConvert.SerializeObject(loginData), Encoding.UTF8, "application/json");
             // Sends anonymously, with no bearer or software ID header. The credentials go only in
             // the JSON body.
@@ -185,7 +185,7 @@ public partial class ApiCalls
         await _refreshLock.WaitAsync();
         try
         {
-            using HttpClient httpClient = CreateS3HttpClient();
+            using HttpClient httpClient = CreateHttpClient();
             // Add Authorization header with refresh token
             httpClient.DefaultRequestHeaders.Add(
                 "Authorization",
@@ -244,7 +244,7 @@ public partial class ApiCalls
     {
         try
         {
-            using HttpClient httpClient = CreateS3HttpClient();
+            using HttpClient httpClient = CreateHttpClient();
             // Goes through SendRequestAsync, so an expired access token is refreshed before the
             // logout call.
             using var response = await SendRequestAsync(HttpMethod.Post, "/api/v1/user/logout").ConfigureAwait(false);
@@ -301,7 +301,7 @@ public partial class ApiCalls
         // Log request details
         _logger.Info($"API Request: {method} {endpoint}");
 
-        using HttpClient httpClient = CreateS3HttpClient();
+        using HttpClient httpClient = CreateHttpClient();
         // The endpoint is appended as is, so it must start with "/", as in "/api/v1/user/logout".
         HttpRequestMessage request = new HttpRequestMessage(method, $"{MyLocalDb.GetApiBaseLink()}{endpoint}");
         
@@ -358,7 +358,7 @@ public partial class ApiCalls
     /// </summary>
     public async Task<HttpResponseMessage> SendAnonRequestAsync(HttpMethod method, string endpoint, HttpContent? content = null)
     {
-        using HttpClient httpClient = CreateS3HttpClient();
+        using HttpClient httpClient = CreateHttpClient();
         HttpRequestMessage request = new HttpRequestMessage(method, $"{MyLocalDb.GetApiBaseLink()}{endpoint}");
         if (content != null)
             request.Content = content;
@@ -433,7 +433,7 @@ public partial class ApiCalls
     /// <returns>true if HTTP status is 200</returns>
 	public async Task<bool> CheckAPIHealth()
 	{
-		using HttpClient httpClient = CreateS3HttpClient();
+		using HttpClient httpClient = CreateHttpClient();
 		// Network errors are not caught here and reach the caller as exceptions rather than false.
 		var response = (await httpClient.GetAsync($"{MyLocalDb.GetApiBaseLink()}/api/v1/health").ConfigureAwait(false)).StatusCode;
 		return response == System.Net.HttpStatusCode.OK;
