@@ -44,10 +44,10 @@ public partial class ApiCalls
     /// <summary>
     /// Sets the base URL for API requests
     /// </summary>
-    /// <param name="BaseUrl">The base URL to set, Should include the protocol (e.g. http:// https://) (e.g. https://api.example.com)</param>
-    public void SetUrl(string BaseUrl)
+    /// <param name="baseUrl">The base URL to set, Should include the protocol (e.g. http:// https://) (e.g. https://api.example.com)</param>
+    public void SetUrl(string baseUrl)
     {
-        AppConfig.ApiURL = BaseUrl?.Trim().TrimEnd('/');
+        AppConfig.ApiURL = baseUrl?.Trim().TrimEnd('/');
     }
 
     public void InitializeTokens()

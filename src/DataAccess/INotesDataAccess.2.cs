@@ -82,7 +82,7 @@ namespace BralaNex.DataAccess
 		/// <summary>
 		/// Unlike the other lookup getters, this flag has no default, so every caller must pass it.
 		/// </summary>
-		Task<List<RespiratoryProtectionDataModel>> GetAllRespiratoryProtections(bool b);
+		Task<List<RespiratoryProtectionDataModel>> GetAllRespiratoryProtections(bool forceRefresh);
 
 		Task<DataTable> GetHistoryReport(HistoryReportFilterParams filters);
 
@@ -234,9 +234,9 @@ namespace BralaNex.DataAccess
 
 		void SetOfflineMode();
 
-		void SetUrl(string txtApiurlText);
+		void SetUrl(string baseUrl);
 
-		(int sectionRecordCount, int stationRecordCount) GetSyncRequiredCounts();
+		(int recordCount, int stationCount) GetSyncRequiredCounts();
 
 		/// <summary>
 		/// Both the keys and the values are strings, and the dictionary is read-only to callers.

@@ -49,9 +49,9 @@ namespace BralaNex.DataAccess
 			ResetOfflineCaches();
 		}
 
-		public void SetUrl(string txtApiurlText)
+		public void SetUrl(string baseUrl)
 		{
-			_api.SetUrl(txtApiurlText);
+			_api.SetUrl(baseUrl);
 			AppConfig.Save();
 		}
 

@@ -245,7 +245,7 @@ namespace BralaNex.DataAccess
 
 		public Task<List<UnitDataModel>> GetAllUnits(bool forceRefresh = false) => GetLookupAsync<UnitDataModel>(forceRefresh);
 
-		public Task<List<RespiratoryProtectionDataModel>> GetAllRespiratoryProtections(bool b) => GetLookupAsync<RespiratoryProtectionDataModel>(b);
+		public Task<List<RespiratoryProtectionDataModel>> GetAllRespiratoryProtections(bool forceRefresh) => GetLookupAsync<RespiratoryProtectionDataModel>(forceRefresh);
 
 		public async Task<StationDataModel> GetStation(int stationId) =>
 			(await GetAllStations(true)).FirstOrDefault(s => s.Id == stationId);

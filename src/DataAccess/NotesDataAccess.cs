@@ -645,7 +645,7 @@ namespace BralaNex.DataAccess {
 		/// <summary>
 		/// How many records and how many stations wait to be sent to the server.
 		/// </summary>
-		public (int sectionRecordCount, int stationRecordCount) GetSyncRequiredCounts() {
+		public (int recordCount, int stationCount) GetSyncRequiredCounts() {
 			lock (_dbLock)
 				return (Db.Table<RecordDataModel>().Count(r => r.RequiresSync || r.OfflineEntry),
 					Db.Table<StationDataModel>().Count(s => s.RequiresSync || s.OfflineEntry));
