@@ -210,7 +210,7 @@ public partial class ApiCalls
                 // The server may hand out a new refresh token on every refresh. Whichever token it
                 // returns replaces the old one in memory.
                 _refreshTokenExpires = GetTokenExpiry(newRefreshToken);
-                // The server hands out a new refresh token on each refresh; the kept one is replaced.
+                // The stored copy is replaced as well.
                 PersistRefreshToken();
 
                 return true;
@@ -435,7 +435,6 @@ public partial class ApiCalls
 	{
 		using HttpClient httpClient = CreateHttpClient();
 		// Network errors are not caught here and reach the caller as exceptions rather than false.
-		var response = (await httpClient.GetAsync($"{MyLocalDb.GetApiBaseLink()}/api/v1/health").ConfigureAwait(false)).StatusCode;
-		return response == System.Net.HttpStatusCode.OK;
+		return (await httpClient.GetAsync($"{MyLocalDb.GetApiBaseLink()}/api/v1/health").ConfigureAwait(false)).StatusCode == System.Net.HttpStatusCode.OK;
 	}
 }

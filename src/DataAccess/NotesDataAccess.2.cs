@@ -20,11 +20,11 @@ namespace BralaNex.DataAccess
             {
                 // The DTO is wrapped so the body is {"Context": {...}}; the service is expected to
                 // read the request under that key.
-                var context_json = new { Context = request };
+                var wrappedRequest = new { Context = request };
                 // Trimming the trailing slash keeps the joined URL from having a double slash when
                 // the setting ends with '/'.
                 var url = MyLocalDb.GetApiBaseLink().Trim().TrimEnd('/') + "/api/auth/reset-password";
-                var context = new StringContent(JsonConvert.SerializeObject(context_json), Encoding.UTF8, "application/json");
+                var context = new StringContent(JsonConvert.SerializeObject(wrappedRequest), Encoding.UTF8, "application/json");
 
                 using (HttpClient client = new HttpClient())
                 {
@@ -55,9 +55,9 @@ namespace BralaNex.DataAccess
         {
             try
             {
-                var context_json = new { Context = request };
+                var wrappedRequest = new { Context = request };
                 var url = MyLocalDb.GetApiBaseLink().Trim().TrimEnd('/') + "/api/auth/change-my-password";
-                var context = new StringContent(JsonConvert.SerializeObject(context_json), Encoding.UTF8, "application/json");
+                var context = new StringContent(JsonConvert.SerializeObject(wrappedRequest), Encoding.UTF8, "application/json");
 
                 using (HttpClient client = new HttpClient())
                 {

@@ -325,8 +325,7 @@ namespace BralaNex.DataAccess {
 						await ServerDatabaseHelper.InsertAsync(row);
 					else
 						await ServerDatabaseHelper.UpdateAsync(row);
-					bool deleted = row.IsDeleted;
-					if (deleted)
+					if (row.IsDeleted)
 						await ServerDatabaseHelper.DeleteAsync(row);
 					object newKey = ServerDatabaseHelper.KeyOf(row);
 					lock (_dbLock)
