@@ -244,7 +244,6 @@ public partial class ApiCalls
     {
         try
         {
-            using HttpClient httpClient = CreateHttpClient();
             // Goes through SendRequestAsync, so an expired access token is refreshed before the
             // logout call.
             using var response = await SendRequestAsync(HttpMethod.Post, "/api/v1/user/logout").ConfigureAwait(false);
