@@ -325,8 +325,7 @@ namespace BralaNex.DataAccess {
 						await ServerDatabaseHelper.InsertAsync(row);
 					else
 						await ServerDatabaseHelper.UpdateAsync(row);
-					bool deleted = row.IsDeleted;
-					if (deleted)
+					if (row.IsDeleted)
 						await ServerDatabaseHelper.DeleteAsync(row);
 					object newKey = ServerDatabaseHelper.KeyOf(row);
 					lock (_dbLock)
@@ -645,7 +644,7 @@ namespace BralaNex.DataAccess {
 		/// <summary>
 		/// How many records and how many stations wait to be sent to the server.
 		/// </summary>
-		public (int sectionRecordCount, int stationRecordCount) GetSyncRequiredCounts() {
+		public (int recordCount, int stationCount) GetSyncRequiredCounts() {
 			lock (_dbLock)
 				return (Db.Table<RecordDataModel>().Count(r => r.RequiresSync || r.OfflineEntry),
 					Db.Table<StationDataModel>().Count(s => s.RequiresSync || s.OfflineEntry));
