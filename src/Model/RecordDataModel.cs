@@ -30,10 +30,6 @@ namespace BralaNex.Model
 
     public Guid RecordedById { get; set; }
 
-    private static DateTime? PassThroughDate(DateTime? date)
-    {
-      return date;
-    }
     public DateTime? RecordDate { get; set; }
 
     public int? ReasonId { get; set; }
@@ -116,28 +112,28 @@ namespace BralaNex.Model
           }
         // Same routing as the record types above, applied to the velocity measurements.
         if (VelocityMeasurements is object)
-          foreach (var srt in VelocityMeasurements.Where(x => x.CollectionState == ObjectState.Added || x.CollectionState == ObjectState.Deleted || x.CollectionState == ObjectState.Modified))
+          foreach (var measurement in VelocityMeasurements.Where(x => x.CollectionState == ObjectState.Added || x.CollectionState == ObjectState.Deleted || x.CollectionState == ObjectState.Modified))
           {
-            srt.RecordId = Id;
+            measurement.RecordId = Id;
             if (db is object)
             {
-              if (srt.CollectionState == ObjectState.Added)
-                LocalDatabaseHelper.Insert(srt, db);
+              if (measurement.CollectionState == ObjectState.Added)
+                LocalDatabaseHelper.Insert(measurement, db);
               else if
-                  (srt.CollectionState == ObjectState.Modified)
-                LocalDatabaseHelper.Update(srt, db);
-              else LocalDatabaseHelper.Delete(srt, db);
+                  (measurement.CollectionState == ObjectState.Modified)
+                LocalDatabaseHelper.Update(measurement, db);
+              else LocalDatabaseHelper.Delete(measurement, db);
 
             }
             else
             {
-              if (srt.CollectionState == ObjectState.Added)
-                ServerDatabaseHelper.Insert(srt);
+              if (measurement.CollectionState == ObjectState.Added)
+                ServerDatabaseHelper.Insert(measurement);
               else if
-                  (srt.CollectionState == ObjectState.Modified)
-                ServerDatabaseHelper.Update(srt);
+                  (measurement.CollectionState == ObjectState.Modified)
+                ServerDatabaseHelper.Update(measurement);
               else
-                ServerDatabaseHelper.Delete(srt);
+                ServerDatabaseHelper.Delete(measurement);
 
             }
           }
