@@ -9,7 +9,7 @@ using BralaNex.Resources.Classes;
 namespace BralaNex.Model
 {
     /// <summary>
-    /// This model holds table elements list for Tems
+    /// A record type with its unit, as stored in the RecordTypeWithUnit table
     /// </summary>/
 
     [Serializable]
@@ -99,8 +99,8 @@ namespace BralaNex.Model
             MaxRange = dto.maxRange;
             // Only the exact lowercase string "true" sets the flag; "True", "1", null or a missing
             // field all store false, so a server sending another spelling silently clears it.
-            Favourite = dto.favourite == "true" ? true : false;
-            History = dto.history == "true" ? true : false;
+            Favourite = dto.favourite == "true";
+            History = dto.history == "true";
             Unit = dto.unit;
             // The addition and multiplication values here are plain doubles, so a missing field
             // becomes 0 rather than null; a multiplier of 0 would turn every converted value into
@@ -115,7 +115,7 @@ namespace BralaNex.Model
     }
 
     /// <summary>
-    /// This model holds table elements list for Tems
+    /// A respiratory protection option, as stored in the RespiratoryProtection table
     /// </summary>/
 
     [Serializable]
@@ -166,7 +166,7 @@ namespace BralaNex.Model
             Name = dto.name;
             // Only the exact lowercase string "true" marks the option active; any other text,
             // including null, stores false.
-            IsActive = dto.active == "true" ? true : false;
+            IsActive = dto.active == "true";
             // Reading .Value throws when the payload has no Id, after Name and IsActive have
             // already been changed.
             Id = dto.Id.Value;
@@ -174,7 +174,7 @@ namespace BralaNex.Model
     }
 
     /// <summary>
-    /// This model holds table elements list for Tems
+    /// A unit with its custom conversion, as stored in the Units table
     /// </summary>/
 
     [Serializable]
@@ -258,7 +258,7 @@ namespace BralaNex.Model
     }
 
     /// <summary>
-    /// This model holds table elements list for Tems
+    /// A record type, as stored in the RecordTypes table
     /// </summary>/
 
     [Serializable]
@@ -354,11 +354,11 @@ namespace BralaNex.Model
             MaxRange = dto.maxRange;
             // Only lowercase "true" counts; any other spelling or a missing value stores false,
             // overriding the true default the property starts with.
-            Favourite = dto.favourite == "true" ? true : false;
-            History = dto.history == "true" ? true : false;
+            Favourite = dto.favourite == "true";
+            History = dto.history == "true";
             // Unlike the other flags, UseCustomUnit is nullable, yet this mapping always stores
             // true or false, so a refresh from the server never leaves it null.
-            UseCustomUnit = dto.useCustomUnit == "true" ? true : false;
+            UseCustomUnit = dto.useCustomUnit == "true";
             // UnitId is taken as a plain int, so a missing unit id arrives as 0 instead of
             // failing, and the record then points at no existing unit row.
             UnitId = dto.unitId;
