@@ -334,7 +334,7 @@ namespace BralaNex.Model
         {
             // A null list means the corrections were never loaded; returning here keeps stored
             // rows from being deleted.
-            if (InstrumentCorrections is null) return;   // ← skip if null
+            if (InstrumentCorrections is null) return;
 
             // All stored corrections for this instrument are removed first, so rows dropped from
             // the list disappear and the list fully replaces the table contents.

@@ -115,11 +115,9 @@ public abstract class TrackChangeProperties : ITracksStateChange, INotifyPropert
   {
     // The cache is keyed by the runtime type, so each derived model gets its own property map even
     // though this method lives on the base class.
-    var key = GetType();
-
     // GetOrAdd may run the factory more than once under contention, but only one dictionary is
     // kept per type, so the factory must stay free of side effects.
-    return TypePropertyCache.GetOrAdd(key, type =>
+    return TypePropertyCache.GetOrAdd(GetType(), type =>
       {
           // Indexers and read-only properties are excluded because they cannot be read or restored
           // by name; ModifiedFields is excluded so the tracking set never tracks itself.
@@ -153,8 +151,7 @@ public abstract class TrackChangeProperties : ITracksStateChange, INotifyPropert
     IsModified = false;
 
     originalValues = new Dictionary<string, object>();
-    var cachedProps = GetCachedPropertyInfos();
-    foreach (var prop in cachedProps.Values)
+    foreach (var prop in GetCachedPropertyInfos().Values)
     {
       // Value types get their default, such as 0, false or Guid.Empty, and reference types get
       // null, so GetOriginalValue returns a default rather than the loaded value.
