@@ -38,7 +38,7 @@ namespace BralaNex
 
         public override string ToString()
         {
-            return $"{DisplayValue}";
+            return DisplayValue;
         }
 
         public bool IsActive { get; set; }
@@ -83,7 +83,7 @@ namespace BralaNex
 
             // Assigned straight from the JSON value, so a value that cannot convert to bool throws
             // at runtime.
-            this.DateSpecific = (dynamicObject.DateSpecific);
+            this.DateSpecific = dynamicObject.DateSpecific;
             // Throws if Note is missing, since ToString is called on null.
             this.Note = dynamicObject.Note.ToString();
         }

@@ -50,7 +50,7 @@ namespace BralaNex
 
         public override string ToString()
         {
-            return $"{IdString}";
+            return IdString;
         }
 
         /// <summary>
