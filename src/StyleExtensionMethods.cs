@@ -32,7 +32,7 @@ public static class StyleExtensionMethods
     public static void ApplyFormStyling(this Control control)
     {
         control.Font = new Font(DefaultFontName, control.Font.Size, control.Font.Style);
-        control.ApplyFormattingRecursives();
+        control.ApplyFormattingRecursive();
     }
 
     /// <summary>
@@ -59,7 +59,7 @@ public static class StyleExtensionMethods
         }
     }
 
-    public static void ApplyFormattingRecursives(this Control parent)
+    public static void ApplyFormattingRecursive(this Control parent)
     {
         foreach (Control control in parent.Controls)
         {
@@ -78,7 +78,7 @@ public static class StyleExtensionMethods
                     baseControl.ApplyVentsimStyle();
                     break;
             }
-            control.ApplyFormattingRecursives();
+            control.ApplyFormattingRecursive();
         }
     }
 
