@@ -603,7 +603,7 @@ public static class NoteImportProcessor
 
         string headerNameNormalised = NormaliseColumnName(headerName);
 
-        return BralaNex.Utils.RecordTypeImportMap.Columns.FirstOrDefault(mapping =>
+        return RecordTypeImportMap.Columns.FirstOrDefault(mapping =>
                 string.Equals(
                     NormaliseColumnName(mapping.HeaderKey),
                     headerNameNormalised,
@@ -1003,12 +1003,12 @@ public static class NoteImportProcessor
     /// message shows the name as passed.
     /// </summary>
     [MethodImpl(MethodImplOptions.NoInlining)]
-    private static void RequireColumn(Dictionary<string, int> headerIndex, string normalisedColumnName)
+    private static void RequireColumn(Dictionary<string, int> headerIndex, string columnName)
     {
-        if (!headerIndex.ContainsKey(NormaliseColumnName(normalisedColumnName)))
+        if (!headerIndex.ContainsKey(NormaliseColumnName(columnName)))
         {
             throw new InvalidOperationException(
-                $"The 'Detail' sheet does not contain required column '{normalisedColumnName}'.");
+                $"The 'Detail' sheet does not contain required column '{columnName}'.");
         }
     }
 
@@ -1020,11 +1020,11 @@ public static class NoteImportProcessor
     private static string GetOptionalMappedString(
         IRow row,
         Dictionary<string, int> headerIndex,
-        string normalisedColumnName)
+        string columnName)
     {
         int cellIndex;
 
-        if (!headerIndex.TryGetValue(NormaliseColumnName(normalisedColumnName), out cellIndex))
+        if (!headerIndex.TryGetValue(NormaliseColumnName(columnName), out cellIndex))
         {
             return null;
         }
@@ -1045,11 +1045,11 @@ public static class NoteImportProcessor
     private static double? GetOptionalMappedDouble(
         IRow row,
         Dictionary<string, int> headerIndex,
-        string normalisedColumnName)
+        string columnName)
     {
         int cellIndex;
 
-        if (!headerIndex.TryGetValue(NormaliseColumnName(normalisedColumnName), out cellIndex))
+        if (!headerIndex.TryGetValue(NormaliseColumnName(columnName), out cellIndex))
         {
             return null;
         }
@@ -1079,9 +1079,9 @@ public static class NoteImportProcessor
     private static int? GetOptionalMappedInt(
         IRow row,
         Dictionary<string, int> headerIndex,
-        string normalisedColumnName)
+        string columnName)
     {
-        double? value = GetOptionalMappedDouble(row, headerIndex, normalisedColumnName);
+        double? value = GetOptionalMappedDouble(row, headerIndex, columnName);
 
         if (!value.HasValue)
         {
@@ -1100,11 +1100,11 @@ public static class NoteImportProcessor
     private static DateTime? GetOptionalMappedDateTime(
         IRow row,
         Dictionary<string, int> headerIndex,
-        string normalisedColumnName)
+        string columnName)
     {
         int cellIndex;
 
-        if (!headerIndex.TryGetValue(NormaliseColumnName(normalisedColumnName), out cellIndex))
+        if (!headerIndex.TryGetValue(NormaliseColumnName(columnName), out cellIndex))
         {
             return null;
         }
