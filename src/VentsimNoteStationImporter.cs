@@ -30,7 +30,7 @@ namespace BralaNex
         private List<GroupDataModel> _groups;
         private List<UserDataModel> _users;
         private List<StationDataModel> _existingStations;
-        private List<ImportedStationRow> _mappedRows;
+        private List<ImportedStationRow> _importedRows;
         private readonly BindingList<ImportMappingSelection<int>> _mineMappings = new BindingList<ImportMappingSelection<int>>();
         private readonly BindingList<ImportMappingSelection<Guid>> _levelMappings = new BindingList<ImportMappingSelection<Guid>>();
         private readonly BindingList<ImportMappingSelection<Guid>> _groupMappings = new BindingList<ImportMappingSelection<Guid>>();
@@ -250,7 +250,7 @@ namespace BralaNex
                         $"Reading {fileNames.Length} station import file{(fileNames.Length == 1 ? "" : "s")}...");
 
                     // When the chosen files yield no rows, the current list is left unchanged.
-                    if (appendedResult.Parser.ImportedRows.Count == 0)
+                    if (appendedResult.LoadResult.ImportedRows.Count == 0)
                         return;
 
                     if (hadFiles)
@@ -269,7 +269,7 @@ namespace BralaNex
                             ClearParsedRowsAndUi();
                     }
 
-                    await ShowProgressAsync(ApplyImportedStationRowsAsync(appendedResult.Parser), "Analyzing", "Comparing imported stations with existing data");
+                    await ShowProgressAsync(ApplyImportedStationRowsAsync(appendedResult.LoadResult), "Analyzing", "Comparing imported stations with existing data");
                     if (_mappedReviewRows.Count > 0)
                         xtraTabControl1.SelectedTabPage = uiDuplicateGroupPage;
                 }
@@ -325,7 +325,7 @@ namespace BralaNex
 
         private async void ProcessButton_Click(object sender, EventArgs e)
         {
-            if (_mappedRows == null || _mappedRows.Count == 0)
+            if (_importedRows == null || _importedRows.Count == 0)
             {
                 MessageBox.Show(this, "Import a station file before processing.", "Station Processing", MessageBoxButtons.OK, MessageBoxIcon.Information);
                 return;
@@ -489,7 +489,7 @@ namespace BralaNex
 
         private async void SaveButton_Click(object sender, EventArgs e)
         {
-            if (_mappedRows == null || _mappedRows.Count == 0)
+            if (_importedRows == null || _importedRows.Count == 0)
             {
                 MessageBox.Show(this, "Import a station file before saving.", "Station Import", MessageBoxButtons.OK, MessageBoxIcon.Information);
                 return;
@@ -540,13 +540,13 @@ namespace BralaNex
         /// </summary>
         private async Task RefreshGridAsync()
         {
-            if (_mappedRows == null || _mappedRows.Count == 0)
+            if (_importedRows == null || _importedRows.Count == 0)
             {
                 RefreshReviewGridFromCurrentPending();
                 return;
             }
 
-            _mappedReviewRows = ApplyCurrentMappings(_mappedRows);
+            _mappedReviewRows = ApplyCurrentMappings(_importedRows);
             _reviewSummary = DeduplicateMappedRows(_mappedReviewRows, _existingStations);
             SetMappedReviewSummary(_reviewSummary);
 
@@ -560,7 +560,7 @@ namespace BralaNex
         private void ClearImportedStations()
         {
             BindingSource.Clear();
-            _mappedRows = new List<ImportedStationRow>();
+            _importedRows = new List<ImportedStationRow>();
             ClearParsedRowsAndUi();
         }
 
@@ -724,7 +724,7 @@ namespace BralaNex
 
             // Index 2 is the third tab page. Entering it with unmapped values runs the mapping
             // handler instead of arming the selection event.
-            if (xtraTabControl1.SelectedTabPageIndex == 2 && HasNullMapping())
+            if (xtraTabControl1.SelectedTabPageIndex == 2 && HasUnmappedNames())
                 HandleMapValues();
             else
                 tabPageSelectionEventActive = true;
@@ -740,8 +740,8 @@ namespace BralaNex
             {
                 try
                 {
-                    if (xtraTabControl1.SelectedTabPageIndex == 2 && HasNullMapping()) HandleMapValues();
-                    if (xtraTabControl1.SelectedTabPageIndex == 3 && HasNullChanges()) HandleChangeValues();
+                    if (xtraTabControl1.SelectedTabPageIndex == 2 && HasUnmappedNames()) HandleMapValues();
+                    if (xtraTabControl1.SelectedTabPageIndex == 3 && HasUndecidedRows()) HandleChangeValues();
 
                     // A full reload runs only when the last tab is selected.
                     if (xtraTabControl1.TabPages.Count == xtraTabControl1.SelectedTabPageIndex + 1)
@@ -894,11 +894,11 @@ namespace BralaNex
         /// </summary>
         private void SetAllWarningAppearance()
         {
-            tabPageMapping.AppearanceHeader.BackColor = HasNullMapping() ? LightBlue : Color.Empty;
-            uiDuplicateGroupPage.AppearanceHeader.BackColor = HasNullChanges() ? LightBlue : Color.Empty;
-            if (!HasNullMapping())
+            tabPageMapping.AppearanceHeader.BackColor = HasUnmappedNames() ? LightBlue : Color.Empty;
+            uiDuplicateGroupPage.AppearanceHeader.BackColor = HasUndecidedRows() ? LightBlue : Color.Empty;
+            if (!HasUnmappedNames())
                 DisplayImporterWarning("mapping", "");
-            if (!HasNullChanges())
+            if (!HasUndecidedRows())
                 DisplayImporterWarning("changes", "");
         }
 
@@ -915,12 +915,12 @@ namespace BralaNex
         /// <summary>
         /// Reads every chosen file into one list of rows; nothing is applied to the form yet.
         /// </summary>
-        internal async Task<(NoteImportProcessor.StationImportFileLoadResult Parser, int AppendedRowCount)> OpenAndAppendStationFilesAsync(string[] fileNames)
+        internal async Task<(NoteImportProcessor.StationImportFileLoadResult LoadResult, int AppendedRowCount)> OpenAndAppendStationFilesAsync(string[] fileNames)
         {
-            var parser = new NoteImportProcessor.StationImportFileLoadResult();
+            var loadResult = new NoteImportProcessor.StationImportFileLoadResult();
             foreach (var fileName in fileNames)
-                parser.ImportedRows.AddRange((await Task.Run(() => NoteImportProcessor.ReadStationImportFile(fileName))).ImportedRows);
-            return (parser, parser.ImportedRows.Count);
+                loadResult.ImportedRows.AddRange((await Task.Run(() => NoteImportProcessor.ReadStationImportFile(fileName))).ImportedRows);
+            return (loadResult, loadResult.ImportedRows.Count);
         }
 
         /// <summary>
@@ -928,15 +928,15 @@ namespace BralaNex
         /// the stored item of the same name when there is one) and compares them with the stored
         /// stations.
         /// </summary>
-        internal async Task ApplyImportedStationRowsAsync(NoteImportProcessor.StationImportFileLoadResult parser)
+        internal async Task ApplyImportedStationRowsAsync(NoteImportProcessor.StationImportFileLoadResult loadResult)
         {
-            _mappedRows = (_mappedRows ?? new List<ImportedStationRow>()).Concat(parser.ImportedRows).ToList();
-            BindingSource.DataSource = _mappedRows;
+            _importedRows = (_importedRows ?? new List<ImportedStationRow>()).Concat(loadResult.ImportedRows).ToList();
+            BindingSource.DataSource = _importedRows;
 
-            AddMappings(_mineMappings, NoteImportProcessor.GetUniqueMineNames(_mappedRows), _mines, x => x.Id, x => x.Name);
-            AddMappings(_levelMappings, NoteImportProcessor.GetUniqueLevelNames(_mappedRows), _levels, x => x.Id, x => x.Name);
-            AddMappings(_groupMappings, NoteImportProcessor.GetUniqueGroupNames(_mappedRows), _groups, x => x.Id, x => x.Name);
-            AddMappings(_userMappings, NoteImportProcessor.GetUniqueRecordedByNames(_mappedRows), _users, x => x.Id, x => x.Name);
+            AddMappings(_mineMappings, NoteImportProcessor.GetUniqueMineNames(_importedRows), _mines, x => x.Id, x => x.Name);
+            AddMappings(_levelMappings, NoteImportProcessor.GetUniqueLevelNames(_importedRows), _levels, x => x.Id, x => x.Name);
+            AddMappings(_groupMappings, NoteImportProcessor.GetUniqueGroupNames(_importedRows), _groups, x => x.Id, x => x.Name);
+            AddMappings(_userMappings, NoteImportProcessor.GetUniqueRecordedByNames(_importedRows), _users, x => x.Id, x => x.Name);
 
             await RefreshGridAsync();
             EnableTabPageSelectionEvents();
@@ -962,8 +962,8 @@ namespace BralaNex
         /// </summary>
         private void ClearParsedRowsAndUi()
         {
-            _mappedRows = new List<ImportedStationRow>();
-            BindingSource.DataSource = _mappedRows;
+            _importedRows = new List<ImportedStationRow>();
+            BindingSource.DataSource = _importedRows;
             _mineMappings.Clear();
             _levelMappings.Clear();
             _groupMappings.Clear();
@@ -1018,7 +1018,7 @@ namespace BralaNex
             foreach (var view in new[] { reviewGridView, gridView2, gridView3, gridView4, gridView6 })
                 view.CloseEditor();
             var previous = _reviewRows.ToList();
-            _mappedReviewRows = ApplyCurrentMappings(_mappedRows);
+            _mappedReviewRows = ApplyCurrentMappings(_importedRows);
             _reviewSummary = DeduplicateMappedRows(_mappedReviewRows, _existingStations);
             SetMappedReviewSummary(_reviewSummary);
             for (int i = 0; i < previous.Count && i < _reviewRows.Count; i++)
@@ -1113,7 +1113,7 @@ namespace BralaNex
             return (value ?? string.Empty).Trim();
         }
 
-        private bool HasNullMapping()
+        private bool HasUnmappedNames()
         {
             return _mineMappings.Cast<IImportMappingSelection>().Concat(_levelMappings).Concat(_groupMappings).Concat(_userMappings)
                 .Any(x => x.Status == ImportMappingStatus.Unmapped);
@@ -1124,7 +1124,7 @@ namespace BralaNex
             DisplayImporterWarning("mapping", "Some imported names are not mapped yet: choose the stored item for each, then Accept on the Review tab.");
         }
 
-        private bool HasNullChanges()
+        private bool HasUndecidedRows()
         {
             return _reviewRows.Any(x => x.Action == ImportReviewAction.Undecided);
         }

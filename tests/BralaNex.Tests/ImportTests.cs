@@ -162,7 +162,7 @@ namespace BralaNex.Tests
 
 				var read = form.OpenAndAppendStationFilesAsync(new[] { _xlsx });
 				Pump(() => read.IsCompleted);
-				var applied = form.ApplyImportedStationRowsAsync(read.Result.Parser);
+				var applied = form.ApplyImportedStationRowsAsync(read.Result.LoadResult);
 				Pump(() => applied.IsCompleted);
 				var rows = (BindingList<StationImportReviewRow>)review.DataSource;
 				// The file grid, bound before any file was read, shows the rows read.
