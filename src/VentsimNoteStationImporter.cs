@@ -150,7 +150,7 @@ namespace BralaNex
                 catch (Exception ex)
                 {
                     Logger.Error(ex);
-                    DevExpress.XtraEditors.XtraMessageBox.Show(this, ex.Message, "Unable to Load Station Import", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                    XtraMessageBox.Show(this, ex.Message, "Unable to Load Station Import", MessageBoxButtons.OK, MessageBoxIcon.Error);
                 }
                 finally
                 {
@@ -345,9 +345,7 @@ namespace BralaNex
                     ? GetReviewModelsForSelectedActions()
                     : GetModelsForProcessing(_reviewRows);
 
-                var created = 0;
-
-                created = await ShowProgressAsync(
+                var created = await ShowProgressAsync(
                     SaveStationsAsync(toProcess),
                     "Saving ...",
                     "Saving note information ...");
@@ -364,7 +362,7 @@ namespace BralaNex
                 }
                 else
                 {
-                    MessageBox.Show(this, $"Error saving station records, please review logs or try again", "Station Processing", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                    MessageBox.Show(this, "Error saving station records, please review logs or try again", "Station Processing", MessageBoxButtons.OK, MessageBoxIcon.Error);
                 }
             }
             catch (Exception ex)
@@ -459,8 +457,7 @@ namespace BralaNex
             control.DataSource = bindingList;
             control.ForceInitialize();
             control.RepositoryItems.Add(editor);
-            var gridColumn = view.Columns[valueMember];
-            gridColumn.ColumnEdit = editor;
+            view.Columns[valueMember].ColumnEdit = editor;
             view.Columns[displayMember].OptionsColumn.AllowEdit = false;
 
             view.OptionsBehavior.Editable = true;
@@ -753,7 +750,7 @@ namespace BralaNex
                 }
                 catch (Exception ex)
                 {
-                    MessageBox.Show(this, $"{ex.Message}");
+                    MessageBox.Show(this, ex.Message);
                 }
                 finally
                 {
