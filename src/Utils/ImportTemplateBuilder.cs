@@ -79,10 +79,10 @@ namespace BralaNex.Utils
             }
         }
 
-        private static void AddCell(string disp, string style, IRow headerRow, ref int column, ICellStyle headerStyle, IRow descRow, ICellStyle descStyle)
+        private static void AddCell(string header, string description, IRow headerRow, ref int column, ICellStyle headerStyle, IRow descRow, ICellStyle descStyle)
         {
             var cell = headerRow.CreateCell(column);
-            cell.SetCellValue(disp);
+            cell.SetCellValue(header);
             cell.CellStyle = headerStyle;
             // The sheets the readers take ("Detail") have no description row: row 1 is data there.
             if (descRow == null)
@@ -91,14 +91,14 @@ namespace BralaNex.Utils
                 return;
             }
             cell = descRow.CreateCell(column);
-            cell.SetCellValue(style);
+            cell.SetCellValue(description);
             cell.CellStyle = descStyle;
             column++;
         }
 
         private static void AddStationImportTab(XSSFWorkbook workbook)
         {
-            var sheet = workbook.CreateSheet($"Detail");
+            var sheet = workbook.CreateSheet("Detail");
             var headerRow = sheet.CreateRow(0);
             IRow descRow = null;
             var column = 0;
@@ -125,7 +125,7 @@ namespace BralaNex.Utils
 
         private static void AddRecordsImportTab(XSSFWorkbook workbook, IEnumerable<RecordTypeWithUnitDataModel> recordTypes)
         {
-            var sheet = workbook.CreateSheet($"Detail");
+            var sheet = workbook.CreateSheet("Detail");
             var headerRow = sheet.CreateRow(0);
             IRow descRow = null;
             var column = 0;
