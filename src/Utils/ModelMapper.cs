@@ -647,9 +647,7 @@ namespace BralaNex.Utils
             var pY = Math.Pow(y, 2);
             var pZ = Math.Pow(z, 2);
 
-            double fAbs = Math.Sqrt((pX + pY + pZ));
-
-            return fAbs;
+            return Math.Sqrt(pX + pY + pZ);
         }
 
         /// <summary>

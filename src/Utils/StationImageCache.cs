@@ -105,8 +105,7 @@ namespace BralaNex.Utils
             // Returns null for blank names, and callers pass this on to File.Exists and
             // WriteAllBytes.
             if (string.IsNullOrWhiteSpace(imageFileName)) return null;
-            string imagePath = Path.Combine(CacheDir, imageFileName);
-            return imagePath;
+            return Path.Combine(CacheDir, imageFileName);
         }
 
         /// <summary>
@@ -126,7 +125,7 @@ namespace BralaNex.Utils
             // Try to read the manifest
             var manifest = await LoadManifestAsync();
 
-            // 3) Manifest says we already have this image (and it's offline-added or date matches)
+            // Manifest says we already have this image (and it's offline-added or date matches)
             var e = manifest.Stations.FirstOrDefault(x => x.StationId == stationId);
             // Only the first entry for a station is checked, so each station is expected to have
             // one photo.
@@ -155,7 +154,7 @@ namespace BralaNex.Utils
                 }
             }
 
-            // 4) We need to fetch from API because manifest is missing or date differs (offlineAdded is false)
+            // We need to fetch from API because manifest is missing or date differs (offlineAdded is false)
             if (fetchImageFromApi == null)
                 return null;
 
@@ -229,5 +228,4 @@ namespace BralaNex.Utils
             }
         }
     }
-    // --- END download and cache image for single station --- //
 }
