@@ -10,7 +10,7 @@ namespace BralaNex.Model
 {
     /// <summary>
     /// A record type with its unit, as stored in the RecordTypeWithUnit table
-    /// </summary>/
+    /// </summary>
 
     [Serializable]
 
@@ -32,7 +32,7 @@ namespace BralaNex.Model
         public override string IdString => $"RecordTypeWithUnit(Id={Id})";
 
         /// <summary>
-        /// This column holds the Name 
+        /// This column holds the short name 
         /// </summary>
         public string ShortName { get; set; }
 
@@ -116,7 +116,7 @@ namespace BralaNex.Model
 
     /// <summary>
     /// A respiratory protection option, as stored in the RespiratoryProtection table
-    /// </summary>/
+    /// </summary>
 
     [Serializable]
 
@@ -175,7 +175,7 @@ namespace BralaNex.Model
 
     /// <summary>
     /// A unit with its custom conversion, as stored in the Units table
-    /// </summary>/
+    /// </summary>
 
     [Serializable]
 
@@ -259,7 +259,7 @@ namespace BralaNex.Model
 
     /// <summary>
     /// A record type, as stored in the RecordTypes table
-    /// </summary>/
+    /// </summary>
 
     [Serializable]
 
