@@ -66,9 +66,9 @@ namespace BralaNex.EditForms
         {
             // Unlike EditUser, no validation rule is set in code here, so the checks come from the
             // rules the provider already holds.
-            bool hasben = dxValidationProvider.Validate();
+            bool isFormValid = dxValidationProvider.Validate();
 
-            if (!hasben)
+            if (!isFormValid)
                 return;
 
             await ChangePasswordAsync();

@@ -195,10 +195,10 @@ namespace BralaNex.EditForms
             var email = txtEmail.Text;
             var name = txtName.Text;
 
-            var user = await DataAccess.UserRegistration(new RegisterRequestDto { Firstname = username, LastName = name, Email = email, Password = password });
+            var registered = await DataAccess.UserRegistration(new RegisterRequestDto { Firstname = username, LastName = name, Email = email, Password = password });
 
             // A refused registration leaves the form open so the user can retry.
-            if (!user)
+            if (!registered)
             {
                 XtraMessageBox.Show("The user could not be registered. An account may already exist with this email.",
                    TITLE, System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Warning);

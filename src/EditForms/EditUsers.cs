@@ -318,8 +318,7 @@ namespace BralaNex.EditForms
         private async void btn_Log_Click(object sender, EventArgs e)
         {
             using EditUser newForm = new EditUser(DataAccess, Lookups);
-            System.Windows.Forms.DialogResult result;
-            result = newForm.ShowDialog();
+            var result = newForm.ShowDialog();
 
             if (result == DialogResult.OK)
             {

@@ -63,9 +63,9 @@ namespace BralaNex.EditForms
         private async void btnSubmit_Click(object sender, EventArgs e)
         {
             // Stops before calling the API when any validation rule on the form fails.
-            bool hasben = dxValidationProvider.Validate();
+            bool isFormValid = dxValidationProvider.Validate();
 
-            if (!hasben)
+            if (!isFormValid)
                 return;
 
             await RequestResetCode();

@@ -123,7 +123,7 @@ namespace BralaNex.EditForms
 
         #endregion
 
-        #region Utility Methodss
+        #region Utility Methods
         /// <summary>
         /// Applies the models' grid attributes (hidden, width, centred) to every grid on the form,
         /// and marks its changed cells, with their original values as tooltips (attached once per
