@@ -20,8 +20,8 @@ namespace BralaNex
         readonly List<RespiratoryProtectionDataModel> _items;
         readonly List<RespiratoryProtectionDataModel> _deletedItems = new List<RespiratoryProtectionDataModel>();
         private IContainer components;
-        private DevExpress.XtraGrid.GridControl resporatorProtectionGridControl;
-        private DevExpress.XtraGrid.Views.Grid.GridView respoatorDetailsGridView;
+        private DevExpress.XtraGrid.GridControl respiratorProtectionGridControl;
+        private DevExpress.XtraGrid.Views.Grid.GridView respiratorDetailsGridView;
         private SimpleButton OkBtn;
         private SimpleButton CancelBtn;
 
@@ -39,11 +39,11 @@ namespace BralaNex
         {
             InitializeComponent();
 
-            respoatorDetailsGridView.InitNewRow += RespiratoryDetailsGridView_InitNewRow;
+            respiratorDetailsGridView.InitNewRow += RespiratoryDetailsGridView_InitNewRow;
             // Ignore suppresses the grid's built-in error dialog for invalid rows; the row stays
             // focused until the validation helper accepts it.
-            respoatorDetailsGridView.InvalidRowException += delegate(object s, DevExpress.XtraGrid.Views.Base.InvalidRowExceptionEventArgs e) { e.ExceptionMode = ExceptionMode.Ignore; };
-            respoatorDetailsGridView.ValidateRow += (s, e) =>
+            respiratorDetailsGridView.InvalidRowException += delegate(object s, DevExpress.XtraGrid.Views.Base.InvalidRowExceptionEventArgs e) { e.ExceptionMode = ExceptionMode.Ignore; };
+            respiratorDetailsGridView.ValidateRow += (s, e) =>
             {
                 // Perform validation of row fields here.
                 var current = e.Row as RespiratoryProtectionDataModel;
@@ -52,12 +52,12 @@ namespace BralaNex
                 e.Valid = isValid;
             };
 
-            respoatorDetailsGridView.RowDeleting += RespiratoryDetailsGridView_RowDeleting;
-            respoatorDetailsGridView.KeyDown += RespiratoryDetailsGridView_KeyDown;
-            respoatorDetailsGridView.CellValueChanged += (s, e) =>
+            respiratorDetailsGridView.RowDeleting += RespiratoryDetailsGridView_RowDeleting;
+            respiratorDetailsGridView.KeyDown += RespiratoryDetailsGridView_KeyDown;
+            respiratorDetailsGridView.CellValueChanged += (s, e) =>
             {
                 // Loaded rows are not tracked by their properties; an edited row is marked for the save.
-                if (respoatorDetailsGridView.GetRow(e.RowHandle) is RespiratoryProtectionDataModel item)
+                if (respiratorDetailsGridView.GetRow(e.RowHandle) is RespiratoryProtectionDataModel item)
                     item.IsModified = true;
             };
         }
@@ -68,14 +68,14 @@ namespace BralaNex
             // Clearing before AddRange keeps repeated loads from duplicating records.
             _items.Clear();
             _deletedItems.Clear();
-            var usersNotes = await DataAccess.GetAllRespiratoryProtections(true);
-            _items.AddRange(usersNotes);
+            var protections = await DataAccess.GetAllRespiratoryProtections(true);
+            _items.AddRange(protections);
 
             // Setting DataSource to null first makes the grid rebind to the refilled _items list,
             // which is the same instance it was already bound to and would otherwise not be picked
             // up as a new source.
-            resporatorProtectionGridControl.DataSource = null;
-            resporatorProtectionGridControl.DataSource = _items;
+            respiratorProtectionGridControl.DataSource = null;
+            respiratorProtectionGridControl.DataSource = _items;
             SetFormatting();
         }
 
@@ -101,7 +101,7 @@ namespace BralaNex
 
         private void RespiratoryDetailsGridView_InitNewRow(object sender, DevExpress.XtraGrid.Views.Grid.InitNewRowEventArgs e)
         {
-            if (respoatorDetailsGridView.GetRow(e.RowHandle) is RespiratoryProtectionDataModel item)
+            if (respiratorDetailsGridView.GetRow(e.RowHandle) is RespiratoryProtectionDataModel item)
             {
                 // New rows are flagged as local before the user fills them in.
                 item.OfflineEntry = true;
@@ -144,43 +144,43 @@ namespace BralaNex
 
         private void InitializeComponent()
         {
-            resporatorProtectionGridControl = new DevExpress.XtraGrid.GridControl();
-            respoatorDetailsGridView = new DevExpress.XtraGrid.Views.Grid.GridView();
+            respiratorProtectionGridControl = new DevExpress.XtraGrid.GridControl();
+            respiratorDetailsGridView = new DevExpress.XtraGrid.Views.Grid.GridView();
             OkBtn = new SimpleButton();
             CancelBtn = new SimpleButton();
 
-            ((ISupportInitialize) resporatorProtectionGridControl).BeginInit();
-            ((ISupportInitialize) this.respoatorDetailsGridView).BeginInit();
+            ((ISupportInitialize) respiratorProtectionGridControl).BeginInit();
+            ((ISupportInitialize) this.respiratorDetailsGridView).BeginInit();
             this.SuspendLayout();
             // 
-            // resporatorProtectionGridControl
+            // respiratorProtectionGridControl
             // 
-            this.resporatorProtectionGridControl.Cursor = System.Windows.Forms.Cursors.Arrow;
-            this.resporatorProtectionGridControl.EmbeddedNavigator.Buttons.Append.Visible = false;
-            this.resporatorProtectionGridControl.EmbeddedNavigator.Buttons.CancelEdit.Visible = false;
-            this.resporatorProtectionGridControl.EmbeddedNavigator.Buttons.Edit.Visible = false;
-            this.resporatorProtectionGridControl.EmbeddedNavigator.Buttons.EndEdit.Visible = false;
-            this.resporatorProtectionGridControl.EmbeddedNavigator.Buttons.Remove.Visible = false;
-            this.resporatorProtectionGridControl.EmbeddedNavigator.Buttons.NextPage.Visible = false;
-            this.resporatorProtectionGridControl.EmbeddedNavigator.Buttons.PrevPage.Visible = false;
-            this.resporatorProtectionGridControl.Location = new System.Drawing.Point(-1, 2);
-            this.resporatorProtectionGridControl.MainView = this.respoatorDetailsGridView;
-            this.resporatorProtectionGridControl.Name = "resporatorProtectionGridControl";
-            this.resporatorProtectionGridControl.Size = new System.Drawing.Size(476, 146);
-            this.resporatorProtectionGridControl.TabIndex = 0;
-            this.resporatorProtectionGridControl.ViewCollection.AddRange(new DevExpress.XtraGrid.Views.Base.BaseView[] {
-            this.respoatorDetailsGridView});
+            this.respiratorProtectionGridControl.Cursor = System.Windows.Forms.Cursors.Arrow;
+            this.respiratorProtectionGridControl.EmbeddedNavigator.Buttons.Append.Visible = false;
+            this.respiratorProtectionGridControl.EmbeddedNavigator.Buttons.CancelEdit.Visible = false;
+            this.respiratorProtectionGridControl.EmbeddedNavigator.Buttons.Edit.Visible = false;
+            this.respiratorProtectionGridControl.EmbeddedNavigator.Buttons.EndEdit.Visible = false;
+            this.respiratorProtectionGridControl.EmbeddedNavigator.Buttons.Remove.Visible = false;
+            this.respiratorProtectionGridControl.EmbeddedNavigator.Buttons.NextPage.Visible = false;
+            this.respiratorProtectionGridControl.EmbeddedNavigator.Buttons.PrevPage.Visible = false;
+            this.respiratorProtectionGridControl.Location = new System.Drawing.Point(-1, 2);
+            this.respiratorProtectionGridControl.MainView = this.respiratorDetailsGridView;
+            this.respiratorProtectionGridControl.Name = "respiratorProtectionGridControl";
+            this.respiratorProtectionGridControl.Size = new System.Drawing.Size(476, 146);
+            this.respiratorProtectionGridControl.TabIndex = 0;
+            this.respiratorProtectionGridControl.ViewCollection.AddRange(new DevExpress.XtraGrid.Views.Base.BaseView[] {
+            this.respiratorDetailsGridView});
             // 
-            // respoatorDetailsGridView
+            // respiratorDetailsGridView
             // 
-            this.respoatorDetailsGridView.ColumnPanelRowHeight = 55;
-            this.respoatorDetailsGridView.GridControl = this.resporatorProtectionGridControl;
-            this.respoatorDetailsGridView.Name = "respoatorDetailsGridView";
-            this.respoatorDetailsGridView.OptionsView.ColumnAutoWidth = false;
-            this.respoatorDetailsGridView.OptionsView.ColumnHeaderAutoHeight = DevExpress.Utils.DefaultBoolean.True;
-            this.respoatorDetailsGridView.OptionsView.ShowAutoFilterRow = true;
-            this.respoatorDetailsGridView.OptionsView.ShowIndicator = false;
-            this.respoatorDetailsGridView.OptionsView.NewItemRowPosition = DevExpress.XtraGrid.Views.Grid.NewItemRowPosition.Bottom;
+            this.respiratorDetailsGridView.ColumnPanelRowHeight = 55;
+            this.respiratorDetailsGridView.GridControl = this.respiratorProtectionGridControl;
+            this.respiratorDetailsGridView.Name = "respiratorDetailsGridView";
+            this.respiratorDetailsGridView.OptionsView.ColumnAutoWidth = false;
+            this.respiratorDetailsGridView.OptionsView.ColumnHeaderAutoHeight = DevExpress.Utils.DefaultBoolean.True;
+            this.respiratorDetailsGridView.OptionsView.ShowAutoFilterRow = true;
+            this.respiratorDetailsGridView.OptionsView.ShowIndicator = false;
+            this.respiratorDetailsGridView.OptionsView.NewItemRowPosition = DevExpress.XtraGrid.Views.Grid.NewItemRowPosition.Bottom;
             // 
             // OkBtn
             // 
@@ -205,11 +205,11 @@ namespace BralaNex
             this.ClientSize = new System.Drawing.Size(474, 177);
             this.Controls.Add(CancelBtn);
             this.Controls.Add(OkBtn);
-            this.Controls.Add(this.resporatorProtectionGridControl);
+            this.Controls.Add(this.respiratorProtectionGridControl);
             this.Name = "EditRespiratoryProtections";
             this.Text = "Respirator Details";
-            ((ISupportInitialize) resporatorProtectionGridControl).EndInit();
-            ((ISupportInitialize) this.respoatorDetailsGridView).EndInit();
+            ((ISupportInitialize) respiratorProtectionGridControl).EndInit();
+            ((ISupportInitialize) this.respiratorDetailsGridView).EndInit();
             this.ResumeLayout(false);
         }
 
@@ -219,9 +219,9 @@ namespace BralaNex
             // Delete only acts on a focused data row (handle >= 0, so not the auto-filter or
             // new-item row) and not while a cell editor is open, where Delete must edit the cell
             // text.
-            if (e.KeyCode == Keys.Delete && respoatorDetailsGridView.FocusedRowHandle >= 0 && !respoatorDetailsGridView.IsEditing)
+            if (e.KeyCode == Keys.Delete && respiratorDetailsGridView.FocusedRowHandle >= 0 && !respiratorDetailsGridView.IsEditing)
             {
-                respoatorDetailsGridView.DeleteSelectedRows();
+                respiratorDetailsGridView.DeleteSelectedRows();
                 e.Handled = true;
             }
         }

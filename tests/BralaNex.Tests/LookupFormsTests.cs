@@ -144,7 +144,7 @@ namespace BralaNex.Tests
 		public void RespiratoryProtectionsAreListedAndAnAddAndADeletionAreStoredOnOk()
 		{
 			Store(new RespiratoryProtectionDataModel { Name = "Half mask" });
-			var view = Open<EditRespiratoryProtections>("respoatorDetailsGridView", 1);
+			var view = Open<EditRespiratoryProtections>("respiratorDetailsGridView", 1);
 
 			view.AddNewRow();
 			view.SetRowCellValue(1, "Name", "Full face");
