@@ -146,20 +146,20 @@ namespace BralaNex
                 }
             };
 
-            gridView_SiteStatuses.RowDeleting += gridView__SiteStatuses_RowDeleting;
+            gridView_SiteStatuses.RowDeleting += gridView_SiteStatuses_RowDeleting;
         }
 
         #endregion
 
         #region Event Handlers
 
-        private void gridView__SiteStatuses_InitNewRow(object sender, InitNewRowEventArgs e)
+        private void gridView_SiteStatuses_InitNewRow(object sender, InitNewRowEventArgs e)
         {
             // Columns are found by name string; if Id or Status is not a column these lookups
             // return null and the next line throws.
-            var acc = gridView_SiteStatuses.Columns["Id"];
+            var idColumn = gridView_SiteStatuses.Columns["Id"];
             // Id is locked and the column widened each time a new row starts.
-            acc.OptionsColumn.AllowEdit = false;
+            idColumn.OptionsColumn.AllowEdit = false;
             var siteStatusCol = gridView_SiteStatuses.Columns["Status"];
             siteStatusCol.Width = 500;
 
@@ -195,7 +195,7 @@ namespace BralaNex
             }
         }
 
-        private async void gridView__SiteStatuses_RowDeleting(object sender, DevExpress.Data.RowDeletingEventArgs e)
+        private async void gridView_SiteStatuses_RowDeleting(object sender, DevExpress.Data.RowDeletingEventArgs e)
         {
             var row = e.Row as SiteStatusDataModel;
             // The grid row goes only after the awaited store delete; a delete that throws keeps it
@@ -256,7 +256,7 @@ namespace BralaNex
             this.gridView_SiteStatuses.Name = "gridView_SiteStatuses";
             this.gridView_SiteStatuses.OptionsView.NewItemRowPosition = NewItemRowPosition.Bottom;
             this.gridView_SiteStatuses.OptionsView.ShowGroupPanel = false;
-            this.gridView_SiteStatuses.InitNewRow += new InitNewRowEventHandler(this.gridView__SiteStatuses_InitNewRow);
+            this.gridView_SiteStatuses.InitNewRow += new InitNewRowEventHandler(this.gridView_SiteStatuses_InitNewRow);
             this.gridView_SiteStatuses.KeyDown += new KeyEventHandler(this.gridView_SiteStatuses_KeyDown);
             //
             // siteStatusesResetButton
