@@ -133,7 +133,7 @@ namespace BralaNex
             this.gridControl1 = new DevExpress.XtraGrid.GridControl();
             this.gridView1 = new DevExpress.XtraGrid.Views.Grid.GridView();
             this.CancelItemBtn = new DevExpress.XtraEditors.SimpleButton();
-            this.OkItemBtn = new DevExpress.XtraEditors.SimpleButton();
+            this.DeleteItemBtn = new DevExpress.XtraEditors.SimpleButton();
             ((System.ComponentModel.ISupportInitialize)(this.gridControl1)).BeginInit();
             ((System.ComponentModel.ISupportInitialize)(this.gridView1)).BeginInit();
             ((System.ComponentModel.ISupportInitialize)(this.navCountSpin.Properties)).BeginInit();
@@ -167,14 +167,14 @@ namespace BralaNex
             this.CancelItemBtn.Text = "Close";
             this.CancelItemBtn.Click += new System.EventHandler(this.CancelItemBtn_Click);
             // 
-            // OkItemBtn
+            // DeleteItemBtn
             // 
-            this.OkItemBtn.Location = new System.Drawing.Point(318, 388);
-            this.OkItemBtn.Name = "OkItemBtn";
-            this.OkItemBtn.Size = new System.Drawing.Size(129, 28);
-            this.OkItemBtn.TabIndex = 11;
-            this.OkItemBtn.Text = "Delete Selected Item";
-            this.OkItemBtn.Click += new System.EventHandler(this.DeleteItemBtn_Click);
+            this.DeleteItemBtn.Location = new System.Drawing.Point(318, 388);
+            this.DeleteItemBtn.Name = "DeleteItemBtn";
+            this.DeleteItemBtn.Size = new System.Drawing.Size(129, 28);
+            this.DeleteItemBtn.TabIndex = 11;
+            this.DeleteItemBtn.Text = "Delete Selected Item";
+            this.DeleteItemBtn.Click += new System.EventHandler(this.DeleteItemBtn_Click);
             // 
             // navCountSpin
             // 
@@ -182,18 +182,18 @@ namespace BralaNex
             // 
             // EditUnits
             // 
-            this.AcceptButton = this.OkItemBtn;
+            this.AcceptButton = this.DeleteItemBtn;
             this.AutoScaleDimensions = new System.Drawing.SizeF(7F, 15F);
             this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
             this.CancelButton = this.CancelItemBtn;
             this.ClientSize = new System.Drawing.Size(603, 428);
             this.Controls.Add(this.CancelItemBtn);
-            this.Controls.Add(this.OkItemBtn);
+            this.Controls.Add(this.DeleteItemBtn);
             this.Controls.Add(this.gridControl1);
             this.Name = "EditUnits";
             this.Text = "Edit Units";
             this.Controls.SetChildIndex(this.gridControl1, 0);
-            this.Controls.SetChildIndex(this.OkItemBtn, 0);
+            this.Controls.SetChildIndex(this.DeleteItemBtn, 0);
             this.Controls.SetChildIndex(this.CancelItemBtn, 0);
             ((System.ComponentModel.ISupportInitialize)(this.gridControl1)).EndInit();
             ((System.ComponentModel.ISupportInitialize)(this.gridView1)).EndInit();
@@ -208,6 +208,6 @@ namespace BralaNex
         private DevExpress.XtraGrid.GridControl gridControl1;
         private DevExpress.XtraGrid.Views.Grid.GridView gridView1;
         private SimpleButton CancelItemBtn;
-        private SimpleButton OkItemBtn;
+        private SimpleButton DeleteItemBtn;
     }
 }

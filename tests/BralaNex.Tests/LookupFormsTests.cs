@@ -84,7 +84,7 @@ namespace BralaNex.Tests
 			var edited = (UnitDataModel)view.GetRow(0);
 			view.SetRowCellValue(0, "CustomUnit", "ft/min");
 			Focus(view, 1);
-			Click("OkItemBtn", "The item has been deleted.");
+			Click("DeleteItemBtn", "The item has been deleted.");
 
 			var unit = Stored(d => d.GetAllUnits()).Single();
 			Assert.Equal((edited.Name, "ft/min"), (unit.Name, unit.CustomUnit));
