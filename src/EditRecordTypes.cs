@@ -16,7 +16,7 @@ using MessageBox = DevExpress.XtraEditors.XtraMessageBox;
 namespace BralaNex
 {
     /// <summary>
-    /// Window for editing record types in a grid, with a category lookup, deletion of the focused
+    /// Window for editing record types in a grid, with a unit lookup, deletion of the focused
     /// row and saving all rows at once.
     /// </summary>
     public class EditRecordTypes : VentsimNotesForm
@@ -44,7 +44,7 @@ namespace BralaNex
 
             // The unit lookup is loaded before binding so it is ready to attach once the grid has
             // built its columns.
-            var categories = await Lookups.GetUnitsLookupEditor();
+            var unitLookup = await Lookups.GetUnitsLookupEditor();
 
             // A BindingList is used so that removing a row notifies the grid, and so that the save
             // handler can cast the data source back to this type.
@@ -52,10 +52,10 @@ namespace BralaNex
             gridControl1.DataSource = data;
             SetFormatting();
 
-            var categoryColumn = gridView1.Columns.ColumnByFieldName("UnitId");
+            var unitColumn = gridView1.Columns.ColumnByFieldName("UnitId");
             // When no UnitId column exists, the lookup is not attached and the raw id is shown.
-            if (categoryColumn != null)
-                categoryColumn.ColumnEdit = categories;
+            if (unitColumn != null)
+                unitColumn.ColumnEdit = unitLookup;
         }
 
         /// <summary>
@@ -132,15 +132,14 @@ namespace BralaNex
             this.Close();
         }
 
-        private async void OkItemBtn_Click(object sender, EventArgs e)
+        private async void SaveItemBtn_Click(object sender, EventArgs e)
         {
             try
             {
 
-                var item = gridControl1.DataSource;
                 // The whole bound list is sent, edited or not; the cast fails if the data source
                 // was never loaded, and that error reaches the catch below.
-                await DataAccess.ProcessChangesAsync((BindingList<Model.RecordTypeDataModel>)item);
+                await DataAccess.ProcessChangesAsync((BindingList<Model.RecordTypeDataModel>)gridControl1.DataSource);
 
                 MessageBox.Show("Settings saved succesfully.");
 
@@ -208,7 +207,7 @@ namespace BralaNex
             this.SaveItemBtn.Size = new System.Drawing.Size(88, 28);
             this.SaveItemBtn.TabIndex = 13;
             this.SaveItemBtn.Text = "Update";
-            this.SaveItemBtn.Click += new System.EventHandler(this.OkItemBtn_Click);
+            this.SaveItemBtn.Click += new System.EventHandler(this.SaveItemBtn_Click);
             // 
             // CancelItemBtn
             // 
