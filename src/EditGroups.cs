@@ -75,13 +75,13 @@ namespace BralaNex
             _deletedGroups.Clear();
             _gridControl.DataSource = dataSource;
             SetFormatting();
-            var groupIdColumn = (GridColumn)_gridView.Columns["ManagerId"];
+            var managerIdColumn = _gridView.Columns["ManagerId"];
 
             // The lookup shows the manager's name instead of the raw ManagerId
-            var groupRepo = await Lookups.GetManagersLookupEditor();
-            groupIdColumn.ColumnEdit = groupRepo;
-            groupRepo.ImmediatePopup = true;
-            groupRepo.BestFitWidth = 0;
+            var managerLookup = await Lookups.GetManagersLookupEditor();
+            managerIdColumn.ColumnEdit = managerLookup;
+            managerLookup.ImmediatePopup = true;
+            managerLookup.BestFitWidth = 0;
             _gridView.RefreshEditor(true);
         }
 
