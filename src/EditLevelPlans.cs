@@ -235,7 +235,7 @@ public class EditLevelPlans : VentsimNotesForm
             newRow.Comment = "New Level";
             newRow.CreatedAt = DateTime.UtcNow;
             newRow.UpdatedAt = DateTime.UtcNow;
-            ((DevExpress.XtraGrid.Views.Grid.GridView)levelPlansGrid.MainView).OptionsBehavior.EditingMode = DevExpress.XtraGrid.Views.Grid.GridEditingMode.Inplace;
+            levelPlansView.OptionsBehavior.EditingMode = DevExpress.XtraGrid.Views.Grid.GridEditingMode.Inplace;
         }
     }
 
@@ -266,18 +266,17 @@ public class EditLevelPlans : VentsimNotesForm
 
     private void AddRowButton_Pressed(object sender, DevExpress.XtraEditors.Controls.ButtonPressedEventArgs e)
     {
-        ((DevExpress.XtraGrid.Views.Grid.GridView)levelPlansGrid.MainView).AddNewRow();
+        levelPlansView.AddNewRow();
     }
 
     private void DeleteButton_Click(object sender, EventArgs e)
     {
-        ((DevExpress.XtraGrid.Views.Grid.GridView)levelPlansGrid.MainView).DeleteSelectedRows();
+        levelPlansView.DeleteSelectedRows();
 
         // Trigger update when row is deleted - force refresh to show delete state
-        var gridView = (DevExpress.XtraGrid.Views.Grid.GridView)levelPlansGrid.MainView;
         // The grid does not see the flag change on its own, so it is refreshed to show the flagged
         // rows.
-        gridView.RefreshData();
+        levelPlansView.RefreshData();
     }
 
     /// <summary>
@@ -306,13 +305,13 @@ public class EditLevelPlans : VentsimNotesForm
                 // Process and insert the polygons into MapObjectVertex and MapObjectPoly tables
                 byte[] polygonData = await ProcessPolygons.ConvertSingleFeatureStringToRawBytesFormat(featuresJsonString);
 
-                    if (polygonData != null)
+                if (polygonData != null)
                 {
                     // Save the data to the database
-                    var existingrecords = await DataAccess.GetLevelPolygonsByIdAsync(record.Id, record.WorkspaceId);
+                    var existingRecord = await DataAccess.GetLevelPolygonsByIdAsync(record.Id, record.WorkspaceId);
                     // Null means no shapes exist yet for this plan in this workspace, so a new
                     // record is posted.
-                    if (existingrecords == null)
+                    if (existingRecord == null)
                     {
                         await DataAccess.PostLevelPolygonAsync(new LevelPolygonDataModel()
                         {
@@ -334,11 +333,11 @@ public class EditLevelPlans : VentsimNotesForm
                         {
                             // The existing record keeps its id and creation fields; only the data
                             // and modified fields change.
-                            existingrecords.PolygonRawData = polygonData;
-                            existingrecords.ModifiedBy = Environment.UserName;
-                            existingrecords.ModifiedUtc = DateTime.UtcNow;
+                            existingRecord.PolygonRawData = polygonData;
+                            existingRecord.ModifiedBy = Environment.UserName;
+                            existingRecord.ModifiedUtc = DateTime.UtcNow;
 
-                            await DataAccess.PostLevelPolygonAsync(existingrecords);
+                            await DataAccess.PostLevelPolygonAsync(existingRecord);
                             SetStatus("Shapes overwritten successfully from level plan.");
                         }
                     }
