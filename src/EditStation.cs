@@ -38,9 +38,9 @@ namespace BralaNex
         private DevExpress.XtraLayout.LayoutControlGroup Root;
         private DevExpress.XtraEditors.TextEdit stationTextEdit;
         private DevExpress.XtraEditors.SpinEdit locationEastingSpinEdit;
-        private DevExpress.XtraEditors.MemoEdit EMemoEdit;
-        private DevExpress.XtraEditors.CheckEdit showInfoCheckEdit;
-        private DevExpress.XtraEditors.CheckEdit showGraphicsCheckEdit;
+        private DevExpress.XtraEditors.MemoEdit descriptionMemoEdit;
+        private DevExpress.XtraEditors.CheckEdit temporaryCheckEdit;
+        private DevExpress.XtraEditors.CheckEdit archivedCheckEdit;
         private DevExpress.XtraEditors.SpinEdit xViewingOffSpinEdit;
         private DevExpress.XtraEditors.SpinEdit yViewingOffSpinEdit;
         private DevExpress.XtraEditors.SpinEdit bearingSpinEdit;
@@ -54,10 +54,10 @@ namespace BralaNex
         private DevExpress.XtraEditors.TextEdit text1TextEdit;
         private DevExpress.XtraEditors.TextEdit photoPathTextEdit;
         private DevExpress.XtraEditors.TextEdit textEdit1;
-        private DevExpress.XtraEditors.LookUpEdit categoryLookupEdit;
-        private DevExpress.XtraEditors.LookUpEdit typeLookupEdit;
-        private DevExpress.XtraEditors.LookUpEdit projectIdLookupEdit;
-        private DevExpress.XtraEditors.LookUpEdit databaseNameLookupEdit;
+        private DevExpress.XtraEditors.LookUpEdit mineLookupEdit;
+        private DevExpress.XtraEditors.LookUpEdit groupLookupEdit;
+        private DevExpress.XtraEditors.LookUpEdit levelLookupEdit;
+        private DevExpress.XtraEditors.LookUpEdit areaUnitLookupEdit;
         private DevExpress.XtraEditors.LookUpEdit caseNameLookupEdit;
         private DevExpress.XtraLayout.LayoutControlItem layoutControlItem1;
         private DevExpress.XtraLayout.LayoutControlItem layoutControlItem4;
@@ -161,13 +161,13 @@ namespace BralaNex
         protected override async Task LoadDataAsync()
         {
             // The lists the lookups choose from come first, so the bound ids show as names.
-            await Lookups.PrepareLookup(DataAccess.GetAllMines, categoryLookupEdit, "Id", "Name");
-            await Lookups.PrepareLookup(DataAccess.GetAllGroups, typeLookupEdit, "Id", "Name");
-            await Lookups.PrepareLookup(DataAccess.GetAllLevels, projectIdLookupEdit, "Id", "Name");
+            await Lookups.PrepareLookup(DataAccess.GetAllMines, mineLookupEdit, "Id", "Name");
+            await Lookups.PrepareLookup(DataAccess.GetAllGroups, groupLookupEdit, "Id", "Name");
+            await Lookups.PrepareLookup(DataAccess.GetAllLevels, levelLookupEdit, "Id", "Name");
             var areaUnits = await Lookups.GetAreaUnitLookupEditor();
-            databaseNameLookupEdit.Properties.ValueMember = areaUnits.ValueMember;
-            databaseNameLookupEdit.Properties.DisplayMember = areaUnits.DisplayMember;
-            databaseNameLookupEdit.Properties.DataSource = areaUnits.DataSource;
+            areaUnitLookupEdit.Properties.ValueMember = areaUnits.ValueMember;
+            areaUnitLookupEdit.Properties.DisplayMember = areaUnits.DisplayMember;
+            areaUnitLookupEdit.Properties.DataSource = areaUnits.DataSource;
 
             // With no existing entity the form opens blank, bound to the new station.
             // Fields are bound before the photo work starts, so the text and lookup values
@@ -200,17 +200,17 @@ namespace BralaNex
                     : Convert.ChangeType(e.Value, Nullable.GetUnderlyingType(e.DesiredType) ?? e.DesiredType);
             }
             Bind(stationTextEdit, nameof(StationDataModel.StationName));
-            Bind(categoryLookupEdit, nameof(StationDataModel.MineId));
-            Bind(typeLookupEdit, nameof(StationDataModel.GroupId));
-            Bind(projectIdLookupEdit, nameof(StationDataModel.LevelId));
+            Bind(mineLookupEdit, nameof(StationDataModel.MineId));
+            Bind(groupLookupEdit, nameof(StationDataModel.GroupId));
+            Bind(levelLookupEdit, nameof(StationDataModel.LevelId));
             Bind(spinEdit1, nameof(StationDataModel.Area));
-            Bind(databaseNameLookupEdit, nameof(StationDataModel.AreaUnit));
+            Bind(areaUnitLookupEdit, nameof(StationDataModel.AreaUnit));
             Bind(locationEastingSpinEdit, nameof(StationDataModel.X));
             Bind(locationNorthingSpinEdit, nameof(StationDataModel.Y));
             Bind(zSpinEdit, nameof(StationDataModel.Z));
-            Bind(showInfoCheckEdit, nameof(StationDataModel.Temporary));
-            Bind(showGraphicsCheckEdit, nameof(StationDataModel.Archived));
-            Bind(EMemoEdit, nameof(StationDataModel.Description));
+            Bind(temporaryCheckEdit, nameof(StationDataModel.Temporary));
+            Bind(archivedCheckEdit, nameof(StationDataModel.Archived));
+            Bind(descriptionMemoEdit, nameof(StationDataModel.Description));
             bearingControl1.AddBinding(BindingSource, nameof(StationDataModel.HorizontalBearing));
             photoPathTextEdit.Text = station.ImageUrl;
         }
@@ -285,17 +285,17 @@ namespace BralaNex
             this.components = new System.ComponentModel.Container();
             this.layoutControl1 = new DevExpress.XtraLayout.LayoutControl();
             this.stationTextEdit = new DevExpress.XtraEditors.TextEdit();
-            this.categoryLookupEdit = new DevExpress.XtraEditors.LookUpEdit();
-            this.typeLookupEdit = new DevExpress.XtraEditors.LookUpEdit();
-            this.projectIdLookupEdit = new DevExpress.XtraEditors.LookUpEdit();
+            this.mineLookupEdit = new DevExpress.XtraEditors.LookUpEdit();
+            this.groupLookupEdit = new DevExpress.XtraEditors.LookUpEdit();
+            this.levelLookupEdit = new DevExpress.XtraEditors.LookUpEdit();
             this.spinEdit1 = new DevExpress.XtraEditors.SpinEdit();
-            this.databaseNameLookupEdit = new DevExpress.XtraEditors.LookUpEdit();
+            this.areaUnitLookupEdit = new DevExpress.XtraEditors.LookUpEdit();
             this.locationEastingSpinEdit = new DevExpress.XtraEditors.SpinEdit();
             this.locationNorthingSpinEdit = new DevExpress.XtraEditors.SpinEdit();
             this.zSpinEdit = new DevExpress.XtraEditors.SpinEdit();
-            this.showInfoCheckEdit = new DevExpress.XtraEditors.CheckEdit();
-            this.showGraphicsCheckEdit = new DevExpress.XtraEditors.CheckEdit();
-            this.EMemoEdit = new DevExpress.XtraEditors.MemoEdit();
+            this.temporaryCheckEdit = new DevExpress.XtraEditors.CheckEdit();
+            this.archivedCheckEdit = new DevExpress.XtraEditors.CheckEdit();
+            this.descriptionMemoEdit = new DevExpress.XtraEditors.MemoEdit();
             this.bearingControl1 = new Controls.BearingControl();
             this.imagePictureEdit = new DevExpress.XtraEditors.PictureEdit();
             this.photoPathTextEdit = new DevExpress.XtraEditors.TextEdit();
@@ -314,19 +314,19 @@ namespace BralaNex
                 ("Easting (X)", 155), ("Northing (Y)", 183), ("Elevation (Z)", 211), ("Description", 267) })
                 this.layoutControl1.Controls.Add(new DevExpress.XtraEditors.LabelControl { Text = caption, Location = new Point(12, top) });
             this.stationTextEdit.SetBounds(110, 12, 210, 20);
-            this.categoryLookupEdit.SetBounds(110, 40, 210, 20);
-            this.typeLookupEdit.SetBounds(110, 68, 210, 20);
-            this.projectIdLookupEdit.SetBounds(110, 96, 210, 20);
+            this.mineLookupEdit.SetBounds(110, 40, 210, 20);
+            this.groupLookupEdit.SetBounds(110, 68, 210, 20);
+            this.levelLookupEdit.SetBounds(110, 96, 210, 20);
             this.spinEdit1.SetBounds(110, 124, 90, 20);
-            this.databaseNameLookupEdit.SetBounds(206, 124, 114, 20);
+            this.areaUnitLookupEdit.SetBounds(206, 124, 114, 20);
             this.locationEastingSpinEdit.SetBounds(110, 152, 210, 20);
             this.locationNorthingSpinEdit.SetBounds(110, 180, 210, 20);
             this.zSpinEdit.SetBounds(110, 208, 210, 20);
-            this.showInfoCheckEdit.Properties.Caption = "Temporary";
-            this.showInfoCheckEdit.SetBounds(110, 236, 100, 20);
-            this.showGraphicsCheckEdit.Properties.Caption = "Archived";
-            this.showGraphicsCheckEdit.SetBounds(216, 236, 100, 20);
-            this.EMemoEdit.SetBounds(110, 264, 210, 60);
+            this.temporaryCheckEdit.Properties.Caption = "Temporary";
+            this.temporaryCheckEdit.SetBounds(110, 236, 100, 20);
+            this.archivedCheckEdit.Properties.Caption = "Archived";
+            this.archivedCheckEdit.SetBounds(216, 236, 100, 20);
+            this.descriptionMemoEdit.SetBounds(110, 264, 210, 60);
             this.bearingControl1.Location = new Point(400, 8);
             this.bearingControl1.Name = "bearingControl1";
             this.bearingControl1.TabIndex = 1;
@@ -344,9 +344,9 @@ namespace BralaNex
             this.cancelButton.SetBounds(526, 382, 84, 24);
             this.cancelButton.Click += new System.EventHandler(this.CancelButton_Click);
             this.layoutControl1.Controls.AddRange(new System.Windows.Forms.Control[] {
-                this.stationTextEdit, this.categoryLookupEdit, this.typeLookupEdit, this.projectIdLookupEdit, this.spinEdit1,
-                this.databaseNameLookupEdit, this.locationEastingSpinEdit, this.locationNorthingSpinEdit, this.zSpinEdit,
-                this.showInfoCheckEdit, this.showGraphicsCheckEdit, this.EMemoEdit, this.bearingControl1,
+                this.stationTextEdit, this.mineLookupEdit, this.groupLookupEdit, this.levelLookupEdit, this.spinEdit1,
+                this.areaUnitLookupEdit, this.locationEastingSpinEdit, this.locationNorthingSpinEdit, this.zSpinEdit,
+                this.temporaryCheckEdit, this.archivedCheckEdit, this.descriptionMemoEdit, this.bearingControl1,
                 this.imagePictureEdit, this.photoPathTextEdit, this.browseImageButton, this.saveButton, this.cancelButton });
             // 
             // EditStation

@@ -54,7 +54,7 @@ namespace BralaNex.Tests
 			var form = Open(new EditStation(_data, _lookups), f => Field<TextBox>(f, "stationTextEdit").DataBindings.Count > 0);
 			Field<TextBox>(form, "stationTextEdit").Text = "North Vent";
 			Field<NumericUpDown>(form, "spinEdit1").Value = 12;
-			Field<DevExpress.XtraEditors.LookUpEdit>(form, "databaseNameLookupEdit").EditValue = "METRE SQUARE";
+			Field<DevExpress.XtraEditors.LookUpEdit>(form, "areaUnitLookupEdit").EditValue = "METRE SQUARE";
 			Field<Controls.BearingControl>(form, "bearingControl1").radioButtonE.PerformClick();
 			// Checked before saving, so that a field the form failed to set fails here, not in a message box.
 			var bound = (StationDataModel)Field<BindingSource>(form, "BindingSource").Current;
