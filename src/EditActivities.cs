@@ -12,7 +12,7 @@ using BralaNex.Model;
 namespace BralaNex
 {
     /// <summary>
-    /// Form for activities grid id:EditActivities
+    /// Form for the activities grid.
     /// </summary>
     public class EditActivities : BralaNex.EditForms.VentsimNotesForm
     {
@@ -114,7 +114,7 @@ namespace BralaNex
         }
 
         /// <summary>
-        /// Form for activities grid id:EditActivities
+        /// Form for the activities grid.
         /// </summary>
         public EditActivities(BralaNex.DataAccess.INotesDataAccess notesDataAccess, BralaNex.ColumnEditors.VentsimNoteLookups ventsimNoteLookups)
             : base(notesDataAccess, ventsimNoteLookups)
@@ -129,7 +129,7 @@ namespace BralaNex
         /// Single list owned by the form and reused across loads; it is the grid's data source and
         /// the argument to the update.
         /// </summary>
-        private readonly List<ActivitiesDataModel> _mActivitiesList = new List<ActivitiesDataModel>();
+        private readonly List<ActivitiesDataModel> _activitiesList = new List<ActivitiesDataModel>();
 
         /// <summary>
         /// Rows deleted in the grid since the last load; the save sends them marked as deleted.
@@ -149,10 +149,10 @@ namespace BralaNex
             var activities = await DataAccess.GetAllActivities(true).ConfigureAwait(true);
             // The list is cleared and refilled in place rather than replaced, so the grid stays
             // bound to the same instance that SaveGridAsync passes to the data access.
-            _mActivitiesList.Clear();
-            _mActivitiesList.AddRange(activities);
+            _activitiesList.Clear();
+            _activitiesList.AddRange(activities);
             _deletedActivities.Clear();
-            grdActivities.DataSource = _mActivitiesList;
+            grdActivities.DataSource = _activitiesList;
             SetFormatting();
             // The data source reference is unchanged after a reload, so the grid is told
             // explicitly to re-read the rows.
@@ -170,7 +170,7 @@ namespace BralaNex
             // The whole list is sent, including rows added through the grid, since they are
             // appended to this same list, and the rows deleted since the load.
             _deletedActivities.ForEach(row => row.IsDeleted = true);
-            await DataAccess.ProcessChangesAsync(_mActivitiesList.Concat(_deletedActivities).ToList()).ConfigureAwait(true);
+            await DataAccess.ProcessChangesAsync(_activitiesList.Concat(_deletedActivities).ToList()).ConfigureAwait(true);
             // Reloading after the update replaces the in-memory rows with the stored state.
             await LoadDataAsync().ConfigureAwait(true);
         }
