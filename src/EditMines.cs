@@ -104,7 +104,7 @@ namespace BralaNex
             btnSaveVentsim.Click += btnSaveVentsim_Click;
             
             // Tab order events for controls to allow cell navigation within the grid
-            gridMines.PreviewKeyDown += PositionControl_PreviewKeyDown;
+            gridMines.PreviewKeyDown += gridMines_PreviewKeyDown;
 
             // Enter key press handler to move to next cell in grid
             gridMines.KeyDown += gridMines_KeyDown;
@@ -113,7 +113,7 @@ namespace BralaNex
         /// <summary>
         /// Makes Enter and Tab reach the grid's key handling instead of moving between controls
         /// </summary>
-        private void PositionControl_PreviewKeyDown(object sender, PreviewKeyDownEventArgs e)
+        private void gridMines_PreviewKeyDown(object sender, PreviewKeyDownEventArgs e)
         {
             if (e.KeyCode == Keys.Enter || e.KeyCode == Keys.Tab)
                 e.IsInputKey = true;
