@@ -95,15 +95,12 @@ namespace BralaNex
         /// </summary>
         private void SetupParentRecordTypeLookup()
         {
-            // Copied to a local so the lookup reads the record types known at this moment.
-            var vsl = Lookups;
-
             // Every stored record type is offered by its name.
             _parentRecordTypeLookup = new RepositoryItemLookUpEdit
             {
                 DataSource = new BindingSource
                 {
-                    DataSource = vsl.RecordTypes
+                    DataSource = Lookups.RecordTypes
                 },
                 DisplayMember = "Name",
                 ValueMember = "Id",
