@@ -417,7 +417,7 @@ namespace BralaNex
             if (this._record.SelectedRecordTypes.Count(t => !t.IsDeleted) == 1)
             {
                 this.ShowError("Selected Record Types must have at least 2 record types.");
-                e.Cancel = true ;
+                e.Cancel = true;
                 return;
             }
             // Refuses the deletion when the chosen reason has no reason/record-type links. When no
@@ -426,7 +426,7 @@ namespace BralaNex
             if (!(_reasonsSource.FirstOrDefault(r => r.Id == (int?)reasonIdLookUpEdit.EditValue)?.RecordTypes?.Any() ?? false))
             {
                 this.ShowError("Selected Record Types should have at least 2 record types.");
-                e.Cancel =true;
+                e.Cancel = true;
                 return;
             }
 
@@ -437,7 +437,7 @@ namespace BralaNex
 
             if (result.Equals(DialogResult.No))
             {
-                e.Cancel =true ;
+                e.Cancel = true;
             }
             else if (row?.IsNew == false)
             {
