@@ -120,7 +120,7 @@ public partial class BearingControl : UserControl, INotifyPropertyChanged
         return rotated;
     }
 
-    private void BearingControl_Load(object a, EventArgs b)
+    private void BearingControl_Load(object sender, EventArgs e)
     {
         // Applies the bearing set before the first load. Bearing is announced on every load.
         if (isFirstLoad)
