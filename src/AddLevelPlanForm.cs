@@ -4,11 +4,11 @@ namespace BralaNex;
 
 /// <summary>
 /// Takes a new level plan (date, comment, active flag, PDF); OK hands it on through
-/// LinkNoteRequested, and the caller adds it to its list.
+/// PlanAdded, and the caller adds it to its list.
 /// </summary>
 public class AddLevelPlanForm : EditLevelPlanSingle
 {
-    public event EventHandler<LevelPlanDataModel> LinkNoteRequested;
+    public event EventHandler<LevelPlanDataModel> PlanAdded;
 
     public AddLevelPlanForm()
         : base(VentsimNote.GetNotesDataAccess(), VentsimNote.GetVentsimNoteLookups(),
@@ -20,6 +20,6 @@ public class AddLevelPlanForm : EditLevelPlanSingle
     protected override void OkButton_Click(object sender, EventArgs e)
     {
         base.OkButton_Click(sender, e);
-        LinkNoteRequested?.Invoke(this, plan);
+        PlanAdded?.Invoke(this, plan);
     }
 }

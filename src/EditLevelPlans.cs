@@ -382,7 +382,7 @@ public class EditLevelPlans : VentsimNotesForm
     }
 
     /// <summary>
-    /// The add dialog reports its plan through LinkNoteRequested; this grid changes only when that
+    /// The add dialog reports its plan through PlanAdded; this grid changes only when that
     /// event fires.
     /// </summary>
     private void AddLevelPlanButton_Pressed(object sender, DevExpress.XtraEditors.Controls.ButtonPressedEventArgs e)
@@ -392,20 +392,20 @@ public class EditLevelPlans : VentsimNotesForm
 
         addLevelPlanForm.Text = "Add New Exhibit Level Plan";
 
-        // Wire up the link note event handler
-        addLevelPlanForm.LinkNoteRequested += (sender2, linkedPlanData) =>
+        // Wire up the plan added event handler
+        addLevelPlanForm.PlanAdded += (sender2, addedPlan) =>
         {
-            // Refresh the data source when a link is made
+            // Refresh the data source when a plan is added
             var currentData = levelPlansGrid.DataSource as List<LevelPlanDataModel> ?? new List<LevelPlanDataModel>();
 
             // Find the plan and update it (in case it was modified by the AddLevelPlanForm)
-            var existingPlan = currentData.FirstOrDefault(p => p.Id == linkedPlanData.Id);
+            var existingPlan = currentData.FirstOrDefault(p => p.Id == addedPlan.Id);
             // A plan already in the grid is updated field by field so the row object, and any
             // pending flags on it, stay the same.
             if (existingPlan != null)
             {
-                existingPlan.Comment = linkedPlanData.Comment;
-                existingPlan.LevelPlanPdfBytes = linkedPlanData.LevelPlanPdfBytes;
+                existingPlan.Comment = addedPlan.Comment;
+                existingPlan.LevelPlanPdfBytes = addedPlan.LevelPlanPdfBytes;
                 existingPlan.UpdatedAt = DateTime.UtcNow;
 
                 // Refresh the grid
@@ -414,8 +414,8 @@ public class EditLevelPlans : VentsimNotesForm
             else
             {
                 // If plan doesn't exist in the data source for some reason
-                linkedPlanData.LevelId = levelId;
-                currentData.Add(linkedPlanData);
+                addedPlan.LevelId = levelId;
+                currentData.Add(addedPlan);
                 // Reassigning the same list makes the grid pick up the added or changed row.
                 levelPlansGrid.DataSource = currentData;
             }
