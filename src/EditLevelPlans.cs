@@ -235,7 +235,7 @@ public class EditLevelPlans : VentsimNotesForm
             newRow.Comment = "New Level";
             newRow.CreatedAt = DateTime.UtcNow;
             newRow.UpdatedAt = DateTime.UtcNow;
-            ((DevExpress.XtraGrid.Views.Grid.GridView)levelPlansGrid.MainView).OptionsBehavior.EditingMode = DevExpress.XtraGrid.Views.Grid.GridEditingMode.Inplace;
+            levelPlansView.OptionsBehavior.EditingMode = DevExpress.XtraGrid.Views.Grid.GridEditingMode.Inplace;
         }
     }
 
@@ -266,18 +266,17 @@ public class EditLevelPlans : VentsimNotesForm
 
     private void AddRowButton_Pressed(object sender, DevExpress.XtraEditors.Controls.ButtonPressedEventArgs e)
     {
-        ((DevExpress.XtraGrid.Views.Grid.GridView)levelPlansGrid.MainView).AddNewRow();
+        levelPlansView.AddNewRow();
     }
 
     private void DeleteButton_Click(object sender, EventArgs e)
     {
-        ((DevExpress.XtraGrid.Views.Grid.GridView)levelPlansGrid.MainView).DeleteSelectedRows();
+        levelPlansView.DeleteSelectedRows();
 
         // Trigger update when row is deleted - force refresh to show delete state
-        var gridView = (DevExpress.XtraGrid.Views.Grid.GridView)levelPlansGrid.MainView;
         // The grid does not see the flag change on its own, so it is refreshed to show the flagged
         // rows.
-        gridView.RefreshData();
+        levelPlansView.RefreshData();
     }
 
     /// <summary>
@@ -306,13 +305,13 @@ public class EditLevelPlans : VentsimNotesForm
                 // Process and insert the polygons into MapObjectVertex and MapObjectPoly tables
                 byte[] polygonData = await ProcessPolygons.ConvertSingleFeatureStringToRawBytesFormat(featuresJsonString);
 
-                    if (polygonData != null)
+                if (polygonData != null)
                 {
                     // Save the data to the database
-                    var existingrecords = await DataAccess.GetLevelPolygonsByIdAsync(record.Id, record.WorkspaceId);
+                    var existingRecord = await DataAccess.GetLevelPolygonsByIdAsync(record.Id, record.WorkspaceId);
                     // Null means no shapes exist yet for this plan in this workspace, so a new
                     // record is posted.
-                    if (existingrecords == null)
+                    if (existingRecord == null)
                     {
                         await DataAccess.PostLevelPolygonAsync(new LevelPolygonDataModel()
                         {
@@ -334,11 +333,11 @@ public class EditLevelPlans : VentsimNotesForm
                         {
                             // The existing record keeps its id and creation fields; only the data
                             // and modified fields change.
-                            existingrecords.PolygonRawData = polygonData;
-                            existingrecords.ModifiedBy = Environment.UserName;
-                            existingrecords.ModifiedUtc = DateTime.UtcNow;
+                            existingRecord.PolygonRawData = polygonData;
+                            existingRecord.ModifiedBy = Environment.UserName;
+                            existingRecord.ModifiedUtc = DateTime.UtcNow;
 
-                            await DataAccess.PostLevelPolygonAsync(existingrecords);
+                            await DataAccess.PostLevelPolygonAsync(existingRecord);
                             SetStatus("Shapes overwritten successfully from level plan.");
                         }
                     }
@@ -383,7 +382,7 @@ public class EditLevelPlans : VentsimNotesForm
     }
 
     /// <summary>
-    /// The add dialog reports its plan through LinkNoteRequested; this grid changes only when that
+    /// The add dialog reports its plan through PlanAdded; this grid changes only when that
     /// event fires.
     /// </summary>
     private void AddLevelPlanButton_Pressed(object sender, DevExpress.XtraEditors.Controls.ButtonPressedEventArgs e)
@@ -393,20 +392,20 @@ public class EditLevelPlans : VentsimNotesForm
 
         addLevelPlanForm.Text = "Add New Exhibit Level Plan";
 
-        // Wire up the link note event handler
-        addLevelPlanForm.LinkNoteRequested += (sender2, linkedPlanData) =>
+        // Wire up the plan added event handler
+        addLevelPlanForm.PlanAdded += (sender2, addedPlan) =>
         {
-            // Refresh the data source when a link is made
+            // Refresh the data source when a plan is added
             var currentData = levelPlansGrid.DataSource as List<LevelPlanDataModel> ?? new List<LevelPlanDataModel>();
 
             // Find the plan and update it (in case it was modified by the AddLevelPlanForm)
-            var existingPlan = currentData.FirstOrDefault(p => p.Id == linkedPlanData.Id);
+            var existingPlan = currentData.FirstOrDefault(p => p.Id == addedPlan.Id);
             // A plan already in the grid is updated field by field so the row object, and any
             // pending flags on it, stay the same.
             if (existingPlan != null)
             {
-                existingPlan.Comment = linkedPlanData.Comment;
-                existingPlan.LevelPlanPdfBytes = linkedPlanData.LevelPlanPdfBytes;
+                existingPlan.Comment = addedPlan.Comment;
+                existingPlan.LevelPlanPdfBytes = addedPlan.LevelPlanPdfBytes;
                 existingPlan.UpdatedAt = DateTime.UtcNow;
 
                 // Refresh the grid
@@ -415,8 +414,8 @@ public class EditLevelPlans : VentsimNotesForm
             else
             {
                 // If plan doesn't exist in the data source for some reason
-                linkedPlanData.LevelId = levelId;
-                currentData.Add(linkedPlanData);
+                addedPlan.LevelId = levelId;
+                currentData.Add(addedPlan);
                 // Reassigning the same list makes the grid pick up the added or changed row.
                 levelPlansGrid.DataSource = currentData;
             }
