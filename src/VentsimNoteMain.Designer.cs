@@ -45,7 +45,7 @@ namespace BralaNex
             this.cmdMenuEdit = new DevExpress.XtraEditors.SimpleButton();
             this.lblNotesFor = new DevExpress.XtraEditors.LabelControl();
             this.notesForMeOnly = new DevExpress.XtraEditors.RadioGroup();
-            this.kryptonButton12 = new DevExpress.XtraEditors.SimpleButton();
+            this.btnRefresh = new DevExpress.XtraEditors.SimpleButton();
             this.cmdUndo = new DevExpress.XtraEditors.SimpleButton();
             this.cmdResearch = new DevExpress.XtraEditors.SimpleButton();
             this.txtNote = new DevExpress.XtraEditors.MemoEdit();
@@ -230,13 +230,13 @@ namespace BralaNex
             new DevExpress.XtraEditors.Controls.RadioGroupItem(false, "Everyone")});
             this.notesForMeOnly.EditValue = true;
             // 
-            // kryptonButton12
+            // btnRefresh
             // 
-            this.kryptonButton12.Location = new System.Drawing.Point(742, 480);
-            this.kryptonButton12.Size = new System.Drawing.Size(110, 25);
-            this.kryptonButton12.Name = "kryptonButton12";
-            this.kryptonButton12.Text = "Refresh";
-            this.kryptonButton12.Anchor = System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Left;
+            this.btnRefresh.Location = new System.Drawing.Point(742, 480);
+            this.btnRefresh.Size = new System.Drawing.Size(110, 25);
+            this.btnRefresh.Name = "btnRefresh";
+            this.btnRefresh.Text = "Refresh";
+            this.btnRefresh.Anchor = System.Windows.Forms.AnchorStyles.Bottom | System.Windows.Forms.AnchorStyles.Left;
             // 
             // cmdUndo
             // 
@@ -388,7 +388,7 @@ namespace BralaNex
             this.tabNFM.Controls.Add(this.cmdMenuDelete);
             this.tabNFM.Controls.Add(this.cmdUndo);
             this.tabNFM.Controls.Add(this.cmdResearch);
-            this.tabNFM.Controls.Add(this.kryptonButton12);
+            this.tabNFM.Controls.Add(this.btnRefresh);
             this.tabNFM.Name = "tabNFM";
             this.tabNFM.Text = "Notes For Me";
             // 
@@ -495,7 +495,7 @@ namespace BralaNex
         private DevExpress.XtraEditors.LabelControl lblNotesFor;
         private DevExpress.XtraEditors.RadioGroup notesForMeOnly;
         private DevExpress.XtraTab.XtraTabPage tabAudit;
-        private DevExpress.XtraEditors.SimpleButton kryptonButton12;
+        private DevExpress.XtraEditors.SimpleButton btnRefresh;
         private DevExpress.XtraEditors.SimpleButton cmdUndo;
         private DevExpress.XtraEditors.SimpleButton cmdResearch;
         private DevExpress.XtraEditors.MemoEdit txtNote;
