@@ -89,7 +89,7 @@ namespace BralaNex.Utils
         /// <summary>
         /// Gets Sensor location and Type information, and then queries DB for Note Log data
         /// assigned by Sensor to those log of data, building a list of loaded data for each sensor.
-        /// Each sensor is asssigned to an Airway based on location information if available.
+        /// Each sensor is assigned to an Airway based on location information if available.
         /// These methods can take a while to run, at a few minutes to several hours depending
         /// on the size of model and number of logged data records produced by historical sensor readings.
         /// </summary>
