@@ -315,7 +315,7 @@ public class EditLevelPlans : VentsimNotesForm
                     {
                         await DataAccess.PostLevelPolygonAsync(new LevelPolygonDataModel()
                         {
-                            LevelPolygonId = Guid.NewGuid(),
+                            Id = Guid.NewGuid(),
                             LevelPlanId = record.Id,
                             CreatedBy = Environment.UserName,
                             ModifiedBy = Environment.UserName,

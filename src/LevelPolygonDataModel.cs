@@ -15,12 +15,6 @@ namespace BralaNex
         [PrimaryKey, GridHidden]
         public Guid Id { get; set; }
 
-        /// <summary>
-        /// The record's id under the name the level plan editor gives it; the same value as Id.
-        /// </summary>
-        [Ignore, GridHidden]
-        public Guid LevelPolygonId { get => Id; set => Id = value; }
-
         public Guid LevelPlanId { get; set; }
 
         public Guid WorkspaceId { get; set; }

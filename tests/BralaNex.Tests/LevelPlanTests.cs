@@ -122,7 +122,7 @@ namespace BralaNex.Tests
 				PumpUntil(() => status.Text == "Shapes overwritten successfully from level plan.");
 				Assert.Equal(new[] { "Overwrite the existed shapes for this level plan?" }, asked);
 				var replaced = Wait(() => _data.GetLevelPolygonsByIdAsync(plan.Id, plan.WorkspaceId));
-				Assert.Equal(stored.LevelPolygonId, replaced.LevelPolygonId);
+				Assert.Equal(stored.Id, replaced.Id);
 				Assert.Equal(20.0, Corners(replaced.PolygonRawData).Max(c => c.Item1));
 
 				PressCreateShapes(form, bare.Id);
