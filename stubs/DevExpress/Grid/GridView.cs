@@ -452,6 +452,7 @@ namespace DevExpress.XtraGrid.Views.Grid
             grid.ColumnWidthChanged += Grid_ColumnWidthChanged;
             grid.Scroll += Grid_Scroll;
             grid.RowLeave += Grid_RowLeave;
+            grid.MouseUp += Grid_MouseUp;
             grid.DataError += Grid_DataError;
             ApplyOptions();
             ApplyAppearance();
@@ -482,6 +483,7 @@ namespace DevExpress.XtraGrid.Views.Grid
                 strip.Columns.Clear();
                 strip.Visible = false;
                 grid.RowLeave -= Grid_RowLeave;
+                grid.MouseUp -= Grid_MouseUp;
                 grid.DataError -= Grid_DataError;
                 _rebinding = true;
                 try
@@ -892,6 +894,13 @@ namespace DevExpress.XtraGrid.Views.Grid
                 else if (grid.CurrentCell == null || grid.CurrentCell.RowIndex != e.RowIndex) MoveTo(e.RowIndex, e.ColumnIndex);
                 edit.RaiseButton(this);
             }
+        }
+
+        /// <summary>A click on a row's indicator focuses that row, as it selects it.</summary>
+        private void Grid_MouseUp(object sender, MouseEventArgs e)
+        {
+            var hit = Grid.HitTest(e.X, e.Y);
+            if (hit.Type == DataGridViewHitTestType.RowHeader && hit.RowIndex >= 0) FocusedRowHandle = hit.RowIndex;
         }
 
         /// <summary>
