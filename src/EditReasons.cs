@@ -131,11 +131,11 @@ namespace BralaNex
                 // message goes to the status bar instead.
                 e.ExceptionMode = DevExpress.XtraEditors.Controls.ExceptionMode.NoAction;
             };
-            gridView_ReasonListing.InvalidRowException += (o, k) =>
+            gridView_ReasonListing.InvalidRowException += (s, e) =>
             {
-                string errorMsg = GetRowValidationMessage(k.RowHandle, o as ColumnView) ?? k.ErrorText;
+                string errorMsg = GetRowValidationMessage(e.RowHandle, s as ColumnView) ?? e.ErrorText;
                 SetStatus(errorMsg, Color.Red);
-                k.ExceptionMode = DevExpress.XtraEditors.Controls.ExceptionMode.NoAction;
+                e.ExceptionMode = DevExpress.XtraEditors.Controls.ExceptionMode.NoAction;
             };
 
             gridView_ReasonsRecordTypes.ValidateRow += (s, e) =>

@@ -24,14 +24,14 @@ namespace BralaNex.DataAccess
                 // Trimming the trailing slash keeps the joined URL from having a double slash when
                 // the setting ends with '/'.
                 var url = MyLocalDb.GetApiBaseLink().Trim().TrimEnd('/') + "/api/auth/reset-password";
-                var context = new StringContent(JsonConvert.SerializeObject(wrappedRequest), Encoding.UTF8, "application/json");
+                var content = new StringContent(JsonConvert.SerializeObject(wrappedRequest), Encoding.UTF8, "application/json");
 
                 using (HttpClient client = new HttpClient())
                 {
                     // The header is set even for a forgotten password, when no user may be signed
                     // in.
                     SetAuthorizationHeader(client);
-                    HttpResponseMessage response = await client.PostAsync(url, context);
+                    HttpResponseMessage response = await client.PostAsync(url, content);
 
                     if (response == null)
                         return false;
@@ -57,12 +57,12 @@ namespace BralaNex.DataAccess
             {
                 var wrappedRequest = new { Context = request };
                 var url = MyLocalDb.GetApiBaseLink().Trim().TrimEnd('/') + "/api/auth/change-my-password";
-                var context = new StringContent(JsonConvert.SerializeObject(wrappedRequest), Encoding.UTF8, "application/json");
+                var content = new StringContent(JsonConvert.SerializeObject(wrappedRequest), Encoding.UTF8, "application/json");
 
                 using (HttpClient client = new HttpClient())
                 {
                     SetAuthorizationHeader(client);
-                    HttpResponseMessage response = await client.PostAsync(url, context);
+                    HttpResponseMessage response = await client.PostAsync(url, content);
 
                     if (response == null)
                         return false;
